@@ -1,0 +1,7 @@
+namespace Delta.Utility {
+    /// <summary>
+    /// デバッグ用コマンド関係
+    /// </summary>
+    public class DefineSymbolManager {
+    }
+}

@@ -1,0 +1,10 @@
+#if UNITY_IOS || UNITY_TVOS
+using AOT;
+#endif
+using ImaginationOverflow.UniversalDeepLinking.Link_Providers;
+using UnityEngine;
+
+namespace ImaginationOverflow.UniversalDeepLinking
+{
+    public delegate void UniversalLinkCallback(string link);
+}
