@@ -1,0 +1,1 @@
+namespace UnityEngine { public static class ProbeX { public static int One() => 1; } }
