@@ -1,1 +1,0 @@
-namespace UnityEngine { public static class ProbeX { public static int One() => 1; } }
