@@ -7,7 +7,7 @@ using Vrc.Platform.Data.File;
 using Vrc.Platform.Data.Model;
 using Vrc.Platform.Management;
 using Vrc.Platform.Management.Model;
-using FlatBuffers;
+using Google.FlatBuffers;
 using SimpleJSON;
 
 namespace Vrc.Platform.Common
@@ -82,7 +82,7 @@ namespace Vrc.Platform.Common
             _Config = cfg;
 
             string url_env = "";
-            URL_ROOT = string.Format(URL_ROOT, url_env, Category.ToLower(), ServiceId.ToLower(), APIVer);
+            URL_ROOT = string.Format(Environment.GetEnvironmentVariable("VRC_PLATFORM_URL_ROOT") ?? URL_ROOT, url_env, Category.ToLower(), ServiceId.ToLower(), APIVer);
         }
 
 

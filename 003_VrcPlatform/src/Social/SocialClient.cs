@@ -129,7 +129,7 @@ namespace Vrc.Platform.Social
             // host without a suffix.
             string envKind = ""; //테스트 환경
 
-            URL_ROOT = string.Format(URL_ROOT, envKind, Category.ToLower(), ServiceId.ToLower(), APIVer);
+            URL_ROOT = string.Format(Environment.GetEnvironmentVariable("VRC_SOCIAL_URL_ROOT") ?? URL_ROOT, envKind, Category.ToLower(), ServiceId.ToLower(), APIVer);
         }
 
         /// <summary>
