@@ -100,5 +100,21 @@ namespace Delta.Tests.P003
                 Assert.Equal("OC-H2", r.RelationId);
             }
         }
+
+        [Fact]
+        public void CreateAvatarHead_VrcIdNotInCache_IsSystemException()
+        {
+            using (var server = new Loopback())
+            {
+                server.Json(On + "createavatarhead", "{\"Url\":\"" + server.Root + "up/head\",\"RelationId\":\"OC-H3\"}").Json("up/head", "");
+                P003Env.PointAt(server);
+                OnlineClient.Instance.Initialize(P003Env.Config());
+
+                Response r = OnlineClient.Instance.CreateAvatarHead(new byte[] { 1 }, "OC-UNKNOWN", "F", "C", "S", "png");
+
+                Assert.Equal(StatusCode.SystemException, r.Status);
+                Assert.Equal("VRCID_NOT_EXISTS", r.Error);
+            }
+        }
     }
 }
