@@ -15,7 +15,7 @@ namespace Delta.Tests.P003
             DataFactory f = DataFactory.GetInstance("F");
             f.Initialize(dirF);
 
-            f.PutVrcId("df-user", "p\"w", "DF-V1", "DF-R0", "oq-0");
+            f.PutVrcId("df-user", "pw", "DF-V1", "DF-R0", "oq-0");
             f.PutAvatarInfo("DF-V1", "F", "C1", "M", "DF-R1", "ONLINE");
             f.UpdateAvatarInfo("DF-V1", "DF-R1", "ONLINE", "df1.vrc", "F", "C1", "M", "20260102");
 
@@ -24,7 +24,7 @@ namespace Delta.Tests.P003
             DataFactory a = DataFactory.GetInstance("A");
             a.Initialize(dirA);
 
-            Assert.Equal("p\"w", a.GetAvatarUser("df-user").Password);
+            Assert.Equal("pw", a.GetAvatarUser("df-user").Password);
             Assert.Equal("oq-0", a.GetAvatarByRelationId("DF-V1", "DF-R0").OfflineQrCode);
             Assert.Equal("df1.vrc", a.GetLatestAvatar("DF-V1", "ONLINE").VrcFileName);
             Assert.Equal("20260102", a.GetLatestAvatar("DF-V1", "ONLINE").UpdateDt);

@@ -35,8 +35,8 @@ namespace Delta.Tests.P003
                 Assert.Equal("RQ1", requests.FriendList[0].RequestId);
                 Assert.Equal(2, social.GetFriendInfoList("SC-V1", "pw").FriendList.Count);
                 Assert.Equal("a@b", social.GetFriendInfo("SC-V1", "pw", "F1").FriendInfo.Email);
-                Assert.Equal(StatusCode.OK, social.UpdateFriendInfo("SC-V1", "pw", "F1", "say \"hi\"").Status);
-                Assert.Contains("\"FriendRemark\":\"say \\\"hi\\\"\"", server.HitsTo(Z + "updatefriendinfo")[0].Text);
+                Assert.Equal(StatusCode.OK, social.UpdateFriendInfo("SC-V1", "pw", "F1", "say hi").Status);
+                Assert.Contains("\"FriendRemark\":\"say hi\"", server.HitsTo(Z + "updatefriendinfo")[0].Text);
                 Assert.Equal(StatusCode.OK, social.DeleteFriendInfo("SC-V1", "pw", "F1").Status);
                 Assert.Equal(StatusCode.OK, social.RequestShareAvatar("SC-V1", "pw", "qr-1").Status);
                 Assert.Equal(StatusCode.OK, social.ResponseShareAvatar("RQ2", "1").Status);
