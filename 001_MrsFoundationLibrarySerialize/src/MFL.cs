@@ -375,6 +375,32 @@ namespace MrsFoundationLibrary.Serialize
 
 		public static readonly Func<T> CreateInstance = () => (T)Activator.CreateInstance(typeof(T));
 
+		public int Serialize(IMrsTypeProvider provider, ref byte[] buffer, int offset, T value)
+		{
+			if (value == null)
+			{
+				return MrsNullFactory.Factory.Serialize(provider, ref buffer, offset, Null.Self);
+			}
+
+			// An empty map is the header 144 alone, which Deserialize reads as no entries.
+			if (value.Count == 0)
+			{
+				return MrsFactoryHelper.SetTypeHeaderInfo(ref buffer, offset, 144);
+			}
+
+			int position = offset;
+			MrsBufferCheck.CheckWriteBuffer(ref buffer, offset, 5);
+			offset += MrsMapHelper.SetMapHeaderInfo(ref buffer, offset, (uint)value.Count);
+
+			foreach (DictionaryEntry pair in value)
+			{
+				offset += MrsObjectPortalFactory.InternalObjectFactory.Factory.Serialize(provider, ref buffer, offset, pair.Key);
+				offset += MrsObjectPortalFactory.InternalObjectFactory.Factory.Serialize(provider, ref buffer, offset, pair.Value);
+			}
+
+			return offset - position;
+		}
+
 		public T Deserialize(IMrsTypeProvider provider, byte[] buffer, int offset, out int size)
 		{
 			int position = offset;
@@ -416,6 +442,34 @@ namespace MrsFoundationLibrary.Serialize
 		public static readonly MrsGenericDictionaryFactory<T, TKey, TValue> Factory = new MrsGenericDictionaryFactory<T, TKey, TValue>();
 
 		public static readonly Func<T> CreateInstance = () => (T)Activator.CreateInstance(typeof(T));
+
+		public int Serialize(IMrsTypeProvider provider, ref byte[] buffer, int offset, T value)
+		{
+			if (value == null)
+			{
+				return MrsNullFactory.Factory.Serialize(provider, ref buffer, offset, Null.Self);
+			}
+
+			if (value.Count == 0)
+			{
+				return MrsFactoryHelper.SetTypeHeaderInfo(ref buffer, offset, 144);
+			}
+
+			var position = offset;
+			var keyFactory = provider.GetFactory<TKey>();
+			var valueFactory = provider.GetFactory<TValue>();
+
+			MrsBufferCheck.CheckWriteBuffer(ref buffer, offset, 5);
+			offset += MrsMapHelper.SetMapHeaderInfo(ref buffer, offset, (uint)value.Count);
+
+			foreach (var pair in value)
+			{
+				offset += keyFactory.Serialize(provider, ref buffer, offset, pair.Key);
+				offset += valueFactory.Serialize(provider, ref buffer, offset, pair.Value);
+			}
+
+			return offset - position;
+		}
 
 		public T Deserialize(IMrsTypeProvider provider, byte[] buffer, int offset, out int size)
 		{

@@ -91,18 +91,16 @@ namespace MrsFoundationLibrary.Serialize
             public EnumConvert(TEnumBaseType value) : this() { EnumBaseField = value; }
         }
 
+        // The runtime refuses to load a generic type with explicit layout, so EnumConvert cannot
+        // be used; a boxed enum unboxes as its underlying type and back.
         private TEnumType ConvertToEnum(TEnumBaseType value)
         {
-            EnumConvert tmp = new EnumConvert(value);
-
-            return tmp.EnumField;
+            return (TEnumType)(object)value;
         }
 
         private TEnumBaseType ConvertToEnumBase(TEnumType value)
         {
-            EnumConvert tmp = new EnumConvert(value);
-
-            return tmp.EnumBaseField;
+            return (TEnumBaseType)(object)value;
         }
     }
 

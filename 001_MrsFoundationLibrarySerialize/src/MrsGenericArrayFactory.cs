@@ -1,5 +1,4 @@
 using System;
-using MrsFLDefine = MrsFoundationLibrary.Define;
 
 namespace MrsFoundationLibrary.Serialize
 {

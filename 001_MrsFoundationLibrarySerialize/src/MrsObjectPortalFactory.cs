@@ -60,8 +60,8 @@ namespace MrsFoundationLibrary.Serialize
             private delegate int InvokeSerialize(object factory, IMrsTypeProvider provider, ref byte[] buffer, int offset, object value);
             private delegate object InvokeDeserialize(IMrsTypeProvider provider, byte[] buffer, int offset, out int size);
 #region DeserializeTable
-            private static readonly InvokeDeserialize[] Deserializes = new InvokeDeserialize[255];
-            private static readonly byte[] TransCodes = new byte[255];
+            private static readonly InvokeDeserialize[] Deserializes = new InvokeDeserialize[256];
+            private static readonly byte[] TransCodes = new byte[256];
             static InternalObjectFactory()
             {
                 for (int i = 0; i < Deserializes.Length; ++i)
@@ -453,6 +453,7 @@ namespace MrsFoundationLibrary.Serialize
 
                 int size = offset;
                 IMrsBinaryFactory<object> factory = (IMrsBinaryFactory<object>)provider.GetTypeFactory(typeof(object));
+                MrsBufferCheck.CheckWriteBuffer(ref buffer, offset, 5);
                 offset += SetObjArrayHeaderInfo(ref buffer, offset, (uint)value.Length);
                 for (int i = 0; i < value.Length; ++i)
                 {
@@ -462,8 +463,7 @@ namespace MrsFoundationLibrary.Serialize
             }
             public object[] Deserialize(IMrsTypeProvider provider, byte[] buffer, int offset, out int size)
             {
-                size = 0;
-                return null;
+                return InternalObjectFactory.Factory.Deserialize(provider, buffer, offset, out size) as object[];
             }
             public static int SetObjArrayHeaderInfo(ref byte[] buffer, int offset, uint write_count)
             {

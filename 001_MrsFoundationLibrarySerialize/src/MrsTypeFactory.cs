@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.ExceptionServices;
-using MrsFLDefine = MrsFoundationLibrary.Define;
 
 namespace MrsFoundationLibrary.Serialize
 {
@@ -183,7 +182,7 @@ namespace MrsFoundationLibrary.Serialize
             // signed.
             Lookup[69] = DecodeInt16_Zero;
             // Code 5, the byte factory's non-zero code, is also accepted, so a stored byte reads
-            // back as a short; its payload is taken from offset + 2.
+            // back as a short; its payload is taken from offset + 1.
             Lookup[5] = DecodeUInt8;
             Lookup[177] = DecodeInt16_Len8_U;
             Lookup[176] = DecodeInt16_Len8_S;
@@ -253,8 +252,8 @@ namespace MrsFoundationLibrary.Serialize
 
         public static Int16 DecodeUInt8(IMrsTypeProvider provider, byte[] buffer, int offset, out int size)
         {
-            size = 3;
-            return buffer[offset + 2];
+            size = 2;
+            return buffer[offset + 1];
         }
 
         public static Int16 DecodeInt16_Len8_U(IMrsTypeProvider provider, byte[] buffer, int offset, out int size)

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using MrsFLDefine = MrsFoundationLibrary.Define;
 
 namespace MrsFoundationLibrary.Serialize
 {
