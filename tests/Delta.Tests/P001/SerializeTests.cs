@@ -51,8 +51,9 @@ namespace Delta.Tests.P001
             var when = new DateTime(2026, 12, 13, 11, 7, 0, DateTimeKind.Utc);
             Assert.Equal(when, RoundTrip(when));
             var local = new DateTimeOffset(2026, 12, 13, 16, 37, 0, TimeSpan.FromMinutes(330));
-            Assert.Equal(local.Offset, RoundTrip(local).Offset);
-            Assert.Equal(local, RoundTrip(local));
+            var back = RoundTrip(local);
+            Assert.Equal(local, back);
+            Assert.Equal(local.Offset, back.Offset);
             Assert.Same(Null.Self, RoundTrip(Null.Self));
         }
 
