@@ -426,7 +426,7 @@ namespace PelnoTia.VoiceChat
 				{
 					// A broadcast sends an empty id array. Debug mode includes the sender so it
 					// hears its own stream.
-					NormerelTargets targets = debugMode ? NormerelTargets.OthersAndMe : NormerelTargets.Others;
+					NormerelTargets targets = debugMode ? NormerelTargets.All : NormerelTargets.Others;
 					if(null != this.onSendVoice)
 						this.onSendVoice(this.m_VoiceTarget, targets, new int[0], this.ReliableMode, this.Encrypt, header, voice, voice_size);
 				}
@@ -547,13 +547,14 @@ namespace PelnoTia.VoiceChat
 			float [] decodeVoice = VoiceDecoder(indexOfSequence, channels, samplingRate, voice, voice_size, out error);
 			if(null == decodeVoice)
 			{
-				// A null result with error 0, meaning a decode or reconfiguration failure, still
-				// carries on to playback with a null frame.
+				// A null result with error 0, meaning a decode or reconfiguration failure, ends
+				// here too: there is no frame to play.
 				if(-1 == error) // ここに入る場合はプレイヤーオブジェクトが不正なので抜ける
 				{
 					UnityEngine.Debug.LogError("setup phase");
 					return false;
 				}
+				return false;
 			}
 			if(false == OnPreDecode(decodeVoice, channels, samplingRate))
 				return false;

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 
 
-using PelnoTia.VoiceChat.Codec;
 using PelnoTia.VoiceChat.Codec.Opus;
 
 /// <summary>

@@ -295,9 +295,6 @@ namespace PelnoTia.VoiceChat
 			m_nSampleLength	 	 = this.SrcSampleRate * this.SrcChannels * m_ClipPlaybackSec;
 			m_clip 				 = NativeInternalBufferAudioClip.Create( m_nSampleLength,  this.SrcChannels, this.SrcSampleRate );
 
-			// The clip is read before the null check below, so a null clip fails here and that
-			// check is never reached.
-			m_clipSamples	   	 = m_clip.samples;
 
 
 			if (m_clip == null)
@@ -305,6 +302,7 @@ namespace PelnoTia.VoiceChat
 				Debug.LogError("m_clip = NativeInternalBufferAudioClip.Create() :: miss. ");
 				return false;
 			}
+			m_clipSamples	   	 = m_clip.samples;
 
 			m_audioSource = this.GetComponent<AudioSource>();
 			if (m_audioSource == null)

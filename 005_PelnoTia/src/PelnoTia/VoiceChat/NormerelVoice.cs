@@ -5,9 +5,7 @@ using System;
 using System.Collections.Generic;
 
 using PelnoTia.VoiceChat;
-using PelnoTia.VoiceChat.Codec;
 using PelnoTia.VoiceChat.Codec.Opus;
-using PelnoTia.VoiceChat.Lowlevel;
 
 
 namespace PelnoTia.VoiceChat {
