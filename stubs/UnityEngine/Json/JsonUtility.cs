@@ -111,6 +111,7 @@ namespace UnityEngine
             public void WriteObject(object obj, Type type, int depth)
             {
                 if (obj == null) obj = Create(type);
+                (obj as ISerializationCallbackReceiver)?.OnBeforeSerialize();
                 m_sb.Append('{');
                 bool first = true;
                 foreach (var f in Fields(type))
@@ -215,6 +216,7 @@ namespace UnityEngine
                     var current = f.GetValue(target);
                     if (Convert(raw, f.FieldType, current, depth + 1, out var value)) f.SetValue(target, value);
                 }
+                (target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
                 return target;
             }
 
