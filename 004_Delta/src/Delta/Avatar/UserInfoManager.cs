@@ -536,7 +536,7 @@ namespace Delta.Avatar
 			// ホストまたはアテンド権限では使用可能
 			if (RoomInfoManager.HasInstance && HasInstance && Instance.UserInfo != null && Instance.UserInfo.LoginInfo != null) {
 				var staff = RoomInfoManager.Instance.GetStaffInfo(Instance.UserInfo.LoginInfo.characterUuid);
-				if (staff != null && staff.gradeId != Delta.Network.Container.StaffInfo.GradeId.Visitor) {
+				if (staff != null && staff.gradeId != Delta.Network.Container.StaffInfo.GradeId.Guest) {
 					return true;
 				}
 			}

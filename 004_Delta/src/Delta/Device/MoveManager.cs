@@ -842,7 +842,7 @@ namespace Delta.Device
 			}
 			//移動方向分類
 			int moveDir = (isStanding ? GetMoveDir(ref moveVetor, forwardStand) : 0);
-			if (moveDir == 0 && AppConfig.Instance.lrInputOperation == AppConfig.LRInputOperation.Character)
+			if (moveDir == 0 && AppConfig.Instance.lrInputOperation == AppConfig.LRInputOperation.Move)
 			{
 				moveDir = GetMoveDirRight(ref moveVetor, forwardStand);
 			}

@@ -27,6 +27,7 @@ namespace Delta.Core.Utility
             Pike,           //!< Pike用設定
             Life,           //!< Life用設定
             Chemistry,      //!< Chemistry用設定
+            Gvc, Commercial, Discord, Edu,
         }
 
         /// <summary>
@@ -47,6 +48,7 @@ namespace Delta.Core.Utility
         {
             Basic = 0,            //!< 基本フロー（タイトルシーンから開始）
             Ticket,               //!< チケット使用フロー（ブリッジシーンから開始）
+            DeltaTime, VRCloud, WebRTC, Ticket_NoRegistration,
         }
 
         /// <summary>

@@ -92,9 +92,9 @@ namespace Delta.Core.Utility
             // Each project id chooses an app id and a ticket product name; a project id not listed
             // here keeps whatever values AppConfig already holds.
             AppConfig.projectId = projectId;
-            if (AppConfig.projectId == AppConfig.ProjectId.Default)
+            if (AppConfig.projectId == AppConfig.ProjectId.Delta)
             {
-                AppConfig.appId = AppConfig.AppId.pelmedor;
+                AppConfig.appId = AppConfig.AppId.xrcloud;
             }
             else if (AppConfig.projectId == AppConfig.ProjectId.Pike)
             {
@@ -107,12 +107,12 @@ namespace Delta.Core.Utility
             }
             else if (AppConfig.projectId == AppConfig.ProjectId.Life)
             {
-                AppConfig.appId = AppConfig.AppId.digital_dalrolor;
+                AppConfig.appId = AppConfig.AppId.digital_koshien;
                 AppConfig.ticketBoughtProductName = "digital_dalrolor";
             }
             else if (AppConfig.projectId == AppConfig.ProjectId.Chemistry)
             {
-                AppConfig.appId = AppConfig.AppId.brivazo_2021_japan;
+                AppConfig.appId = AppConfig.AppId.icho_2021_japan;
                 AppConfig.ticketBoughtProductName = "brivazo_2021_japan";
             }
 

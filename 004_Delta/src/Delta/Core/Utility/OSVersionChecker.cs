@@ -31,7 +31,7 @@ namespace Delta.Core.Utility
 
                 // The Zalvivex branch has no effect, because the following if/else overwrites both
                 // values for every project except Pike.
-                if (AppConfig.projectId == AppConfig.ProjectId.Zalvivex)
+                if (AppConfig.projectId == AppConfig.ProjectId.Pike)
                 {
                     linkText = "推奨スペックはこちら";
                     openURL = "https://ticket.example/help/28";

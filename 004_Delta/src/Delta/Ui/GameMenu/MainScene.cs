@@ -310,7 +310,7 @@ namespace Delta.Ui.GameMenu
         yield return null;
       }
 
-      if(AppConfig.flowType == AppConfig.FlowType.Launcher)
+      if(AppConfig.flowType == AppConfig.FlowType.Basic)
       {
         if(AppConfig.AvatarBinaryCode != "")
         {
@@ -795,7 +795,7 @@ namespace Delta.Ui.GameMenu
               null
               );
         }
-        else if(AppConfig.flowType == AppConfig.FlowType.Launcher
+        else if(AppConfig.flowType == AppConfig.FlowType.Basic
                   && (DeviceTypeManager.Instance.accountRegistrationMode == DeviceTypeManager.AccountRegistrationMode.Auto
                       || DeviceTypeManager.Instance.device == DeviceTypeManager.Device.Smartphone)
                    || AppConfig.IsJoinGuest
@@ -849,7 +849,7 @@ namespace Delta.Ui.GameMenu
                      defaultRoom = data.defaultRoom
                    };
 
-                   if(AppConfig.flowType == AppConfig.FlowType.Launcher)
+                   if(AppConfig.flowType == AppConfig.FlowType.Basic)
                    {
                      dlSize = data.defaultRoom.binarySize;
                      dlCode = data.defaultRoom.binaryCode;
@@ -893,7 +893,7 @@ namespace Delta.Ui.GameMenu
                    defaultRoom = data.defaultRoom
                  };
 
-                 if(AppConfig.flowType == AppConfig.FlowType.Launcher)
+                 if(AppConfig.flowType == AppConfig.FlowType.Basic)
                  {
                    dlSize = data.defaultRoom.binarySize;
                    dlCode = data.defaultRoom.binaryCode;

@@ -432,7 +432,7 @@ namespace Delta.Ui.GameMenu
                         {
                             // Staff with any grade other than None add to exibitorNum as well as
                             // to the row list.
-                            if (exhibitor.gradeId != Delta.Network.Container.StaffInfo.GradeId.None)
+                            if (exhibitor.gradeId != Delta.Network.Container.StaffInfo.GradeId.Guest)
                             {
                                 exibitorNum++;
                             }

@@ -125,7 +125,7 @@ namespace Delta.Ui.GameMenu
                     // Standard flow: the room character's uuid marks the host and any staff entry
                     // marks a cast member. Ticket flow reads the role from the staff entry. Any
                     // other flow leaves the icons untouched.
-                    if (AppConfig.flowType == AppConfig.FlowType.Standard)
+                    if (AppConfig.flowType == AppConfig.FlowType.Basic)
                     {
                         if (SingletonMonoBehaviour<RoomInfoManager>.Instance.roomInfo.character.characterUuid ==
                             this.uuid_)

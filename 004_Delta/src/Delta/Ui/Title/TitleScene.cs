@@ -98,7 +98,7 @@ namespace Delta.Ui.Title
             MenuSingleton<TitleUi>.Instance.Initialize(this);
 
 
-            if (AppConfig.flowType == AppConfig.FlowType.ElementiusWord)
+            if (AppConfig.flowType == AppConfig.FlowType.Basic)
             {
                 if (AppConfig.VRoidEnabled)
                 {

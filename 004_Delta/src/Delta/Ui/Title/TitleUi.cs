@@ -226,7 +226,7 @@ namespace Delta.Ui.Title
 			}
 			// Flow-type rules run after the device rules so they override them; in the Ticket flow
 			// the login mode and inherit buttons are always hidden and debug mode is forced off.
-			if (AppConfig.flowType == AppConfig.FlowType.Normal)
+			if (AppConfig.flowType == AppConfig.FlowType.Basic)
 			{
 				if (debugModeButton != null)
 				{
