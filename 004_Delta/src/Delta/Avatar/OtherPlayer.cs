@@ -87,7 +87,7 @@ namespace Delta.Avatar {
 				if(CameraModeManager.CurrentCameraMode != CameraMode.Photo && CameraModeManager.CurrentCameraMode != CameraMode.CaldatraPhoto) {
 					// Name plates stay off for the local user's own entity and when the setting is
 					// off; in either photo camera mode they are not touched at all.
-					bool _active = (SyncObj.EntityType != MunObjSync.ENTITY_TYPE.SELF)
+					bool _active = (SyncObj.EntityType != MunObjSync.ENTITY_TYPE.MyPlayerCharacter)
 						&& AppConfig.Instance.showOtherNamePlate;
 					SyncObj.SetNamePlateActive(_active, true);
 					SyncObj.SetVoiceChatIconActive(_active, true);
@@ -339,7 +339,7 @@ namespace Delta.Avatar {
 		public void DestroyDistantSymbol() {
 			// The local user's own entity never has a marker, and the manager may already be gone
 			// during teardown, hence the HasInstance check.
-			if (SyncObj != null && SyncObj.EntityType != MunObjSync.ENTITY_TYPE.SELF && SingletonMonoBehaviour<DistantSymbolManager>.HasInstance) {
+			if (SyncObj != null && SyncObj.EntityType != MunObjSync.ENTITY_TYPE.MyPlayerCharacter && SingletonMonoBehaviour<DistantSymbolManager>.HasInstance) {
 				SingletonMonoBehaviour<DistantSymbolManager>.Instance.DestroySymbol(SyncObj.EntityID);
 			}
 		}

@@ -295,7 +295,7 @@ namespace Delta.Network.RealTime
                 DestroyOtherEffect();
             }
 
-            if (EntityType == ENTITY_TYPE.MyCharacter)
+            if (EntityType == ENTITY_TYPE.MyPlayerCharacter)
             {
                 return;
             }
@@ -345,7 +345,7 @@ namespace Delta.Network.RealTime
         public void UpdateBillboard()
         {
             // SetActiveForBillboard
-            if (EntityType == ENTITY_TYPE.MyCharacter)
+            if (EntityType == ENTITY_TYPE.MyPlayerCharacter)
             {
                 if (SingletonMonoBehaviour<Avatar.UserInfoManager>.Instance.UserInfo.InvisibleAvatar == billboard.gameObject.activeSelf)
                 {
@@ -408,7 +408,7 @@ namespace Delta.Network.RealTime
 
             #region setAvatarObjForProjectId
 
-            if (EntityType == ENTITY_TYPE.MyCharacter && avatar != MoveManager.Instance.Avatar)
+            if (EntityType == ENTITY_TYPE.MyPlayerCharacter && avatar != MoveManager.Instance.Avatar)
             {
                 avatar = MoveManager.Instance.Avatar;
                 avatarChangeFlag = true;
@@ -447,7 +447,7 @@ namespace Delta.Network.RealTime
             // positionForBillboard
             if (isOnChair)
             {
-                if (EntityType == ENTITY_TYPE.MyCharacter)
+                if (EntityType == ENTITY_TYPE.MyPlayerCharacter)
                 {
                     var tmpPosY = location + (MoveManager.Instance.HeadObj.transform.position.y - location) / 2F;
                     if (DeviceTypeManager.Instance.device == DeviceType.PC)
@@ -514,7 +514,7 @@ namespace Delta.Network.RealTime
                 }
             }
 
-            if (EntityType == ENTITY_TYPE.MyCharacter)
+            if (EntityType == ENTITY_TYPE.MyPlayerCharacter)
             {
                 SetScalingOfBillboard();
             }

@@ -157,7 +157,7 @@ namespace Delta.Network.RealTime{
 				}
 			}
 			
-			if(entityType == ENTITY_TYPE.MyCharacter) {
+			if(entityType == ENTITY_TYPE.MyPlayerCharacter) {
 				var info = UserInfoManager.getInstance?.UserInfo?.LoginInfo;
 				if(null != info) {
 					localUserID = (ulong)info.characterId;

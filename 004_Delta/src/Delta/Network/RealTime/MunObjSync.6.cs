@@ -730,7 +730,7 @@ private void RpcReceive_CallIntercom_Apply(byte[] _data, uint _ofs)
 
     // Normal users always leave inside this block. The staff handling below is reached only by
     // other user types.
-    if (SingletonMonoBehaviour<CallIntercomManager>.Instance.userType == CALL_INTERCOM_USER_TYPE.NORMAL_USER)
+    if (SingletonMonoBehaviour<CallIntercomManager>.Instance.userType == USER_TYPE.Guest)
     {
         if (myUuid != from_uuid)
         {

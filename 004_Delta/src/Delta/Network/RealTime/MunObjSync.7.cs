@@ -119,7 +119,7 @@ namespace Delta.Network.RealTime
 			if (!HasBytes(_data, _ofs, gimmickNameLen)) return;
 			MrsGen.get_str(_data, _ofs, ref gimmickName, gimmickNameLen); _ofs += gimmickNameLen;
 
-			if (SingletonMonoBehaviour<CallIntercomManager>.Instance.userType == USER_TYPE.User)
+			if (SingletonMonoBehaviour<CallIntercomManager>.Instance.userType == USER_TYPE.Guest)
 			{
 				// 該当ユーザーか判定
 				if (playerId == userId)
@@ -254,7 +254,7 @@ namespace Delta.Network.RealTime
 			if (!HasBytes(_data, _ofs, gimmickNameLen)) return;
 			MrsGen.get_str(_data, _ofs, ref gimmickName, gimmickNameLen); _ofs += gimmickNameLen;
 
-			if(SingletonMonoBehaviour<CallIntercomManager>.Instance.userType == USER_TYPE.User)
+			if(SingletonMonoBehaviour<CallIntercomManager>.Instance.userType == USER_TYPE.Guest)
 			{
 				// 該当ユーザーか判定
 				if (playerId == userId)
@@ -343,7 +343,7 @@ namespace Delta.Network.RealTime
 			// 近くに人がいるかは考慮しない
 
 			// 皇初期化
-			if (SingletonMonoBehaviour<CallIntercomManager>.Instance.userType == USER_TYPE.User)
+			if (SingletonMonoBehaviour<CallIntercomManager>.Instance.userType == USER_TYPE.Guest)
 			{
 				int gimmickNumber = SingletonMonoBehaviour<CallIntercomManager>.Instance.IntercomGetNumber(gimmickName);
 				if (gimmickNumber >= 0 && gimmickNumber < SingletonMonoBehaviour<CallIntercomManager>.Instance.intercomData.Count())
@@ -402,7 +402,7 @@ namespace Delta.Network.RealTime
 
 			for (int i = 0; i < entityIdList.Count; i++)
 			{
-				OnUserUnicast((ulong)entityIdList[i], (ushort)NearcastType.CALLINTERCOM_EXIT, data);
+				OnUserUnicast((ulong)entityIdList[i], (ushort)NearcastType.CALLINTERCOM_EXITSTAFF, data);
 			}
 		}
 

@@ -552,7 +552,7 @@ namespace Delta.Network.RealTime
         private void SetNamePlateActiveOnly(bool active)
         {
             if (!AppConfig.Instance.showOtherNamePlate && EntityType == ENTITY_TYPE.OtherPlayerCharacter ||
-            !AppConfig.Instance.showPlayerNamePlate && EntityType == ENTITY_TYPE.PlayerCharacter)
+            !AppConfig.Instance.showPlayerNamePlate && EntityType == ENTITY_TYPE.MyPlayerCharacter)
             {
                 namePlate?.SetVoiceChatIconActive(false);
                 namePlate?.SetNamePlateActive(false, false);

@@ -149,7 +149,7 @@ namespace Delta.Network.RealTime
     void setOtherCharacterInfo()
     {
       // Copied to a local so the request URL and the staff entry use the same uuid.
-      var character_uuid = this.character_uuid;
+      var character_uuid = this.CharacterID;
       var request = $"{GlobalData.HttpsDomain}/api/rest/profile/{character_uuid}";
       BonBon.Instance.GenericRequest(request, () =>
       {

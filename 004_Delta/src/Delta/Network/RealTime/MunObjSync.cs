@@ -53,18 +53,18 @@ namespace Delta.Network.RealTime
         /// </summary>
         public void SetSendTimeThreshold(double sendTimeThreshold)
         {
-            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.Transform, sendTimeThreshold);
-            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.CameraRotate, sendTimeThreshold);
-            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.LeftHand, sendTimeThreshold);
-            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.RightHand, sendTimeThreshold);
-            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.JumpStartPos, sendTimeThreshold);
-            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.leftFootPos, sendTimeThreshold);
-            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.rightFootPos, sendTimeThreshold);
-            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.headPos, sendTimeThreshold);
-            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.headRot, sendTimeThreshold);
-            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.leftHeelPos, sendTimeThreshold);
-            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.rightHeelPos, sendTimeThreshold);
-            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.ParentUUID, sendTimeThreshold);
+            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.AVATAR_TRANSFORM, sendTimeThreshold);
+            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.CAMERA_POS, sendTimeThreshold);
+            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.CAMERA_ROT, sendTimeThreshold);
+            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.LEFT_HAND_POS, sendTimeThreshold);
+            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.LEFT_HAND_ROT, sendTimeThreshold);
+            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.RIGHT_HAND_POS, sendTimeThreshold);
+            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.RIGHT_HAND_ROT, sendTimeThreshold);
+            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.LEFT_FOOT_POS, sendTimeThreshold);
+            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.LEFT_FOOT_ROT, sendTimeThreshold);
+            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.RIGHT_FOOT_POS, sendTimeThreshold);
+            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.RIGHT_FOOT_ROT, sendTimeThreshold);
+            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.PARENT_INFO, sendTimeThreshold);
         }
         public UInt64 EntityID { get; set; }
         public ENTITY_TYPE EntityType { get; set; }
@@ -401,18 +401,18 @@ namespace Delta.Network.RealTime
 
             // Every factor is registered with the same 0.1 threshold, and the keys must match
             // those used by the SetSendTimeThreshold overloads.
-            priorityFactor.AddFactor<IWPriorityFactor.Transform>((ushort)NearcastType.Transform, avatarPosInterpolationThreshold);
-            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.CameraRotate, avatarPosInterpolationThreshold);
-            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.LeftHand, avatarPosInterpolationThreshold);
-            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.RightHand, avatarPosInterpolationThreshold);
-            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.JumpStartPos, avatarPosInterpolationThreshold);
-            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.leftFootPos, avatarPosInterpolationThreshold);
-            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.rightFootPos, avatarPosInterpolationThreshold);
-            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.headPos, avatarPosInterpolationThreshold);
-            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.headRot, avatarPosInterpolationThreshold);
-            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.leftHeelPos, avatarPosInterpolationThreshold);
-            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.rightHeelPos, avatarPosInterpolationThreshold);
-            priorityFactor.AddFactor<IWPriorityFactor.TransformParent>((ushort)NearcastType.ParentUUID, avatarPosInterpolationThreshold);
+            priorityFactor.AddFactor<IWPriorityFactor.Transform>((ushort)NearcastType.AVATAR_TRANSFORM, avatarPosInterpolationThreshold);
+            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.CAMERA_POS, avatarPosInterpolationThreshold);
+            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.CAMERA_ROT, avatarPosInterpolationThreshold);
+            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.LEFT_HAND_POS, avatarPosInterpolationThreshold);
+            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.LEFT_HAND_ROT, avatarPosInterpolationThreshold);
+            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.RIGHT_HAND_POS, avatarPosInterpolationThreshold);
+            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.RIGHT_HAND_ROT, avatarPosInterpolationThreshold);
+            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.LEFT_FOOT_POS, avatarPosInterpolationThreshold);
+            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.LEFT_FOOT_ROT, avatarPosInterpolationThreshold);
+            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.RIGHT_FOOT_POS, avatarPosInterpolationThreshold);
+            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.RIGHT_FOOT_ROT, avatarPosInterpolationThreshold);
+            priorityFactor.AddFactor<IWPriorityFactor.TransformParent>((ushort)NearcastType.PARENT_INFO, avatarPosInterpolationThreshold);
         }
 
 
