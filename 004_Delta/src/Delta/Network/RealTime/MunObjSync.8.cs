@@ -89,7 +89,7 @@ namespace Delta.Network.RealTime
                     RpcRecv_TransformSync(avatarT.Pos, Quaternion.Euler(avatarT.Rot), avatarT.moveType, avatarHeight);
                     break;
                 case NearcastType.AVATAR_HEIGHT:
-                    avatarHeight = MrsGen.get_f32(data);
+                    avatarHeight = MrsGen.get_f32(data, 0);
                     avatarJumpProcess.OptimizeJumpHeight(MoveManager.DEFAULT_HEIGHT, avatarHeight);
                     RpcRecv_TransformSync(avatarT.Pos, Quaternion.Euler(avatarT.Rot), avatarT.moveType, avatarHeight);
                     break;
@@ -150,13 +150,13 @@ namespace Delta.Network.RealTime
                         avatarParam.SetRightFoot(rightFootPos + avatarT.Pos, Quaternion.Euler(rightFootEuler + avatarT.Rot));
                     break;
                 case NearcastType.IK_SYNC:
-                    RpcRecv_IKSync(avatarObj, MrsGen.get_bool(data));
+                    RpcRecv_IKSync(avatarObj, MrsGen.get_bool(data, 0));
                     break;
                 case NearcastType.MIC:
                     RpcRecv_MicIcon(data);
                     break;
                 case NearcastType.CHARACTER_INFO:
-                    RpcRecv_CharacterInfo(data);
+                    RpcRecv_CharacterInfo(data, 0);
 
                     if ((UserInfoManager.getInstance?.UserInfo?.IsCast(UserID)) ?? false)
                     {
@@ -185,10 +185,10 @@ namespace Delta.Network.RealTime
                     }
                     break;
                 case NearcastType.VOICECHATSTATE:
-                    RpcReceive_VoiceChatState(data);
+                    RpcReceive_VoiceChatState(data, 0);
                     break;
                 case NearcastType.COMMUNICATION_HEART:
-                    RpcReceive_CommunicationHeart(data);
+                    RpcReceive_CommunicationHeart(data, 0);
                     break;
                 case NearcastType.PARENT_INFO:
                     IWPriorityFactor.Unpack(ref parentFactor, data);
@@ -253,31 +253,31 @@ namespace Delta.Network.RealTime
                 case NearcastType.EMOTE_ACTION:
                     if (!AppConfig.Instance.EmoteEnabled)
                         return;
-                    RpcRecv_EmoteAction(data);
+                    RpcRecv_EmoteAction(data, 0);
                     break;
                 case NearcastType.CHAIR_SYNC:
                     RpcRecv_ChairSync(data);
                     break;
                 case NearcastType.TIP_EFFECT:
-                    RpcRecv_TipEffect(data);
+                    RpcRecv_TipEffect(data, 0);
                     break;
                 case NearcastType.VRM_SYNC:
-                    RpcRecv_VRMIsSync(data);
+                    RpcRecv_VRMIsSync(data, 0);
                     break;
                 case NearcastType.WAITING_LINE_HOST_SYNC:
-                    RpcReceive_SyncHost(data);
+                    RpcReceive_SyncHost(data, 0);
                     break;
                 case NearcastType.WAITING_LINE_JOIN_GUEST:
-                    RpcReceive_JoinWaitingLine(data);
+                    RpcReceive_JoinWaitingLine(data, 0);
                     break;
                 case NearcastType.WAITING_LINE_EXIT:
-                    RpcReceive_WaitingLineExit(data);
+                    RpcReceive_WaitingLineExit(data, 0);
                     break;
                 case NearcastType.WAITING_LINE_GUEST_REMOVE:
-                    RpcReceive_WaitingLineGuestRemove(data);
+                    RpcReceive_WaitingLineGuestRemove(data, 0);
                     break;
                 case NearcastType.CAST_LEVEL_UP:
-                    RpcRecv_CastLevelUp(data);
+                    RpcRecv_CastLevelUp(data, 0);
                     break;
                 case NearcastType.DEFAULT_AVATAR_CHANGED:
                     var catalogItemGuid = "";
@@ -317,94 +317,94 @@ namespace Delta.Network.RealTime
                     }
                     break;
                 case NearcastType.PRIVATEVOICECHAT_APPLY:
-                    RpcReceive_PrivateVoiceChat_Apply(data);
+                    RpcReceive_PrivateVoiceChat_Apply(data, 0);
                     break;
                 case NearcastType.PRIVATEVOICECHAT_LEAVE:
-                    RpcReceive_PrivateVoiceChat_Leave(data);
+                    RpcReceive_PrivateVoiceChat_Leave(data, 0);
                     break;
                 case NearcastType.PROFILE_TRADE_APP_SEND:
-                    RpcReceive_ProfileTradeApp(data);
+                    RpcReceive_ProfileTradeApp(data, 0);
                     break;
                 case NearcastType.PROFILE_TRADE_APP_SEND_COMP:
-                    RpcReceive_ProfileTradeAppComp(data);
+                    RpcReceive_ProfileTradeAppComp(data, 0);
                     break;
                 case NearcastType.LOUDSPEAKERVOICECHAT_GRANT:
-                    RpcReceive_LoudSpeakerVoiceChatGrant(data);
+                    RpcReceive_LoudSpeakerVoiceChatGrant(data, 0);
                     break;
                 case NearcastType.LOUDSPEAKERVOICECHAT_RELEASE:
-                    RpcReceive_LoudSpeakerVoiceChatRelease(data);
+                    RpcReceive_LoudSpeakerVoiceChatRelease(data, 0);
                     break;
                 case NearcastType.PRIVATE_SPEAK_AREA_STATE:
-                    RpcReceive_PrivateSpeakAreaState(data);
+                    RpcReceive_PrivateSpeakAreaState(data, 0);
                     break;
                 case NearcastType.SHAREPDFCONTENTS_START:
-                    RpcReceive_StartSharePDFContents(data);
+                    RpcReceive_StartSharePDFContents(data, 0);
                     break;
                 case NearcastType.SHAREPDFCONTENTS_START_BROADCAST:
-                    RpcReceive_StartSharePDFContentsByBroadCast(data);
+                    RpcReceive_StartSharePDFContentsByBroadCast(data, 0);
                     break;
                 case NearcastType.SHAREPDFCONTENTS_STOP:
-                    RpcReceive_StopSharePDFContents(data);
+                    RpcReceive_StopSharePDFContents(data, 0);
                     break;
                 case NearcastType.SHAREPDFCONTENTS_STOP_BROADCAST:
-                    RpcReceive_StopSharePDFContentsByBroadcast(data);
+                    RpcReceive_StopSharePDFContentsByBroadcast(data, 0);
                     break;
                 case NearcastType.PDFDOCUMENT_UPLOADED:
-                    RpcReceive_PDFDocumentUploadedByBroadcast(data);
+                    RpcReceive_PDFDocumentUploadedByBroadcast(data, 0);
                     break;
                 case NearcastType.CALLINTERCOM_APPLY:
-                    RpcReceive_CallIntercom_Apply(data);
+                    RpcReceive_CallIntercom_Apply(data, 0);
                     break;
                 case NearcastType.CALLINTERCOM_START:
-                    RpcReceive_CallIntercom_Start(data);
+                    RpcReceive_CallIntercom_Start(data, 0);
                     break;
                 case NearcastType.CALLINTERCOM_REPLY:
-                    RpcReceive_CallIntercom_Reply(data);
+                    RpcReceive_CallIntercom_Reply(data, 0);
                     break;
                 case NearcastType.CALLINTERCOM_DONE:
-                    RpcReceive_CallIntercom_Done(data);
+                    RpcReceive_CallIntercom_Done(data, 0);
                     break;
                 case NearcastType.CALLINTERCOM_RESET:
-                    RpcReceive_CallIntercom_Reset(data);
+                    RpcReceive_CallIntercom_Reset(data, 0);
                     break;
                 case NearcastType.CALLINTERCOM_EXITSTAFF:
-                    RpcReceive_CallIntercom_ExitStaff(data);
+                    RpcReceive_CallIntercom_ExitStaff(data, 0);
                     break;
                 case NearcastType.CALLINTERCOM_REJOIN:
-                    RpcReceive_CallIntercom_ReJoin(data);
+                    RpcReceive_CallIntercom_ReJoin(data, 0);
                     break;
                 case NearcastType.CALLINTERCOM_RESTART:
-                    RpcReceive_CallIntercom_ReStart(data);
+                    RpcReceive_CallIntercom_ReStart(data, 0);
                     break;
                 case NearcastType.PRIVATETEXTCHAT_REQUEST:
-                    RpcReceive_PrivateTextChat_Request(data);
+                    RpcReceive_PrivateTextChat_Request(data, 0);
                     break;
                 case NearcastType.PRIVATETEXTCHAT_ACCEPT:
-                    RpcReceive_PrivateTextChat_Accept(data);
+                    RpcReceive_PrivateTextChat_Accept(data, 0);
                     break;
                 case NearcastType.PRIVATETEXTCHAT_REJECT:
-                    RpcReceive_PrivateTextChat_Reject(data);
+                    RpcReceive_PrivateTextChat_Reject(data, 0);
                     break;
                 case NearcastType.SPEECH_TO_TEXT_TRANS_TYPE_SEND:
-                    RpcReceive_SpeechToTextTranslation(data);
+                    RpcReceive_SpeechToTextTranslation(data, 0);
                     break;
                 case NearcastType.SPEECH_TO_TEXT_SEND:
-                    RpcReceive_SpeechToText(data);
+                    RpcReceive_SpeechToText(data, 0);
                     break;
                 case NearcastType.LOUDSPEAKERVOICECHAT_CHATMESSAGE:
-                    RpcReceive_LoudSpeakerVoiceChatMessage(data);
+                    RpcReceive_LoudSpeakerVoiceChatMessage(data, 0);
                     break;
                 case NearcastType.LOUDSPEAKERVOICECHAT_CHATCANCELMESSAGE:
-                    RpcReceive_LoudSpeakerVoiceCancelMessage(data);
+                    RpcReceive_LoudSpeakerVoiceCancelMessage(data, 0);
                     break;
                 case NearcastType.RAISEDHANDTEXT:
-                    RpcReceive_RaisedHandText(data);
+                    RpcReceive_RaisedHandText(data, 0);
                     break;
                 case NearcastType.SHARECAMERA_PLAY:
-                    RpcReceive_ShareCameraPlay(data);
+                    RpcReceive_ShareCameraPlay(data, 0);
                     break;
                 case NearcastType.SHARECAMERA_STOP:
-                    RpcReceive_ShareCameraStop(data);
+                    RpcReceive_ShareCameraStop(data, 0);
                     break;
             }
         }
