@@ -37,7 +37,7 @@ namespace Delta.VtClient.Gimmick
 	/// </summary>
 	public partial class IW_BridgeGimmick : MonoBehaviour
 	{
-		private List<WebVideoPlayerMenu> webVideoPlayerMenuInsList;
+		private List<WebVideoPlayerMenu> webVideoPlayerMenuInsList = new List<WebVideoPlayerMenu>();
 
 		/// <summary>
 		/// ローカルにある通知先のURLを開きます

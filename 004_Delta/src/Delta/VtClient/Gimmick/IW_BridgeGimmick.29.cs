@@ -24,7 +24,6 @@ namespace Delta.VtClient.Gimmick
 	public partial class IW_BridgeGimmick : MonoBehaviour
 	{
 		//------------ サムネイル ------------//
-		private ThumbnailTextureManager thumbnailTextureManager_ = null;
 		//画像の解放整理
 		private void HideThumbnailMesh(IW_Thumbnail thumbnail)
 		{
@@ -433,7 +432,6 @@ namespace Delta.VtClient.Gimmick
 		private List<IW_WebVideoPlayer> webVideoPlayerList_ = new List<IW_WebVideoPlayer>();
 		private List<GameObject> targetObjects_ = new List<GameObject>();
 		private List<WebVideoScreen> webVideoScreenInsList = new List<WebVideoScreen>();
-		private List<WebVideoPlayerMenu> webVideoPlayerMenuInsList = new List<WebVideoPlayerMenu>();
 		//共有カメラ
 		private List<ShareCameraPlayerMenu> shareCameraPlayerMenuInsList = new List<ShareCameraPlayerMenu>();
 
