@@ -314,15 +314,15 @@ namespace Delta.Network.RealTime{
 									);
 									areaDetail.GoWorld();
 								},
-								isSeClose:true,
-								seCloseName:"se_common_ok"),
+								close:true,
+								_se:"se_common_ok"),
 							new Common2ButtonPopup.Param(
 								Utility.Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_cancel"),
 								() => {
 									FrontierNetworkManager.Instance.joinSpawnObjName = "";
 								},
-								isSeClose:true,
-								seCloseName:"se_common_cancel"
+								close:true,
+								_se:"se_common_cancel"
 							),
 							defaultSortOrder: 1000
 					);

@@ -179,8 +179,8 @@ private void RpcReceive_StartSharePDFContents(byte[] _data, uint _ofs) {
             PdfContentViewer.uiType.Sharing,
             new PdfContentViewer.PdfParam(
                 tmpPdfDoc,
-                bankid: bankid,
-                pageNum:pageid
+                bankIdx: bankid,
+                pageIdx:pageid
             ),
             new PdfContentViewer.ScreenParam(
                     new Vector2(imgPosX,imgPosY),
@@ -200,8 +200,8 @@ private void RpcReceive_StartSharePDFContents(byte[] _data, uint _ofs) {
                 PdfContentViewer.uiType.Sharing,
                 new PdfContentViewer.PdfParam(
                     SingletonMonoBehaviour<ShareContentManager>.Instance.pdfController.PdfData.document,
-                    bankid: bankid,
-                    pageNum:pageid
+                    bankIdx: bankid,
+                    pageIdx:pageid
                 ),
                 new PdfContentViewer.ScreenParam(
                         new Vector2(imgPosX,imgPosY),
@@ -292,8 +292,8 @@ private void RpcReceive_StartSharePDFContentsByBroadCast(byte[] _data, uint _ofs
             PdfContentViewer.uiType.Sharing,
             new PdfContentViewer.PdfParam(
                 tmpPdfDoc,
-                bankid: bankid,
-                pageNum:pageid
+                bankIdx: bankid,
+                pageIdx:pageid
             ),
             new PdfContentViewer.ScreenParam(
                     new Vector2(imgPosX,imgPosY),
@@ -311,8 +311,8 @@ private void RpcReceive_StartSharePDFContentsByBroadCast(byte[] _data, uint _ofs
                 PdfContentViewer.uiType.Sharing,
                 new PdfContentViewer.PdfParam(
                     SingletonMonoBehaviour<ShareContentManager>.Instance.pdfController.PdfData.document,
-                    bankid: bankid,
-                    pageNum:pageid
+                    bankIdx: bankid,
+                    pageIdx:pageid
                 ),
                 new PdfContentViewer.ScreenParam(
                         new Vector2(imgPosX,imgPosY),

@@ -237,34 +237,34 @@ namespace Delta.Ui.GameMenu
 
             (PopupManager.Instance.OpenPopup("Prefab/Menu/_Main/PopupCommon_3Button2", false)as Common3ButtonPopup)?.Initialize(
                 title: okMsg,
-                text: displayMsg,
+                body: displayMsg,
                   new Common3ButtonPopup.Param(
-                      label: Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_ok"),
-                      call: () =>
+                      _title: Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_ok"),
+                      _action: () =>
                       {
                           Login();
                       },
-                      isClosePopup: true,
-                      seName: "se_common_ok"
+                      close: true,
+                      _se: "se_common_ok"
                   ),
                   new Common3ButtonPopup.Param(
-                      label: Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_cancel"),
-                      call: () =>
+                      _title: Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_cancel"),
+                      _action: () =>
                       {
 
                       },
-                      isClosePopup: true,
-                      seName: "se_common_cancel"
+                      close: true,
+                      _se: "se_common_cancel"
                       ),
                   new Common3ButtonPopup.Param(
-                      label: Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_accountlinkagemanager_6_1"),
-                      call: () =>
+                      _title: Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_accountlinkagemanager_6_1"),
+                      _action: () =>
                       {
                           // アカウント作成画面に遷移
                           (PopupManager.Instance.OpenPopup("Prefab/Menu/PopUp/NewAccountEntryPopup",false) as PopupEntryIW).SetMode(PopupEntryIW.Mode.Link);
                       },
-                      isClosePopup: false,
-                      seName: "se_common_ok"
+                      close: false,
+                      _se: "se_common_ok"
                   )
                   );
         }

@@ -902,7 +902,7 @@ namespace Delta.Ui.GameMenu
         {
             if (AppConfig.Instance.intercomSound)
             {
-                IWAudioManager.Instance.PlaySound("se_intercom", null, null, playOnce: false);
+                IWAudioManager.Instance.PlaySound("se_intercom", null, null, audioTypeIsSE: false);
             }
         }
         public void LogPopup(string msg)

@@ -129,7 +129,7 @@ namespace Delta.Ui.GameMenu
                 // Channel name example: room "r1" gives "r1_LoudspeakerWorld". Every client in the
                 // room must build the same string to meet on one channel.
                 string channelInfo = $"{currentRoomUuid}_{MMVVServiceManager.ConnectionType.LoudspeakerWorld.ToString()}";
-                MmvvServiceManager.Connect(MMVVServiceManager.ConnectionType.LoudspeakerWorld, channelInfo, false, OnJoinChannel, UpdateMicStatus);
+                MmvvServiceManager.Connect(MMVVServiceManager.ConnectionType.LoudspeakerWorld, channelInfo, false, OnJoinChannel, UpdateMicStatus, null);
                 ImageDistributionServiceManager.Instance.ConnectForChat(MMVVServiceManager.ConnectionType.LoudspeakerWorld, channelInfo);
             }
             else if (connectionType == MMVVServiceManager.ConnectionType.LoudspeakerArea)
@@ -140,7 +140,7 @@ namespace Delta.Ui.GameMenu
                 // Example: room "r1", area 4 gives "r1_LoudspeakerArea_4", so each area has its
                 // own channel.
                 string channelInfo = $"{currentRoomUuid}_{MMVVServiceManager.ConnectionType.LoudspeakerArea.ToString()}_{currentAreaId}";
-                MmvvServiceManager.Connect(MMVVServiceManager.ConnectionType.LoudspeakerArea, channelInfo, false, OnJoinChannel, UpdateMicStatus);
+                MmvvServiceManager.Connect(MMVVServiceManager.ConnectionType.LoudspeakerArea, channelInfo, false, OnJoinChannel, UpdateMicStatus, null);
                 ImageDistributionServiceManager.Instance.ConnectForChat(MMVVServiceManager.ConnectionType.LoudspeakerArea, channelInfo);
             }
         }
@@ -218,7 +218,7 @@ namespace Delta.Ui.GameMenu
                 if (MmvvServiceManager.GetMMVVEngine(MMVVServiceManager.ConnectionType.LoudspeakerArea) == null)
                 {
                     string channelInfo = $"{currentRoomUuid}_{MMVVServiceManager.ConnectionType.LoudspeakerArea.ToString()}_{currentAreaId}";
-                    MmvvServiceManager.Connect(MMVVServiceManager.ConnectionType.LoudspeakerArea, channelInfo, false, OnJoinChannel, UpdateMicStatus);
+                    MmvvServiceManager.Connect(MMVVServiceManager.ConnectionType.LoudspeakerArea, channelInfo, false, OnJoinChannel, UpdateMicStatus, null);
                     ImageDistributionServiceManager.Instance.ConnectForChat(MMVVServiceManager.ConnectionType.LoudspeakerArea, channelInfo);
                 }
             }

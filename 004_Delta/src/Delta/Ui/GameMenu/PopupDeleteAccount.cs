@@ -131,11 +131,11 @@ namespace Delta.Ui.GameMenu
                 () => {
                     DeleteAccount();
                 },
-                isCloseButtonEnabled: true);
+                close: true);
             var param2 = new Common2ButtonPopup.Param(
                 Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_del_account_delete_no"),
                 null,
-                isCloseButtonEnabled: true);
+                close: true);
 
             popup.Initialize(
                 Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_confirm"),

@@ -116,7 +116,7 @@ namespace Delta.Ui.GameMenu
                         connection_type != MMVVServiceManager.ConnectionType.LoudspeakerArea &&
                         connection_type != MMVVServiceManager.ConnectionType.PrivateWorld)
                     {
-                        SingletonMonoBehaviour<MMVVServiceManager>.Instance.Connect(MMVVServiceManager.ConnectionType.PrivateWorld, channelName_, true);
+                        SingletonMonoBehaviour<MMVVServiceManager>.Instance.Connect(MMVVServiceManager.ConnectionType.PrivateWorld, channelName_, true, null, null, null);
 
 						SingletonMonoBehaviour<ImageDistributionServiceManager>.Instance.ConnectForChat(MMVVServiceManager.ConnectionType.PrivateWorld, channelName_);
                     }
@@ -350,7 +350,7 @@ namespace Delta.Ui.GameMenu
 
 										NetworkPlayerManager.Instance.SelfAvatar.RpcSend_PrivateVoiceChat_Apply(from_uuid, to_uuid, channelId_);
 										// 相手から拒否されると拒否チャンネルに入れなくなるので先に入っておく
-										SingletonMonoBehaviour<MMVVServiceManager>.Instance.Connect(MMVVServiceManager.ConnectionType.PrivateWorld, channelName_, true);
+										SingletonMonoBehaviour<MMVVServiceManager>.Instance.Connect(MMVVServiceManager.ConnectionType.PrivateWorld, channelName_, true, null, null, null);
 										SingletonMonoBehaviour<ImageDistributionServiceManager>.Instance.ConnectForChat(MMVVServiceManager.ConnectionType.PrivateWorld, channelName_);
 
 										// 空白対策の暫定処置
@@ -450,7 +450,7 @@ namespace Delta.Ui.GameMenu
 					channelId_ = channelId;
 					channelName_ = SingletonMonoBehaviour<MMVVServiceManager>.Instance.MakeChannelName(channelId_);
 
-					SingletonMonoBehaviour<MMVVServiceManager>.Instance.Connect(MMVVServiceManager.ConnectionType.PrivateWorld, channelName_, true);
+					SingletonMonoBehaviour<MMVVServiceManager>.Instance.Connect(MMVVServiceManager.ConnectionType.PrivateWorld, channelName_, true, null, null, null);
 					SingletonMonoBehaviour<ImageDistributionServiceManager>.Instance.ConnectForChat(MMVVServiceManager.ConnectionType.PrivateWorld, channelName_);
 
 					// 空白名無対策

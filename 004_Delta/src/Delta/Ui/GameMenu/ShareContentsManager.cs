@@ -605,7 +605,7 @@ namespace Delta.Ui.GameMenu
 			if( SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.LoginInfo.characterUuid != hostuuid )
 			{
 				// 終了Popup
-				shareStopInfo_.Open();
+				shareStopInfo_.Open(ShareContent.ShareContentManager.ContentType.Pdf);
 			}
 
 			// PDFを取得してると　やめさせる

@@ -569,7 +569,7 @@ namespace Delta.Ui.GameMenu
                                 );
                             }
                             // エコーを許可する
-                            MMVVServiceManager.Instance.Connect(MMVVServiceManager.ConnectionType.Echo,MMVVServiceManager.Instance.MakeChannelName("echo") ,true);
+                            MMVVServiceManager.Instance.Connect(MMVVServiceManager.ConnectionType.Echo,MMVVServiceManager.Instance.MakeChannelName("echo") ,true, null, null, null);
                             //現状ミュートフラグを書き換えないと聞こえないので一時的に保存）
                             MMVVServiceManager.Instance.PushMuteState();
                             // The mute flag is cleared only after it has been saved, so the

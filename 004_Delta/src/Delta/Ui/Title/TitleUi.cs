@@ -145,7 +145,7 @@ namespace Delta.Ui.Title
 
 		public void Initialize(TitleScene titleScene)
 		{
-			AppConfig.Instance.UpdateFrameRate();
+			AppConfig.Instance.UpdateFrameRate(true);
 			// PC-class devices without the 3D UI localize the 2D texts under this transform; every
 			// other device localizes the 3D texts under the parent, so the 3D labels are expected
 			// to live outside this object.
@@ -498,12 +498,12 @@ namespace Delta.Ui.Title
 				Singleton<ApplicationLanguage>.Instance.LanguageSetup(SystemLanguage.English);
 				languageSettingText.text = "Language Setting";
 				Singleton<LocalizeTextManager>.Instance.SetUITexts(base.transform, localizeTexts2d, Enum.GetNames(typeof(LocalizeTextLabel.TEXT_UI_TITLE2D)));
-			}, optional: true), new Common2ButtonPopup.Param("日本語", delegate
+			}, close: true), new Common2ButtonPopup.Param("日本語", delegate
 			{
 				Singleton<ApplicationLanguage>.Instance.LanguageSetup(SystemLanguage.Japanese);
 				languageSettingText.text = "言語設定";
 				Singleton<LocalizeTextManager>.Instance.SetUITexts(base.transform, localizeTexts2d, Enum.GetNames(typeof(LocalizeTextLabel.TEXT_UI_TITLE2D)));
-			}, optional: true));
+			}, close: true));
 		}
 
 		/// <summary>
@@ -632,7 +632,7 @@ namespace Delta.Ui.Title
 				SingletonMonoBehaviour<AssetBundleManager>.Instance.ClearAllAssetBundleCaches();
 				SingletonMonoBehaviour<MasterDataManager>.Instance.DeleteAllCache();
 				SingletonMonoBehaviour<FacePictureLoader>.Instance.CleanCache();
-				AppConfig.Instance.SetLoadedAssetBundle(isLoadedAssetBundle: false);
+				AppConfig.Instance.SetLoadedAssetBundle(value: false);
 				SingletonMonoBehaviour<MasterDataManager>.Instance.ResetMasters(Singleton<ApplicationLanguage>.Instance.Language);
 				// Raycasts stay off until master data reload completes, blocking input on a
 				// half-loaded state; the completion popup opens before that.
@@ -649,7 +649,7 @@ namespace Delta.Ui.Title
 					gaphicRaycaster.enabled = true;
 				}));
 				ClearCacheEnd();
-			}, optional: true, "se_common_ok"), new Common2ButtonPopup.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_cancel"), null, optional: true, "se_common_cancel"));
+			}, close: true, "se_common_ok"), new Common2ButtonPopup.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_cancel"), null, close: true, "se_common_cancel"));
 		}
 
 		public void ClearCacheEnd()
@@ -684,7 +684,7 @@ namespace Delta.Ui.Title
 				{
 					action?.Invoke();
 				}
-			}, optional: true, "se_common_ok"), new Common2ButtonPopup.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_cancel"), null, optional: true, "se_common_cancel"));
+			}, close: true, "se_common_ok"), new Common2ButtonPopup.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_cancel"), null, close: true, "se_common_cancel"));
 		}
 
 		public void ClearDevice2(UnityEngine.Events.UnityAction action)
@@ -693,7 +693,7 @@ namespace Delta.Ui.Title
 			((Common2ButtonPopup)PopupManager.Instance.OpenPopup("Prefab/Menu/_Main/PopupCommon_2Button"))?.Initialize(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_confirm"), text, new Common2ButtonPopup.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_ok"), delegate
 			{
 				action?.Invoke();
-			}, optional: true, "se_common_ok"), new Common2ButtonPopup.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_cancel"), null, optional: true, "se_common_cancel"));
+			}, close: true, "se_common_ok"), new Common2ButtonPopup.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_cancel"), null, close: true, "se_common_cancel"));
 		}
 
 		public void ClearDeviceEnd()
@@ -719,7 +719,7 @@ namespace Delta.Ui.Title
 			SaveDataManager.DeleteAll_UserData();
 			AppConfig.Instance.Clear();
 			AppConfig.Instance.RestoreEnvSetting();
-			AppConfig.Instance.UpdateFrameRate();
+			AppConfig.Instance.UpdateFrameRate(true);
 			AppConfig.Instance.Reflect();
 			// Device info is rebuilt last, after config is restored, so it sees the blank UUID.
 			SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.DeviceInfo.Initialize();
@@ -731,7 +731,7 @@ namespace Delta.Ui.Title
 			{
 				SingletonMonoBehaviour<VRoidLoader>.Instance.Logout();
 				Vuplex.WebView.Web.ClearAllData();
-			}, optional: true, "se_common_ok"), new Common2ButtonPopup.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_cancel"), null, optional: true, "se_common_cancel"));
+			}, close: true, "se_common_ok"), new Common2ButtonPopup.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_cancel"), null, close: true, "se_common_cancel"));
 		}
 
 		public void ChangeDataDownload()

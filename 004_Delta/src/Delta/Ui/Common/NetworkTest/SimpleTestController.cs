@@ -736,7 +736,7 @@ namespace Delta.Ui.Common.NetworkTest
             // Fixed test IDs are used for login, since no real character or room is involved.
             MMVVServiceManager.Instance.Login("ServerTestChara_UUID", "ServerTestRoom_UUID");
             MMVVServiceManager.Instance.SetServerInfos(connectType, serverInfos);
-            MMVVServiceManager.Instance.Connect(connectType, MMVVServiceManager.Instance.MakeChannelName(MMVVServiceManager.ConnectionType.None.ToString()), true);
+            MMVVServiceManager.Instance.Connect(connectType, MMVVServiceManager.Instance.MakeChannelName(MMVVServiceManager.ConnectionType.None.ToString()), true, null, null, null);
             //接続タイムアウトを下の処理でチェックする
             stopwatch.Restart();
             // The wait ends on a connection or after ServerTimeOut milliseconds. The connection is
