@@ -174,7 +174,7 @@ namespace VRoidSDK {
 			// A queued error waits until no load is running and no popup is animating, so the
 			// error popup never opens over a loading screen or another popup.
 			if (requestErrorMessage_ != null &&
-				SingletonMonoBehaviour<LoadManager>.Instance.loadState == LoadManager.LoadState.NONE &&
+				SingletonMonoBehaviour<LoadManager>.Instance.loadState == LoadManager.LoadState.Ready &&
 				!PopupManager.Instance.PopupAnimation)
 			{
 				// The field is cleared before handling so the same popup is not raised again on

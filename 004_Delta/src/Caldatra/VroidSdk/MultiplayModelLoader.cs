@@ -375,13 +375,13 @@ namespace Caldatra.VroidSdk
                     VRoidSDK.VRoidLoader.Instance.GetCharacterModels(
                     model_id,
                     #pragma warning disable 168
-                    onSuccess: modeldetail => {
+                    callback: modeldetail => {
                     string creadit_username = modeldetail.character_model.character.user.name;
 
                     onSuccess?.Invoke(creadit_username);
                     },
                     #pragma warning restore 168
-                    onFailed: error =>
+                    error: error =>
                     {
                     onFailed?.Invoke(new ModelLoadFailException(error));
                     }

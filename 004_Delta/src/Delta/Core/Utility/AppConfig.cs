@@ -652,7 +652,7 @@ namespace Delta.Core.Utility
             SingletonMonoBehaviour<MoveController>.Instance.MoveTypeLRisRoll = lrInputOperation == LRInputOperation.Roll;
             // Each mixer gets its own 0–1 level; the master level is not multiplied into these
             // channel values here.
-            IWSound.SetMixerVolume(AudioType.Master, (float)soundVolumeMaster / 100);
+            IWSound.SetMixerVolume(AudioType.MASTER, (float)soundVolumeMaster / 100);
             IWSound.SetMixerVolume(AudioType.APP, (float)soundVolumeApp / 100);
             IWSound.SetMixerVolume(AudioType.WORLD, (float)soundVolumeWorld / 100);
             IWSound.SetMixerVolume(AudioType.SE, (float)soundVolumeSE / 100);

@@ -43,6 +43,6 @@ namespace Delta.Network.Container
     [System.Serializable]
     public class TicketOrganizationListResponse : BaseResponse
     {
-        public EventTicketInfoData __dat;
+        public LinkTicketCodeContainer.EventTicketInfoData __dat;
     }
 }

@@ -22,6 +22,7 @@ namespace Delta.Ui.GameMenu
 {
     public class AreaDetail : PopupBase
     {
+        public const string prefabPath = "Prefab/Menu/PopUp/AreaDetail";
         [SerializeField]
         private Text title = default;
 

@@ -163,7 +163,7 @@ namespace Delta.Ui.World
             daemon = _daemon;
             PlayersEx.Clear();
 
-            MasterVolume = IWAudioManager.Instance.GetMixerVolume(Delta.Sound.AudioType.Master);
+            MasterVolume = IWAudioManager.Instance.GetMixerVolume(Delta.Sound.AudioType.MASTER);
             MovieVolume = IWAudioManager.Instance.GetMixerVolume(Delta.Sound.AudioType.MOVIE);
             Debug.Log("GET MasterVolume:" + _masterVolume);
             Debug.Log("GET MovieVolume:" + _movieVolume);
@@ -452,7 +452,7 @@ namespace Delta.Ui.World
             PlayersEx.Clear();
 
             // ロード画面残ってる場合にEXITする
-            if (LoadManager.HasInstance && LoadManager.Instance.loadState != LoadManager.LoadState.NONE)
+            if (LoadManager.HasInstance && LoadManager.Instance.loadState != LoadManager.LoadState.Ready)
             {
                 Debug.Log("EXIT Video Selector");
                 yield break;

@@ -292,7 +292,7 @@ namespace Delta.Ui.GameMenu.ShareContent
             {
                 curShareType_ = ShareType.Private;
             }
-            else if(PrivateVoiceChatManager.Instance.connectionState == ConnectionState.Disconnect)
+            else if(PrivateVoiceChatManager.Instance.connectionState == ConnectionState.Disconnected)
             {
                 curShareType_ = ShareType.Broad;
             }
@@ -372,7 +372,7 @@ namespace Delta.Ui.GameMenu.ShareContent
             {
                 curShareType_ = ShareType.Private;
             }
-            else if (PrivateVoiceChatManager.Instance.connectionState == ConnectionState.Disconnect)
+            else if (PrivateVoiceChatManager.Instance.connectionState == ConnectionState.Disconnected)
             {
                 curShareType_ = ShareType.Broad;
             }
@@ -460,7 +460,7 @@ namespace Delta.Ui.GameMenu.ShareContent
             {
                 curShareType_ = ShareType.Private;
             }
-            else if (PrivateVoiceChatManager.Instance.connectionState == ConnectionState.Disconnect)
+            else if (PrivateVoiceChatManager.Instance.connectionState == ConnectionState.Disconnected)
             {
                 curShareType_ = ShareType.Broad;
             }

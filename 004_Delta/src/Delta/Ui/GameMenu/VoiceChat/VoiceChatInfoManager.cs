@@ -227,6 +227,7 @@ namespace Delta.Ui.GameMenu.VoiceChat
             /// </summary>
             None,
             Normal,
+            Max,
         }
 
         [SerializeField]
