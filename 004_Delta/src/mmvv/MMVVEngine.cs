@@ -4,7 +4,6 @@ using UnityEngine;
 using System.Threading;
 using UnityEngine.Events;
 using System.Text;
-using MrsGen;
 using POpusCodec;
 using AOT;
 using POpusCodec.Enums;

@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using UnityEngine;
 using AOT;
 using UnityEngine.Networking;
-using MMVVEngine;
 using Mrs3;
 
 namespace mmvv

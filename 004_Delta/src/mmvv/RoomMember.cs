@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using AOT;
 using UnityEngine.Networking;
-using MMVVEngine;
+using static mmvv.MMVVEngine;
 
 namespace mmvv
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using MMVVEngine;
 using System.Timers;
 using Mrs3;
 

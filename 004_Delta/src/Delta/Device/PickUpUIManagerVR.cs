@@ -1,4 +1,4 @@
-using HandControllerBase;
+using static Delta.Device.HandControllerBase;
 using System.Linq;
 using UnityEngine;
 using VRUIParts;

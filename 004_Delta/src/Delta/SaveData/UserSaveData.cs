@@ -1,4 +1,4 @@
-using Delta.Utility.JsonUtilityExtensions;
+using static Delta.Utility.JsonUtilityExtensions;
 using UnityEngine;
 
 namespace Delta.SaveData

@@ -6,7 +6,7 @@ using UnityEngine;
 using Delta.Core.Utility;
 using Delta.Network.Container;
 using Delta.Network.Master;
-using Delta.Network.Container.InventoryContainer;
+using static Delta.Network.Container.InventoryContainer;
 
 namespace Delta.Network.Inventory
 {

@@ -1,4 +1,4 @@
-using Delta.Network.Container.InventoryContainer;
+using static Delta.Network.Container.InventoryContainer;
 using UnityEngine;
 
 namespace Delta.Network.Inventory

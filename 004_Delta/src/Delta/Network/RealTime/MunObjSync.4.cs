@@ -20,7 +20,6 @@ namespace Delta.Network.RealTime{
 	using Delta.Device;
 	using Delta.Event;
 	using Utility = Delta.Core.Utility;
-	using IWClient;
 
 	public partial class MunObjSync : MonoBehaviour
 	{

@@ -172,7 +172,7 @@ namespace Delta.Ui.GameMenu
 
         public void SaveVrcAvatarInfoToLocal(VrcAvatarInfo info)
         {
-            info.SaveToJson(vrcAvatarCreateInfosSavePath, false);
+            JsonUtilityExtensions.SaveToJson(info, vrcAvatarCreateInfosSavePath, false);
         }
 
         public override void Open()
@@ -181,7 +181,7 @@ namespace Delta.Ui.GameMenu
 
             // Local progress overrides the server copy's creation fields, but VrcId still comes
             // from the server info fetched in Initialize.
-            var localInfo = vrcAvatarCreateInfosSavePath.LoadFromJsonData<VrcAvatarInfo>(false);
+            var localInfo = JsonUtilityExtensions.LoadFromJsonData<VrcAvatarInfo>(vrcAvatarCreateInfosSavePath, false);
 
             if (localInfo != null)
             {
@@ -833,7 +833,7 @@ namespace Delta.Ui.GameMenu
                 // The loader is expected to have written RelationId and VrcFileName to the local
                 // file during the load; they are read back here so confirming sends them to the
                 // server.
-                var localInfo = vrcAvatarCreateInfosSavePath.LoadFromJsonData<VrcAvatarInfo>(false);
+                var localInfo = JsonUtilityExtensions.LoadFromJsonData<VrcAvatarInfo>(vrcAvatarCreateInfosSavePath, false);
 
                 vrcAvatarInfo.RelationId = localInfo.RelationId;
                 vrcAvatarInfo.VrcFileName = localInfo.VrcFileName;

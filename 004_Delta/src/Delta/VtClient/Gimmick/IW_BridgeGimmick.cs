@@ -7,7 +7,6 @@ using IWSy = IwSdk.Component.Gimmick.IW_GimmickSynchronize;
 using UnityEngine.Timeline;
 using UnityEngine.Events;
 using Delta.Device;
-using IWPriorityFactor;
 using UniRx;
 using IwSdk.Component.Gimmick;
 using IwSdk.Component.Gimmick.Gadget;
