@@ -1,7 +1,6 @@
 #if UNITY_IOS || UNITY_TVOS
 using AOT;
 #endif
-using ImaginationOverflow.UniversalDeepLinking.Link_Providers;
 using UnityEngine;
 
 namespace ImaginationOverflow.UniversalDeepLinking

@@ -1,13 +1,7 @@
 using System;
 using UnityEngine;
-using Network;
-using Avatar;
-using VtClient;
 using System.Security.Cryptography;
 using ImageDistribution;
-using Utility;
-using Ui;
-using Ui.GameMenu;
 using Delta;
 using Delta.Core.Utility;
 using Delta.Ui.GameMenu;

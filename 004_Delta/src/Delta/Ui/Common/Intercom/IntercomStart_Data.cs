@@ -1,7 +1,6 @@
 using Delta.Core.Utility;
 using UnityEngine;
 using UnityEngine.Serialization;
-using Core.File;
 
 namespace Delta.Ui.Common.Intercom
 {
