@@ -1008,10 +1008,11 @@ namespace Delta.Device
         public void SetLocalModel(GameObject obj)
 		{
 			SetHeight(DEFAULT_HEIGHT);
+			IW_AvatarCustom avatarCustom;
 
 			if (obj && obj.GetComponent<IW_AvatarCustom>())
 			{
-				var avatarCustom = obj.GetComponent<IW_AvatarCustom>();
+				avatarCustom = obj.GetComponent<IW_AvatarCustom>();
 				if (avatarCustom)
 				{
 					var cameraTransform = avatarCustom.CameraTransform;
@@ -1051,7 +1052,7 @@ namespace Delta.Device
 				AvatarDisplayLimit.Instance.BeginDisplayLimit(oldObj);
 			}
 
-			IW_AvatarCustom avatarCustom = oldObj.GetComponentInChildren<IW_AvatarCustom>();
+			avatarCustom = oldObj.GetComponentInChildren<IW_AvatarCustom>();
 			if (avatarCustom == null)
 			{
 				avatarCustom = oldObj.gameObject.AddComponent<IW_AvatarCustom>();

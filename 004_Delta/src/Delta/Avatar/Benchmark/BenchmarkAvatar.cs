@@ -4,6 +4,7 @@ using SRDebugger;
 using System.Diagnostics;
 using System.Text;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 namespace Delta.Avatar.Benchmark
 {

@@ -400,7 +400,7 @@ namespace Delta.Network.RealTime
                 case AppConfig.ProjectId.Pike:
                     if (!vrmFirst && avatarObj && EntityType == ENTITY_TYPE.OtherPlayerCharacter)
                     {
-                        vrmFirst = avatarObj.GetComponent<VRM.VRMFirstPerson>();
+                        vrmFirst = avatarObj.GetComponent<global::VRM.VRMFirstPerson>();
                     }
                     break;
             }

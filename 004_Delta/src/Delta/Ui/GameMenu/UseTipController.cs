@@ -55,7 +55,7 @@ namespace Delta.Ui.GameMenu
 		private void Awake()
 		{
 			// 部品初期化
-			for (var i = 0, len = uis.Length; i < len; i++)
+			for (int i = 0, len = uis.Length; i < len; i++)
 			{
 				if(uis[i])
 				{
