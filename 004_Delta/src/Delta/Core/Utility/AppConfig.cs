@@ -48,7 +48,7 @@ namespace Delta.Core.Utility
         {
             Basic = 0,            //!< 基本フロー（タイトルシーンから開始）
             Ticket,               //!< チケット使用フロー（ブリッジシーンから開始）
-            DeltaTime, VRCloud, WebRTC, Ticket_NoRegistration,
+            DeltaTime, VRCloud, WebRTC, Ticket_NoRegistration, Hosting,
         }
 
         /// <summary>

@@ -401,7 +401,7 @@ namespace Delta.VtClient.Gimmick
         public void RequestRankingDataAllGet()
         {
             // Hostingはリクエストを飛ばさない
-            if (AppConfig.flowType == AppConfig.eFlowType.Hosting)
+            if (AppConfig.flowType == AppConfig.FlowType.Hosting)
             {
                 return;
             }
@@ -708,7 +708,7 @@ namespace Delta.VtClient.Gimmick
         public void RequestSaveDataAllGet()
         {
             // Hostingはリクエストを飛ばさない
-            if (AppConfig.flowType == AppConfig.eFlowType.Hosting)
+            if (AppConfig.flowType == AppConfig.FlowType.Hosting)
             {
                 return;
             }

@@ -53,7 +53,7 @@ namespace Delta.VtClient.Gimmick
                 return;
 
             //アバターが歩いている
-            if (MoveManager.Instance.GetMoveDir() != MoveManager.MoveFlag.none)
+            if (MoveManager.Instance.GetMoveDir() != 0)
                 return;
 
             // 相手が座っているかどうかチェック
