@@ -43,6 +43,6 @@ namespace Delta.Network.Container
     [System.Serializable]
     public class TicketOrganizationListResponse : BaseResponse
     {
-        public LinkTicketCodeContainer.EventTicketInfoData __dat;
+        public EventTicketInfoData __dat;
     }
 }
