@@ -1310,10 +1310,7 @@ namespace mmvv
             {
                 DateTime now = DateTime.Now;
                 TimeSpan span = now - lastLoopAt;
-                // Only the Milliseconds component of the span is added, not TotalMilliseconds. A
-                // loop that stalls for a second or more therefore adds less than its real
-                // duration. For example, a 1.25 s gap adds 0.25 s.
-                elapsedTime += span.Milliseconds / 1000f;
+                elapsedTime += (float)span.TotalMilliseconds / 1000f;
                 lastLoopAt = now;
                 lock (locker)
                 {

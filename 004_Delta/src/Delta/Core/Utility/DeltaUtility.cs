@@ -41,7 +41,7 @@ namespace Delta.Core.Utility
             // KB". Sizes above 1024 GB stay in GB.
             if (scale == Unit.Length - 1 || size <= standard)
             {
-                return string.Format("{0:.##} {1}", size, Unit[scale]);
+                return string.Format("{0:0.##} {1}", size, Unit[scale]);
             }
 
             // ++scale moves to the next unit. The float cast can lose precision for very large

@@ -252,7 +252,7 @@ namespace Delta.Ui.Title
             bar.Close();
 
             // INSTALLERを起動
-            string installerPath = Application.temporaryCachePath + "/" + "setup" + ".exe";
+            string installerPath = Application.temporaryCachePath + "/" + "setup" + downloadExtension;
             BinaryWriter bw = new BinaryWriter(new FileStream(installerPath, FileMode.Create, FileAccess.ReadWrite));
             bw.Write(www.downloadHandler.data);
             bw.Flush();
