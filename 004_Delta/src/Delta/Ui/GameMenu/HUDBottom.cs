@@ -154,7 +154,7 @@ namespace Delta.Ui.GameMenu {
 					//3DUIでなければ前後移動ボタンを表示する
 					uis[(int)FooterType.ViewPoint].Callback = OnSelectViewPoint;
 					uis[(int)FooterType.ViewPoint].gameObject.SetActive(true);
-					bool _state = AppConfig.Instance.camViewType == (int)CameraViewType.FirstPerson;
+					bool _state = AppConfig.Instance.camViewType == (int)CameraViewType.Fps;
 					SwitchButtonEnabled(FooterType.ViewPoint, _state);
 				}
 				else {
@@ -709,8 +709,8 @@ namespace Delta.Ui.GameMenu {
 			}
 
 			//今と反対の視点位置にする
-			bool _isThirdPersonView = AppConfig.Instance.camViewType == (int)CameraViewType.FirstPerson;
-			var _viewType = _isThirdPersonView ? CameraViewType.ThridPerson : CameraViewType.FirstPerson;
+			bool _isThirdPersonView = AppConfig.Instance.camViewType == (int)CameraViewType.Fps;
+			var _viewType = _isThirdPersonView ? CameraViewType.Tps : CameraViewType.Fps;
 			//カメラの切り替えと設定保存
 			ChangeViewPoint(_viewType);
 			//見た目の変化
