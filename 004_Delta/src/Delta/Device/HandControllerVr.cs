@@ -103,7 +103,7 @@ namespace Delta.Device
         {
             // Reads the base's reverse-hand value before this hand registers itself in
             // setControllHand.
-            handReversType_ = GetReverseHandType(HandType.Non);
+            handReversType_ = GetReverseHandType(HandType.None);
 
             // 自分が左か右か
             // 自分の手を設定

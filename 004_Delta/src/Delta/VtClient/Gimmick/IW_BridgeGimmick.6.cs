@@ -644,7 +644,7 @@ namespace Delta.VtClient.Gimmick
         {
             // Non and Max are not hand slots, so they return null instead of indexing the array. A
             // destroyed gimmick also yields null.
-            if (handType == HandControllerBase.HandType.Non || handType == HandControllerBase.HandType.Max)
+            if (handType == HandControllerBase.HandType.None || handType == HandControllerBase.HandType.Max)
                 return null;
             IW_GimmickBase pickup = pickupObject_[(int)handType];
             return pickup != null ? pickup.gameObject : null;
