@@ -1855,7 +1855,7 @@ public class IW_Bridge : SingletonMonoBehaviour<IW_Bridge>
         // Only PC gets button colliders. It waits one frame first so the scene's physics setup has
         // run.
         if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device !=
-            DeviceTypeManager.Device.PC)
+            DeviceTypeManager.Device.Pc)
         {
             yield break;
         }

@@ -62,7 +62,7 @@ namespace Delta.Ui.Common
             UnityEngine.Object obj_DafaultAvatarMenu = UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/_Main/DefaultAvatarMenuUI"), transform);
 
             //HMDの場合はワールドスペースにする
-            if ((DeviceTypeManager.Device)DeviceTypeManager.Instance.device < DeviceTypeManager.Device.PC || DeviceTypeManager.Instance.ui3D)
+            if ((DeviceTypeManager.Device)DeviceTypeManager.Instance.device < DeviceTypeManager.Device.Pc || DeviceTypeManager.Instance.ui3D)
             {
                 CommonMenu.MenuWorldSpaceParam param;
                 param.menu_position = Vector3.zero;
@@ -164,7 +164,7 @@ namespace Delta.Ui.Common
             }
             // headFront is only cached on head-tracked setups, so on PC LateUpdate never moves the
             // menu.
-            if ((DeviceTypeManager.Device)DeviceTypeManager.Instance.device < DeviceTypeManager.Device.PC || DeviceTypeManager.Instance.ui3D)
+            if ((DeviceTypeManager.Device)DeviceTypeManager.Instance.device < DeviceTypeManager.Device.Pc || DeviceTypeManager.Instance.ui3D)
             {
                 headFront = GetComponent<HeadFrontMove>();
             }
@@ -179,7 +179,7 @@ namespace Delta.Ui.Common
         /// </summary>
         private void LateUpdate()
         {
-            if ((DeviceTypeManager.Device)DeviceTypeManager.Instance.device < DeviceTypeManager.Device.PC || DeviceTypeManager.Instance.ui3D)
+            if ((DeviceTypeManager.Device)DeviceTypeManager.Instance.device < DeviceTypeManager.Device.Pc || DeviceTypeManager.Instance.ui3D)
             {
                 if (headFront)
                 {
@@ -215,7 +215,7 @@ namespace Delta.Ui.Common
 
             // In flat PC mode only the game menu's visibility decides whether the press opens or
             // closes.
-            if ((DeviceTypeManager.Device)DeviceTypeManager.Instance.device >= DeviceTypeManager.Device.PC && !DeviceTypeManager.Instance.ui3D)
+            if ((DeviceTypeManager.Device)DeviceTypeManager.Instance.device >= DeviceTypeManager.Device.Pc && !DeviceTypeManager.Instance.ui3D)
             {
                 //PCモードならそのまま終了
                 if (MainMenu.Instance.GameMenu.gameObject.activeSelf) //開いてたら

@@ -168,7 +168,7 @@ namespace Delta.Ui.World
 								SingletonMonoBehaviour<MoveManager>.Instance.SelfAvatarParent = null;
 
 								//PCならアバターはここで初期化
-								if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device == DeviceTypeManager.Device.PC)
+								if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device == DeviceTypeManager.Device.Pc)
 								{
 									SingletonMonoBehaviour<MoveManager>.Instance.AvatarPosObject?.SetActive(true);
 								}
