@@ -372,7 +372,7 @@ public class DummyTest : MonoBehaviour
                     // The transform and camera are sent every frame for every created avatar,
                     // whether or not it moved.
                     item.Key.RpcSend_TransformSync(item.Key.transform, dummyJson.settingData.height, Delta.Network.RealTime.MunObjSync.MoveType.Walk, null, false);
-                    item.Key.RpcSend_IKSync(item.Value.CameraObj.transform);
+                    item.Key.RpcSend_IKSync(item.Value.CameraObj.transform, null, null, null, null, false);
                 }
             }
         }
