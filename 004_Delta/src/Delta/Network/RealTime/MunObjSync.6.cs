@@ -1,13 +1,7 @@
 using System;
 using UnityEngine;
-using Network;
-using Avatar;
-using VtClient;
 using System.Security.Cryptography;
 using ImageDistribution;
-using Utility;
-using Ui;
-using Ui.GameMenu;
 using Delta;
 using Delta.Core.Utility;
 using Delta.Ui.GameMenu;
@@ -179,8 +173,8 @@ private void RpcReceive_StartSharePDFContents(byte[] _data, uint _ofs) {
             PdfContentViewer.uiType.Sharing,
             new PdfContentViewer.PdfParam(
                 tmpPdfDoc,
-                bankid: bankid,
-                pageNum:pageid
+                bankIdx: bankid,
+                pageIdx:pageid
             ),
             new PdfContentViewer.ScreenParam(
                     new Vector2(imgPosX,imgPosY),
@@ -200,8 +194,8 @@ private void RpcReceive_StartSharePDFContents(byte[] _data, uint _ofs) {
                 PdfContentViewer.uiType.Sharing,
                 new PdfContentViewer.PdfParam(
                     SingletonMonoBehaviour<ShareContentManager>.Instance.pdfController.PdfData.document,
-                    bankid: bankid,
-                    pageNum:pageid
+                    bankIdx: bankid,
+                    pageIdx:pageid
                 ),
                 new PdfContentViewer.ScreenParam(
                         new Vector2(imgPosX,imgPosY),
@@ -292,8 +286,8 @@ private void RpcReceive_StartSharePDFContentsByBroadCast(byte[] _data, uint _ofs
             PdfContentViewer.uiType.Sharing,
             new PdfContentViewer.PdfParam(
                 tmpPdfDoc,
-                bankid: bankid,
-                pageNum:pageid
+                bankIdx: bankid,
+                pageIdx:pageid
             ),
             new PdfContentViewer.ScreenParam(
                     new Vector2(imgPosX,imgPosY),
@@ -311,8 +305,8 @@ private void RpcReceive_StartSharePDFContentsByBroadCast(byte[] _data, uint _ofs
                 PdfContentViewer.uiType.Sharing,
                 new PdfContentViewer.PdfParam(
                     SingletonMonoBehaviour<ShareContentManager>.Instance.pdfController.PdfData.document,
-                    bankid: bankid,
-                    pageNum:pageid
+                    bankIdx: bankid,
+                    pageIdx:pageid
                 ),
                 new PdfContentViewer.ScreenParam(
                         new Vector2(imgPosX,imgPosY),
@@ -730,7 +724,7 @@ private void RpcReceive_CallIntercom_Apply(byte[] _data, uint _ofs)
 
     // Normal users always leave inside this block. The staff handling below is reached only by
     // other user types.
-    if (SingletonMonoBehaviour<CallIntercomManager>.Instance.userType == CALL_INTERCOM_USER_TYPE.NORMAL_USER)
+    if (SingletonMonoBehaviour<CallIntercomManager>.Instance.userType == USER_TYPE.Guest)
     {
         if (myUuid != from_uuid)
         {
