@@ -13,7 +13,7 @@ namespace SRDebugger
         public CircularBuffer(int capacity)
         {
             if (capacity < 1) {
-                throw new ArgumentException("Circular buffer cannot have negative or zero capacity.", "capacity");
+                throw new ArgumentException("capacity must be at least 1", "capacity");
             }
             buffer = new T[capacity];
         }
@@ -25,7 +25,7 @@ namespace SRDebugger
             get
             {
                 if (index < 0 || index >= count) {
-                    throw new IndexOutOfRangeException(string.Format("Cannot access index {0}. Buffer size is {1}", index, count));
+                    throw new IndexOutOfRangeException("index " + index + " outside the " + count + " items kept");
                 }
                 return buffer[(start + index) % buffer.Length];
             }
