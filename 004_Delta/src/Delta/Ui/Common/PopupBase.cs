@@ -1,0 +1,137 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+namespace Delta.Ui.Common
+{
+    /// <summary>
+    /// ポップアップのベース
+    /// PopupManager.OpenPopup runs Init and then EnterAction; Close runs LeaveAction, removes the
+    /// popup from the manager, destroys it, and then calls the close callbacks.
+    /// </summary>
+    public class PopupBase : PageBase
+    {
+        /// <summary>閉じるアニメーションの後に呼ぶ処理</summary>
+        protected Action afterCloseAnimationCallback;
+
+        /// <summary>開閉でアニメーションを再生するか</summary>
+        protected bool isAnimation = true;
+
+        /// <summary>OpenPopup で生成したオブジェクト(ポップアップはその子の場合がある)</summary>
+        private GameObject rootObject;
+
+        private bool isClosing;
+
+        /// <summary>
+        /// PopupManager から開く
+        /// </summary>
+        internal void Open(GameObject root, bool animation)
+        {
+            rootObject = root;
+            isAnimation = animation;
+            StartCoroutine(OpenRoutine());
+        }
+
+        private IEnumerator OpenRoutine()
+        {
+            yield return Init();
+            PopupManager manager = PopupManager.HasInstance ? PopupManager.Instance : null;
+            manager?.BeginAnimation();
+            yield return EnterAction();
+            manager?.EndAnimation();
+        }
+
+        /// <summary>
+        /// 開く前の初期化
+        /// </summary>
+        protected virtual IEnumerator Init()
+        {
+            yield break;
+        }
+
+        /// <summary>
+        /// 開くときの処理。アニメーションありなら Animator の "in" を再生する
+        /// </summary>
+        protected virtual IEnumerator EnterAction()
+        {
+            yield return PlayAnimation("in");
+        }
+
+        /// <summary>
+        /// 閉じるときの処理。アニメーションありなら Animator の "out" を再生する
+        /// </summary>
+        protected virtual IEnumerator LeaveAction()
+        {
+            yield return PlayAnimation("out");
+        }
+
+        private IEnumerator PlayAnimation(string trigger)
+        {
+            Animator animator = isAnimation ? GetComponent<Animator>() : null;
+            if (animator == null)
+            {
+                yield break;
+            }
+            animator.SetTrigger(trigger);
+            // Waits for the triggered state to start and then to finish.
+            yield return null;
+            while (animator.GetCurrentAnimatorStateInfo(0).normalizedTime < 1f)
+            {
+                yield return null;
+            }
+        }
+
+        /// <summary>
+        /// 閉じる。閉じ終わった後に afterClose、続いて afterCloseAnimationCallback を呼ぶ
+        /// </summary>
+        public void Close(Action afterClose = null)
+        {
+            if (isClosing)
+            {
+                return;
+            }
+            isClosing = true;
+
+            if (isActiveAndEnabled)
+            {
+                StartCoroutine(CloseRoutine(afterClose));
+            }
+            else
+            {
+                Finish(afterClose);
+            }
+        }
+
+        private IEnumerator CloseRoutine(Action afterClose)
+        {
+            PopupManager manager = PopupManager.HasInstance ? PopupManager.Instance : null;
+            manager?.BeginAnimation();
+            yield return LeaveAction();
+            manager?.EndAnimation();
+            Finish(afterClose);
+        }
+
+        private void Finish(Action afterClose)
+        {
+            if (PopupManager.HasInstance)
+            {
+                PopupManager.Instance.Remove(this);
+            }
+            Destroy(rootObject != null ? rootObject : gameObject);
+            afterClose?.Invoke();
+            afterCloseAnimationCallback?.Invoke();
+        }
+
+        /// <summary>
+        /// アニメーションも閉じる処理もせずに破棄する(PopupManager.Clear 用)
+        /// </summary>
+        internal void DestroyNow()
+        {
+            isClosing = true;
+            Destroy(rootObject != null ? rootObject : gameObject);
+        }
+
+        /// <summary>表示・非表示の対象のオブジェクト</summary>
+        internal GameObject RootObject { get { return rootObject != null ? rootObject : gameObject; } }
+    }
+}
