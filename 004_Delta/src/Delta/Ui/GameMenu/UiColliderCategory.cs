@@ -1,0 +1,18 @@
+using Delta.Ui.Common;
+
+namespace Delta.Ui.GameMenu
+{
+    /// <summary>
+    /// オプションのカテゴリのボタン
+    /// </summary>
+    public class UiColliderCategory : UiColliderCallbacker
+    {
+        /// <summary>オプションのカテゴリ</summary>
+        public enum State
+        {
+            Setting,
+            OtherInfo,
+            Debug,
+        }
+    }
+}
