@@ -102,7 +102,7 @@ namespace Delta.Ui.Common
         /// <summary>
         /// 最前面のポップアップ(無ければ null)
         /// </summary>
-        public PageBase GetPopup()
+        public PopupBase GetPopup()
         {
             return pages.Count > 0 ? pages[pages.Count - 1] : null;
         }
