@@ -1,15 +1,14 @@
-using System.Collections.Generic;
 using Delta.Core.Utility;
-using Delta.Network.Master;
 using UnityEngine;
 
 namespace Delta.Core.Language
 {
     /// <summary>
     /// アプリの言語設定
-    /// Holds the current language and the texts of its tables.
+    /// Holds the current language and the texts of its tables (set from the master tables in
+    /// ApplicationLanguage.Master.cs).
     /// </summary>
-    public class ApplicationLanguage : Singleton<ApplicationLanguage>
+    public partial class ApplicationLanguage : Singleton<ApplicationLanguage>
     {
         private readonly Code code = new Code();
         private readonly Localizer localiz = new Localizer();
@@ -43,23 +42,6 @@ namespace Delta.Core.Language
         public bool CurrentLanguageComparisonWith(SystemLanguage systemLanguage)
         {
             return language == code.GetCode(systemLanguage);
-        }
-
-        /// <summary>
-        /// マスターのテキストを種類のテキストとして設定する。マスターが無ければ空になる
-        /// </summary>
-        public void SetMasterText(Localizer.Type type, TextMaster master)
-        {
-            var labelTexts = new Dictionary<string, string>();
-            LocalizeTextRecord[] records = master?.GetRecordValues<LocalizeTextRecord>();
-            if (records != null)
-            {
-                foreach (LocalizeTextRecord record in records)
-                {
-                    labelTexts[record.label] = record.text;
-                }
-            }
-            localiz.SetTexts(type, labelTexts);
         }
     }
 }
