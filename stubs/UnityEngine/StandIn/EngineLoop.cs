@@ -111,6 +111,7 @@ namespace UnityEngine.StandIn
             Scheduler.Clear();
             MainThread.Clear();
             s_destroyQueue.Clear();
+            s_frameHooks.Clear();
             Time.Reset();
             SceneManager.Reset();
             PlayerPrefs.Unload();
@@ -157,6 +158,22 @@ namespace UnityEngine.StandIn
             }
         }
 
+        static readonly List<Func<bool>> s_frameHooks = new List<Func<bool>>();
+
+        // engine-side work run once a frame after Update (a hook returning false is removed)
+        internal static void AddFrameHook(Func<bool> hook) { s_frameHooks.Add(hook); }
+
+        static void RunFrameHooks()
+        {
+            foreach (var h in s_frameHooks.ToArray())
+            {
+                bool keep;
+                try { keep = h(); }
+                catch (Exception e) { Debug.LogException(e); keep = false; }
+                if (!keep) s_frameHooks.Remove(h);
+            }
+        }
+
         internal static void QueueDestroy(Object obj, float t)
         {
             s_destroyQueue.Add(new KeyValuePair<Object, double>(obj, t <= 0f ? double.NegativeInfinity : Time.timeAsDouble + t));
@@ -193,6 +210,7 @@ namespace UnityEngine.StandIn
             }
 
             Lifecycle.RunPhase("Update");
+            RunFrameHooks();
             Scheduler.RunInvokes();
             Scheduler.ResumeUpdate();
             Lifecycle.RunPhase("LateUpdate");

@@ -1,0 +1,48 @@
+// Part of the plain engine stand-in: CharacterController. No physics world: Move moves the transform by the whole
+// motion and the controller counts as grounded after a move that did not go up.
+using System;
+
+namespace UnityEngine
+{
+    [Flags]
+    public enum CollisionFlags { None = 0, Sides = 1, CollidedSides = 1, Above = 2, CollidedAbove = 2, Below = 4, CollidedBelow = 4 }
+
+    public class CharacterController : Component
+    {
+        Vector3 m_Velocity;
+
+        public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+        public float height { get; set; } = 2f;
+        public float radius { get; set; } = 0.5f;
+        public Vector3 center { get; set; }
+        public float slopeLimit { get; set; } = 45f;
+        public float stepOffset { get; set; } = 0.3f;
+        public float skinWidth { get; set; } = 0.08f;
+        public float minMoveDistance { get; set; } = 0.001f;
+        public bool detectCollisions { get; set; } = true;
+        public bool enableOverlapRecovery { get; set; } = true;
+        public bool isGrounded { get; private set; }
+        public CollisionFlags collisionFlags { get; private set; }
+        public Vector3 velocity { get { return m_Velocity; } }
+        public Bounds bounds { get { return new Bounds(transform.TransformPoint(center), new Vector3(radius * 2f, height, radius * 2f)); } }
+
+        public CollisionFlags Move(Vector3 motion)
+        {
+            if (!enabled) return CollisionFlags.None;
+            if (motion.sqrMagnitude >= minMoveDistance * minMoveDistance) transform.position += motion;
+            float dt = Time.deltaTime;
+            m_Velocity = dt > 0f ? motion / dt : Vector3.zero;
+            isGrounded = motion.y <= 0f;
+            collisionFlags = isGrounded ? CollisionFlags.Below : CollisionFlags.None;
+            return collisionFlags;
+        }
+
+        public bool SimpleMove(Vector3 speed)
+        {
+            speed.y = 0f;
+            Move(speed * Time.deltaTime);
+            return isGrounded;
+        }
+    }
+}
