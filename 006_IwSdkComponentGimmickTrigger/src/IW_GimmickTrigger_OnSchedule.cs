@@ -97,14 +97,12 @@ namespace IwSdk.Component.Gimmick.Trigger
                 if ((0.0f <= lastSectionTime) && (lastSectionTime <= call.timing_) &&
                     (call.timing_ < currentSectionTime_))
                 {
-                    // exec_ is invoked without a null check, so a callback added with a null
-                    // delegate throws here.
-                    call?.exec_.Invoke();
+                    call.exec_?.Invoke();
                 }
                 else if ((0.0f <= lastSectionTime) && (lastSectionTime > currentSectionTime_) &&
                     (call.timing_ < currentSectionTime_))
                 {
-                    call?.exec_.Invoke();
+                    call.exec_?.Invoke();
                 }
             }
         }

@@ -1,0 +1,36 @@
+// Part of the plain engine stand-in (assembly UnityEngine): stands in for the engine's colliders.
+// No physics simulation: a collider keeps its settings and shape values only.
+namespace UnityEngine
+{
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; } = Vector3.one;
+    }
+
+    public class SphereCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+    }
+
+    public class CapsuleCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        public float height { get; set; } = 2f;
+        public int direction { get; set; } = 1;
+    }
+
+    public class MeshCollider : Collider
+    {
+        public bool convex { get; set; }
+    }
+}
