@@ -1,5 +1,6 @@
 // Part of the plain engine stand-in (assembly UnityEngine): stands in for the engine's Input.
-// There is no device here: the state is what StandInInput sets (from a test or the driver).
+// There is no device here: the state is what StandInInput sets (from a test or the driver). A press
+// or release set while Time.frameCount is F is seen by GetKeyDown/GetKeyUp until frame F+1 ends.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -7,8 +8,8 @@ namespace UnityEngine
     public static class Input
     {
         internal static readonly HashSet<KeyCode> held_ = new HashSet<KeyCode>();
-        internal static readonly HashSet<KeyCode> down_ = new HashSet<KeyCode>();
-        internal static readonly HashSet<KeyCode> up_ = new HashSet<KeyCode>();
+        internal static readonly Dictionary<KeyCode, int> down_ = new Dictionary<KeyCode, int>();
+        internal static readonly Dictionary<KeyCode, int> up_ = new Dictionary<KeyCode, int>();
         internal static readonly Dictionary<string, float> axes_ = new Dictionary<string, float>();
         internal static readonly List<Touch> touches_ = new List<Touch>();
 
@@ -16,8 +17,13 @@ namespace UnityEngine
         public static Vector2 mouseScrollDelta { get; internal set; }
 
         public static bool GetKey(KeyCode key) => held_.Contains(key);
-        public static bool GetKeyDown(KeyCode key) => down_.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => up_.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => Recent(down_, key);
+        public static bool GetKeyUp(KeyCode key) => Recent(up_, key);
+
+        static bool Recent(Dictionary<KeyCode, int> edges, KeyCode key)
+        {
+            return edges.TryGetValue(key, out var frame) && Time.frameCount <= frame + 1;
+        }
 
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
@@ -42,9 +48,7 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Stand-in only: sets the input state the engine would read from devices. A key press or
-    /// release is seen by GetKeyDown/GetKeyUp until EndFrame, which the driver calls after each
-    /// frame.
+    /// Stand-in only: sets the input state the engine would read from devices.
     /// </summary>
     public static class StandInInput
     {
@@ -54,12 +58,12 @@ namespace UnityEngine
             {
                 if (Input.held_.Add(key))
                 {
-                    Input.down_.Add(key);
+                    Input.down_[key] = Time.frameCount;
                 }
             }
             else if (Input.held_.Remove(key))
             {
-                Input.up_.Add(key);
+                Input.up_[key] = Time.frameCount;
             }
         }
 
@@ -72,12 +76,6 @@ namespace UnityEngine
         {
             Input.touches_.Clear();
             Input.touches_.AddRange(touches);
-        }
-
-        public static void EndFrame()
-        {
-            Input.down_.Clear();
-            Input.up_.Clear();
         }
     }
 }

@@ -38,7 +38,7 @@ namespace Delta.Tests.P006
             IW_GimmickBase.SetOnTimerDelegate(null);
             IW_GimmickBase.SetServerTimeDelegate(null);
             IW_GimmickSynchronize.IsHolder = null;
-            StandInInput.EndFrame();
+            Input.ResetInputAxes();
         }
 
         protected static IW_GimmickBase NewGimmick(IW_CastType cast = IW_CastType.Broadcast)
