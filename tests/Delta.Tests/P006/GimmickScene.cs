@@ -9,7 +9,7 @@ using Xunit;
 namespace Delta.Tests.P006
 {
     // Engine objects for the gimmick tests: a fresh engine and cleared gimmick hooks per test.
-    [Collection("Engine")]
+    // The engine is one per process, so the test classes share the "Engine" collection.
     public abstract class GimmickScene : IDisposable
     {
         protected readonly List<string> warnings = new List<string>();

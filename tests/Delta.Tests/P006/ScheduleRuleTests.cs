@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Delta.Tests.P006
 {
+    [Collection("Engine")]
     public class ScheduleRuleTests : GimmickScene
     {
         readonly IW_GimmickTrigger_OnSchedule schedule;

@@ -11,6 +11,7 @@ using Xunit;
 
 namespace Delta.Tests.P006
 {
+    [Collection("Engine")]
     public class TriggerJobTests : GimmickScene
     {
         [Fact]
@@ -104,6 +105,11 @@ namespace Delta.Tests.P006
             now = 107.5;
             joiner.transform.parent.GetComponent<IW_HolderSynchronize>().RecieveHolderInfo();
             Assert.Equal(1.5, joiner.Counter, 6);
+
+            // resetting the timer keeps one OnTimer action
+            timer.SendMessage("Reset");
+            timer.SendMessage("Reset");
+            Assert.Single(timer.FindAction(IW_GimmickActionType.OnTimer));
         }
 
         [Fact]

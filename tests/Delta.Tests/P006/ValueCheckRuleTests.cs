@@ -6,6 +6,7 @@ using static IwSdk.Component.Gimmick.Trigger.ValueCheck.IW_ValueCheckBase;
 
 namespace Delta.Tests.P006
 {
+    [Collection("Engine")]
     public class ValueCheckRuleTests : GimmickScene
     {
         readonly IntWatcher check;
