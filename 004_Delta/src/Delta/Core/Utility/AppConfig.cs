@@ -27,6 +27,7 @@ namespace Delta.Core.Utility
             Pike,           //!< Pike用設定
             Life,           //!< Life用設定
             Chemistry,      //!< Chemistry用設定
+            Gvc, Commercial, Discord, Edu,
         }
 
         /// <summary>
@@ -47,6 +48,7 @@ namespace Delta.Core.Utility
         {
             Basic = 0,            //!< 基本フロー（タイトルシーンから開始）
             Ticket,               //!< チケット使用フロー（ブリッジシーンから開始）
+            DeltaTime, VRCloud, WebRTC, Ticket_NoRegistration, Hosting,
         }
 
         /// <summary>
@@ -650,7 +652,7 @@ namespace Delta.Core.Utility
             SingletonMonoBehaviour<MoveController>.Instance.MoveTypeLRisRoll = lrInputOperation == LRInputOperation.Roll;
             // Each mixer gets its own 0–1 level; the master level is not multiplied into these
             // channel values here.
-            IWSound.SetMixerVolume(AudioType.Master, (float)soundVolumeMaster / 100);
+            IWSound.SetMixerVolume(AudioType.MASTER, (float)soundVolumeMaster / 100);
             IWSound.SetMixerVolume(AudioType.APP, (float)soundVolumeApp / 100);
             IWSound.SetMixerVolume(AudioType.WORLD, (float)soundVolumeWorld / 100);
             IWSound.SetMixerVolume(AudioType.SE, (float)soundVolumeSE / 100);

@@ -20,7 +20,6 @@ namespace Delta.Network.RealTime{
 	using Delta.Device;
 	using Delta.Event;
 	using Utility = Delta.Core.Utility;
-	using IWClient;
 
 	public partial class MunObjSync : MonoBehaviour
 	{
@@ -157,7 +156,7 @@ namespace Delta.Network.RealTime{
 				}
 			}
 			
-			if(entityType == ENTITY_TYPE.MyCharacter) {
+			if(entityType == ENTITY_TYPE.MyPlayerCharacter) {
 				var info = UserInfoManager.getInstance?.UserInfo?.LoginInfo;
 				if(null != info) {
 					localUserID = (ulong)info.characterId;
@@ -314,15 +313,15 @@ namespace Delta.Network.RealTime{
 									);
 									areaDetail.GoWorld();
 								},
-								isSeClose:true,
-								seCloseName:"se_common_ok"),
+								close:true,
+								_se:"se_common_ok"),
 							new Common2ButtonPopup.Param(
 								Utility.Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_cancel"),
 								() => {
 									FrontierNetworkManager.Instance.joinSpawnObjName = "";
 								},
-								isSeClose:true,
-								seCloseName:"se_common_cancel"
+								close:true,
+								_se:"se_common_cancel"
 							),
 							defaultSortOrder: 1000
 					);
