@@ -153,7 +153,10 @@ namespace UnityEngine
 
         public static Object[] FindObjectsOfType(Type type, bool includeInactive)
         {
-            return new List<Object>(EngineLoop.World.FindObjects(type, includeInactive)).ToArray();
+            var list = new List<Object>(EngineLoop.World.FindObjects(type, includeInactive));
+            var arr = Array.CreateInstance(typeof(Object).IsAssignableFrom(type) ? type : typeof(Object), list.Count);
+            for (int i = 0; i < list.Count; i++) arr.SetValue(list[i], i);
+            return (Object[])arr;
         }
     }
 }

@@ -83,6 +83,17 @@ namespace UnityEngine
             return list.ToArray();
         }
 
+        // every live object of the type, inactive ones too (the stand-in has no other loaded assets)
+        public static Object[] FindObjectsOfTypeAll(Type type)
+        {
+            var list = new List<Object>(EngineLoop.World.FindObjects(type, true));
+            var arr = Array.CreateInstance(typeof(Object).IsAssignableFrom(type) ? type : typeof(Object), list.Count);
+            for (int i = 0; i < list.Count; i++) arr.SetValue(list[i], i);
+            return (Object[])arr;
+        }
+
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object { return (T[])FindObjectsOfTypeAll(typeof(T)); }
+
         public static void UnloadAsset(Object assetToUnload) { }
 
         public static AsyncOperation UnloadUnusedAssets()

@@ -287,10 +287,37 @@ namespace UnityEngine.Rendering.PostProcessing
         public enum Antialiasing { None = 0, FastApproximateAntialiasing = 1, SubpixelMorphologicalAntialiasing = 2, TemporalAntialiasing = 3 }
 
         public Transform volumeTrigger;
+        public int volumeLayer;
         public Antialiasing antialiasingMode;
+        public FastApproximateAntialiasing fastApproximateAntialiasing = new FastApproximateAntialiasing();
+        public SubpixelMorphologicalAntialiasing subpixelMorphologicalAntialiasing = new SubpixelMorphologicalAntialiasing();
+        public TemporalAntialiasing temporalAntialiasing = new TemporalAntialiasing();
         public bool stopNaNPropagation = true;
         public bool finalBlitToCameraTarget;
         public bool breakBeforeColorGrading;
+    }
+
+    [Serializable]
+    public sealed class FastApproximateAntialiasing
+    {
+        public bool fastMode;
+        public bool keepAlpha;
+    }
+
+    [Serializable]
+    public sealed class SubpixelMorphologicalAntialiasing
+    {
+        public enum Quality { Low = 0, Medium = 1, High = 2 }
+        public Quality quality = Quality.High;
+    }
+
+    [Serializable]
+    public sealed class TemporalAntialiasing
+    {
+        public float jitterSpread = 0.75f;
+        public float sharpness = 0.25f;
+        public float stationaryBlending = 0.95f;
+        public float motionBlending = 0.85f;
     }
 
     public static class PostProcessManager
