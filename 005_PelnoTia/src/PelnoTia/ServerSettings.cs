@@ -26,6 +26,10 @@ namespace PelnoTia
 		public string SelfServerAddress = "127.0.0.1";
 		public ushort SelfServerPort;
 		/// <summary>
+		/// リアルタイムサーバーへの接続方式
+		/// </summary>
+		public Mrs.MrsConnectionType HostProtocol = Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP_AND_UDP;
+		/// <summary>
 		/// 接続タイムアウト(ミリ秒)
 		/// </summary>
 		public uint TimeOutTime = 20000;
