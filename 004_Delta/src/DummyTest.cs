@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using iw;
-using Mrs;
+using static Mrs;
 using Delta.Network;
 using PelnoTia;
 using PelnoTia.VoiceChat;

@@ -2,7 +2,7 @@ using System.Collections.Concurrent;
 using UnityEngine;
 using AOT;
 using UnityEngine.Networking;
-using Mrs3;
+using static Mrs3;
 
 namespace mmvv
 {

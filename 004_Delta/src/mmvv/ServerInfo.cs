@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Timers;
-using Mrs3;
+using static Mrs3;
 
 namespace mmvv
 {

@@ -1,4 +1,4 @@
-using Mrs;
+using static Mrs;
 using System;
 using System.Collections;
 using System.Collections.Generic;
