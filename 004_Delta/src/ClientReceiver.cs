@@ -6,8 +6,6 @@ using Delta.VtClient.Gimmick;
 using IwSdk.Gimmick;
 using IwSdk.Component.Gimmick;
 using UnityEngine;
-using UnityStandardAssets.Characters.FirstPerson;
-using System.Windows.Forms;
 using Delta.WaitingLine;
 using Delta.Core.Utility;
 using System.Text;

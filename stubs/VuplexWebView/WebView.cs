@@ -44,7 +44,7 @@ namespace Vuplex.WebView
         public readonly string Type;
     }
 
-    public enum FocusedInputFieldType { Text, None }
+    public enum FocusedInputFieldType { Text, Focused, None }
 
     public class FocusedInputFieldChangedEventArgs : EventArgs
     {

@@ -1,4 +1,3 @@
-using Cysharp.Threading.Tasks;
 using Caldatra.VroidSdk.Browser;
 using Caldatra.VroidSdk.Localize;
 using Caldatra.VroidSdk.Log;

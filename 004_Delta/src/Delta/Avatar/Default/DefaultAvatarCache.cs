@@ -7,7 +7,6 @@ using Delta.Core.Utility;
 using System.Linq;
 using Delta.Core;
 using UnityEngine;
-using MEC;
 using Delta.Network.Container;
 
 namespace Delta.Avatar.Default

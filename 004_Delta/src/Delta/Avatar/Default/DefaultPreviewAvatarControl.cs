@@ -1,4 +1,3 @@
-using ACT;
 using CharacterCustomize;
 using Cinemachine;
 using Delta.Area;

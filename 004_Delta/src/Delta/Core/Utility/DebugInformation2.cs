@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using mec=MEC.Timing;
 
 namespace Delta.Core.Utility
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using MEC;
 using UnityEngine.Networking;
 
 using Delta.Animation;

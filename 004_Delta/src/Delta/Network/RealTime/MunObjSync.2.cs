@@ -8,15 +8,12 @@ using Delta.VtClient.GrabModel;
 using Delta.VtClient.Movie;
 using UnityEngine;
 using Caldatra.VroidSdk;
-using VRCEmoji;
 using Delta.Medal;
 #if RAYFIRE
-using RayFire;
 #endif
 using Delta.VtClient.Gimmick.Chair;
 using Delta.Event.Additional.EventRally;
 using IwSdk.Component.Gimmick.Avatar;
-using Steamworks;
 #if INGAME_EDITOR_EDITION
 using Delta.Avatar.Animation;
 using Delta.Core.Utility.Local;

@@ -3,7 +3,6 @@ namespace Delta.Network.RealTime{
 	using IwSdk.Common.Constant;
 	using System.Text;
 	using System.Collections.Generic;
-	using MEC;
 	using UnityEngine;
 	using Delta.VtClient;
 	using Delta.VtClient.Gimmick;

@@ -10,7 +10,6 @@ using Delta.VtClient;
 using Delta.VtClient.Gimmick;
 using Delta.VtClient.IW_BridgeMessage;
 using Delta.SpeechToText;
-using Mep.MaiVoice.Transcribe;
 using Delta.Network.UserInfoService.Protocol;
 using Delta.Ui.GameMenu.ShareContent;
 using Delta.Ui.GameMenu.ShareContentTree;

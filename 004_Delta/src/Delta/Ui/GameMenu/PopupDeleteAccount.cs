@@ -1,4 +1,3 @@
-using HTTPRequestPackage.Scripts;
 using UnityEngine;
 using UnityEngine.UI;
 using Delta.Avatar;

@@ -6,8 +6,6 @@ using UnityEngine.SceneManagement;
 using Delta.Core.Utility;
 using Delta.SaveData;
 using Delta.Ui.Common;
-using MEC;
-using uTython;
 using Delta.Network.WebRequest;
 
 namespace Delta.Ui.GameMenu

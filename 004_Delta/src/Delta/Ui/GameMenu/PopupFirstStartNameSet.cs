@@ -8,8 +8,6 @@ using Delta.Core.Utility;
 using Delta.SaveData;
 using Delta.Ui.Common;
 using Delta.Analytics;
-using MEC;
-using uTython;
 using Delta.Network.WebRequest;
 
 namespace Delta.Ui.GameMenu

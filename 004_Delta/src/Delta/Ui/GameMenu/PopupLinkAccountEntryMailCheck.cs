@@ -4,8 +4,6 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using Delta.Core.Utility;
 using Delta.Ui.Common;
-using MEC;
-using uTython;
 using Delta.Network.WebRequest;
 
 namespace Delta.Ui.GameMenu

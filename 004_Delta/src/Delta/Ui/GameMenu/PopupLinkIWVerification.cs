@@ -4,8 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Delta.Core.Utility;
 using Delta.Ui.Common;
-using MEC;
-using uTython;
 using Delta.Avatar;
 using Delta.Avatar.UserInfomation;
 using Delta.Network.WebRequest;

@@ -1,4 +1,3 @@
-using Coffee.UIExtensions;
 using Delta.Core.Language;
 using Delta.Core.Utility;
 using Delta.Network;

@@ -12,7 +12,6 @@ using Delta.Ui.Common;
 using Delta.Ui.Common.Loading;
 using Delta.Ui.GameMenu;
 using Delta.Webview;
-using Ookii.Dialogs;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -22,7 +21,6 @@ using Twity;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;
-using VRCSDK.Platform;
 using VRoidSDK;
 
 namespace Delta.Ui.Title

@@ -11,7 +11,6 @@ using Delta.Ui.Common.Loading;
 using Delta.VtClient;
 using Delta.VtClient.Gimmick;
 using IwSdk.Component.Gimmick.Gadget;
-using MEC;
 using RenderHeads.Media.AVProVideo;
 using RenderHeads.Media.AVProVideo.Demos;
 using System;

@@ -28,7 +28,6 @@ using Delta.Network.Common;
 using Delta.Network.Stream;
 using Delta.Ui.GameMenu;
 using Delta.I18n;
-using Twity.DataModels.Core;
 
 namespace Delta.VtClient.Gimmick
 {

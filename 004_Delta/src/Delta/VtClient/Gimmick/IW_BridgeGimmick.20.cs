@@ -23,7 +23,6 @@ using Delta.Webview;
 
 using Delta.VtClient.Customize;
 using static Delta.VtClient.Customize.CustomizeConfig;
-using Ookii.Dialogs;
 
 namespace Delta.VtClient.Gimmick
 {

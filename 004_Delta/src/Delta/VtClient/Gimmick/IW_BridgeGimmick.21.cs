@@ -9,7 +9,6 @@ using IwSdk.Common.Constant;
 
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.PostProcessing;
-using DG.Tweening;
 using Delta.Core.Utility;
 using Delta.Avatar;
 

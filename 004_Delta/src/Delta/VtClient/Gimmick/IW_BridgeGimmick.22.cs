@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Linq;
-using MEC;
 
 using IwSdk.Common.Constant;
 

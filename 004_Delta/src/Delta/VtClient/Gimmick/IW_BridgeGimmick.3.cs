@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using AVProVideo;
 using Delta.Core.Utility;
 using Delta.Entities.Administration;
 using Delta.Entities.Space;

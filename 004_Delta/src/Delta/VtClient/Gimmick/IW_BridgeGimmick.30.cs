@@ -27,17 +27,14 @@ using Delta.Unity;
 using Delta.Vt.Common.Double.Stubs.Text;
 using gimmickDebug = IwSdk.Component.Gimmick.Common.IW_GimmickDebug;
 using Cysharp.Text;
-using DG.Tweening;
 using Delta.Audio;
 using Delta.Ui.GameMenu;
 using Delta.Ui.GameMenu.Room;
 using Delta.Ui.Parts.Room;
-using HTC.UnityPlugin.Vive;
 using ImageDistribution;
 using UnityStandardAssets.CrossPlatformInput;
 using UnityEngine.UI;
 using UniRx;
-using gs.matrixdata;
 
 namespace Delta.VtClient.Gimmick
 {

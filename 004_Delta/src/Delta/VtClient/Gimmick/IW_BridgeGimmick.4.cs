@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using GalveVia.Pdfviewer;
 using Delta.Ui.Common;
 using IwSdk.Common;
 using IwSdk.Common.Constant;
