@@ -62,7 +62,6 @@ namespace UnityEngine
 
         public bool isActiveAndEnabled { get { return m_enabled && !m_destroyed && m_gameObject != null && m_gameObject.activeInHierarchy; } }
 
-        // keepFlag: the destroy path sends OnDisable without changing what enabled reads
         internal void SetEnabledInternal(bool value, bool keepFlag)
         {
             if (!keepFlag) m_enabled = value;

@@ -56,9 +56,7 @@ namespace UnityEngine
             {
                 if (obj.m_destroyPending) return;
                 obj.m_destroyPending = true;
-                // a destroyed component or object stops taking part in the frame at once; it is gone at frame end
-                var comp = obj as Component;
-                if (comp is Behaviour b && b.m_enabled && b.gameObject != null && b.gameObject.activeInHierarchy) b.SetEnabledInternal(false, true);
+                // as in the engine, the object goes (OnDisable, OnDestroy) at the end of the frame
                 EngineLoop.QueueDestroy(obj, 0f);
             }
             else EngineLoop.QueueDestroy(obj, t);
