@@ -185,7 +185,7 @@ namespace UnityEngine.EventSystems
 
         public static EventSystem current
         {
-            get { return s_systems.Count > 0 ? s_systems[0] : null; }
+            get { s_systems.RemoveAll(e => e == null); return s_systems.Count > 0 ? s_systems[0] : null; }
             set { if (value == null) return; s_systems.Remove(value); s_systems.Insert(0, value); }
         }
 

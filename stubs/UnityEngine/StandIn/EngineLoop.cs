@@ -214,8 +214,33 @@ namespace UnityEngine.StandIn
             Scheduler.RunInvokes();
             Scheduler.ResumeUpdate();
             Lifecycle.RunPhase("LateUpdate");
+            Render();
             Scheduler.ResumeEndOfFrame();
             ProcessDestroys();
+        }
+
+        // the engine's render step without drawing: canvases are told, and each enabled camera's callbacks and its
+        // object's OnPreCull/OnPreRender/OnPostRender messages run in the engine's order
+        static void Render()
+        {
+            Canvas.ForceUpdateCanvases();
+            var cams = new List<Camera>();
+            foreach (var o in World.FindObjects(typeof(Camera), false)) if (((Camera)o).enabled) cams.Add((Camera)o);
+            cams.Sort((a, b) => a.depth.CompareTo(b.depth));
+            foreach (var cam in cams)
+            {
+                if (cam.m_destroyed || !cam.enabled || !cam.gameObject.activeInHierarchy) continue;
+                try
+                {
+                    Camera.onPreCull?.Invoke(cam);
+                    Lifecycle.SendToObject(cam.gameObject, "OnPreCull");
+                    Camera.onPreRender?.Invoke(cam);
+                    Lifecycle.SendToObject(cam.gameObject, "OnPreRender");
+                    Camera.onPostRender?.Invoke(cam);
+                    Lifecycle.SendToObject(cam.gameObject, "OnPostRender");
+                }
+                catch (Exception e) { Debug.LogException(e); }
+            }
         }
 
         static void ProcessDestroys()

@@ -213,6 +213,12 @@ namespace UnityEngine.StandIn
             }
         }
 
+        internal static void SendToObject(GameObject go, string name)
+        {
+            foreach (var c in go.m_components.ToArray())
+                if (c is MonoBehaviour mb && !mb.m_destroyed && mb.m_enabledState && FindMethod(mb.GetType(), name, 0) != null) Call(mb, name);
+        }
+
         internal static void Broadcast(string name, object arg)
         {
             foreach (var mb in EngineLoop.World.Behaviours())

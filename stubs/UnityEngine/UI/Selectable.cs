@@ -84,8 +84,8 @@ namespace UnityEngine.UI
 
         protected Selectable() { }
 
-        public static Selectable[] allSelectablesArray { get { return s_Selectables.ToArray(); } }
-        public static int allSelectableCount { get { return s_Selectables.Count; } }
+        public static Selectable[] allSelectablesArray { get { s_Selectables.RemoveAll(x => x == null); return s_Selectables.ToArray(); } }
+        public static int allSelectableCount { get { return allSelectablesArray.Length; } }
 
         public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
         public Transition transition { get { return m_Transition; } set { m_Transition = value; } }
