@@ -244,20 +244,26 @@ namespace UnityEngine.Networking
                         }
                     }
                 }
-                else if (contentType != null) http.ContentType = contentType;
+                else
+                {
+                    if (contentType != null) http.ContentType = contentType;
+                    if (http.Method == kHttpVerbPOST || http.Method == kHttpVerbPUT) http.ContentLength = 0;
+                }
 
                 HttpWebResponse response;
+                string description;
                 try { response = (HttpWebResponse)http.GetResponse(); }
                 catch (WebException we) when (we.Response is HttpWebResponse r) { response = r; }
                 using (response)
                 {
                     code = (long)response.StatusCode;
+                    description = response.StatusDescription;
                     headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
                     foreach (string k in response.Headers.AllKeys) headers[k] = response.Headers[k];
                     Interlocked.Exchange(ref m_expectedBytes, response.ContentLength);
                     body = http.Method == kHttpVerbHEAD ? s_empty : ReadAll(response.GetResponseStream());
                 }
-                if (code >= 400) Post(code, headers, body, Result.ProtocolError, "HTTP/1.1 " + code + " " + StatusText(code, response.StatusDescription));
+                if (code >= 400) Post(code, headers, body, Result.ProtocolError, "HTTP/1.1 " + code + " " + StatusText(code, description));
                 else Post(code, headers, body, Result.Success, null);
             }
             catch (Exception e)
