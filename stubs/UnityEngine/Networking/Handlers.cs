@@ -16,7 +16,6 @@ namespace UnityEngine.Networking
         public string error { get { return m_error; } }
         public byte[] data { get { return GetData(); } }
         public string text { get { return GetText(); } }
-        public NativeArrayBytes nativeData { get { return new NativeArrayBytes(GetData()); } }
 
         protected virtual byte[] GetData() { return m_data; }
 
@@ -66,16 +65,6 @@ namespace UnityEngine.Networking
             if (www.result == UnityWebRequest.Result.ConnectionError) throw new InvalidOperationException(www.error);
             return (T)www.downloadHandler;
         }
-    }
-
-    // the body as bytes, for the nativeData property
-    public struct NativeArrayBytes
-    {
-        readonly byte[] m_bytes;
-        internal NativeArrayBytes(byte[] bytes) { m_bytes = bytes ?? new byte[0]; }
-        public int Length { get { return m_bytes.Length; } }
-        public byte this[int i] { get { return m_bytes[i]; } }
-        public byte[] ToArray() { return (byte[])m_bytes.Clone(); }
     }
 
     public sealed class DownloadHandlerBuffer : DownloadHandler
