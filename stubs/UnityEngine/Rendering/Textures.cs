@@ -1,5 +1,5 @@
-// Part of the plain engine stand-in: textures and sprites. Texture2D keeps the bytes it was given and reads a PNG's or
-// JPEG's size from its header; pixels are kept as plain values (a PNG is written back from them; nothing is drawn).
+// Part of the plain engine stand-in: textures and sprites. Texture2D keeps the bytes it was given, reads a PNG's or
+// JPEG's size from its header and a PNG's pixels (a JPEG's are not decoded); a PNG is written back from the pixels.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -91,6 +91,7 @@ namespace UnityEngine
         {
             get
             {
+                if (m_Pixels == null && m_Encoded != null && m_EncodedIsPng) m_Pixels = PngReader.Read(m_Encoded, m_Width, m_Height);
                 if (m_Pixels == null || m_Pixels.Length != m_Width * m_Height) m_Pixels = new Color32[m_Width * m_Height];
                 return m_Pixels;
             }
@@ -332,6 +333,87 @@ namespace UnityEngine
         }
 
         internal Color32[] PixelsForCopy { get { return Pixels; } }
+    }
+
+    // reads the pixels of a non-interlaced PNG of 8 or 16 bits a channel (bottom row first, as the engine keeps them);
+    // null for any other kind (a JPEG's pixels are not decoded in the stand-in)
+    internal static class PngReader
+    {
+        internal static Color32[] Read(byte[] data, int w, int h)
+        {
+            try
+            {
+                int i = 8, depth = 0, type = 0, interlace = 0;
+                byte[] palette = null, trns = null;
+                var idat = new MemoryStream();
+                while (i + 8 <= data.Length)
+                {
+                    int len = (data[i] << 24) | (data[i + 1] << 16) | (data[i + 2] << 8) | data[i + 3];
+                    string t = System.Text.Encoding.ASCII.GetString(data, i + 4, 4);
+                    int o = i + 8;
+                    if (t == "IHDR") { depth = data[o + 8]; type = data[o + 9]; interlace = data[o + 12]; }
+                    else if (t == "PLTE") { palette = new byte[len]; Array.Copy(data, o, palette, 0, len); }
+                    else if (t == "tRNS") { trns = new byte[len]; Array.Copy(data, o, trns, 0, len); }
+                    else if (t == "IDAT") idat.Write(data, o, len);
+                    else if (t == "IEND") break;
+                    i = o + len + 4;
+                }
+                if (interlace != 0 || (depth != 8 && depth != 16) || (type == 3 && depth != 8)) return null;
+                int channels = type == 0 ? 1 : type == 2 ? 3 : type == 3 ? 1 : type == 4 ? 2 : 4;
+                int bpp = channels * depth / 8, stride = w * bpp;
+                var raw = new MemoryStream();
+                idat.Position = 2;
+                using (var d = new DeflateStream(idat, CompressionMode.Decompress)) d.CopyTo(raw);
+                var src = raw.ToArray();
+                var cur = new byte[stride];
+                var prev = new byte[stride];
+                var px = new Color32[w * h];
+                for (int y = 0; y < h; y++)
+                {
+                    int rowStart = y * (stride + 1);
+                    byte filter = src[rowStart];
+                    for (int x = 0; x < stride; x++)
+                    {
+                        int a = x >= bpp ? cur[x - bpp] : 0, b = prev[x], c = x >= bpp ? prev[x - bpp] : 0;
+                        int v = src[rowStart + 1 + x];
+                        switch (filter)
+                        {
+                            case 1: v += a; break;
+                            case 2: v += b; break;
+                            case 3: v += (a + b) >> 1; break;
+                            case 4:
+                                int p = a + b - c, pa = Math.Abs(p - a), pb = Math.Abs(p - b), pc = Math.Abs(p - c);
+                                v += pa <= pb && pa <= pc ? a : pb <= pc ? b : c;
+                                break;
+                        }
+                        cur[x] = (byte)v;
+                    }
+                    int row = (h - 1 - y) * w;
+                    int step = depth / 8;
+                    for (int x = 0; x < w; x++)
+                    {
+                        int o = x * bpp;
+                        byte C(int k) { return cur[o + k * step]; }
+                        Color32 col;
+                        switch (type)
+                        {
+                            case 0: col = new Color32(C(0), C(0), C(0), 255); break;
+                            case 2: col = new Color32(C(0), C(1), C(2), 255); break;
+                            case 3:
+                                int idx = cur[o];
+                                col = palette != null && idx * 3 + 2 < palette.Length ? new Color32(palette[idx * 3], palette[idx * 3 + 1], palette[idx * 3 + 2], trns != null && idx < trns.Length ? trns[idx] : (byte)255) : new Color32(0, 0, 0, 255);
+                                break;
+                            case 4: col = new Color32(C(0), C(0), C(0), C(1)); break;
+                            default: col = new Color32(C(0), C(1), C(2), C(3)); break;
+                        }
+                        px[row + x] = col;
+                    }
+                    var tmp = prev; prev = cur; cur = tmp;
+                }
+                return px;
+            }
+            catch (Exception) { return null; }
+        }
     }
 
     // writes RGBA pixels (bottom row first, as the engine keeps them) as a PNG file
