@@ -9,14 +9,14 @@ namespace UnityEngine.StandIn
     internal static class Lifecycle
     {
         const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-        static readonly Dictionary<string, MethodInfo> s_methods = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<(Type, string, int), MethodInfo> s_methods = new Dictionary<(Type, string, int), MethodInfo>();
         static readonly Dictionary<Type, int> s_order = new Dictionary<Type, int>();
         internal static readonly List<MonoBehaviour> s_pendingStart = new List<MonoBehaviour>();
 
         // argCount -1: any count
         internal static MethodInfo FindMethod(Type type, string name, int argCount)
         {
-            string key = type.AssemblyQualifiedName + "|" + name + "|" + argCount;
+            var key = (type, name, argCount);
             lock (s_methods)
             {
                 if (s_methods.TryGetValue(key, out var cached)) return cached;
