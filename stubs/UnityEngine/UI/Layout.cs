@@ -142,7 +142,11 @@ namespace UnityEngine.UI
             foreach (var child in children)
             {
                 bool control = axis == 0 ? childControlWidth : childControlHeight;
+                bool expand = axis == 0 ? childForceExpandWidth : childForceExpandHeight;
                 float size = control ? LayoutUtility.GetPreferredSize(child, axis) : child.sizeDelta[axis];
+                // across the group, a controlled child that is forced to expand fills the room inside the padding
+                float room = rectTransform.rect.size[axis] - (axis == 0 ? padding.horizontal : padding.vertical);
+                if (alongOtherAxis && control && expand) size = Math.Max(size, room);
                 if (alongOtherAxis) SetChildAlongAxis(child, axis, pos, size);
                 else
                 {
