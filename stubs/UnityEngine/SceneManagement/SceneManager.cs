@@ -58,6 +58,7 @@ namespace UnityEngine.SceneManagement
         static readonly Dictionary<int, string> s_loaded = new Dictionary<int, string> { { 1, "" } };
         static readonly List<KeyValuePair<string, LoadSceneMode>> s_pendingNames = new List<KeyValuePair<string, LoadSceneMode>>();
         static readonly List<AsyncOperation> s_pendingOps = new List<AsyncOperation>();
+        static bool s_startSceneAnnounced;
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
@@ -150,6 +151,12 @@ namespace UnityEngine.SceneManagement
 
         internal static void ProcessPending()
         {
+            // the start scene counts as loaded on the first frame, after its objects' Awake and before their Start
+            if (!s_startSceneAnnounced)
+            {
+                s_startSceneAnnounced = true;
+                if (s_loaded.ContainsKey(1)) sceneLoaded?.Invoke(new Scene(1), LoadSceneMode.Single);
+            }
             for (int i = 0; i < s_pendingNames.Count; i++)
             {
                 var op = s_pendingOps[i];
@@ -195,6 +202,7 @@ namespace UnityEngine.SceneManagement
             s_nextHandle = 1;
             s_pendingNames.Clear();
             s_pendingOps.Clear();
+            s_startSceneAnnounced = false;
         }
     }
 }
