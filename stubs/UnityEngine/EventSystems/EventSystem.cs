@@ -180,8 +180,8 @@ namespace UnityEngine.EventSystems
     public class EventSystem : UIBehaviour
     {
         static readonly List<EventSystem> s_systems = new List<EventSystem>();
-        GameObject m_Selected;
-        bool m_Selecting;
+        [NonSerialized] GameObject m_Selected;
+        [NonSerialized] bool m_Selecting;
 
         public static EventSystem current
         {

@@ -316,10 +316,10 @@ namespace UnityEngine.Playables
     {
         readonly Dictionary<PropertyName, Object> m_References = new Dictionary<PropertyName, Object>();
         readonly Dictionary<Object, Object> m_Bindings = new Dictionary<Object, Object>();
-        PlayState m_State = PlayState.Paused;
-        double m_Time, m_PlayStart;
-        PlayableGraph m_Graph;
-        bool m_Hooked;
+        [NonSerialized] PlayState m_State = PlayState.Paused;
+        [NonSerialized] double m_Time, m_PlayStart;
+        [NonSerialized] PlayableGraph m_Graph;
+        [NonSerialized] bool m_Hooked;
 
         public event Action<PlayableDirector> played;
         public event Action<PlayableDirector> paused;

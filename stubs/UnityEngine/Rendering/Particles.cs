@@ -87,10 +87,10 @@ namespace UnityEngine
         }
 
         readonly Settings m_Settings = new Settings();
-        bool m_Playing, m_Paused;
-        double m_StartTime;
-        float m_PausedAt;
-        bool m_AutoStarted;
+        [NonSerialized] bool m_Playing, m_Paused;
+        [NonSerialized] double m_StartTime;
+        [NonSerialized] float m_PausedAt;
+        [NonSerialized] bool m_AutoStarted;
 
         public MainModule main { get { return new MainModule(m_Settings); } }
         public EmissionModule emission { get { return new EmissionModule(m_Settings); } }

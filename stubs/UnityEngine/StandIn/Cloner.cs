@@ -88,13 +88,14 @@ namespace UnityEngine.StandIn
 
         static void CopyFields(Component src, Component dst, Dictionary<Object, Object> map)
         {
-            // the stand-in's own components: every field they declare (their state is the engine's serialized state)
+            // the stand-in's own components: the fields they declare, less run-time state (readonly, [NonSerialized], events)
             var chain = new List<Type>();
             for (var t = src.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
                 if (t.Assembly == typeof(Object).Assembly) chain.Add(t);
             foreach (var t in chain)
                 foreach (var f in t.GetFields(FieldFlags))
-                    if (!f.IsStatic && !f.IsLiteral) f.SetValue(dst, CopyValue(f.GetValue(src), map, 0));
+                    if (!f.IsStatic && !f.IsLiteral && !f.IsInitOnly && !f.IsNotSerialized && !typeof(Delegate).IsAssignableFrom(f.FieldType))
+                        f.SetValue(dst, CopyValue(f.GetValue(src), map, 0));
             foreach (var f in SerializedFields(src.GetType(), typeof(MonoBehaviour)))
                 if (f.DeclaringType.Assembly != typeof(Object).Assembly) f.SetValue(dst, CopyValue(f.GetValue(src), map, 0));
         }

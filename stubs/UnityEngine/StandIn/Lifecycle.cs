@@ -141,7 +141,12 @@ namespace UnityEngine.StandIn
         internal static void DestroyComponent(Component c)
         {
             if (c.m_destroyed) return;
-            if (c is Transform) { if (c.gameObject != null) DestroyGameObject(c.gameObject); return; }
+            if (c is Transform)
+            {
+                if (c.gameObject != null && c.gameObject.m_destroyed) return;
+                Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
+                return;
+            }
             if (c is MonoBehaviour mb)
             {
                 Disable(mb);

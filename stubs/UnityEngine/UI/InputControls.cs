@@ -95,7 +95,7 @@ namespace UnityEngine.UI
         [SerializeField] SubmitEvent m_OnSubmit = new SubmitEvent();
         [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-        bool m_Focused;
+        [NonSerialized] bool m_Focused;
 
         protected InputField() { }
 
@@ -232,7 +232,7 @@ namespace UnityEngine.UI
         [SerializeField] int m_Value;
         [SerializeField] OptionDataList m_Options = new OptionDataList();
         [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
-        bool m_Shown;
+        [NonSerialized] bool m_Shown;
 
         protected Dropdown() { }
 

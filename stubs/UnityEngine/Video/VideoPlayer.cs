@@ -39,8 +39,8 @@ namespace UnityEngine.Video
         public event TimeEventHandler clockResyncOccurred;
         public event FrameReadyEventHandler frameReady;
 
-        bool m_Prepared, m_Preparing, m_Playing, m_Paused, m_Hooked;
-        double m_Time, m_LastTick;
+        [NonSerialized] bool m_Prepared, m_Preparing, m_Playing, m_Paused, m_Hooked;
+        [NonSerialized] double m_Time, m_LastTick;
         readonly bool[] m_Mute = new bool[8];
         readonly float[] m_Volume = { 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f };
 
