@@ -1,0 +1,9 @@
+using UnityEngine;
+using IwSdk.Component.Gimmick;
+
+namespace IwSdk.Component.Area
+{
+    public class IW_FixedCameraArea : IW_AreaBase
+    {
+    }
+}

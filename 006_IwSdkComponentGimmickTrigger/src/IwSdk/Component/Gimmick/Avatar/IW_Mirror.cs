@@ -1,0 +1,9 @@
+using UnityEngine;
+using IwSdk.Component.Gimmick;
+
+namespace IwSdk.Component.Gimmick.Avatar
+{
+    public class IW_Mirror : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using IwSdk.Component.Gimmick;
+
+namespace IwSdk.Component.Gimmick.Gadget
+{
+    public class IW_PickupableChat : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using IwSdk.Component.Gimmick;
+
+namespace IwSdk.Component.Gimmick.World
+{
+    public class IW_TextureBank : MonoBehaviour
+    {
+    }
+}

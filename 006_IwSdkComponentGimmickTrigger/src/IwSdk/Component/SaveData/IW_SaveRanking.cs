@@ -1,0 +1,9 @@
+using UnityEngine;
+using IwSdk.Component.Gimmick;
+
+namespace IwSdk.Component.SaveData
+{
+    public class IW_SaveRanking : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using IwSdk.Component.Gimmick;
+
+namespace IwSdk.Component.Update
+{
+    public class IW_UpdateBase : MonoBehaviour
+    {
+    }
+}
