@@ -1,9 +1,18 @@
-using UnityEngine;
+using System.Collections.Generic;
 using IwSdk.Component.Gimmick;
+using UnityEngine;
 
 namespace IwSdk.Component.Area
 {
+    /// <summary>
+    /// An area in which the gimmicks TargetGimmicks can be selected (operated).
+    /// </summary>
     public class IW_GimmickSelectableArea : IW_AreaBase
     {
+        //--------------------------------------------------------------
+        [SerializeField] List<IW_GimmickBase> targetGimmicks_ = new List<IW_GimmickBase>();
+
+        //--------------------------------------------------------------
+        public List<IW_GimmickBase> TargetGimmicks => targetGimmicks_;
     }
 }

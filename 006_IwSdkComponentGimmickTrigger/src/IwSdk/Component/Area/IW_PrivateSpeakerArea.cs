@@ -1,8 +1,10 @@
 using UnityEngine;
-using IwSdk.Component.Gimmick;
 
 namespace IwSdk.Component.Area
 {
+    /// <summary>
+    /// An area whose players hear only each other. It has no settings of its own.
+    /// </summary>
     public class IW_PrivateSpeakerArea : IW_AreaBase
     {
     }
