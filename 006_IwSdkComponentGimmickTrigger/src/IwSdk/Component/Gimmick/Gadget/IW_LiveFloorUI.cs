@@ -1,9 +1,14 @@
 using UnityEngine;
-using IwSdk.Component.Gimmick;
 
 namespace IwSdk.Component.Gimmick.Gadget
 {
-    public class IW_LiveFloorUI : MonoBehaviour
+    /// <summary>
+    /// The operation UI of a live stage: which stream monitor (obsGimmick_) its URL and camera
+    /// lists come from.
+    /// </summary>
+    public class IW_LiveFloorUI : IW_BaseGimmickUI
     {
+        //--------------------------------------------------------------
+        public IW_StreamingOBS obsGimmick_ = null;
     }
 }

@@ -44,27 +44,33 @@ namespace IwSdk.Component.Gimmick.Gadget
         }
 
         //--------------------------------------------------------------
-        // 読み込み時の表示（最初に呼ばれた時に覚える）
+        // 読み込み時の表示を覚えておく
+        public void StoreInitialize()
+        {
+            initTargetList_ = new List<InitTargetData>();
+            foreach (var target in displayTargetList_)
+            {
+                var init = new InitTargetData();
+                if (target.displayMesh_ != null)
+                {
+                    var mat = target.displayMesh_.material;
+                    init.initTexture_ = (target.displayMeshTextureName_ != "" && mat.HasProperty(target.displayMeshTextureName_)) ? mat.GetTexture(target.displayMeshTextureName_) : mat.mainTexture;
+                    init.initLossyScale_ = target.displayMesh_.transform.lossyScale;
+                }
+                if (target.displaySprite_ != null)
+                {
+                    init.initSprite_ = target.displaySprite_.sprite;
+                }
+                initTargetList_.Add(init);
+            }
+        }
+
+        // 読み込み時の表示（まだ覚えていなければ今の表示）
         public InitTargetData GetInitTargetData(int index)
         {
             if (initTargetList_ == null)
             {
-                initTargetList_ = new List<InitTargetData>();
-                foreach (var target in displayTargetList_)
-                {
-                    var init = new InitTargetData();
-                    if (target.displayMesh_ != null)
-                    {
-                        var mat = target.displayMesh_.material;
-                        init.initTexture_ = (target.displayMeshTextureName_ != "" && mat.HasProperty(target.displayMeshTextureName_)) ? mat.GetTexture(target.displayMeshTextureName_) : mat.mainTexture;
-                        init.initLossyScale_ = target.displayMesh_.transform.lossyScale;
-                    }
-                    if (target.displaySprite_ != null)
-                    {
-                        init.initSprite_ = target.displaySprite_.sprite;
-                    }
-                    initTargetList_.Add(init);
-                }
+                StoreInitialize();
             }
             return initTargetList_[index];
         }

@@ -1,9 +1,0 @@
-using UnityEngine;
-using IwSdk.Component.Gimmick;
-
-namespace IwSdk.Component.Gimmick.Avatar
-{
-    public class IW_VelocityAvatarCollision : MonoBehaviour
-    {
-    }
-}

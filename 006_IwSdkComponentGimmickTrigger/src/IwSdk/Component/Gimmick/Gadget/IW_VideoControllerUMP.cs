@@ -1,9 +1,0 @@
-using UnityEngine;
-using IwSdk.Component.Gimmick;
-
-namespace IwSdk.Component.Gimmick.Gadget
-{
-    public class IW_VideoControllerUMP : MonoBehaviour
-    {
-    }
-}
