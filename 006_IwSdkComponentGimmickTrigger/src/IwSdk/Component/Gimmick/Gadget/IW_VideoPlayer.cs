@@ -1,9 +1,47 @@
+using System.Collections.Generic;
 using UnityEngine;
-using IwSdk.Component.Gimmick;
 
 namespace IwSdk.Component.Gimmick.Gadget
 {
+    /// <summary>
+    /// A video player gimmick with a list of clips; the client's controller plays them and keeps
+    /// CurrentPlayIndex and IsSetupPlayer up to date. Its triggers carry the control actions.
+    /// </summary>
     public class IW_VideoPlayer : IW_GimmickBase
     {
+        //--------------------------------------------------------------
+        // 操作の種類（同期で送る）
+        public enum ControlType
+        {
+            None,
+            Play,
+            Pause,
+            Stop,
+            Next,
+            Prev,
+        }
+
+        //--------------------------------------------------------------
+        public bool isPlaySame = false;     //同じ番号でも再生し直す
+
+        //--------------------------------------------------------------
+        public int CurrentPlayIndex { get; set; } = -1;     //再生中の番号（-1で無し）
+        public bool IsSetupPlayer { get; set; } = false;    //プレイヤーの準備ができた
+
+        //--------------------------------------------------------------
+        // index番目のトリガー（直下の子の順）。無ければnull
+        public IW_GimmickTriggerCluster GetGimmickTrigger(int index)
+        {
+            var list = new List<IW_GimmickTriggerCluster>();
+            for (int i = 0; i < transform.childCount; ++i)
+            {
+                var trigger = transform.GetChild(i).GetComponent<IW_GimmickTriggerCluster>();
+                if (trigger != null)
+                {
+                    list.Add(trigger);
+                }
+            }
+            return (0 <= index && index < list.Count) ? list[index] : null;
+        }
     }
 }
