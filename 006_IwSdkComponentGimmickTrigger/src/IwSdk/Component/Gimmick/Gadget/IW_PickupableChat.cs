@@ -1,9 +1,37 @@
 using UnityEngine;
-using IwSdk.Component.Gimmick;
 
 namespace IwSdk.Component.Gimmick.Gadget
 {
+    /// <summary>
+    /// A chat board that can be picked up (with IW_Pickup on the same object): the client opens
+    /// its log menu (Menu) while it is held, and says which hand holds it.
+    /// </summary>
     public class IW_PickupableChat : MonoBehaviour
     {
+        //--------------------------------------------------------------
+        float timer_ = 0f;      //最後に書き込んでからの時間
+
+        //--------------------------------------------------------------
+        public GameObject Menu { get; set; } = null;    //開いているログメニュー
+        public bool IsRightHand { get; private set; } = false;
+        public float Timer => timer_;
+
+        //--------------------------------------------------------------
+        public void ResetTimer(float time)
+        {
+            timer_ = time;
+        }
+
+        // 持っている手
+        public void SetHand(bool isR)
+        {
+            IsRightHand = isR;
+        }
+
+        //--------------------------------------------------------------
+        void Update()
+        {
+            timer_ += Time.deltaTime;
+        }
     }
 }
