@@ -10,11 +10,10 @@ namespace IwSdk.Component.Gimmick.Gadget
     {
         //--------------------------------------------------------------
         float timer_ = 0f;      //最後に書き込んでからの時間
+        bool isRightHand_ = false;  //右手で持っている
 
         //--------------------------------------------------------------
         public GameObject Menu { get; set; } = null;    //開いているログメニュー
-        public bool IsRightHand { get; private set; } = false;
-        public float Timer => timer_;
 
         //--------------------------------------------------------------
         public void ResetTimer(float time)
@@ -25,7 +24,7 @@ namespace IwSdk.Component.Gimmick.Gadget
         // 持っている手
         public void SetHand(bool isR)
         {
-            IsRightHand = isR;
+            isRightHand_ = isR;
         }
 
         //--------------------------------------------------------------
