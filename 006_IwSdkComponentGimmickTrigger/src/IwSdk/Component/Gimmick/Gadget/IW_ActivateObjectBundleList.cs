@@ -6,7 +6,7 @@ namespace IwSdk.Component.Gimmick.Gadget
     /// A bundle of objects switched on and off together by the bundle actions; StateList keeps
     /// the on/off state of each target (ActiveTarget), which is what the client shares.
     /// </summary>
-    public class IW_ActivateObjectBundleList : IW_GimmickBase
+    public class IW_ActivateObjectBundleList : MonoBehaviour
     {
         //--------------------------------------------------------------
         [SerializeField] GameObject[] activeTarget_ = new GameObject[0];

@@ -6,7 +6,7 @@ namespace IwSdk.Component.Gimmick.Gadget
     /// A live stage: the monitor that shows the stream and the timeline the show runs on, which
     /// the floor's operation UI controls.
     /// </summary>
-    public class IW_LiveFloor : IW_GimmickBase
+    public class IW_LiveFloor : MonoBehaviour
     {
         //--------------------------------------------------------------
         public IW_StreamingOBS liveMonitorMovie_ = null;
