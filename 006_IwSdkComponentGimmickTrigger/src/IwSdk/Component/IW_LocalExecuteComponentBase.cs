@@ -1,9 +1,15 @@
 using UnityEngine;
-using IwSdk.Component.Gimmick;
 
 namespace IwSdk.Component
 {
-    public class IW_LocalExecuteComponentBase : MonoBehaviour
+    /// <summary>
+    /// Base of components on a gimmick that run on this client only, after the gimmick's actions
+    /// have been carried out (Execute).
+    /// </summary>
+    public abstract class IW_LocalExecuteComponentBase : MonoBehaviour
     {
+        //--------------------------------------------------------------
+        // アクション実行後にコール
+        public abstract void Execute();
     }
 }
