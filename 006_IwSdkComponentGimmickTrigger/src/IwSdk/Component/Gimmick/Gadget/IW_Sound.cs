@@ -74,15 +74,21 @@ namespace IwSdk.Component.Gimmick.Gadget
         }
 
         //--------------------------------------------------------------
-        // 単体クリップの有無で再生先の作り直しが要るか
+        // 再生先の作り直しが要るか。単体クリップは毎回、リストは再生先がリストと違えば
         public bool NeedTableChange(bool isSingle)
         {
-            var count = isSingle ? 1 : audioClips_.Count;
-            if (setAudioList_.Count != count)
+            if (isSingle || setAudioList_.Count != audioClips_.Count)
             {
                 return true;
             }
-            return isSingle ? true : setAudioList_.Count > 0 && setAudioList_[0].clip != audioClips_[0];
+            for (int i = 0; i < audioClips_.Count; ++i)
+            {
+                if (setAudioList_[i] == null || setAudioList_[i].clip != audioClips_[i])
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         //--------------------------------------------------------------

@@ -20,7 +20,7 @@ namespace IwSdk.Component.Gimmick.Gadget
         [SerializeField] float chromaKeyColorNearTop_ = 0f;
         [SerializeField] bool disableFullScreen_ = false;
 
-        IW_WebVideoPlayerArea colliderArea_ = null;
+        IW_WebVideoPlayerArea colliderArea_ = null;     //再生エリア
 
         //--------------------------------------------------------------
         public string MonitorName => monitorName_;
@@ -31,7 +31,6 @@ namespace IwSdk.Component.Gimmick.Gadget
         public float ChromaKeyColorNearDown => chromaKeyColorNearDown_;
         public float ChromaKeyColorNearTop => chromaKeyColorNearTop_;
         public bool DisableFullScreen => disableFullScreen_;
-        public IW_WebVideoPlayerArea ColliderArea => colliderArea_;
 
         public bool TryPlay { get; set; } = false;              //再生を試みた（範囲に入った）
         public float SettedDistance { get; set; } = 0f;         //再生する距離（0で距離判定なし）
