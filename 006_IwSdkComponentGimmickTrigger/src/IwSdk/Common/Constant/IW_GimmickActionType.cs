@@ -72,7 +72,6 @@ namespace IwSdk.Common.Constant
         GAT_UNKNOWN = 100,
         CREATE_OBJECT = 101,
         CheckState = 102,
-        GimmickActionTypeLocalNotify = 103,
         IMAGE_FULL_SCREEN = 104,
         PAYMENT = 105,
         PDF_FULL_SCREEN = 106,
@@ -183,6 +182,7 @@ namespace IwSdk.Common.Constant
         WAS_PROTO_ACTIVATEOBJECTBUNDLE_SET = GIMMICK_ACTION_TYPE_OBJECT_BUNDLE_ACTIVATE,
         ACTIVATE_OBJECT_BUNDLE = GIMMICK_ACTION_TYPE_OBJECT_BUNDLE_ACTIVATE,
         SetChair = SET_SIT,
-        ShareCamera = GimmickActionTypeLocalNotify,
+        GimmickActionTypeLocalNotify = SET_LOCALNOTIFY_CHECK,
+        ShareCamera = SET_LOCALNOTIFY_CHECK,
     }
 }

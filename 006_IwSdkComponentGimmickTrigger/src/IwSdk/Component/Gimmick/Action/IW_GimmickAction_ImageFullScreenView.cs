@@ -1,0 +1,20 @@
+using IwSdk.Common.Constant;
+using UnityEngine;
+
+namespace IwSdk.Component.Gimmick.Action
+{
+    /// <summary>
+    /// Shows a texture full screen.
+    /// </summary>
+    public class IW_GimmickAction_ImageFullScreenView : IW_GimmickActionCluster
+    {
+        //--------------------------------------------------------------
+        public Texture DisplayTexture = null;
+
+        //--------------------------------------------------------------
+        public override IW_GimmickActionType GetActionType()
+        {
+            return IW_GimmickActionType.IMAGE_FULL_SCREEN;
+        }
+    }
+}
