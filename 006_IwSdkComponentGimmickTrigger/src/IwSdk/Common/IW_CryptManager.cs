@@ -40,13 +40,13 @@ namespace IwSdk.Common
         }
 
         //--------------------------------------------------------------
-        public void StartDecrypt(byte[] data, byte[] key, byte[] iv, DoneDelegate done, DoneDelegate fail, CallbackContext context)
+        public void StartDecrypt(byte[] data, byte[] key, byte[] iv, DoneDelegate done, DoneDelegate fail = null, CallbackContext context = null)
         {
             Start(data, key, iv, false, done, fail, context);
         }
 
         //--------------------------------------------------------------
-        public void StartEncrypt(byte[] data, byte[] key, byte[] iv, DoneDelegate done, DoneDelegate fail, CallbackContext context)
+        public void StartEncrypt(byte[] data, byte[] key, byte[] iv, DoneDelegate done, DoneDelegate fail = null, CallbackContext context = null)
         {
             Start(data, key, iv, true, done, fail, context);
         }

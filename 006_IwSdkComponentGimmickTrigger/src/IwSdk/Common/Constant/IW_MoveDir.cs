@@ -1,14 +1,10 @@
 namespace IwSdk.Common.Constant
 {
     /// <summary>
-    /// Direction the local avatar is moving in; STOP when it stands still.
+    /// Values of the avatar animator's MoveDir parameter; STOP while the avatar stands still.
     /// </summary>
-    public enum IW_MoveDir
+    public static class IW_MoveDir
     {
-        STOP,
-        FORWARD,
-        BACK,
-        LEFT,
-        RIGHT,
+        public const int STOP = 0;
     }
 }

@@ -37,6 +37,34 @@ namespace IwSdk.Component.Gimmick.Action
         public eSetType setVelocityType_ = eSetType.eReplace;
 
         //--------------------------------------------------------------
+        // アバターに与える速度
+        public class VelocityData
+        {
+            public Vector3 velocity;
+            public eSetType setType;
+        }
+
+        //--------------------------------------------------------------
+        // アバター用の速度（向きは固定方向か、このオブジェクトの軸）
+        public VelocityData CreateVelocityData()
+        {
+            var dir = setVelocityDir_;
+            if (isTransformDir_)
+            {
+                switch (velocityDirType_)
+                {
+                    case eTransFormDir.Forward: dir = transform.forward; break;
+                    case eTransFormDir.Back: dir = -transform.forward; break;
+                    case eTransFormDir.Right: dir = transform.right; break;
+                    case eTransFormDir.Left: dir = -transform.right; break;
+                    case eTransFormDir.Up: dir = transform.up; break;
+                    case eTransFormDir.Down: dir = -transform.up; break;
+                }
+            }
+            return new VelocityData { velocity = dir.normalized * setVelocityForce_, setType = setVelocityType_ };
+        }
+
+        //--------------------------------------------------------------
         public override IW_GimmickActionType GetActionType()
         {
             return IW_GimmickActionType.SET_VELOCITY;

@@ -12,6 +12,13 @@ namespace IwSdk.Component.Gimmick.Action
         public byte[] TemporaryArray = new byte[0];
 
         //--------------------------------------------------------------
+        // 受信した値を保持する
+        public void StoreValue(byte[] data)
+        {
+            TemporaryArray = (byte[])data.Clone();
+        }
+
+        //--------------------------------------------------------------
         public override IW_GimmickActionType GetActionType()
         {
             return IW_GimmickActionType.SET_VALUE_STORET;
