@@ -72,6 +72,22 @@ namespace IwSdk.Component.Gimmick.Action
         }
 
         //--------------------------------------------------------------
+        public void SetAmbientOcculusion(bool enable, bool Mode_override, uint Mode_value, bool intensity_override, float intensity_value, bool thicknessModifier_override, float thicknessModifier_value, bool Color_override, Color Color_value, bool AmbientOnly_override, bool AmbientOnly_value)
+        {
+            ambientOcculusion_enable = enable;
+            ambientOcculusion_Mode_override = Mode_override;
+            ambientOcculusion_Mode_value = Mode_value;
+            ambientOcculusion_intensity_override = intensity_override;
+            ambientOcculusion_intensity_value = intensity_value;
+            ambientOcculusion_thicknessModifier_override = thicknessModifier_override;
+            ambientOcculusion_thicknessModifier_value = thicknessModifier_value;
+            ambientOcculusion_Color_override = Color_override;
+            ambientOcculusion_Color_value = Color_value;
+            ambientOcculusion_AmbientOnly_override = AmbientOnly_override;
+            ambientOcculusion_AmbientOnly_value = AmbientOnly_value;
+        }
+
+        //--------------------------------------------------------------
         public enum AutoExposure_Param
         {
             ENABLE,
@@ -118,6 +134,26 @@ namespace IwSdk.Component.Gimmick.Action
             SpeedUp_value = autoExposure_SpeedUp_value;
             SpeedDown_override = autoExposure_SpeedDown_override;
             SpeedDown_value = autoExposure_SpeedDown_value;
+        }
+
+        //--------------------------------------------------------------
+        public void SetAutoExposureParameter(bool enable, bool filtering_override, Vector2 filtering_value, bool Minimum_override, float Minimum_value, bool Maximum_override, float Maximum_value, bool ExposureCompensation_override, float ExposureCompensation_value, bool Type_override, uint Type_value, bool SpeedUp_override, float SpeedUp_value, bool SpeedDown_override, float SpeedDown_value)
+        {
+            autoExposure_enable = enable;
+            autoExposure_filtering_override = filtering_override;
+            autoExposure_filtering_value = filtering_value;
+            autoExposure_Minimum_override = Minimum_override;
+            autoExposure_Minimum_value = Minimum_value;
+            autoExposure_Maximum_override = Maximum_override;
+            autoExposure_Maximum_value = Maximum_value;
+            autoExposure_ExposureCompensation_override = ExposureCompensation_override;
+            autoExposure_ExposureCompensation_value = ExposureCompensation_value;
+            autoExposure_Type_override = Type_override;
+            autoExposure_Type_value = Type_value;
+            autoExposure_SpeedUp_override = SpeedUp_override;
+            autoExposure_SpeedUp_value = SpeedUp_value;
+            autoExposure_SpeedDown_override = SpeedDown_override;
+            autoExposure_SpeedDown_value = SpeedDown_value;
         }
 
         //--------------------------------------------------------------
@@ -175,6 +211,28 @@ namespace IwSdk.Component.Gimmick.Action
         }
 
         //--------------------------------------------------------------
+        public void SetBloomParameter(bool enable, bool intensity_override, float intensity_value, bool threshold_override, float threshold_value, bool softKnee_override, float softKnee_value, bool clamp_override, float clamp_value, bool diffusion_override, float diffusion_value, bool anamorphicRatio_override, float anamorphicRatio_value, bool color_override, Color color_value, bool fastMode_override, bool fastMode_value)
+        {
+            bloom_enable = enable;
+            bloom_intensity_override = intensity_override;
+            bloom_intensity_value = intensity_value;
+            bloom_threshold_override = threshold_override;
+            bloom_threshold_value = threshold_value;
+            bloom_softKnee_override = softKnee_override;
+            bloom_softKnee_value = softKnee_value;
+            bloom_clamp_override = clamp_override;
+            bloom_clamp_value = clamp_value;
+            bloom_diffusion_override = diffusion_override;
+            bloom_diffusion_value = diffusion_value;
+            bloom_anamorphicRatio_override = anamorphicRatio_override;
+            bloom_anamorphicRatio_value = anamorphicRatio_value;
+            bloom_color_override = color_override;
+            bloom_color_value = color_value;
+            bloom_fastMode_override = fastMode_override;
+            bloom_fastMode_value = fastMode_value;
+        }
+
+        //--------------------------------------------------------------
         public enum ChromaticAberration_Param
         {
             ENABLE,
@@ -196,6 +254,16 @@ namespace IwSdk.Component.Gimmick.Action
             intensity_value = chromaticAberration_intensity_value;
             fastMode_override = chromaticAberration_fastMode_override;
             fastMode_value = chromaticAberration_fastMode_value;
+        }
+
+        //--------------------------------------------------------------
+        public void SetChromaticAberrationParameter(bool enable, bool intensity_override, float intensity_value, bool fastMode_override, bool fastMode_value)
+        {
+            chromaticAberration_enable = enable;
+            chromaticAberration_intensity_override = intensity_override;
+            chromaticAberration_intensity_value = intensity_value;
+            chromaticAberration_fastMode_override = fastMode_override;
+            chromaticAberration_fastMode_value = fastMode_value;
         }
 
         //--------------------------------------------------------------
@@ -233,6 +301,20 @@ namespace IwSdk.Component.Gimmick.Action
         }
 
         //--------------------------------------------------------------
+        public void SetDepthOfFieldParameter(bool enable, bool FocusDistance_override, float FocusDistance_value, bool Aperture_override, float Aperture_value, bool FocalLength_override, float FocalLength_value, bool MaxBlurSize_override, uint MaxBlurSize_value)
+        {
+            depthOfField_enable = enable;
+            depthOfField_FocusDistance_override = FocusDistance_override;
+            depthOfField_FocusDistance_value = FocusDistance_value;
+            depthOfField_Aperture_override = Aperture_override;
+            depthOfField_Aperture_value = Aperture_value;
+            depthOfField_FocalLength_override = FocalLength_override;
+            depthOfField_FocalLength_value = FocalLength_value;
+            depthOfField_MaxBlurSize_override = MaxBlurSize_override;
+            depthOfField_MaxBlurSize_value = MaxBlurSize_value;
+        }
+
+        //--------------------------------------------------------------
         public enum Grain_Param
         {
             ENABLE,
@@ -264,6 +346,20 @@ namespace IwSdk.Component.Gimmick.Action
             Size_value = grain_Size_value;
             LuminanceContribution_override = grain_LuminanceContribution_override;
             LuminanceContribution_value = grain_LuminanceContribution_value;
+        }
+
+        //--------------------------------------------------------------
+        public void SetGrainParameter(bool enable, bool Colored_override, bool Colored_value, bool Intensity_override, float Intensity_value, bool Size_override, float Size_value, bool LuminanceContribution_override, float LuminanceContribution_value)
+        {
+            grain_enable = enable;
+            grain_Colored_override = Colored_override;
+            grain_Colored_value = Colored_value;
+            grain_Intensity_override = Intensity_override;
+            grain_Intensity_value = Intensity_value;
+            grain_Size_override = Size_override;
+            grain_Size_value = Size_value;
+            grain_LuminanceContribution_override = LuminanceContribution_override;
+            grain_LuminanceContribution_value = LuminanceContribution_value;
         }
 
         //--------------------------------------------------------------
@@ -311,6 +407,24 @@ namespace IwSdk.Component.Gimmick.Action
         }
 
         //--------------------------------------------------------------
+        public void SetLensDistortionParameter(bool enable, bool Intensity_override, float Intensity_value, bool X_Multiplier_override, float X_Multiplier_value, bool Y_Multiplier_override, float Y_Multiplier_value, bool Center_X_override, float Center_X_value, bool Center_Y_override, float Center_Y_value, bool Scale_override, float Scale_value)
+        {
+            lensDistortion_enable = enable;
+            lensDistortion_Intensity_override = Intensity_override;
+            lensDistortion_Intensity_value = Intensity_value;
+            lensDistortion_X_Multiplier_override = X_Multiplier_override;
+            lensDistortion_X_Multiplier_value = X_Multiplier_value;
+            lensDistortion_Y_Multiplier_override = Y_Multiplier_override;
+            lensDistortion_Y_Multiplier_value = Y_Multiplier_value;
+            lensDistortion_Center_X_override = Center_X_override;
+            lensDistortion_Center_X_value = Center_X_value;
+            lensDistortion_Center_Y_override = Center_Y_override;
+            lensDistortion_Center_Y_value = Center_Y_value;
+            lensDistortion_Scale_override = Scale_override;
+            lensDistortion_Scale_value = Scale_value;
+        }
+
+        //--------------------------------------------------------------
         public enum Motionblur_Param
         {
             ENABLE,
@@ -332,6 +446,16 @@ namespace IwSdk.Component.Gimmick.Action
             ShutterAngle_value = motionblur_ShutterAngle_value;
             SampleCount_override = motionblur_SampleCount_override;
             SampleCount_value = motionblur_SampleCount_value;
+        }
+
+        //--------------------------------------------------------------
+        public void SetMotionBlurParameter(bool enable, bool ShutterAngle_override, float ShutterAngle_value, bool SampleCount_override, int SampleCount_value)
+        {
+            motionblur_enable = enable;
+            motionblur_ShutterAngle_override = ShutterAngle_override;
+            motionblur_ShutterAngle_value = ShutterAngle_value;
+            motionblur_SampleCount_override = SampleCount_override;
+            motionblur_SampleCount_value = SampleCount_value;
         }
 
         //--------------------------------------------------------------
@@ -366,6 +490,20 @@ namespace IwSdk.Component.Gimmick.Action
             DistanceFade_value = screenSpaceReflections_DistanceFade_value;
             Vignette_override = screenSpaceReflections_Vignette_override;
             Vignette_value = screenSpaceReflections_Vignette_value;
+        }
+
+        //--------------------------------------------------------------
+        public void SetScreenSpaceReflectionPresetParameter(bool enable, bool Preset_override, uint Preset_value, bool MaximumMarchDistance_override, float MaximumMarchDistance_value, bool DistanceFade_override, float DistanceFade_value, bool Vignette_override, float Vignette_value)
+        {
+            screenSpaceReflections_enable = enable;
+            screenSpaceReflections_Preset_override = Preset_override;
+            screenSpaceReflections_Preset_value = Preset_value;
+            screenSpaceReflections_MaximumMarchDistance_override = MaximumMarchDistance_override;
+            screenSpaceReflections_MaximumMarchDistance_value = MaximumMarchDistance_value;
+            screenSpaceReflections_DistanceFade_override = DistanceFade_override;
+            screenSpaceReflections_DistanceFade_value = DistanceFade_value;
+            screenSpaceReflections_Vignette_override = Vignette_override;
+            screenSpaceReflections_Vignette_value = Vignette_value;
         }
 
         //--------------------------------------------------------------
@@ -415,6 +553,26 @@ namespace IwSdk.Component.Gimmick.Action
             Roundness_value = vignette_Roundness_value;
             Rounded_override = vignette_Rounded_override;
             Rounded_value = vignette_Rounded_value;
+        }
+
+        //--------------------------------------------------------------
+        public void SetVignetteParameter(bool enable, bool Mode_override, uint Mode_value, bool color_override, Color color_value, bool Center_override, Vector2 Center_value, bool Intensity_override, float Intensity_value, bool Smoothness_override, float Smoothness_value, bool Roundness_override, float Roundness_value, bool Rounded_override, bool Rounded_value)
+        {
+            vignette_enable = enable;
+            vignette_Mode_override = Mode_override;
+            vignette_Mode_value = Mode_value;
+            vignette_color_override = color_override;
+            vignette_color_value = color_value;
+            vignette_Center_override = Center_override;
+            vignette_Center_value = Center_value;
+            vignette_Intensity_override = Intensity_override;
+            vignette_Intensity_value = Intensity_value;
+            vignette_Smoothness_override = Smoothness_override;
+            vignette_Smoothness_value = Smoothness_value;
+            vignette_Roundness_override = Roundness_override;
+            vignette_Roundness_value = Roundness_value;
+            vignette_Rounded_override = Rounded_override;
+            vignette_Rounded_value = Rounded_value;
         }
 
         //--------------------------------------------------------------
