@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using IwSdk.Component.Gimmick.Action;
 using UnityEngine;
 
 namespace IwSdk.Component.Gimmick.Gadget
@@ -47,6 +48,7 @@ namespace IwSdk.Component.Gimmick.Gadget
         [SerializeField] string doorAnyUserId_ = "";
         [SerializeField] eCheckType doorCheckType_ = eCheckType.eGoodUser;
         [SerializeField] List<string> checkUserList_ = new List<string>();
+        [SerializeField] IW_GimmickAction_WorldChange actionWorldChange_ = null;  //移動のアクション
 
         //--------------------------------------------------------------
         public eRoomType WarpRoomType => warpRoomType_;
@@ -55,5 +57,6 @@ namespace IwSdk.Component.Gimmick.Gadget
         public string DoorAnyUserId => doorAnyUserId_;
         public eCheckType DoorCheckType => doorCheckType_;
         public List<string> CheckUserList => checkUserList_;
+        public IW_GimmickAction_WorldChange ActionWorldChange => actionWorldChange_;
     }
 }

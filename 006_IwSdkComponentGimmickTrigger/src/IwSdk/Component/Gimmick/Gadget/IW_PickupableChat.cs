@@ -1,3 +1,4 @@
+using IwSdk.Component.Gimmick.Action;
 using UnityEngine;
 
 namespace IwSdk.Component.Gimmick.Gadget
@@ -19,6 +20,29 @@ namespace IwSdk.Component.Gimmick.Gadget
         public void ResetTimer(float time)
         {
             timer_ = time;
+        }
+
+        // 表示設定のアクション（番号と大きさを入れて返す）。無ければnull
+        public IW_GimmickAction_ChatPickupInfo GetChatPickInfoAction(int chatAssign, float scaleRate)
+        {
+            var action = GetComponentInChildren<IW_GimmickAction_ChatPickupInfo>(true);
+            if (action != null)
+            {
+                action.chatAssign_ = chatAssign;
+                action.scaleRate_ = scaleRate;
+            }
+            return action;
+        }
+
+        // 文字を書くアクション（文字を入れて返す）。無ければnull
+        public IW_GimmickAction_SetText GetTextAction(string text)
+        {
+            var action = GetComponentInChildren<IW_GimmickAction_SetText>(true);
+            if (action != null)
+            {
+                action.text_ = text;
+            }
+            return action;
         }
 
         // 持っている手

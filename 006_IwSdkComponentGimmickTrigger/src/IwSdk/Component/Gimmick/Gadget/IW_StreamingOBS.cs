@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using IwSdk.Component.Gimmick.Action;
 using UnityEngine;
 
 namespace IwSdk.Component.Gimmick.Gadget
@@ -27,6 +28,7 @@ namespace IwSdk.Component.Gimmick.Gadget
         //--------------------------------------------------------------
         public List<string> obsDefaultURLs_ = new List<string>();
         public List<CameraActiveData> obsCameraActiveData_ = new List<CameraActiveData>();
+        public IW_GimmickAction_SetSelfieCamera obsSelfieCamera_ = null;   //配信に使う自撮りカメラ
 
         //--------------------------------------------------------------
         public IStreamingController ControllerOBS { get; set; } = null;

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace IwSdk.Component.Gimmick.Gadget
@@ -29,19 +28,11 @@ namespace IwSdk.Component.Gimmick.Gadget
         public bool IsSetupPlayer { get; set; } = false;    //プレイヤーの準備ができた
 
         //--------------------------------------------------------------
-        // index番目のトリガー（直下の子の順）。無ければnull
+        // index番目のトリガー。無ければnull
         public IW_GimmickTriggerCluster GetGimmickTrigger(int index)
         {
-            var list = new List<IW_GimmickTriggerCluster>();
-            for (int i = 0; i < transform.childCount; ++i)
-            {
-                var trigger = transform.GetChild(i).GetComponent<IW_GimmickTriggerCluster>();
-                if (trigger != null)
-                {
-                    list.Add(trigger);
-                }
-            }
-            return (0 <= index && index < list.Count) ? list[index] : null;
+            var list = GetTriggerList();
+            return (0 <= index && index < list.Count) ? list[index].GetComponent<IW_GimmickTriggerCluster>() : null;
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using IwSdk.Component.Gimmick.Action;
 using UnityEngine;
 
 namespace IwSdk.Component.Gimmick.Gadget
@@ -12,5 +13,18 @@ namespace IwSdk.Component.Gimmick.Gadget
     {
         //--------------------------------------------------------------
         public List<GameObject> createActionList = new List<GameObject>();
+
+        //--------------------------------------------------------------
+        // objを作るアクションを一覧の最後に加えて、その番号を返す
+        public int AddCloneActionLast(GameObject obj)
+        {
+            var actionObj = new GameObject("CreateAction_" + obj.name);
+            actionObj.transform.SetParent(transform, false);
+            var action = actionObj.AddComponent<IW_GimmickAction_ObjectCreate>();
+            action.createObject_ = obj;
+            action.listId_ = createActionList.Count;
+            createActionList.Add(actionObj);
+            return action.listId_;
+        }
     }
 }
