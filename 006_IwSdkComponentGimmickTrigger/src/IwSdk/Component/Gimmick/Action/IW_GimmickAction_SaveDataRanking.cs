@@ -1,0 +1,27 @@
+using IwSdk.Common.Constant;
+using UnityEngine;
+
+namespace IwSdk.Component.Gimmick.Action
+{
+    /// <summary>
+    /// Shows a ranking of the world's save data, ranked by points, by who holds the most, or by count.
+    /// </summary>
+    public class IW_GimmickAction_SaveDataRanking : IW_GimmickActionCluster
+    {
+        //--------------------------------------------------------------
+        public enum RankingType
+        {
+            Point,
+            Dominant,
+            Number,
+        }
+
+        public RankingType RankType = RankingType.Point;
+
+        //--------------------------------------------------------------
+        public override IW_GimmickActionType GetActionType()
+        {
+            return IW_GimmickActionType.SAVE_DATA_RANKING;
+        }
+    }
+}
