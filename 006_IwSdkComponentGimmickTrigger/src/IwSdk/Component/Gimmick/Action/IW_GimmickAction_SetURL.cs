@@ -1,0 +1,19 @@
+using IwSdk.Common.Constant;
+
+namespace IwSdk.Component.Gimmick.Action
+{
+    /// <summary>
+    /// Sets the URL the receivers' streaming monitor plays.
+    /// </summary>
+    public class IW_GimmickAction_SetURL : IW_GimmickActionCluster
+    {
+        //--------------------------------------------------------------
+        public string sendURL_ = "";
+
+        //--------------------------------------------------------------
+        public override IW_GimmickActionType GetActionType()
+        {
+            return IW_GimmickActionType.SET_URL;
+        }
+    }
+}
