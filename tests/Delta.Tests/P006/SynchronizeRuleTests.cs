@@ -5,6 +5,7 @@ using IwSdk.Common;
 using IwSdk.Common.Constant;
 using IwSdk.Component.Gimmick;
 using IwSdk.Component.Gimmick.Action;
+using IwSdk.Component.Gimmick.Trigger.ValueCheck;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -95,6 +96,33 @@ namespace Delta.Tests.P006
             {
                 ThreadFileLoaderManager.DeleteCacheFolder(folder);
             }
+        }
+
+        [Fact]
+        public void FlagStoreChange_SentAsBytes_IsStoredOnTheOtherClient_AndFiresItsExecute()
+        {
+            const string scene = "{\"elements_\":[{\"type_\":1,\"int_\":3},{\"type_\":3,\"string_\":\"a\"}]," +
+                "\"executes_\":[{\"assign_\":0,\"targetId_\":7,\"conditions_\":[{\"compareInt_\":5,\"operate_\":2}]}]}";
+            var sender = Serialized(new GameObject("a").AddComponent<IW_ValueCheckFlagStore>(), scene);
+            var receiver = Serialized(new GameObject("b").AddComponent<IW_ValueCheckFlagStore>(), scene);
+
+            sender.LoadValueToTemporary();
+            sender.SetTemporaryInt(5, 0);
+            sender.SetTemporaryString("page-2", 1);
+            Assert.False(receiver.PollingCheck());
+            receiver.StoreValue(sender.TemporaryArray);
+
+            int i = 0;
+            Assert.True(receiver.GetInt(ref i, 0));
+            Assert.Equal(5, i);
+            Assert.True(receiver.GetString(out var s, 1));
+            Assert.Equal("page-2", s);
+            Assert.False(receiver.GetString(out _, 0));     // slot 0 holds an int
+            Assert.True(receiver.PollingCheck());
+            var exec = new System.Collections.Generic.List<int>();
+            Assert.True(receiver.SearchExecute(ref exec));
+            Assert.Equal(new[] { 7 }, exec);
+            Assert.False(receiver.PollingCheck());
         }
     }
 }
