@@ -150,6 +150,31 @@ namespace IwSdk.Component.Gimmick
         }
 
         //--------------------------------------------------------------
+        // プレイヤーが入った・出た
+        private void OnTriggerEnter(Collider other)
+        {
+            if (IsPlayer(other))
+            {
+                CallOnCollision(IW_GimmickTriggerType.COLLISION_ENTER);
+            }
+        }
+
+        //--------------------------------------------------------------
+        private void OnTriggerExit(Collider other)
+        {
+            if (IsPlayer(other))
+            {
+                CallOnCollision(IW_GimmickTriggerType.COLLISION_EXIT);
+            }
+        }
+
+        //--------------------------------------------------------------
+        static bool IsPlayer(Collider other)
+        {
+            return other != null && other.gameObject.layer == LayerMask.NameToLayer(IW_LayerNameList.PlayerLayerName);
+        }
+
+        //--------------------------------------------------------------
         // 指定のトリガーを外から実行する
         public void ExternalExecute(IW_GimmickTriggerType trigger)
         {
