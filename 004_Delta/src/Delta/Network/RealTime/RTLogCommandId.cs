@@ -1,0 +1,11 @@
+namespace Delta.Network.RealTime
+{
+    /// <summary>
+    /// テキストチャットに付いたコマンド (RTLogManager.GetRTLogCommandId)
+    /// </summary>
+    public enum RTLogCommandId
+    {
+        None,
+        All,
+    }
+}
