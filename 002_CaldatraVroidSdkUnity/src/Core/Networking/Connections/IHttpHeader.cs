@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Caldatra.VroidSdk.Networking.Connections
+{
+    public interface IHttpHeader
+    {
+        Dictionary<string, string> ToDictionary();
+    }
+}

@@ -1,0 +1,10 @@
+namespace Caldatra.VroidSdk.Networking
+{
+    public enum HTTPMethod
+    {
+        Get,
+        Post,
+        Put,
+        Delete
+    }
+}
