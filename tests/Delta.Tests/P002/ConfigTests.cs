@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Delta.Tests.P002
 {
+    [Collection("Engine")]
     public class ConfigTests
     {
         const string Json = "{\"application_id\":\"app\",\"secret\":\"sec\",\"redirect_uri\":\"http://127.0.0.1\"," +
