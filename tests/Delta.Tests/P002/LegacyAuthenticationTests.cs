@@ -1,3 +1,4 @@
+// Holds a plain stand-in for the platform's OAuth sign-in service (Serve below), answering on a loopback HttpListener.
 using System;
 using System.IO;
 using System.Net;
