@@ -842,7 +842,7 @@ namespace Delta.Device
 			}
 			//移動方向分類
 			int moveDir = (isStanding ? GetMoveDir(ref moveVetor, forwardStand) : 0);
-			if (moveDir == 0 && AppConfig.Instance.lrInputOperation == AppConfig.LRInputOperation.Character)
+			if (moveDir == 0 && AppConfig.Instance.lrInputOperation == AppConfig.LRInputOperation.Move)
 			{
 				moveDir = GetMoveDirRight(ref moveVetor, forwardStand);
 			}
@@ -1008,10 +1008,11 @@ namespace Delta.Device
         public void SetLocalModel(GameObject obj)
 		{
 			SetHeight(DEFAULT_HEIGHT);
+			IW_AvatarCustom avatarCustom;
 
 			if (obj && obj.GetComponent<IW_AvatarCustom>())
 			{
-				var avatarCustom = obj.GetComponent<IW_AvatarCustom>();
+				avatarCustom = obj.GetComponent<IW_AvatarCustom>();
 				if (avatarCustom)
 				{
 					var cameraTransform = avatarCustom.CameraTransform;
@@ -1051,7 +1052,7 @@ namespace Delta.Device
 				AvatarDisplayLimit.Instance.BeginDisplayLimit(oldObj);
 			}
 
-			IW_AvatarCustom avatarCustom = oldObj.GetComponentInChildren<IW_AvatarCustom>();
+			avatarCustom = oldObj.GetComponentInChildren<IW_AvatarCustom>();
 			if (avatarCustom == null)
 			{
 				avatarCustom = oldObj.gameObject.AddComponent<IW_AvatarCustom>();

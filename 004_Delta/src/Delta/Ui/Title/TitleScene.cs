@@ -98,7 +98,7 @@ namespace Delta.Ui.Title
             MenuSingleton<TitleUi>.Instance.Initialize(this);
 
 
-            if (AppConfig.flowType == AppConfig.FlowType.ElementiusWord)
+            if (AppConfig.flowType == AppConfig.FlowType.Basic)
             {
                 if (AppConfig.VRoidEnabled)
                 {
@@ -252,7 +252,7 @@ namespace Delta.Ui.Title
             bar.Close();
 
             // INSTALLERを起動
-            string installerPath = Application.temporaryCachePath + "/" + "setup" + ".exe";
+            string installerPath = Application.temporaryCachePath + "/" + "setup" + downloadExtension;
             BinaryWriter bw = new BinaryWriter(new FileStream(installerPath, FileMode.Create, FileAccess.ReadWrite));
             bw.Write(www.downloadHandler.data);
             bw.Flush();
