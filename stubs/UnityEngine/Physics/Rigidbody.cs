@@ -10,5 +10,20 @@ namespace UnityEngine
         public bool isKinematic { get; set; }
         public bool useGravity { get; set; } = true;
         public float mass { get; set; } = 1f;
+
+        // No simulation: an impulse or velocity change moves the velocity at once; force and acceleration act over one fixed step.
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        {
+            if (isKinematic) return;
+            switch (mode)
+            {
+                case ForceMode.Impulse: velocity += force / mass; break;
+                case ForceMode.VelocityChange: velocity += force; break;
+                case ForceMode.Acceleration: velocity += force * Time.fixedDeltaTime; break;
+                default: velocity += force / mass * Time.fixedDeltaTime; break;
+            }
+        }
     }
+
+    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
 }
