@@ -9,14 +9,14 @@ namespace UnityEngine.StandIn
     internal static class Lifecycle
     {
         const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-        static readonly Dictionary<string, MethodInfo> s_methods = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<(Type, string, int), MethodInfo> s_methods = new Dictionary<(Type, string, int), MethodInfo>();
         static readonly Dictionary<Type, int> s_order = new Dictionary<Type, int>();
         internal static readonly List<MonoBehaviour> s_pendingStart = new List<MonoBehaviour>();
 
         // argCount -1: any count
         internal static MethodInfo FindMethod(Type type, string name, int argCount)
         {
-            string key = type.AssemblyQualifiedName + "|" + name + "|" + argCount;
+            var key = (type, name, argCount);
             lock (s_methods)
             {
                 if (s_methods.TryGetValue(key, out var cached)) return cached;
@@ -141,7 +141,12 @@ namespace UnityEngine.StandIn
         internal static void DestroyComponent(Component c)
         {
             if (c.m_destroyed) return;
-            if (c is Transform) { if (c.gameObject != null) DestroyGameObject(c.gameObject); return; }
+            if (c is Transform)
+            {
+                if (c.gameObject != null && c.gameObject.m_destroyed) return;
+                Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
+                return;
+            }
             if (c is MonoBehaviour mb)
             {
                 Disable(mb);
@@ -211,6 +216,12 @@ namespace UnityEngine.StandIn
                 if (FindMethod(mb.GetType(), name, 0) == null) continue;
                 Call(mb, name);
             }
+        }
+
+        internal static void SendToObject(GameObject go, string name)
+        {
+            foreach (var c in go.m_components.ToArray())
+                if (c is MonoBehaviour mb && !mb.m_destroyed && mb.m_enabledState && FindMethod(mb.GetType(), name, 0) != null) Call(mb, name);
         }
 
         internal static void Broadcast(string name, object arg)
