@@ -117,11 +117,6 @@ namespace Delta.Avatar
 		private const string SOCIAL_TYPE_KEY = "SocialType";
 		private const string SOCIAL_ID_KEY = "SocialId";
 
-		/// <summary>
-		/// 透明アバターのコード
-		/// </summary>
-		private const string INVISIBLE_AVATAR_CODE = "avt_99999999-9999-9999-9999-999999999999";
-
 		public LoginInfomation LoginInfo { get; private set; } = new LoginInfomation();
 
 		public DeviceInfomation DeviceInfo { get; private set; } = new DeviceInfomation();
@@ -179,7 +174,6 @@ namespace Delta.Avatar
 		public void SetOriginalAvatarInfo(AvatarInfo avatarInfo)
 		{
 			DefaultInfo.OriginalAvatarInfo = avatarInfo;
-			InvisibleAvatar = avatarInfo != null && avatarInfo.binaryCode == INVISIBLE_AVATAR_CODE;
 		}
 
 		public void SetJoinRoomInfo(RoomInfo roomInfo, string roomPassword)
