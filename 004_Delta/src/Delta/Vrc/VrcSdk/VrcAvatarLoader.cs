@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Delta.Avatar;
 using Delta.Core.Utility;
+using Delta.Utility;
 using UnityEngine;
 using Vrc.Platform.Common;
 using Vrc.Platform.Data.Model;
@@ -159,11 +160,11 @@ namespace Delta.Vrc.VrcSdk
         /// </summary>
         private static void LoadVrm(byte[] binary, Action<GameObject> onLoaded)
         {
-            VRM.VRMData vrm;
+            global::VRM.VRMData vrm;
             try
             {
                 var parsed = new UniGLTF.GlbLowLevelParser(string.Empty, binary).Parse();
-                vrm = new VRM.VRMData(parsed);
+                vrm = new global::VRM.VRMData(parsed);
             }
             catch (Exception e)
             {
@@ -171,7 +172,7 @@ namespace Delta.Vrc.VrcSdk
                 onLoaded(null);
                 return;
             }
-            var context = new VRM.VRMImporterContext(vrm);
+            var context = new global::VRM.VRMImporterContext(vrm);
             context.LoadAsync(new VRMShaders.RuntimeOnlyAwaitCaller())
                 .ContinueWith(result =>
                 {
