@@ -283,12 +283,11 @@ namespace Delta.Avatar
 		}
 
 		/// <summary>
-		/// 自分の状態をプロフィールへ反映する。
-		/// お試し中のアバターは自分の状態に含めないので、プロフィールを開いたときに外す
+		/// 自分の状態(フレンド申請数、ブロック一覧)を取り直す。
+		/// 取得する API は最初のコミットのどこにも無いため、今は持っている値をそのまま使う
 		/// </summary>
 		public void GetMyStatus()
 		{
-			ClearTryalAvatarInfo();
 		}
 	}
 
