@@ -180,12 +180,12 @@ namespace UnityEngine.EventSystems
     public class EventSystem : UIBehaviour
     {
         static readonly List<EventSystem> s_systems = new List<EventSystem>();
-        GameObject m_Selected;
-        bool m_Selecting;
+        [NonSerialized] GameObject m_Selected;
+        [NonSerialized] bool m_Selecting;
 
         public static EventSystem current
         {
-            get { return s_systems.Count > 0 ? s_systems[0] : null; }
+            get { s_systems.RemoveAll(e => e == null); return s_systems.Count > 0 ? s_systems[0] : null; }
             set { if (value == null) return; s_systems.Remove(value); s_systems.Insert(0, value); }
         }
 
