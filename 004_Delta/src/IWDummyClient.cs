@@ -264,7 +264,7 @@ public class IWDummyClient : Mrs {
     private void join_result(IntPtr co, ResultCode result_code, ulong entity_id) {
         // Assumes on_connect has already registered co.
         var unit = connections[co];
-        if (result_code == ResultCode.Success) {
+        if (result_code == ResultCode.RESULTCODE_SUCCESS) {
             unit.inRoom = true;
             unit.PlayerEntityID = entity_id;
             // Shared by all units, so it holds the entity of the most recent successful join.

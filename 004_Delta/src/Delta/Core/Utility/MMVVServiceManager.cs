@@ -145,7 +145,7 @@ namespace Delta.Core.Utility
             if (AppConfig.VoiceChatEnabled)
             {
                 //エンジンマネージャー初期化
-                string serverIp = (WebRequestManager.URLtype == WebRequestManager.ConnectURLtype.Release ? ServerIp_Product : ServerIp_Dev);
+                string serverIp = System.Environment.GetEnvironmentVariable("DELTA_VOICE_SERVER") ?? (WebRequestManager.URLtype == WebRequestManager.ConnectURLtype.Release ? ServerIp_Product : ServerIp_Dev);
 				// All engine setup happens only when voice chat is enabled. Otherwise
 				// mmvvEngineManager_ stays null, and every method below that checks it becomes a
 				// no-op.
@@ -371,7 +371,7 @@ namespace Delta.Core.Utility
         {
             if(mmvvEngineManager_ != null)
             {
-                string serverIp = (WebRequestManager.URLtype == WebRequestManager.ConnectURLtype.Release ? ServerIp_Product : ServerIp_Dev);
+                string serverIp = System.Environment.GetEnvironmentVariable("DELTA_VOICE_SERVER") ?? (WebRequestManager.URLtype == WebRequestManager.ConnectURLtype.Release ? ServerIp_Product : ServerIp_Dev);
                 mmvvEngineManager_.serverIp = serverIp;
                 
             }

@@ -19,6 +19,7 @@ namespace Delta.Network.RealTime{
 	using Delta.Device;
 	using Delta.Event;
 	using Utility = Delta.Core.Utility;
+	using static IWClient;
 
 	public partial class MunObjSync : MonoBehaviour
 	{

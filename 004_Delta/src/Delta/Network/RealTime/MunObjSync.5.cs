@@ -14,7 +14,7 @@ using Delta.Core.Utility;
 using Delta.Ui.GameMenu;
 using Delta.Ui.GameMenu.VoiceChat;
 using Delta.SpeechToText;
-using Delta.Avatar.Communicator;
+using static Delta.Avatar.Communicator;
 using Delta.Ui.World;
 using Delta.Ui.Common;
 using Delta.Ui.Life;

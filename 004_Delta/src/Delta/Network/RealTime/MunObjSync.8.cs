@@ -13,7 +13,7 @@ using System;
 using Object = UnityEngine.Object;
 using Delta.Network.WebRequest;
 using Delta.Game;
-using Delta.Avatar.Communicator;
+using static Delta.Avatar.Communicator;
 
 namespace Delta.Network.RealTime
 {

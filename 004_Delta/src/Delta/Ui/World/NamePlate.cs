@@ -8,7 +8,7 @@ using Delta.Ui.World;
 using Delta.Ui.GameMenu;
 using Delta.Ui.GameMenu.VoiceChat;
 using Delta.Avatar;
-using Delta.Avatar.Communicator;
+using static Delta.Avatar.Communicator;
 using Delta.Avatar.Default;
 using Delta.Audio;
 using Delta.Network;

@@ -163,7 +163,7 @@ namespace Delta.Ui.Common.NetworkTest
                     {
                         // The connection list is indexed by the current server's id parsed as an
                         // integer, so the id must be numeric and within the list's range.
-                        if (IWClient.Instance.connectionList[int.Parse(benchmark_.serverData_[benchmark_.currentServerNo].id)].state == WebSocketState.Connecting)
+                        if (IWClient.Instance.connectionList[int.Parse(benchmark_.serverData_[benchmark_.currentServerNo].id)].state == Delta.Network.RealTime.RealtimeConst.CONNECTION_STATE.CONNECTING)
                         {
                             IWClient.Instance.Disconnect();
                         }
