@@ -31,14 +31,14 @@ namespace SL
             public override string ToString() { return $"({x}, {y})"; }
         }
 
-        public struct Rect
+        public struct CaptureRect
         {
             public int left;
             public int top;
             public int width;
             public int height;
 
-            public Rect(int left, int top, int width, int height)
+            public CaptureRect(int left, int top, int width, int height)
             {
                 this.left = left;
                 this.top = top;
@@ -50,10 +50,10 @@ namespace SL
         /// <summary>A frame handed to a callback: its size and a pointer to its BGRA pixels.</summary>
         public class Image
         {
-            public Rect Bounds { get; private set; }
+            public CaptureRect Bounds { get; private set; }
             public IntPtr Data { get; private set; }
 
-            internal Image(Rect bounds, IntPtr data)
+            internal Image(CaptureRect bounds, IntPtr data)
             {
                 Bounds = bounds;
                 Data = data;
@@ -64,10 +64,10 @@ namespace SL
         {
             public int Id { get; private set; }
             public string Name { get; private set; }
-            public Rect Bounds { get; private set; }
+            public CaptureRect Bounds { get; private set; }
             internal byte[] Pixels;
 
-            internal Monitor(int id, string name, Rect bounds)
+            internal Monitor(int id, string name, CaptureRect bounds)
             {
                 Id = id;
                 Name = name;
@@ -112,13 +112,13 @@ namespace SL
         public static class StandInDesktop
         {
             internal static readonly object locker = new object();
-            internal static readonly List<Monitor> monitors = new List<Monitor> { new Monitor(0, "Monitor0", new Rect(0, 0, 1920, 1080)) };
+            internal static readonly List<Monitor> monitors = new List<Monitor> { new Monitor(0, "Monitor0", new CaptureRect(0, 0, 1920, 1080)) };
             internal static Point cursor = new Point(0, 0);
-            internal static Rect cursorBounds = new Rect(0, 0, 32, 32);
+            internal static CaptureRect cursorBounds = new CaptureRect(0, 0, 32, 32);
             internal static byte[] cursorPixels = new byte[32 * 32 * 4];
 
             /// <summary>Replaces the monitors with ones of the given sizes (all black).</summary>
-            public static void SetMonitors(params Rect[] bounds)
+            public static void SetMonitors(params CaptureRect[] bounds)
             {
                 lock (locker)
                 {
@@ -189,7 +189,7 @@ namespace SL
                     {
                         nextMouse = now.AddMilliseconds(mouseIntervalMs_);
                         byte[] copy;
-                        Rect bounds;
+                        CaptureRect bounds;
                         MousePoint point;
                         lock (StandInDesktop.locker)
                         {
@@ -203,7 +203,7 @@ namespace SL
                 }
             }
 
-            private void Deliver(byte[] pixels, Rect bounds, Action<Image> call)
+            private void Deliver(byte[] pixels, CaptureRect bounds, Action<Image> call)
             {
                 GCHandle handle = GCHandle.Alloc(pixels, GCHandleType.Pinned);
                 try
