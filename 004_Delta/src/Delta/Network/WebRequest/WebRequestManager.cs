@@ -179,17 +179,17 @@ namespace Delta.Network.WebRequest
         /// <param name="api">APIのパス(URLからの相対)</param>
         /// <param name="receiveType">受信データの種類</param>
         /// <param name="form">送信データ</param>
-        /// <param name="success">成功時(JsonText / Bytes を読む)</param>
-        /// <param name="failure">失敗時。null なら DefaultFailureHandling</param>
-        public void StartRequest(string api, ReceiveType receiveType, WWWForm form, Action success, Action<int, ErrorContainer> failure = null)
+        /// <param name="onSuccess">成功時(JsonText / Bytes を読む)</param>
+        /// <param name="error">失敗時。null なら DefaultFailureHandling</param>
+        public void StartRequest(string api, ReceiveType receiveType, WWWForm form, Action onSuccess, Action<int, ErrorContainer> error = null)
         {
             requests.Add(new Request
             {
                 api = api,
                 receiveType = receiveType,
                 form = form,
-                success = success,
-                failure = failure ?? DefaultFailureHandling,
+                success = onSuccess,
+                failure = error ?? DefaultFailureHandling,
             });
 
             if (!isRunning)
