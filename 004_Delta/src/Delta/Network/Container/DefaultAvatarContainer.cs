@@ -294,7 +294,11 @@ namespace Delta.Network.Container
 				public DetailData[] list;
 			}
 
-			public static void Request(string character_uuid, Action<DetailData[]> success, Action<int, ErrorContainer> failure = null)
+			/// <param name="showErrorPopup">
+			/// true なら失敗時は failure(無ければエラー表示)に任せる。
+			/// false なら失敗したリクエストを飛ばして次に進め、failure を呼ぶ
+			/// </param>
+			public static void Request(string character_uuid, Action<DetailData[]> success, Action<int, ErrorContainer> failure = null, bool showErrorPopup = true)
 			{
 				var data = new BaseRequestData();
 				data.AddField("character_uuid", character_uuid);
@@ -302,7 +306,16 @@ namespace Delta.Network.Container
 				{
 					var response = JsonUtility.FromJson<Response>(WebRequestManager.Instance.JsonText);
 					success?.Invoke(response.__dat?.list);
-				}, failure);
+				}, (code, error) =>
+				{
+					if (showErrorPopup)
+					{
+						(failure ?? WebRequestManager.DefaultFailureHandling)(code, error);
+						return;
+					}
+					WebRequestManager.Instance.FailedNextRequest();
+					failure?.Invoke(code, error);
+				});
 			}
 		}
 	}

@@ -180,8 +180,8 @@ namespace Delta.Network.WebRequest
         /// <param name="receiveType">受信データの種類</param>
         /// <param name="form">送信データ</param>
         /// <param name="onSuccess">成功時(JsonText / Bytes を読む)</param>
-        /// <param name="error">失敗時。null なら DefaultFailureHandling</param>
-        public void StartRequest(string api, ReceiveType receiveType, WWWForm form, Action onSuccess, Action<int, ErrorContainer> error = null)
+        /// <param name="onError">失敗時。null なら DefaultFailureHandling</param>
+        public void StartRequest(string api, ReceiveType receiveType, WWWForm form, Action onSuccess, Action<int, ErrorContainer> onError = null)
         {
             requests.Add(new Request
             {
@@ -189,7 +189,7 @@ namespace Delta.Network.WebRequest
                 receiveType = receiveType,
                 form = form,
                 success = onSuccess,
-                failure = error ?? DefaultFailureHandling,
+                failure = onError ?? DefaultFailureHandling,
             });
 
             if (!isRunning)
