@@ -129,6 +129,7 @@ namespace Delta.Network.Container
 		public int contentNumber;
 		public string path;
 		public string thumbnailPath;
+		public string thumbnailFileName;
 		public float playShareCameraRange;		//!< 表示する距離
 		public bool isAvailableToAllUsers;		//!< 誰でも配信できるか
 		public int shareCameraBitrate;			//!< ビットレート
@@ -142,6 +143,8 @@ namespace Delta.Network.Container
 		public string url;						//!< 開くURL
 		public string fileName;
 		public string thumbnailPath;
+		public string thumbnailFileName;
+		public bool isPdfDownload;				//!< ダウンロードできるか
 	}
 
 	/// <summary>
