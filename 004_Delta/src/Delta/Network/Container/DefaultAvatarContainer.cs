@@ -180,7 +180,7 @@ namespace Delta.Network.Container
 			public const string URL = "default_avatar/load";
 
 			[Serializable]
-			public class Response : BaseResponse
+			public class LoadResponse : BaseResponse
 			{
 				public LoadData __dat;
 			}
@@ -195,7 +195,7 @@ namespace Delta.Network.Container
 			{
 				WebRequestManager.Instance.StartRequest(URL, WebRequestManager.ReceiveType.Json, new BaseRequestData(), () =>
 				{
-					var response = JsonUtility.FromJson<Response>(WebRequestManager.Instance.JsonText);
+					var response = JsonUtility.FromJson<LoadResponse>(WebRequestManager.Instance.JsonText);
 					success?.Invoke(response.__dat?.slotList);
 				}, failure);
 			}
