@@ -3,7 +3,7 @@
 using System.Collections.Generic;
 using System;
 using UnityEngine;
-using Delta.Network.Container.DefaultAvatarContainer.List;
+using static Delta.Network.Container.DefaultAvatarContainer.List;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
 using Delta.Core.Language;

@@ -8,6 +8,7 @@ using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using Delta.Network.Container;
 using IwSdk.Common;
+using Constant = IwSdk.Common.Constant;
 using Delta.Device;
 using UniRx;
 using Delta.Core.Utility;

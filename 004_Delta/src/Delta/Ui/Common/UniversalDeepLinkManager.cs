@@ -409,7 +409,7 @@ namespace Delta.Ui.Common
                             "/direct_link/allow",
                             WebRequestManager.ReceiveType.Json,
                             requestData,
-                            action: () =>
+                            onSuccess: () =>
                             {
                         // 初回起動時のレスポンス取得
                         var res = DirectLinkAllowContainer.GetResponse(SingletonMonoBehaviour<WebRequestManager>.Instance.JsonText);
@@ -434,7 +434,7 @@ namespace Delta.Ui.Common
 
                                 isEndDirectLinkAllow = true;
                             },
-                            error: (i, err) =>
+                            onError: (i, err) =>
                             {
                                 // On error the queued requests are cleared, the callback is not
                                 // run and isEndDirectLinkAllow stays false.

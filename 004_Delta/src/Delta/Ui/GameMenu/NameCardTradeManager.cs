@@ -3,7 +3,7 @@ using Delta.Core.Language;
 using Delta.Core.Utility;
 using Delta.Database.WorldSave;
 using Delta.Network.Container;
-using Delta.Network.Container.DefaultAvatarContainer;
+using static Delta.Network.Container.DefaultAvatarContainer;
 using Delta.Network.RealTime;
 using Delta.Network.WebRequest;
 using Delta.Ui.Common;
