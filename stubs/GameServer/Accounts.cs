@@ -1,0 +1,89 @@
+// Stand-in for the game's servers: the accounts the web API's logins make, kept in memory. The
+// character UUID is derived from the login's device password and account name, so a device that
+// logs in again is the same character; token and access key are new random values per login.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace GameServer
+{
+    public sealed class Account
+    {
+        public string Uuid, Token, Name = "", Comment = "", Profile = "";
+        public int CharacterId;
+        public ulong AccessKey;
+    }
+
+    public sealed class Accounts
+    {
+        readonly object gate = new object();
+        readonly Dictionary<string, Account> byUuid = new Dictionary<string, Account>();
+        readonly RandomNumberGenerator rng = RandomNumberGenerator.Create();
+
+        /// <summary>The account of the latest login, for requests that name none.</summary>
+        public Account Last { get; private set; }
+
+        byte[] Random(int n)
+        {
+            var b = new byte[n];
+            rng.GetBytes(b);
+            return b;
+        }
+
+        static string UuidOf(string secret)
+        {
+            using (var sha = SHA1.Create())
+            {
+                var h = sha.ComputeHash(Encoding.UTF8.GetBytes(secret));
+                h[6] = (byte)((h[6] & 0x0F) | 0x50);
+                h[8] = (byte)((h[8] & 0x3F) | 0x80);
+                var hex = BitConverter.ToString(h, 0, 16).Replace("-", "").ToLowerInvariant();
+                return hex.Substring(0, 8) + "-" + hex.Substring(8, 4) + "-" + hex.Substring(12, 4) + "-" + hex.Substring(16, 4) + "-" + hex.Substring(20, 12);
+            }
+        }
+
+        /// <summary>Logs in the character of this device secret (and account name): a new token and access key.</summary>
+        public Account Login(string deviceSecret, string accountName)
+        {
+            lock (gate)
+            {
+                string uuid = UuidOf((deviceSecret ?? "") + "\n" + (accountName ?? ""));
+                if (!byUuid.TryGetValue(uuid, out var a))
+                {
+                    a = new Account { Uuid = uuid, CharacterId = byUuid.Count + 1 };
+                    // The mail address's local part is the first name shown, where one was given.
+                    if (!string.IsNullOrEmpty(accountName)) a.Name = accountName.Split('@')[0];
+                    byUuid[uuid] = a;
+                }
+                a.Token = BitConverter.ToString(Random(16)).Replace("-", "").ToLowerInvariant();
+                a.AccessKey = BitConverter.ToUInt64(Random(8), 0) | 1;
+                Last = a;
+                return a;
+            }
+        }
+
+        public Account ByUuid(string uuid)
+        {
+            lock (gate) return uuid != null && byUuid.TryGetValue(uuid, out var a) ? a : null;
+        }
+
+        /// <summary>The account named by character_uuid in the form, else the latest login's.</summary>
+        public Account Of(IDictionary<string, string> form)
+        {
+            form.TryGetValue("character_uuid", out var uuid);
+            return ByUuid(uuid) ?? Last;
+        }
+
+        /// <summary>A user id this stand-in gave out must come with the access key of its last login.</summary>
+        public bool AccessKeyFits(ulong userId, ulong key)
+        {
+            lock (gate)
+            {
+                var a = byUuid.Values.FirstOrDefault(x => (ulong)x.CharacterId == userId);
+                return a == null || a.AccessKey == key;
+            }
+        }
+    }
+}

@@ -1,0 +1,327 @@
+// Stand-in for the game's web API on 127.0.0.1: POSTed forms in (url-encoded or multipart), JSON
+// answers out in the client's form {"__bas":{"result":"OK",...},"__dat":{...}}, or raw bytes for
+// downloads. Each answer is built from the request; a path without its own answer gets a plain "OK"
+// with an empty __dat. Master tables are served from a data folder when one is given.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+    public sealed class HttpApi
+    {
+        const int NearDistance = 20, FarDistance = 50, RoomCapacity = 100;
+
+        readonly HttpListener listener = new HttpListener();
+        readonly Accounts accounts;
+        readonly Action<string> log;
+        readonly string dataDir;
+        readonly Dictionary<string, Func<Dictionary<string, string>, JObject>> json;
+        readonly Dictionary<string, Dictionary<string, string>> options = new Dictionary<string, Dictionary<string, string>>();
+        public readonly int Port;
+        public int RealtimePort;
+
+        public HttpApi(int port, Accounts accounts, string dataDir, Action<string> log)
+        {
+            this.accounts = accounts;
+            this.dataDir = dataDir;
+            this.log = log;
+            Port = port;
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            json = new Dictionary<string, Func<Dictionary<string, string>, JObject>>
+            {
+                { "check_version", CheckVersion },
+                { "check_download", f => CheckDownload() },
+                { "account/create", f => new JObject() },
+                { "login", f => Login(accounts.Login(Get(f, "device_password"), null)) },
+                { "login_pc", f => Login(accounts.Login(Get(f, "device_password"), Get(f, "account_name"))) },
+                { "login_social", f => Login(accounts.Login(Get(f, "device_password"), Get(f, "social_type") + ":" + Get(f, "social_id"))) },
+                { "login_web_token", f => Login(accounts.Login(Get(f, "device_password"), null)) },
+                { "login_account_token", LoginAccountToken },
+                { "account/token_check", f => new JObject { ["enable"] = TokenFits(f) != null } },
+                { "my/profile", MyProfile },
+                { "profile/edit", ProfileEdit },
+                { "ticket/guest", f => new JObject { ["eventTicketInfo"] = new JObject { ["eventCode"] = Get(f, "event_code") } } },
+                { "room/allow", RoomAllow },
+                { "room/info", f => new JObject { ["room"] = Room(Get(f, "room_uuid")) } },
+                { "option/save", OptionSave },
+                { "option/load", f => new JObject { ["option"] = JObject.FromObject(OptionsOf(f)) } },
+            };
+        }
+
+        public void Start()
+        {
+            listener.Start();
+            new Thread(Loop) { IsBackground = true, Name = "http " + Port }.Start();
+        }
+
+        public void Stop()
+        {
+            try { listener.Close(); } catch (Exception) { }
+        }
+
+        static string Get(Dictionary<string, string> f, string key) { return f.TryGetValue(key, out var v) ? v : ""; }
+
+        void Loop()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext c;
+                try { c = listener.GetContext(); }
+                catch (Exception) { return; }
+                ThreadPool.QueueUserWorkItem(_ => Serve(c));
+            }
+        }
+
+        void Serve(HttpListenerContext c)
+        {
+            string path = c.Request.Url.AbsolutePath.Trim('/');
+            try
+            {
+                var form = ReadForm(c.Request);
+                // The client's base URL may carry a path of its own: leading segments are dropped
+                // until a known path is left.
+                string known = path;
+                while (!json.ContainsKey(known) && !known.StartsWith("master_data/download/") && known.Contains("/"))
+                    known = known.Substring(known.IndexOf('/') + 1);
+                if (known.StartsWith("master_data/download/"))
+                {
+                    ServeMaster(c, known.Substring("master_data/download/".Length));
+                    return;
+                }
+                bool own = json.TryGetValue(known, out var handler);
+                var dat = own ? handler(form) : new JObject();
+                if (dat == null)
+                {
+                    Reply(c, 200, Error(-1, "not allowed"));
+                    log("http " + path + " -> error");
+                    return;
+                }
+                Reply(c, 200, new JObject { ["__bas"] = Bas(), ["__dat"] = dat }.ToString(Newtonsoft.Json.Formatting.None));
+                log("http " + path + (own ? " -> OK" : " -> OK (plain, nothing to answer)"));
+            }
+            catch (Exception e)
+            {
+                Reply(c, 500, Error(-500, e.Message));
+                log("http " + path + " failed: " + e.Message);
+            }
+        }
+
+        static JObject Bas()
+        {
+            return new JObject { ["result"] = "OK", ["isMaintenance"] = 0, ["maintenanceStartDate"] = "", ["maintenanceEndDate"] = "" };
+        }
+
+        static string Error(int code, string message)
+        {
+            var bas = Bas();
+            bas["result"] = "NG";
+            return new JObject { ["__bas"] = bas, ["__err"] = new JObject { ["errCode"] = code, ["errMsg"] = message } }.ToString(Newtonsoft.Json.Formatting.None);
+        }
+
+        static void Reply(HttpListenerContext c, int status, string body)
+        {
+            Reply(c, status, "application/json; charset=utf-8", Encoding.UTF8.GetBytes(body));
+        }
+
+        static void Reply(HttpListenerContext c, int status, string type, byte[] body)
+        {
+            try
+            {
+                c.Response.StatusCode = status;
+                c.Response.ContentType = type;
+                c.Response.ContentLength64 = body.Length;
+                c.Response.OutputStream.Write(body, 0, body.Length);
+                c.Response.Close();
+            }
+            catch (Exception) { }
+        }
+
+        // --- forms ---
+
+        static Dictionary<string, string> ReadForm(HttpListenerRequest req)
+        {
+            var form = new Dictionary<string, string>();
+            byte[] body;
+            using (var m = new MemoryStream())
+            {
+                req.InputStream.CopyTo(m);
+                body = m.ToArray();
+            }
+            string type = req.ContentType ?? "";
+            int b = type.IndexOf("boundary=", StringComparison.OrdinalIgnoreCase);
+            if (b >= 0)
+            {
+                ReadMultipart(body, "--" + type.Substring(b + 9).Trim('"'), form);
+                return form;
+            }
+            foreach (var pair in Encoding.UTF8.GetString(body).Split('&'))
+            {
+                if (pair.Length == 0) continue;
+                int eq = pair.IndexOf('=');
+                string k = eq < 0 ? pair : pair.Substring(0, eq), v = eq < 0 ? "" : pair.Substring(eq + 1);
+                form[Uri.UnescapeDataString(k.Replace('+', ' '))] = Uri.UnescapeDataString(v.Replace('+', ' '));
+            }
+            return form;
+        }
+
+        /// <summary>Text parts of a multipart form; file parts are kept as their length.</summary>
+        static void ReadMultipart(byte[] body, string boundary, Dictionary<string, string> form)
+        {
+            // Latin-1 keeps one char per byte, so offsets in the text are offsets in the body.
+            string text = Encoding.GetEncoding(28591).GetString(body);
+            foreach (var part in text.Split(new[] { boundary }, StringSplitOptions.None))
+            {
+                int headEnd = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+                if (headEnd < 0) continue;
+                string head = part.Substring(0, headEnd);
+                int n = head.IndexOf("name=\"", StringComparison.Ordinal);
+                if (n < 0) continue;
+                string name = head.Substring(n + 6, head.IndexOf('"', n + 6) - n - 6);
+                string value = part.Substring(headEnd + 4);
+                if (value.EndsWith("\r\n")) value = value.Substring(0, value.Length - 2);
+                var raw = Encoding.GetEncoding(28591).GetBytes(value);
+                form[name] = head.Contains("filename=") ? raw.Length.ToString() : Encoding.UTF8.GetString(raw);
+            }
+        }
+
+        // --- answers ---
+
+        JObject CheckVersion(Dictionary<string, string> f)
+        {
+            // The client's own version is the current one; the other servers are this one (empty).
+            return new JObject
+            {
+                ["appVersion"] = Get(f, "app_version"), ["appStoreUrl"] = "", ["assetBundleServerUrl"] = "",
+                ["webViewServerUrl"] = "", ["isReviewVersion"] = 0, ["reviewServerUrl"] = "", ["resWebServerUrl"] = "",
+            };
+        }
+
+        IEnumerable<FileInfo> MasterFiles()
+        {
+            if (string.IsNullOrEmpty(dataDir) || !Directory.Exists(dataDir)) return new FileInfo[0];
+            return new DirectoryInfo(dataDir).GetFiles("*.db").Where(x => x.Name != "version.db");
+        }
+
+        JObject CheckDownload()
+        {
+            var list = new JArray();
+            foreach (var file in MasterFiles())
+                list.Add(new JObject
+                {
+                    ["name"] = Path.GetFileNameWithoutExtension(file.Name), ["size"] = (int)file.Length,
+                    ["modified"] = (int)(file.LastWriteTimeUtc - new DateTime(1970, 1, 1)).TotalSeconds,
+                });
+            return new JObject { ["masterVersionList"] = list, ["assetBundleVersionList"] = new JArray() };
+        }
+
+        void ServeMaster(HttpListenerContext c, string name)
+        {
+            var file = MasterFiles().FirstOrDefault(x => x.Name == name);
+            if (file == null)
+            {
+                Reply(c, 404, Error(-404, "no master " + name));
+                log("http master_data/download/" + name + " -> 404");
+                return;
+            }
+            Reply(c, 200, "application/octet-stream", File.ReadAllBytes(file.FullName));
+            log("http master_data/download/" + name + " -> " + file.Length + " bytes");
+        }
+
+        JObject Login(Account a)
+        {
+            return new JObject
+            {
+                ["characterUuid"] = a.Uuid, ["accountToken"] = a.Token, ["characterId"] = a.CharacterId,
+                ["accessKey"] = a.AccessKey, ["accountMail"] = "", ["accountGrade"] = 0, ["isMaintenanceAccount"] = false,
+                ["nearDistance"] = NearDistance, ["farDistance"] = FarDistance, ["defaultAvatarSlotNo"] = 0,
+                ["defaultRoom"] = Room(""), ["validateUrl"] = "", ["validateExprire"] = "",
+            };
+        }
+
+        Account TokenFits(Dictionary<string, string> f)
+        {
+            var a = accounts.ByUuid(Get(f, "character_uuid"));
+            return a != null && a.Token == Get(f, "account_token") ? a : null;
+        }
+
+        JObject LoginAccountToken(Dictionary<string, string> f)
+        {
+            // A token login renews the token of the character it names.
+            var a = TokenFits(f);
+            return a == null ? null : Login(accounts.Login(Get(f, "device_uuid"), a.Uuid));
+        }
+
+        JObject MyProfile(Dictionary<string, string> f)
+        {
+            var a = accounts.Of(f);
+            if (a == null) return null;
+            return new JObject
+            {
+                ["characterUuid"] = a.Uuid, ["accountName"] = a.Name, ["accountComment"] = a.Comment,
+                ["accountProfile"] = a.Profile, ["payPoint"] = 0, ["freePoint"] = 0,
+            };
+        }
+
+        JObject ProfileEdit(Dictionary<string, string> f)
+        {
+            var a = accounts.Of(f);
+            if (a == null) return null;
+            if (f.TryGetValue("account_name", out var name)) a.Name = name;
+            if (f.TryGetValue("account_comment", out var comment)) a.Comment = comment;
+            if (f.TryGetValue("account_profile", out var profile)) a.Profile = profile;
+            return MyProfile(f);
+        }
+
+        /// <summary>A room named by its UUID (a new one for an empty UUID); its number follows from the UUID.</summary>
+        JObject Room(string uuid)
+        {
+            if (string.IsNullOrEmpty(uuid)) uuid = "00000000-0000-5000-8000-000000000001";
+            int id = 1 + (int)((uint)uuid.Aggregate(17, (h, ch) => h * 31 + ch) % 1000000);
+            return new JObject
+            {
+                ["roomUuid"] = uuid, ["roomId"] = id, ["roomName"] = "room " + id,
+                ["binaryCode"] = "", ["binarySize"] = 0, ["binaryVersion"] = 0, ["characterId"] = 0, ["eventId"] = 0,
+                ["nearDistance"] = NearDistance, ["farDistance"] = FarDistance, ["roomJoinRealNum"] = 0,
+                ["roomJoinMaxNum"] = RoomCapacity, ["roomProfile"] = "",
+            };
+        }
+
+        JObject RoomAllow(Dictionary<string, string> f)
+        {
+            // The realtime server is this stand-in's own record port.
+            var room = Room(Get(f, "room_uuid"));
+            room["allowJoin"] = "true";
+            room["host"] = "127.0.0.1";
+            room["port"] = RealtimePort.ToString();
+            room["wsHost"] = "127.0.0.1";
+            room["parallelOffsetX"] = 0;
+            room["parallelOffsetZ"] = 0;
+            room["is3dVoiceDisabled"] = false;
+            return room;
+        }
+
+        Dictionary<string, string> OptionsOf(Dictionary<string, string> f)
+        {
+            var a = accounts.Of(f);
+            string key = a == null ? "" : a.Uuid;
+            lock (options)
+            {
+                if (!options.TryGetValue(key, out var o)) options[key] = o = new Dictionary<string, string>();
+                return o;
+            }
+        }
+
+        JObject OptionSave(Dictionary<string, string> f)
+        {
+            var o = OptionsOf(f);
+            lock (options) foreach (var kv in f) if (kv.Key != "character_uuid") o[kv.Key] = kv.Value;
+            return new JObject();
+        }
+    }
+}

@@ -1,0 +1,58 @@
+// Stand-in for the game's servers: the web API, the realtime (iw) record port and the voice (mmvv)
+// record ports together on 127.0.0.1, started and stopped as one (the console program and tests).
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+
+namespace GameServer
+{
+    public sealed class Server
+    {
+        readonly HttpApi http;
+        readonly List<RecordServer> records = new List<RecordServer>();
+        readonly object logGate = new object();
+
+        public int HttpPort { get { return http.Port; } }
+        public int RealtimePort { get; private set; }
+        public List<int> VoicePorts { get; } = new List<int>();
+
+        /// <summary>One line per request handled; the console by default.</summary>
+        public Action<string> Log;
+
+        /// <summary>Ports 0 take free ones. Master tables (*.db) are served from dataDir when given.</summary>
+        public Server(int httpPort, int realtimePort, IEnumerable<int> voicePorts, string dataDir = null)
+        {
+            Log = line => { lock (logGate) Console.WriteLine(DateTime.Now.ToString("HH:mm:ss.fff") + " " + line); };
+            Action<string> log = line => Log?.Invoke(line);
+            var accounts = new Accounts();
+            var rt = new RecordServer(realtimePort, new Realtime(accounts, log));
+            records.Add(rt);
+            RealtimePort = rt.Port;
+            var voice = new Voice(log);
+            foreach (var p in voicePorts)
+            {
+                var v = new RecordServer(p, voice);
+                records.Add(v);
+                VoicePorts.Add(v.Port);
+            }
+            http = new HttpApi(httpPort == 0 ? FreePort() : httpPort, accounts, dataDir, log) { RealtimePort = RealtimePort };
+            http.Start();
+        }
+
+        static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        public void Stop()
+        {
+            http.Stop();
+            foreach (var r in records) r.Stop();
+        }
+    }
+}
