@@ -40,7 +40,16 @@ namespace GameServer
                 return 2;
             }
 
-            var server = new Server(httpPort, rtPort, voicePorts, dataDir);
+            Server server;
+            try
+            {
+                server = new Server(httpPort, rtPort, voicePorts, dataDir);
+            }
+            catch (Exception e) when (e is System.Net.Sockets.SocketException || e is System.Net.HttpListenerException)
+            {
+                Console.Error.WriteLine("game server stand-in: cannot listen: " + e.Message);
+                return 1;
+            }
             Console.WriteLine("game server stand-in: http://127.0.0.1:" + server.HttpPort + "/ realtime 127.0.0.1:" + server.RealtimePort
                 + " voice 127.0.0.1:" + string.Join(",", server.VoicePorts) + " (TCP and UDP)");
             var done = new ManualResetEvent(false);

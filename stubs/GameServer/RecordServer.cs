@@ -55,7 +55,12 @@ namespace GameServer
             tcp = new TcpListener(IPAddress.Loopback, port);
             tcp.Start();
             Port = ((IPEndPoint)tcp.LocalEndpoint).Port;
-            udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, Port));
+            try { udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, Port)); }
+            catch (SocketException)
+            {
+                tcp.Stop();
+                throw;
+            }
             new Thread(AcceptLoop) { IsBackground = true, Name = "tcp " + Port }.Start();
             new Thread(UdpLoop) { IsBackground = true, Name = "udp " + Port }.Start();
             new Thread(ResendLoop) { IsBackground = true, Name = "resend " + Port }.Start();

@@ -25,19 +25,28 @@ namespace GameServer
         {
             Log = line => { lock (logGate) Console.WriteLine(DateTime.Now.ToString("HH:mm:ss.fff") + " " + line); };
             Action<string> log = line => Log?.Invoke(line);
-            var accounts = new Accounts();
-            var rt = new RecordServer(realtimePort, new Realtime(accounts, log));
-            records.Add(rt);
-            RealtimePort = rt.Port;
-            var voice = new Voice(log);
-            foreach (var p in voicePorts)
+            try
             {
-                var v = new RecordServer(p, voice);
-                records.Add(v);
-                VoicePorts.Add(v.Port);
+                var accounts = new Accounts();
+                var rt = new RecordServer(realtimePort, new Realtime(accounts, log));
+                records.Add(rt);
+                RealtimePort = rt.Port;
+                var voice = new Voice(log);
+                foreach (var p in voicePorts)
+                {
+                    var v = new RecordServer(p, voice);
+                    records.Add(v);
+                    VoicePorts.Add(v.Port);
+                }
+                http = new HttpApi(httpPort == 0 ? FreePort() : httpPort, accounts, dataDir, log) { RealtimePort = RealtimePort };
+                http.Start();
             }
-            http = new HttpApi(httpPort == 0 ? FreePort() : httpPort, accounts, dataDir, log) { RealtimePort = RealtimePort };
-            http.Start();
+            catch (Exception)
+            {
+                // A port that cannot be taken ends the start: the ports already taken are let go.
+                foreach (var r in records) r.Stop();
+                throw;
+            }
         }
 
         static int FreePort()
