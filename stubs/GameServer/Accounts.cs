@@ -69,6 +69,11 @@ namespace GameServer
             lock (gate) return uuid != null && byUuid.TryGetValue(uuid, out var a) ? a : null;
         }
 
+        public Account ByCharacterId(ulong id)
+        {
+            lock (gate) return byUuid.Values.FirstOrDefault(x => (ulong)x.CharacterId == id);
+        }
+
         /// <summary>The account named by character_uuid in the form, else the latest login's.</summary>
         public Account Of(IDictionary<string, string> form)
         {
@@ -81,7 +86,7 @@ namespace GameServer
         {
             lock (gate)
             {
-                var a = byUuid.Values.FirstOrDefault(x => (ulong)x.CharacterId == userId);
+                var a = ByCharacterId(userId);
                 return a == null || a.AccessKey == key;
             }
         }

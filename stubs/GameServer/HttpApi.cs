@@ -19,16 +19,19 @@ namespace GameServer
 
         readonly HttpListener listener = new HttpListener();
         readonly Accounts accounts;
+        readonly Func<ulong, List<ulong>> usersIn;
         readonly Action<string> log;
         readonly string dataDir;
         readonly Dictionary<string, Func<Dictionary<string, string>, JObject>> json;
+        readonly VoiceChannels voiceChannels = new VoiceChannels();
         readonly Dictionary<string, Dictionary<string, string>> options = new Dictionary<string, Dictionary<string, string>>();
         public readonly int Port;
         public int RealtimePort;
 
-        public HttpApi(int port, Accounts accounts, string dataDir, Action<string> log)
+        public HttpApi(int port, Accounts accounts, Func<ulong, List<ulong>> usersIn, string dataDir, Action<string> log)
         {
             this.accounts = accounts;
+            this.usersIn = usersIn;
             this.dataDir = dataDir;
             this.log = log;
             Port = port;
@@ -46,9 +49,17 @@ namespace GameServer
                 { "account/token_check", f => new JObject { ["enable"] = TokenFits(f) != null } },
                 { "my/profile", MyProfile },
                 { "profile/edit", ProfileEdit },
-                { "ticket/guest", f => new JObject { ["eventTicketInfo"] = new JObject { ["eventCode"] = Get(f, "event_code") } } },
+                // No events are held here: the event asked for has no areas.
+                { "ticket/guest", f => new JObject { ["eventTicketInfo"] = new JObject { ["eventAreaInfos"] = new JArray() } } },
                 { "room/allow", RoomAllow },
                 { "room/info", f => new JObject { ["room"] = Room(Get(f, "room_uuid")) } },
+                { "room/user_list", RoomUserList },
+                { "room/join_info_list", f => new JObject { ["roomJoinInfos"] = new JArray() } },
+                { "inventory/list/all", f => new JObject { ["itemList"] = new JArray(), ["avatarPartsList"] = new JArray(), ["housingItemList"] = new JArray() } },
+                { "voice/channel/join", f => WithAccount(f, a => voiceChannels.Join(f, a)) },
+                { "voice/channel/leave", f => WithAccount(f, a => voiceChannels.Leave(f, a)) },
+                { "voice/channel/list", voiceChannels.List },
+                { "voice/channel/get", f => voiceChannels.Of(Get(f, "target_character_uuid")) },
                 { "option/save", OptionSave },
                 { "option/load", f => new JObject { ["option"] = JObject.FromObject(OptionsOf(f)) } },
             };
@@ -257,6 +268,12 @@ namespace GameServer
             return a == null ? null : Login(accounts.Login(Get(f, "device_uuid"), a.Uuid));
         }
 
+        JObject WithAccount(Dictionary<string, string> f, Func<Account, JObject> answer)
+        {
+            var a = accounts.Of(f);
+            return a == null ? null : answer(a);
+        }
+
         JObject MyProfile(Dictionary<string, string> f)
         {
             var a = accounts.Of(f);
@@ -287,9 +304,26 @@ namespace GameServer
             {
                 ["roomUuid"] = uuid, ["roomId"] = id, ["roomName"] = "room " + id,
                 ["binaryCode"] = "", ["binarySize"] = 0, ["binaryVersion"] = 0, ["characterId"] = 0, ["eventId"] = 0,
-                ["nearDistance"] = NearDistance, ["farDistance"] = FarDistance, ["roomJoinRealNum"] = 0,
+                ["nearDistance"] = NearDistance, ["farDistance"] = FarDistance, ["roomJoinRealNum"] = usersIn((ulong)id).Count,
                 ["roomJoinMaxNum"] = RoomCapacity, ["roomProfile"] = "",
             };
+        }
+
+        /// <summary>The characters joined to the room's world on the realtime port now.</summary>
+        JObject RoomUserList(Dictionary<string, string> f)
+        {
+            var room = Room(Get(f, "room_uuid"));
+            var list = new JArray();
+            foreach (var id in usersIn((ulong)(int)room["roomId"]))
+            {
+                var a = accounts.ByCharacterId(id);
+                list.Add(new JObject
+                {
+                    ["characterId"] = (long)id, ["characterUuid"] = a?.Uuid ?? "", ["name"] = a?.Name ?? "",
+                    ["profile"] = a?.Profile ?? "", ["avatarBinaryCode"] = "", ["isOnline"] = true,
+                });
+            }
+            return new JObject { ["characterList"] = list };
         }
 
         JObject RoomAllow(Dictionary<string, string> f)

@@ -40,6 +40,12 @@ namespace GameServer
             this.log = log;
         }
 
+        /// <summary>The user ids (character ids) joined to a world now.</summary>
+        public List<ulong> UsersIn(ulong world)
+        {
+            lock (gate) return Room(world).Select(m => m.UserId).ToList();
+        }
+
         static double Now() { return (DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds; }
 
         IEnumerable<Member> Room(ulong world) { return members.Values.Where(m => m.World == world); }

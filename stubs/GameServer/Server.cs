@@ -28,7 +28,8 @@ namespace GameServer
             try
             {
                 var accounts = new Accounts();
-                var rt = new RecordServer(realtimePort, new Realtime(accounts, log));
+                var realtime = new Realtime(accounts, log);
+                var rt = new RecordServer(realtimePort, realtime);
                 records.Add(rt);
                 RealtimePort = rt.Port;
                 var voice = new Voice(log);
@@ -38,7 +39,7 @@ namespace GameServer
                     records.Add(v);
                     VoicePorts.Add(v.Port);
                 }
-                http = new HttpApi(httpPort == 0 ? FreePort() : httpPort, accounts, dataDir, log) { RealtimePort = RealtimePort };
+                http = new HttpApi(httpPort == 0 ? FreePort() : httpPort, accounts, realtime.UsersIn, dataDir, log) { RealtimePort = RealtimePort };
                 http.Start();
             }
             catch (Exception)
