@@ -57,6 +57,15 @@ namespace GameServer
                     if (!string.IsNullOrEmpty(accountName)) a.Name = accountName.Split('@')[0];
                     byUuid[uuid] = a;
                 }
+                return Renew(a);
+            }
+        }
+
+        /// <summary>Logs in an account again: a new token and access key.</summary>
+        public Account Renew(Account a)
+        {
+            lock (gate)
+            {
                 a.Token = BitConverter.ToString(Random(16)).Replace("-", "").ToLowerInvariant();
                 a.AccessKey = BitConverter.ToUInt64(Random(8), 0) | 1;
                 Last = a;

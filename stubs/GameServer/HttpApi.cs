@@ -265,7 +265,7 @@ namespace GameServer
         {
             // A token login renews the token of the character it names.
             var a = TokenFits(f);
-            return a == null ? null : Login(accounts.Login(Get(f, "device_uuid"), a.Uuid));
+            return a == null ? null : Login(accounts.Renew(a));
         }
 
         JObject WithAccount(Dictionary<string, string> f, Func<Account, JObject> answer)
