@@ -11,7 +11,7 @@ namespace GameServer
 {
     public sealed class Account
     {
-        public string Uuid, Token, Name = "", Comment = "", Profile = "";
+        public string Uuid, Token, Name = "", Mail = "", Comment = "", Profile = "";
         public int CharacterId;
         public ulong AccessKey;
     }
@@ -55,6 +55,7 @@ namespace GameServer
                     a = new Account { Uuid = uuid, CharacterId = byUuid.Count + 1 };
                     // The mail address's local part is the first name shown, where one was given.
                     if (!string.IsNullOrEmpty(accountName)) a.Name = accountName.Split('@')[0];
+                    if (accountName != null && accountName.Contains("@")) a.Mail = accountName;
                     byUuid[uuid] = a;
                 }
                 return Renew(a);

@@ -168,7 +168,7 @@ namespace GameServer
             int b = type.IndexOf("boundary=", StringComparison.OrdinalIgnoreCase);
             if (b >= 0)
             {
-                ReadMultipart(body, "--" + type.Substring(b + 9).Trim('"'), form);
+                ReadMultipart(body, "--" + type.Substring(b + 9).Split(';')[0].Trim().Trim('"'), form);
                 return form;
             }
             foreach (var pair in Encoding.UTF8.GetString(body).Split('&'))
@@ -249,7 +249,7 @@ namespace GameServer
             return new JObject
             {
                 ["characterUuid"] = a.Uuid, ["accountToken"] = a.Token, ["characterId"] = a.CharacterId,
-                ["accessKey"] = a.AccessKey, ["accountMail"] = "", ["accountGrade"] = 0, ["isMaintenanceAccount"] = false,
+                ["accessKey"] = a.AccessKey, ["accountMail"] = a.Mail, ["accountGrade"] = 0, ["isMaintenanceAccount"] = false,
                 ["nearDistance"] = NearDistance, ["farDistance"] = FarDistance, ["defaultAvatarSlotNo"] = 0,
                 ["defaultRoom"] = Room(""), ["validateUrl"] = "", ["validateExprire"] = "",
             };
