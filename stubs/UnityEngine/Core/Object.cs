@@ -56,9 +56,7 @@ namespace UnityEngine
             {
                 if (obj.m_destroyPending) return;
                 obj.m_destroyPending = true;
-                // a destroyed component or object stops taking part in the frame at once; it is gone at frame end
-                var comp = obj as Component;
-                if (comp is Behaviour b && b.m_enabled && b.gameObject != null && b.gameObject.activeInHierarchy) b.SetEnabledInternal(false, true);
+                // as in the engine, the object goes (OnDisable, OnDestroy) at the end of the frame
                 EngineLoop.QueueDestroy(obj, 0f);
             }
             else EngineLoop.QueueDestroy(obj, t);
@@ -153,7 +151,10 @@ namespace UnityEngine
 
         public static Object[] FindObjectsOfType(Type type, bool includeInactive)
         {
-            return new List<Object>(EngineLoop.World.FindObjects(type, includeInactive)).ToArray();
+            var list = new List<Object>(EngineLoop.World.FindObjects(type, includeInactive));
+            var arr = Array.CreateInstance(typeof(Object).IsAssignableFrom(type) ? type : typeof(Object), list.Count);
+            for (int i = 0; i < list.Count; i++) arr.SetValue(list[i], i);
+            return (Object[])arr;
         }
     }
 }

@@ -3,7 +3,6 @@ namespace Delta.Network.RealTime{
 	using IwSdk.Common.Constant;
 	using System.Text;
 	using System.Collections.Generic;
-	using MEC;
 	using UnityEngine;
 	using Delta.VtClient;
 	using Delta.VtClient.Gimmick;
@@ -20,6 +19,7 @@ namespace Delta.Network.RealTime{
 	using Delta.Device;
 	using Delta.Event;
 	using Utility = Delta.Core.Utility;
+	using static IWClient;
 
 	public partial class MunObjSync : MonoBehaviour
 	{
