@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using IwSdk.Component.Gimmick.Action;
 using UnityEngine;
 
 namespace IwSdk.Component.Gimmick.Gadget
@@ -33,6 +34,7 @@ namespace IwSdk.Component.Gimmick.Gadget
         [SerializeField] bool clipPlayStartMode_ = false;       //受信時に再生を始める
 
         public List<AudioSource> setAudioList_ = new List<AudioSource>();   //クリップごとの再生先
+        public IW_GimmickAction_AudioChange soundGimmickAction = null;      //リスト再生のアクション
 
         List<float> sectionStart_ = new List<float>();          //リスト上の各クリップの開始時間
 
