@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
+using Caldatra.VroidSdk.Api;
 using Caldatra.VroidSdk.Networking;
 using Caldatra.VroidSdk.Networking.Connections;
 using Caldatra.VroidSdk.Networking.Drivers;
@@ -15,7 +16,7 @@ namespace Caldatra.VroidSdk.Oauth
     /// refresh, the account file at ISdkConfig.AccountFilePath, and API connections carrying the
     /// access token.
     /// </summary>
-    public sealed class Client
+    public sealed class Client : IApiRequestable
     {
         private const string AuthorizePath = "/oauth/authorize";
         private const string TokenPath = "/oauth/token";

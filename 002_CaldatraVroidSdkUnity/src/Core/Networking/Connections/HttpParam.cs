@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace Caldatra.VroidSdk.Networking.Connections
 {
-    public sealed class HttpParam : IHttpParam
+    public class HttpParam : IHttpParam
     {
         private readonly Dictionary<string, string> _textFields = new Dictionary<string, string>();
         private readonly Dictionary<string, byte[]> _binaryFields = new Dictionary<string, byte[]>();

@@ -1,0 +1,6 @@
+namespace Caldatra.VroidSdk.IO
+{
+    public interface IFileReadWriteDelete : IFileReadWrite, IFileDelete
+    {
+    }
+}
