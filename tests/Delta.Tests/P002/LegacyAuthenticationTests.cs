@@ -5,6 +5,7 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using Caldatra.VroidSdk;
+using Caldatra.VroidSdk.Api.DataModel;
 using Caldatra.VroidSdk.Networking;
 using Caldatra.VroidSdk.Oauth.DataModel;
 using Caldatra.VroidSdk.Unity.Environments;

@@ -1,7 +1,6 @@
 using System;
 using Caldatra.VroidSdk.Api.DataModel;
 using Caldatra.VroidSdk.Networking;
-using Caldatra.VroidSdk.Oauth.DataModel;
 using Caldatra.VroidSdk.Utility;
 
 namespace Caldatra.VroidSdk.Api

@@ -4,6 +4,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using Caldatra.VroidSdk.Api;
+using Caldatra.VroidSdk.Api.DataModel;
 using Caldatra.VroidSdk.Networking;
 using Caldatra.VroidSdk.Networking.Connections;
 using Caldatra.VroidSdk.Networking.Drivers;

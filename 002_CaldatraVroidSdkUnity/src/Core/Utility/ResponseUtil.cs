@@ -3,7 +3,6 @@ using Caldatra.VroidSdk.Api;
 using Caldatra.VroidSdk.Api.DataModel;
 using Caldatra.VroidSdk.Networking;
 using Caldatra.VroidSdk.Oauth;
-using Caldatra.VroidSdk.Oauth.DataModel;
 
 namespace Caldatra.VroidSdk.Utility
 {

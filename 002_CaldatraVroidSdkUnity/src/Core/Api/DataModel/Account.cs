@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using System.Text;
 
-namespace Caldatra.VroidSdk.Oauth.DataModel
+namespace Caldatra.VroidSdk.Api.DataModel
 {
     /// <summary>
     /// Tokens of the signed-in account, as the token endpoint returns them and as the account file
