@@ -16,7 +16,7 @@ namespace Caldatra.VroidSdk.Unity.Environments
         private const string _manualLoginCode = "urn:ietf:wg:oauth:2.0:oob";
 
         public string HttpHostUrl =>
-            "https://hub.vroid.com";
+            System.Environment.GetEnvironmentVariable("AVATAR_PLATFORM_HOST") ?? "https://hub.vroid.com";
 
         public string SymbolPrefix =>
             "production";
@@ -60,7 +60,7 @@ namespace Caldatra.VroidSdk.Unity.Environments
         private const string _manualLoginCode = "urn:ietf:wg:oauth:2.0:oob";
 
         public string HttpHostUrl =>
-            "https://hub.vroid.com";
+            System.Environment.GetEnvironmentVariable("AVATAR_PLATFORM_HOST") ?? "https://hub.vroid.com";
 
         public string SymbolPrefix =>
             "production";
@@ -97,7 +97,7 @@ namespace Caldatra.VroidSdk.Unity.Environments
         private const string _manualLoginCode = "urn:ietf:wg:oauth:2.0:oob";
 
         public string HttpHostUrl =>
-            "https://hub.vroid.com";
+            System.Environment.GetEnvironmentVariable("AVATAR_PLATFORM_HOST") ?? "https://hub.vroid.com";
 
         public string SymbolPrefix =>
             "production";
@@ -146,7 +146,7 @@ namespace Caldatra.VroidSdk.Unity.Environments
         private const string _manualLoginCode = "urn:ietf:wg:oauth:2.0:oob";
 
         public string HttpHostUrl =>
-            "https://hub.vroid.com";
+            System.Environment.GetEnvironmentVariable("AVATAR_PLATFORM_HOST") ?? "https://hub.vroid.com";
 
         public string SymbolPrefix =>
             "production";

@@ -51,6 +51,24 @@ namespace Delta.Tests.P002
         }
 
         [Fact]
+        public void HostSetting_PointsEveryConfigAtIt()
+        {
+            var previous = System.Environment.GetEnvironmentVariable("AVATAR_PLATFORM_HOST");
+            System.Environment.SetEnvironmentVariable("AVATAR_PLATFORM_HOST", "http://127.0.0.1:8089");
+            try
+            {
+                foreach (var config in new ISdkConfig[] { new DesktopConfig(Json), new DefaultConfig(Json), new AndroidConfig(Json), new IosConfig(Json) })
+                {
+                    Assert.Equal("http://127.0.0.1:8089", config.HttpHostUrl);
+                }
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("AVATAR_PLATFORM_HOST", previous);
+            }
+        }
+
+        [Fact]
         public void MalformedCredentialJson_ThrowsSerializationException()
         {
             Assert.Throws<SerializationException>(() => new DesktopConfig("{\"application_id\":"));
