@@ -1,9 +1,6 @@
 using Caldatra.VroidSdk.Browser;
 using Caldatra.VroidSdk.Localize;
-using Caldatra.VroidSdk.Log;
 using Caldatra.VroidSdk.Oauth;
-using Caldatra.VroidSdk.UI.AlertDialog;
-using Caldatra.VroidSdk.UI.IndicatorWindow;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;

@@ -2,7 +2,6 @@ namespace Caldatra.VroidSdk.Browser
 {
     using System;
 
-    using Models.Oauth;
     using Networking;
 
     using AuthCodeObtainer = System.Func<string, string, Caldatra.VroidSdk.Oauth.IAuthCodeObtainable>;

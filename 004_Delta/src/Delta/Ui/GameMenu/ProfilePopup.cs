@@ -11,7 +11,6 @@ using Delta.Ui.Common;
 using Delta.Avatar.Default;
 using Delta.Core.Language;
 using VRoidSDK;
-using Caldatra.VroidSdk.Api.ApiGateway;
 using Caldatra.VroidSdk.Api.DataModel;
 using Delta.Ui.Menu;
 using UnityEngine.UI;

@@ -1,13 +1,10 @@
 using System;
 using Caldatra.VroidSdk.Api.DataModel;
-using Caldatra.VroidSdk.Api.Enum;
 using Caldatra.VroidSdk.Cache;
 using Caldatra.VroidSdk.Cache.DataModel;
 using Caldatra.VroidSdk.Cache.Migrate;
-using Caldatra.VroidSdk.ControlScheme.VrmObject;
 using Caldatra.VroidSdk.IO;
 using Caldatra.VroidSdk.Unity.Crypt;
-using Caldatra.VroidSdk.Unity.Security;
 using UnityEngine;
 using UnityEngine.Networking;
 using Object = UnityEngine.Object;
@@ -78,7 +75,7 @@ namespace Caldatra.VroidSdk.Api.Legacy
                 new UnityFileCryptor(option.CacheEncryptPassword));
 
             // At most MaxCacheCount entries are kept in this storage.
-            var cache = DownloadLicenseCacheStorage.Load(
+            var cache = CachedModelDataStorage.Load(
                 DownloadLicenseCacheStorageFilePath(),
                 option.MaxCacheCount);
             

@@ -1,13 +1,10 @@
 using System;
 using Caldatra.VroidSdk.Api.DataModel;
-using Caldatra.VroidSdk.Api.Response;
 using Caldatra.VroidSdk.Cache;
 using Caldatra.VroidSdk.Cache.DataModel;
 using Caldatra.VroidSdk.Cache.Migrate;
-using Caldatra.VroidSdk.ControlScheme.VrmObject;
 using Caldatra.VroidSdk.IO;
 using Caldatra.VroidSdk.Unity.Crypt;
-using Caldatra.VroidSdk.Unity.Security;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
