@@ -1,7 +1,7 @@
 using IwSdk.Component.Gimmick.Action;
 using UnityEngine;
 
-namespace IwSdk.Component.Gimmick.Gadget
+namespace Frontier.VtClient.Gimmick
 {
     /// <summary>
     /// A chat board that can be picked up (with IW_Pickup on the same object): the client opens
