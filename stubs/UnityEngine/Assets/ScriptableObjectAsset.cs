@@ -1,0 +1,49 @@
+// Part of the plain engine stand-in: ScriptableObject assets for Resources.Load. The engine's asset files are not
+// read: such an asset is a text file <path>.asset.json in a Resources folder holding the script's type name and its
+// serialized fields, {"m_Script": "Namespace.TypeName", "field": value, ...}. The type is made with
+// ScriptableObject.CreateInstance and its fields set with JsonUtility.FromJsonOverwrite. As in the engine, loading
+// the same asset again gives the same object while it lives.
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace UnityEngine
+{
+    internal static class ScriptableObjectAsset
+    {
+        const string Extension = ".asset.json";
+
+        class Header
+        {
+            public string m_Script;
+        }
+
+        static readonly Dictionary<string, ScriptableObject> s_loaded = new Dictionary<string, ScriptableObject>();
+
+        /// <summary>The asset at path in the first root that has one, when it is a systemType; else null.</summary>
+        internal static Object Load(IEnumerable<string> roots, string path, Type systemType)
+        {
+            foreach (var root in roots)
+            {
+                string file = Path.GetFullPath(Path.Combine(root, path + Extension));
+                if (!File.Exists(file)) continue;
+                if (!s_loaded.TryGetValue(file, out var asset) || asset == null)
+                {
+                    string json = File.ReadAllText(file);
+                    string typeName = JsonUtility.FromJson<Header>(json)?.m_Script;
+                    asset = string.IsNullOrEmpty(typeName) ? null : ScriptableObject.CreateInstance(typeName);
+                    if (asset == null)
+                    {
+                        Debug.LogWarning("Resources: " + file + " names no ScriptableObject type (\"" + typeName + "\")");
+                        return null;
+                    }
+                    JsonUtility.FromJsonOverwrite(json, asset);
+                    asset.name = Path.GetFileName(path);
+                    s_loaded[file] = asset;
+                }
+                return systemType.IsInstanceOfType(asset) ? asset : null;
+            }
+            return null;
+        }
+    }
+}
