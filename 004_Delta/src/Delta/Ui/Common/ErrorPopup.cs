@@ -50,7 +50,7 @@ namespace Delta.Ui.Common
         /// </summary>
         public static ErrorPopup Create(string header, string body)
         {
-            bool is3D = DeviceTypeManager.Instance.device < DeviceType.Desktop || DeviceTypeManager.Instance.ui3D;
+            bool is3D = DeviceTypeManager.Instance.device < DeviceTypeManager.Device.Desktop || DeviceTypeManager.Instance.ui3D;
             var popup = PopupManager.Instance.OpenPopup(is3D ? UIPrefabPath.ErrorPopup3d : UIPrefabPath.ErrorPopup, false, false) as ErrorPopup;
             if (popup == null)
             {

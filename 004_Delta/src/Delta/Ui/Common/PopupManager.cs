@@ -387,7 +387,7 @@ namespace Delta.Ui.Common
         /// </summary>
         private static bool Is3DUi()
         {
-            return (DeviceTypeManager.Device)DeviceTypeManager.Instance.device < DeviceTypeManager.Device.PC || DeviceTypeManager.Instance.ui3D;
+            return (DeviceTypeManager.Device)DeviceTypeManager.Instance.device < DeviceTypeManager.Device.Pc || DeviceTypeManager.Instance.ui3D;
         }
     }
 }
