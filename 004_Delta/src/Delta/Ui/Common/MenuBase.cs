@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Delta.Ui.Common
 {
@@ -7,6 +8,10 @@ namespace Delta.Ui.Common
     /// </summary>
     public abstract class MenuBase : MonoBehaviour
     {
+        /// <summary>表示を切り替えたり大きさを合わせたりするメニューのオブジェクト</summary>
+        [SerializeField]
+        private GameObject[] menuBaseObj = new GameObject[0];
+
         /// <summary>
         /// 初期化。一度だけの処理は派生側が Once を呼んで行う
         /// </summary>
@@ -49,6 +54,26 @@ namespace Delta.Ui.Common
             else
             {
                 Open();
+            }
+        }
+
+        /// <summary>
+        /// メニューのオブジェクト
+        /// </summary>
+        protected GameObject[] GetMenuBaseObj()
+        {
+            return menuBaseObj;
+        }
+
+        /// <summary>
+        /// root の中のスクロールビューを先頭(一番上・一番左)に戻す
+        /// </summary>
+        protected void ScrollReset(Transform root)
+        {
+            ScrollRect scrollRect = root ? root.GetComponentInChildren<ScrollRect>(true) : null;
+            if (scrollRect)
+            {
+                scrollRect.normalizedPosition = new Vector2(0f, 1f);
             }
         }
     }

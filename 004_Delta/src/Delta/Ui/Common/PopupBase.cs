@@ -6,11 +6,14 @@ namespace Delta.Ui.Common
 {
     /// <summary>
     /// ポップアップのベース
-    /// PopupManager.OpenPopup runs Init and then EnterAction; Close runs LeaveAction, removes the
+    /// PopupManager.OpenPopup runs Init, EnterAction and then afterOpenAnimationCallback; Close runs LeaveAction, removes the
     /// popup from the manager, destroys it, and then calls the close callbacks.
     /// </summary>
     public class PopupBase : PageBase
     {
+        /// <summary>開くアニメーションの後に呼ぶ処理</summary>
+        protected Action afterOpenAnimationCallback;
+
         /// <summary>閉じるアニメーションの後に呼ぶ処理</summary>
         protected Action afterCloseAnimationCallback;
 
@@ -39,6 +42,7 @@ namespace Delta.Ui.Common
             manager?.BeginAnimation();
             yield return EnterAction();
             manager?.EndAnimation();
+            afterOpenAnimationCallback?.Invoke();
         }
 
         /// <summary>
