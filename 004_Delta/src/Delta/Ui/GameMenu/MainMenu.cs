@@ -35,6 +35,9 @@ namespace Delta.Ui.GameMenu
         /// <summary>HUD(上・中・下)をまとめたオブジェクト</summary>
         [SerializeField] private GameObject hudArea = null;
 
+        /// <summary>受け取った申請のカードを置く場所</summary>
+        [SerializeField] private Transform receiveInviteRequestPos = null;
+
         public HUDTop Top { get { return top; } }
         public HUDMiddle Middle { get { return middle; } }
         public HUDBottom Bottom { get { return bottom; } }
@@ -47,6 +50,7 @@ namespace Delta.Ui.GameMenu
         public MenuPose Pose { get { return pose; } }
         public MenuCamera Camera { get { return menuCamera; } }
         public GameObject HudArea { get { return hudArea; } }
+        public Transform getReceiveInviteRequestPos { get { return receiveInviteRequestPos; } }
 
         /// <summary>Initialize が終わったか</summary>
         public bool IsInitialized { get; private set; }
