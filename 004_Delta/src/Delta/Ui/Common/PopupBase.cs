@@ -135,6 +135,15 @@ namespace Delta.Ui.Common
             Destroy(rootObject != null ? rootObject : gameObject);
         }
 
+        /// <summary>最前面の間、メニューボタンで閉じられないか(OpenPopup の block)</summary>
+        internal bool IsBlock { get; set; }
+
+        /// <summary>後ろのマスクを不透明な黒にするか(OpenPopup の isBlackMask)</summary>
+        internal bool IsBlackMask { get; set; }
+
+        /// <summary>CloseAllPopup で閉じずに残すか(OpenPopup の isIndependence)</summary>
+        internal bool IsIndependence { get; set; }
+
         /// <summary>表示・非表示の対象のオブジェクト</summary>
         internal GameObject RootObject { get { return rootObject != null ? rootObject : gameObject; } }
     }

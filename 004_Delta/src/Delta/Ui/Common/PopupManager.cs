@@ -31,8 +31,17 @@ namespace Delta.Ui.Common
 
         private HeadFrontMove headFront;
 
+        /// <summary>マスクの色(isBlackMask のポップアップが最前面でないとき)</summary>
+        private Color maskColor;
+
         /// <summary>メニューボタンでポップアップを閉じられるか</summary>
         public bool CanOpenAndCloseMenu { get; set; } = true;
+
+        protected override void Awake()
+        {
+            base.Awake();
+            maskColor = mask ? mask.color : Color.clear;
+        }
 
         /// <summary>開閉アニメーション中のポップアップがあるか</summary>
         public bool PopupAnimation { get { return animationCount > 0; } }
@@ -54,7 +63,10 @@ namespace Delta.Ui.Common
         /// <param name="prefabPath">Resources からのプレハブのパス</param>
         /// <param name="isWorldView">3D の UI で頭の正面に出すか</param>
         /// <param name="isAnimation">開閉のアニメーションを再生するか</param>
-        public PopupBase OpenPopup(string prefabPath, bool isWorldView = true, bool isAnimation = true)
+        /// <param name="block">最前面の間、メニューボタンで閉じられないようにするか</param>
+        /// <param name="isBlackMask">後ろのマスクを不透明な黒にするか</param>
+        /// <param name="isIndependence">CloseAllPopup で閉じずに残すか</param>
+        public PopupBase OpenPopup(string prefabPath, bool isWorldView = true, bool isAnimation = true, bool block = false, bool isBlackMask = false, bool isIndependence = false)
         {
             GameObject prefab = Resources.Load(prefabPath) as GameObject;
             if (prefab == null)
@@ -73,6 +85,9 @@ namespace Delta.Ui.Common
             }
 
             popup.keyName = Path.GetFileNameWithoutExtension(prefabPath);
+            popup.IsBlock = block;
+            popup.IsBlackMask = isBlackMask;
+            popup.IsIndependence = isIndependence;
             pages.Add(popup);
             UpdateMask();
             if (isWorldView && Is3DUi())
@@ -86,9 +101,9 @@ namespace Delta.Ui.Common
         /// <summary>
         /// ポップアップを開き、T として返す(T でなければ null)
         /// </summary>
-        public T OpenPopup<T>(string prefabPath, bool isWorldView = true, bool isAnimation = true) where T : PopupBase
+        public T OpenPopup<T>(string prefabPath, bool isWorldView = true, bool isAnimation = true, bool block = false, bool isBlackMask = false, bool isIndependence = false) where T : PopupBase
         {
-            return OpenPopup(prefabPath, isWorldView, isAnimation) as T;
+            return OpenPopup(prefabPath, isWorldView, isAnimation, block, isBlackMask, isIndependence) as T;
         }
 
         /// <summary>
@@ -155,17 +170,17 @@ namespace Delta.Ui.Common
         }
 
         /// <summary>
-        /// すべてのポップアップを閉じ、すべて閉じ終わったら onClosed を呼ぶ
+        /// すべてのポップアップ(isIndependence で開いたものを除く)を閉じ、すべて閉じ終わったら onClosed を呼ぶ
         /// </summary>
         public void CloseAllPopup(Action onClosed = null)
         {
-            if (pages.Count == 0)
+            var closing = pages.FindAll(page => !page.IsIndependence);
+            if (closing.Count == 0)
             {
                 onClosed?.Invoke();
                 return;
             }
 
-            var closing = new List<PopupBase>(pages);
             int remaining = closing.Count;
             for (int i = closing.Count - 1; i >= 0; i--)
             {
@@ -199,7 +214,7 @@ namespace Delta.Ui.Common
         }
 
         /// <summary>
-        /// メニューボタンを押したときの挙動。閉じられるなら最前面のポップアップを閉じ、
+        /// メニューボタンを押したときの挙動。閉じられるなら最前面のポップアップ(block で開いたものを除く)を閉じ、
         /// 閉じられないときは正面に移動する
         /// </summary>
         public void MenuButton()
@@ -211,7 +226,7 @@ namespace Delta.Ui.Common
             }
 
             PopupBase front = pages.Count > 0 ? pages[pages.Count - 1] : null;
-            if (front != null)
+            if (front != null && !front.IsBlock)
             {
                 front.Close();
             }
@@ -264,12 +279,8 @@ namespace Delta.Ui.Common
         /// </summary>
         public void SetMaskAlpha(float alpha)
         {
-            if (mask)
-            {
-                Color color = mask.color;
-                color.a = alpha;
-                mask.color = color;
-            }
+            maskColor.a = alpha;
+            UpdateMask();
         }
 
         /// <summary>
@@ -373,6 +384,7 @@ namespace Delta.Ui.Common
 
             bool show = isMaskEnabled && front != null;
             mask.gameObject.SetActive(show);
+            mask.color = show && front.IsBlackMask ? Color.black : maskColor;
             if (show && front.RootObject.transform.parent == mask.transform.parent)
             {
                 // The front popup is the last visible one, so putting the mask and then the popup
