@@ -56,5 +56,20 @@ namespace Delta.Ui.Common
         public virtual void ButtonAction_pointerdown()
         {
         }
+
+        /// <summary>
+        /// 当たり判定(BoxCollider)を今の RectTransform の大きさと位置に合わせる
+        /// </summary>
+        protected void CheckCollider()
+        {
+            BoxCollider box = GetComponent<BoxCollider>();
+            RectTransform rect = GetComponent<RectTransform>();
+            if (box && rect)
+            {
+                Rect r = rect.rect;
+                box.size = new Vector3(r.width, r.height, box.size.z);
+                box.center = new Vector3(r.center.x, r.center.y, box.center.z);
+            }
+        }
     }
 }
