@@ -6,11 +6,14 @@ namespace Delta.Ui.Common
 {
     /// <summary>
     /// ポップアップのベース
-    /// PopupManager.OpenPopup runs Init and then EnterAction; Close runs LeaveAction, removes the
+    /// PopupManager.OpenPopup runs Init, EnterAction and then afterOpenAnimationCallback; Close runs LeaveAction, removes the
     /// popup from the manager, destroys it, and then calls the close callbacks.
     /// </summary>
     public class PopupBase : PageBase
     {
+        /// <summary>開くアニメーションの後に呼ぶ処理</summary>
+        protected Action afterOpenAnimationCallback;
+
         /// <summary>閉じるアニメーションの後に呼ぶ処理</summary>
         protected Action afterCloseAnimationCallback;
 
@@ -39,6 +42,7 @@ namespace Delta.Ui.Common
             manager?.BeginAnimation();
             yield return EnterAction();
             manager?.EndAnimation();
+            afterOpenAnimationCallback?.Invoke();
         }
 
         /// <summary>
@@ -130,6 +134,15 @@ namespace Delta.Ui.Common
             isClosing = true;
             Destroy(rootObject != null ? rootObject : gameObject);
         }
+
+        /// <summary>最前面の間、メニューボタンで閉じられないか(OpenPopup の block)</summary>
+        internal bool IsBlock { get; set; }
+
+        /// <summary>後ろのマスクを不透明な黒にするか(OpenPopup の isBlackMask)</summary>
+        internal bool IsBlackMask { get; set; }
+
+        /// <summary>CloseAllPopup で閉じずに残すか(OpenPopup の isIndependence)</summary>
+        internal bool IsIndependence { get; set; }
 
         /// <summary>表示・非表示の対象のオブジェクト</summary>
         internal GameObject RootObject { get { return rootObject != null ? rootObject : gameObject; } }
