@@ -1,0 +1,11 @@
+using NORMEREL.ReuseScroll;
+
+namespace Delta.Ui.GameMenu
+{
+	/// <summary>
+	/// パラレルエリアの選択 スクロール
+	/// </summary>
+	public class ParallelAreaGridScrollView : GridScrollView<NodeParallelArea, ParallelAreaGridScrollData>
+	{
+	}
+}
