@@ -1,0 +1,10 @@
+using NORMEREL.ReuseScroll;
+
+using Delta.Ui.GameMenu;
+
+/// <summary>
+/// チケットの選択 スクロール
+/// </summary>
+public class TicketGridScrollView : GridScrollView<NodeTicket, NodeTicketGridScrollData>
+{
+}
