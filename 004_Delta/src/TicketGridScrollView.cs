@@ -7,4 +7,11 @@ using Delta.Ui.GameMenu;
 /// </summary>
 public class TicketGridScrollView : GridScrollView<NodeTicket, NodeTicketGridScrollData>
 {
+    /// <summary>
+    /// スクロールビュー消去
+    /// </summary>
+    public void Clear()
+    {
+        ClearListView();
+    }
 }

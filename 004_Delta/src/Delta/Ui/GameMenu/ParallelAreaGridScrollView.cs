@@ -7,5 +7,12 @@ namespace Delta.Ui.GameMenu
 	/// </summary>
 	public class ParallelAreaGridScrollView : GridScrollView<NodeParallelArea, ParallelAreaGridScrollData>
 	{
+		/// <summary>
+		/// スクロールビュー消去
+		/// </summary>
+		public void Clear()
+		{
+			ClearListView();
+		}
 	}
 }
