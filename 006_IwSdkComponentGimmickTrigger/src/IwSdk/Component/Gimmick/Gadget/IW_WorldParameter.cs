@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+using IwSdk.Component.Gimmick.Action;
+using UnityEngine;
+
+namespace IwSdk.Component.Gimmick.Gadget
+{
+    /// <summary>
+    /// Settings of a world for the client. createActionList holds the objects carrying the
+    /// object-create actions; a dynamically created object is named by its index in this list,
+    /// so every client must build the same list.
+    /// </summary>
+    public class IW_WorldParameter : MonoBehaviour
+    {
+        //--------------------------------------------------------------
+        public List<GameObject> createActionList = new List<GameObject>();
+
+        //--------------------------------------------------------------
+        // objを作るアクションを一覧の最後に加えて、その番号を返す
+        public int AddCloneActionLast(GameObject obj)
+        {
+            var actionObj = new GameObject("CreateAction_" + obj.name);
+            actionObj.transform.SetParent(transform, false);
+            var action = actionObj.AddComponent<IW_GimmickAction_ObjectCreate>();
+            action.createObject_ = obj;
+            action.listId_ = createActionList.Count;
+            createActionList.Add(actionObj);
+            return action.listId_;
+        }
+    }
+}
