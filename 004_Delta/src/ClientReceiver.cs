@@ -1,9 +1,7 @@
 using iw;
 using iw_voice;
 using System;
-using Delta.RecordSender;
 using Delta.VtClient.Gimmick;
-using IwSdk.Gimmick;
 using IwSdk.Component.Gimmick;
 using UnityEngine;
 using Delta.WaitingLine;

@@ -3,8 +3,6 @@ using UnityEngine.Rendering;
 using Newtonsoft.Json;
 using iw;
 using iw_voice;
-using Delta.Moderator;
-using Delta.Unity;
 using Newtonsoft.Json.Serialization;
 
 public class IWClientVoice : Mrs

@@ -1,7 +1,6 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using iw_sdk;
 using IwSdk.Component;
 using IwSdk.Component.Gimmick.Gadget;
 using static IW_BridgeGimmickLiveFloorUI;

@@ -1,9 +1,8 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using iw_sdk;
 using IwSdk.Component;
-using static IwSdk.Common.Constant;
+using IwSdk.Common.Constant;
 using UnityEngine.Video;
 
 /// <summary>

@@ -7,8 +7,6 @@ using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
 using Delta.Ui.GameMenu.ShareContent;
 using Delta.Ui.GameMenu.VoiceChat;
-using Delta.VtClient.Chat;
-using Delta.VtClient.DataModel;
 using Delta.VtClient.Gimmick;
 using Delta.Network.RealTime;
 using mmvv;
@@ -17,8 +15,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Delta.VtClient.Utility;
-using Delta.Core.Debug;
 using System.Linq;
 using System.Threading;
 

@@ -18,11 +18,7 @@ using Caldatra.VroidSdk.Api.DataModel;
 using Caldatra.VroidSdk.Api.Params;
 using UnityEngine;
 using UnityEngine.UI;
-using VRoidSDK.Examples.Core.Controller;
-using VRoidSDK.Examples.Core.Localize;
-using VRoidSDK.Examples.Core.Renderer;
 using VRoidSDK.Examples.MultiplayExample;
-using VRoidSDK.Examples.MultiplayExample.Localize;
 
 namespace VRoidSDK {
 	// アバター情報を送信する用

@@ -1,6 +1,5 @@
 using System.Linq;
 using Delta.Avatar.Animation;
-using Delta.Core.Asset;
 using Delta.Core.Utility;
 using Delta.Device;
 using Delta.Network.Container;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Delta.Cinemachine;
-using Delta.SteamVR;
 using Delta.Core.Utility;
 
 namespace Delta.Device

@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using Delta.SteamVR;
 using Delta.Cinemachine;
 using Delta.Core.Utility;
 

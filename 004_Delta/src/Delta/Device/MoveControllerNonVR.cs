@@ -1,5 +1,4 @@
 using Cinemachine;
-using Delta.Config;
 using Delta.Core.Utility;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;

@@ -13,18 +13,13 @@ using Delta.Core.Utility;
 using Delta.VtClient;
 using Delta.VtClient.Gimmick;
 using Delta.Network.RealTime;
-using Delta.Network.RealTime.MasterData;
 using Delta.Network.Master;
 using Delta.Cinemachine;
 
-using Delta.Ui.Adv.Bustup;
-using Delta.Core.Log;
 using Delta.Core;
 using Delta.Network.Container;
 
-using Delta.VMegaverse.Api;
 using Delta.Ui.World;
-using Delta.VtClient.Cinemachine;
 using Delta.Network;
 using Delta.Ui.GameMenu;
 

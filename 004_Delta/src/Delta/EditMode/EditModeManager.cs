@@ -3,14 +3,11 @@ using Delta.Ui.Common;
 using Delta.Core.Utility;
 using Delta.Network.WebRequest;
 using Delta.Network.Container;
-using Delta.Ui.Debug;
-using Delta.ColliderVisualize;
 using Delta.Core;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Delta.Network.Info;
 using Delta.Avatar;
 
 namespace Delta.EditMode

@@ -1,7 +1,6 @@
 using Delta.Avatar.Emote;
 using Delta.Core.Asset_Bundle;
 using Delta.Device;
-using Delta.GimmickSystem;
 using NORMEREL.ReuseScroll;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;

@@ -12,7 +12,6 @@ using Delta.Device;
 using Delta.Network.Container;
 using Delta.Network.RealTime;
 using Delta.Network.WebRequest;
-using Delta.SROptions;
 using Delta.SaveData;
 using Delta.Sound;
 using Delta.Ui.Common;

@@ -10,7 +10,6 @@ using Delta.Core.GameTime;
 using Delta.Avatar;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
-using Delta.Ui.Button;
 using Delta.Core.Language;
 using Delta.Sound;
 using Delta.Device;

@@ -1,21 +1,9 @@
 using UnityEngine;
 using UnityEngine.Networking;
 
-using Delta.Animation;
-using Delta.Core.TamaLive;
-using Delta.Core.UI;
-using Delta.Core.UI.Event;
 using Delta.Core.Utility;
-using Delta.Core.WebRequest;
-using Delta.Debug;
-using Delta.Core.WebRequest.Definition;
 using Delta.Network.WebRequest;
-using Delta.PropertyData;
 using Delta.Network;
-using Delta.Network.Queue;
-using Delta.Core.Security;
-using Delta.Core.VIVERoom;
-using Delta.Network.UploadMedia;
 using UniRx.Async;
 
 namespace Delta.Core.Utility

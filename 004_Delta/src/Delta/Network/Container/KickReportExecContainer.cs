@@ -3,7 +3,6 @@ using UnityEngine.Networking;
 using Delta.Network.WebRequest;
 using Delta.Network.Container;
 using System;
-using Delta.Delivery.Logger;
 using Delta.Core.Utility;
 
 namespace Delta.Network.Container

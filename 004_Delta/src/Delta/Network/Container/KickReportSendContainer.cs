@@ -1,4 +1,3 @@
-using Delta.Delivery.Logger;
 using Delta.Network.WebRequest;
 using UnityEngine;
 using UnityEngine.Networking;

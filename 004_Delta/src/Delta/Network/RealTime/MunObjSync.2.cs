@@ -2,17 +2,11 @@ using Delta.Avatar;
 using Delta.Avatar.Emote;
 using Delta.Core.Utility;
 using Delta.Device;
-using Delta.Core.Utility.Local;
-using Delta.VtClient.Gimmick.Interaction;
-using Delta.VtClient.GrabModel;
-using Delta.VtClient.Movie;
 using UnityEngine;
 using Caldatra.VroidSdk;
-using Delta.Medal;
 #if RAYFIRE
 #endif
 using Delta.VtClient.Gimmick.Chair;
-using Delta.Event.Additional.EventRally;
 using IwSdk.Component.Gimmick.Avatar;
 #if INGAME_EDITOR_EDITION
 using Delta.Avatar.Animation;

@@ -16,11 +16,8 @@ using Delta.Device;
 using Delta.Ui;
 using Delta.Ui.World;
 using Delta.Ui.GameMenu;
-using Delta.Ui.Content.Quest;
 using Delta.VtClient;
 using Delta.Network.Container;
-using Delta.Network.Cps;
-using Delta.Network.Container.ContentsData;
 
 namespace Delta.Network.RealTime
 {

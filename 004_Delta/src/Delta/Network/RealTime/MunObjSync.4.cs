@@ -17,7 +17,6 @@ namespace Delta.Network.RealTime{
 	using Delta.Ui.GameMenu;
 	using Delta.WaitingLine;
 	using Delta.Device;
-	using Delta.Event;
 	using Utility = Delta.Core.Utility;
 	using static IWClient;
 

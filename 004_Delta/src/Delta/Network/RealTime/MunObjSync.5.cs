@@ -3,9 +3,7 @@ using UnityEngine.UI;
 using System.Text;
 using System.Collections.Generic;
 using System;
-using IwSdk.Api.Realtime;
 using IwSdk.Common.Constant;
-using IwSdk.Api.AvCommon;
 using Delta.Avatar;
 using Delta.Avatar.Animation;
 using ImageDistribution;
@@ -17,11 +15,9 @@ using Delta.SpeechToText;
 using static Delta.Avatar.Communicator;
 using Delta.Ui.World;
 using Delta.Ui.Common;
-using Delta.Ui.Life;
 using Delta.Avatar.Default;
 using UnityEngine.SceneManagement;
 using Delta.Avatar.Emote;
-using Delta.Jukebox;
 
 namespace Delta.Network.RealTime
 {

@@ -8,7 +8,6 @@ using System.Linq;
 using UnityEngine;
 using Delta.Ui.World;
 using Delta.Ui;
-using Delta.Main;
 
 namespace Delta.Network.RealTime
 {

@@ -12,7 +12,6 @@ using Delta.Network.Container;
 using System;
 using Object = UnityEngine.Object;
 using Delta.Network.WebRequest;
-using Delta.Game;
 using static Delta.Avatar.Communicator;
 
 namespace Delta.Network.RealTime

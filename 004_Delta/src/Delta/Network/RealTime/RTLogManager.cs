@@ -5,8 +5,6 @@ using Delta.Core.Utility;
 using Delta.Avatar;
 using Delta.Ui.GameMenu;
 using Delta.Network.Container;
-using Audio;
-using Constants;
 
 namespace Delta.Network.RealTime {
     /// <summary>

@@ -5,7 +5,6 @@ using Delta.Core.GameTime;
 using Delta.Core.Language;
 using Delta.Core.Utility;
 using Delta.Device;
-using Delta.ExternalCall;
 using Delta.Network;
 using Delta.SaveData;
 using Delta.Ui.GameMenu;

@@ -9,7 +9,6 @@ using Delta.Ui.ContentsShare;
 using Delta.Ui.GameMenu;
 using Delta.Ui.Title;
 using Delta.VtClient;
-using IwSdk.Component.Gimmick.Runtime;
 using IwSdk.Component.Gimmick.World;
 using Paroxe.PdfRenderer;
 using SFB;

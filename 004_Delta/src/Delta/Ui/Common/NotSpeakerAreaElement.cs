@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Delta.Core.Utility;
 using Delta.EditMode;
-using Delta.ColliderVisualize;
 using IwSdk.Component.Area;
 
 namespace Delta.Ui.Common

@@ -4,8 +4,6 @@ using Delta.Core.Utility;
 using Delta.Network.Container;
 using Delta.Network.WebRequest;
 using Delta.Ui.GameMenu;
-using Delta.Ui.ShopMenu;
-using Delta.Ui.SpatialCamera;
 using Delta.Ui.Title;
 using ImaginationOverflow.UniversalDeepLinking;
 using Newtonsoft.Json;

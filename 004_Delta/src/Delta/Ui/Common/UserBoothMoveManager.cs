@@ -1,5 +1,4 @@
 using Delta.Core.Utility;
-using Delta.Tutorial.Main;
 using UnityEngine;
 using IwSdk.Component.Mark;
 using UnityEngine.UI;

@@ -8,7 +8,6 @@ using Delta.Ui.GameMenu;
 using Delta.VtClient;
 using Delta.VtClient.Gimmick;
 using IwSdk.Component;
-using IwSdk.Component.Function;
 using IwSdk.Component.Gimmick.Gadget;
 using System;
 using System.Collections;

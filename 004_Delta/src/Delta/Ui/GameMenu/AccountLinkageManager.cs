@@ -1,7 +1,6 @@
 using Delta.Ui.Common;
 using Delta.Core.Language;
 using Delta.Core.Utility;
-using Delta.Network.Communication;
 using Delta.Network.Container;
 using Delta.Network.WebRequest;
 using Delta.SaveData;

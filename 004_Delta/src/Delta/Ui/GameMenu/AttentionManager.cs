@@ -1,9 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using Delta.Ui.Hud;
-using Delta.Ui.GameModal;
-using Delta.Communication;
 using Delta.Utility;
 using Delta.Core.Utility;
 

@@ -8,7 +8,6 @@ using Delta.Avatar;
 using Delta.Avatar.Default;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
-using Delta.Ui.Emote;
 using Delta.Sound;
 using Delta.Network.WebRequest;
 using Delta.Network.Container;

@@ -1,5 +1,4 @@
 using Delta.Ui.Common;
-using Delta.Ui.VideoPlayer;
 using UnityEngine;
 using UnityEngine.UI;
 

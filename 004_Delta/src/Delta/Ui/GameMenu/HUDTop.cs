@@ -1,8 +1,6 @@
 using Delta.Avatar;
 using Delta.Core.Utility;
-using Delta.Network.Normerel;
 using Delta.SaveData;
-using Delta.Ui.AssetSystem;
 using Delta.Ui.Common;
 using Delta.Ui.Title;
 using Delta.Webview;

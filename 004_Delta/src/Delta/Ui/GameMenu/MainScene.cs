@@ -4,10 +4,9 @@ namespace Delta.Ui.GameMenu
   using System.Collections;
   using System.Collections.Generic;
   using UnityEngine;
-  using IWLoginProcess;
   using Delta.Ui.World;
   using Delta.Avatar;
-  using Delta.Avatar.UserInfomation;
+  using static Delta.Avatar.UserInfomation;
   using Delta.Avatar.Default;
   using Delta.Avatar.Emote;
   using Delta.Network.Container;
@@ -20,8 +19,6 @@ namespace Delta.Ui.GameMenu
   using Delta.Ui.Common;
   using Delta.Ui.Common.Loading;
   using Delta.Core.Utility;
-  using Delta.Ui.Common.ChatLog;
-  using Delta.Ui.Common.Message;
   using Delta.Core.Language;
   using Delta.Core.Asset_Bundle;
   using Delta.VtClient;

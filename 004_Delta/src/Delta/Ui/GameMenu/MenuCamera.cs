@@ -3,7 +3,6 @@ using Delta.Ui.Common;
 using Delta.Avatar;
 using Delta.Device;
 using Delta.Core.Utility;
-using Delta.Core.Utility.Log;
 using Delta.Sound;
 
 namespace Delta.Ui.GameMenu

@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 using Delta.Ui.Common;
 using Delta.Avatar.Emote;
-using Delta.Avatar.Loader;
 using Delta.Device;
 using Delta.Core.Utility;
-using Delta.Loader;
 using Delta.Network.Container;
 using Delta.Network.Master;
-using Delta.Animation;
 using Delta.Sound;
 
 namespace Delta.Ui.GameMenu

@@ -7,8 +7,6 @@ using UnityEngine;
 using Delta.Avatar;
 using Delta.Network.WebRequest;
 using UnityEngine.UI;
-using Delta.IwSdk.API;
-using Delta.IwSdk.API.Net;
 using Delta.Device;
 using Delta.VtClient.Gimmick;
 

@@ -1,7 +1,6 @@
 using Delta.Avatar;
 using Delta.Core.Language;
 using Delta.Core.Utility;
-using Delta.Database.WorldSave;
 using Delta.Network.Container;
 using static Delta.Network.Container.DefaultAvatarContainer;
 using Delta.Network.RealTime;

@@ -5,10 +5,7 @@ using UnityEngine.UI;
 using Delta.Core.Language;
 using Delta.Core.Utility;
 using Delta.Core.Asset_Bundle;
-using Delta.Influencer;
 using Delta.Sound;
-using Delta.Ui.PopupAlert;
-using static Delta.Ui.PopupAlert.PopupAlertPhrase;
 
 namespace Delta.Ui.GameMenu
 {

@@ -1,6 +1,3 @@
-using Delta.Menu;
-using Delta.Menu.Terminal;
-using Delta.Sound.Audio.BGM;
 using Delta.Ui.Common;
 using UnityEngine;
 

@@ -14,7 +14,6 @@ using UnityEngine.Networking;
 using UnityEngine.UI;
 using VRoidSDK;
 using Delta.Avatar;
-using VRoidSDK.Examples.Core.Renderer;
 using Caldatra.VroidSdk.Api.DataModel;
 
 namespace Delta.Ui.GameMenu

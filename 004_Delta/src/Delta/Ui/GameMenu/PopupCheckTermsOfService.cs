@@ -11,7 +11,6 @@ using Delta.Avatar;
 using Delta.Webview;
 
 using UnityEngine.EventSystems;
-using Delta.Core.Utility.Resource;
 
 namespace Delta.Ui.GameMenu
 {

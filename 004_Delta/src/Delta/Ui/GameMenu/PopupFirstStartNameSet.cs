@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using Delta.Core.Utility;
 using Delta.SaveData;
 using Delta.Ui.Common;
-using Delta.Analytics;
 using Delta.Network.WebRequest;
 
 namespace Delta.Ui.GameMenu

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Delta.Core.Utility;
 using Delta.Ui.Common;
 using Delta.Avatar;
-using Delta.Avatar.UserInfomation;
+using static Delta.Avatar.UserInfomation;
 using Delta.Network.WebRequest;
 
 namespace Delta.Ui.GameMenu

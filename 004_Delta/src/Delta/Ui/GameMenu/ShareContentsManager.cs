@@ -12,7 +12,6 @@ using Delta.Ui.ContentsShare;
 using Delta.Core.Utility;
 using Delta.Ui.Common;
 using Delta.Network.RealTime;
-using Delta.Core.Device;
 using Delta.Avatar;
 using Delta.Core.Language;
 using Delta.Network.Container;

@@ -1,8 +1,6 @@
 using Delta.Core.Asset_Bundle;
-using Delta.Core.Data;
 using Delta.Core.Language;
 using Delta.Core.Test;
-using Delta.Core.TickNetwork;
 using Delta.Core.Utility;
 using Delta.Device;
 using Delta.Network.Container;

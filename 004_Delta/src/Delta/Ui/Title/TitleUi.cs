@@ -1,8 +1,6 @@
 using Delta.Avatar;
-using Delta.Avatar.Ability;
 using Delta.Avatar.Benchmark;
 using Delta.Avatar.Default;
-using Delta.Avatar.Item;
 using Delta.Core.Asset_Bundle;
 using Delta.Core.Language;
 using Delta.Core.Utility;

@@ -10,7 +10,6 @@ using Delta.Ui.GameMenu.VoiceChat;
 using Delta.Avatar;
 using static Delta.Avatar.Communicator;
 using Delta.Avatar.Default;
-using Delta.Audio;
 using Delta.Network;
 using Delta.Network.WebRequest;
 using Delta.Network.Container;

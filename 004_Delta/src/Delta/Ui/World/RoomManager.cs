@@ -13,7 +13,6 @@ using Delta.Network.WebRequest;
 using Delta.Network.Thumbnail;
 using Delta.VtClient;
 using Delta.VtClient.Gimmick;
-using Delta.Main;
 using Delta.Ui.Common;
 using Delta.Ui.Common.Loading;
 using Delta.Ui.GameMenu;

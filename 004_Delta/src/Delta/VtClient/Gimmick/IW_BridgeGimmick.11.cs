@@ -8,7 +8,6 @@ using IwSdk.Common.Constant;
 using IwSdk.Component.Gimmick.Action;
 using IwSdk.Component.Gimmick.Trigger;
 using IwSdk.Component.SaveData;
-using IwSdk.Component.Gimmick.HitPoint;
 using IwSdk.Component.Gimmick.Gadget;
 using IwSdk.Component.Mark;
 using Twity;
@@ -19,25 +18,12 @@ using UnityEngine.SceneManagement;
 using Delta.Core.Utility;
 using Delta.Network.WebRequest;
 using Delta.Network.Container;
-using Delta.Behavior.Controller;
-using Delta.Network.Http;
-using Delta.Multi.Usual;
 using Delta.Avatar;
-using Delta.Core.Network;
-using Delta.Multi.Container;
-using Delta.Network.WebArchiveController;
-using Delta.Ui.NewFriend;
-using Delta.Multi.Utility;
 using Delta.Ui.Common;
-using Delta.Timeline.Video;
 using Delta.VtClient;
 using Delta.VtClient.Gimmick;
 using VRM;
-using Delta.Core.Environment;
 using RenderHeads.Media.AVProVideo;
-using Delta.Core.Version;
-using Delta.Multi.Rtc;
-using Delta.Core.InGame;
 
 namespace Delta.VtClient.Gimmick
 {

@@ -5,17 +5,13 @@ using UnityEngine.SceneManagement;
 using UnityEngine.Timeline;
 
 using IwSdk.Component.Gimmick.Gadget;
-using IwSdk.Component.Gimmick.Event;
 using IwSdk.Component.Gimmick;
 using IwSdk.Component.Gimmick.Action;
 using IwSdk.Common.Constant;
-using IwSdk.Common.Property.Enum;
 
 using Delta.Avatar;
 using Delta.Core.Utility;
 using Delta.Device;
-using Delta.JSBridge;
-using Delta.Authentication;
 using Delta.VtClient;
 
 

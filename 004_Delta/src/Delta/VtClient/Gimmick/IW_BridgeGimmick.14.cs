@@ -1,14 +1,10 @@
-using Delta.Web;
-using Delta.Core.Data;
 using Delta.Core.Utility;
 using Delta.Ui.World;
 using IwSdk.Common;
 using IwSdk.Common.Constant;
-using IwSdk.Component.Entity;
 using IwSdk.Component.Gimmick;
 using IwSdk.Component.Gimmick.Action;
 using IwSdk.Component.Gimmick.Gadget;
-using IwSdk.Component.Gimmick.ObjectContent;
 using IwSdk.Component.Gimmick.World;
 using System;
 using System.Collections.Generic;

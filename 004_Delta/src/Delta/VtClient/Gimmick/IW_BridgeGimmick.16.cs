@@ -4,13 +4,10 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Video;
 using UnityEngine.PostProcessing;
-using IwSdk.Component.Gimmick.Display;
-using IwSdk.Component.Gimmick.Param;
 using IwSdk.Component.Gimmick.Gadget;
 using IwSdk.Component.Gimmick;
 using IwSdk.Component.Gimmick.Action;
 using IwSdk.Common.Constant;
-using IwSdk.Common.Logger;
 using VideoAction = IwSdk.Component.Gimmick.Gadget.IW_VideoPlayer.ControlType;
 using Delta.Core.Utility;
 using UnityEngine.Networking;
@@ -23,10 +20,7 @@ using Delta.Ui.GameMenu;
 using Delta.VtClient.Gimmick;
 using Delta.VtClient.Gimmick.VideoPlayerAction;
 using Delta.Ui;
-using Delta.VtClient.Gimmick.AddOn.WebPage.WebPageDisplay;
 using static Delta.Core.Utility.URLWithVideo;
-using Delta.Device.Microphone;
-using Delta.Virtual_Avatar.Parts;
 
 namespace Delta.VtClient.Gimmick
 {

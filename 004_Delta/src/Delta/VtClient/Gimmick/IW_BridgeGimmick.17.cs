@@ -13,34 +13,22 @@ using IwSdk.Component.Gimmick;
 using IwSdk.Component.Gimmick.Action;
 using IwSdk.Component.Gimmick.Gadget;
 using IwSdk.Common.Constant;
-using IwSdk.Core;
 
-using Delta.VtClient.Gimmick.AddOn.WebPage.WebPageDisplay;
 using UnityEngine.Networking;
-using Delta.Ui.InfomationWorld.Kintone;
 using Delta.Core.Utility;
 using Delta.Core;
 using Delta.Device;
 using Delta.Webview;
-using Delta.Ui.CommonMenu;
 using Delta.Ui.Title;
 using Delta.Avatar;
 using Delta.Ui.GameMenu;
-using Delta.Ui.Gadget;
-using Delta.Core.Kintone;
 using Vuplex.WebView;
 using static Delta.Core.Utility.AppConfig;
 using Delta.Network.RealTime;
 using Delta.Ui.World;
 using Delta.Ui.Common;
-using Delta.Ui.Menu.PopUp;
-using Delta.DeltaGimmick.Utility;
-using Delta.Network.Api.Gimmick;
 using IwSdk.Component.RideOn;
 
-using static Constants.RealtimeConstants;
-using static Delta.Core.Utility.ToastColdUpManager;
-using Delta.Ui.Common.Gadget;
 using Delta.Network;
 
 namespace Delta.VtClient.Gimmick

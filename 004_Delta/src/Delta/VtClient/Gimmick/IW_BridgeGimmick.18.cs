@@ -3,31 +3,19 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering;
 using IwSdk.Common.Constant;
-using IwSdk.Component.Action;
-using IwSdk.Component.Action.Animation;
 using IwSdk.Component.Gimmick;
 using IwSdk.Component.Gimmick.Action;
 using IwSdk.Component.Gimmick.Gadget;
-using IwSdk.Component.Condition;
-using IwSdk.Component.Message;
 using IwSdk.Component.RideOn;
-using IwSdk.External;
-using IwSdk.GeneratedCode;
 using System;
-using ModuleCode.Generated.Enums;
 using IwSdk.Component.Mark;
 using Delta.Avatar;
 using Delta.Device;
 using Delta.Core.Utility;
 using Delta.Ui.GameMenu.ShareContent;
 using Delta.Ui.World;
-using Delta.Core.UI;
-using Delta.Network.Client;
 using Delta.Network.Container;
-using Delta.Network.Common;
-using Delta.Network.Stream;
 using Delta.Ui.GameMenu;
-using Delta.I18n;
 
 namespace Delta.VtClient.Gimmick
 {

@@ -10,11 +10,9 @@ using UnityEngine.UI;
 using IwSdk.Component;
 using IwSdk.Component.Gimmick;
 using IwSdk.Component.Gimmick.Action;
-using IwSdk.Component.Gimmick.Gimmick3;
 using IwSdk.Component.Gimmick.Gadget;
 using IwSdk.Common;
 using IwSdk.Common.Constant;
-using FuncGimmick = IwSdk.Component.Gimmick.IW_FunctionalGimmick;
 using Delta.Core.Utility;
 using Delta.Ui;
 using Delta.Ui.Common;
@@ -22,21 +20,14 @@ using Delta.Ui.World;
 using Delta.Core.Language;
 using Delta.Network.WebRequest;
 using Delta.Network.Container;
-using Delta.Ui.Web;
 using Delta.Device;
 using Delta.Avatar;
-using Constant = IwSdk.Component.Gimmick.IW_GimmickContainer;
-using DigitalInputConstant = IwSdk.Component.Gimmick.Gimmick3.IW_Gimmick3DigitalInputConstant;
-using CameraIndex = IwSdk.Component.Gimmick.Gimmick3.IW_Gimmick3BaseInterface.GimmickCameraFlowIndex;
 using Delta.Ui.GameMenu.ShareContent;
 using Cinemachine;
-using IwSdk.Component.Gimmick.Gimmick4;
-using static IwSdk.Component.IW_IMinerva;
 using Constants = IwSdk.Common.Constant;
 
 namespace Delta.VtClient.Gimmick
 {
-    using CameraResult = IW_UnityCameraResult;
 
     public partial class IW_BridgeGimmick : MonoBehaviour
     {

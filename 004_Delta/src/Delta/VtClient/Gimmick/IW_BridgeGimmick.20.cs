@@ -21,8 +21,6 @@ using Delta.Ui.World;
 using Delta.VtClient.Gimmick.Chair;
 using Delta.Webview;
 
-using Delta.VtClient.Customize;
-using static Delta.VtClient.Customize.CustomizeConfig;
 
 namespace Delta.VtClient.Gimmick
 {

@@ -12,39 +12,19 @@ using Delta.Core;
 using Delta.Core.Utility;
 using Delta.Device;
 using Delta.Avatar;
-using Delta.Movie;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Delta.MainContents;
-using Delta.VtClient.Gimmick.AddOn.WebPage.WebPageDisplay;
-using Delta.VtClient.Gimmick.AddOn.WebPage.WebPageDisplay.TextureFetcher;
-using Delta.VtClient.Gimmick.AddOn.WebVideoPlayer;
 using Delta.Network.WebRequest;
 using Delta.Network.Container;
-using Delta.Ui.MyAvatar;
-using Delta.Localization;
-using Delta.Output;
-using Delta.Ui.RoomParameterManager;
-using IwSdk.Component.Gimmick.Action.VrLog;
-using IwSdk.Component.Gimmick.Ai.Gpt;
-using IwSdk.Component.Gimmick.Ai.Ir;
-using IwSdk.Component.Gimmick.Ai.Imageflux;
-using IwSdk.Component.Gimmick.Ai.Gemini;
-using IwSdk.Component.Gimmick.Action.Ai.Generate;
-using IwSdk.Component.Gimmick.Action.Ai.Analyze;
 using Delta.Ui.Common;
-using Delta.Ui.Common.PopUp;
 using Delta.ShopifyEC;
-using IW.Gimmick;
 using UnityEngine.Networking;
 using System.Text;
 using UnityEngine.SceneManagement;
 using IwSdk.Component.SaveData;
 
 #if !DISABLE_VIU_MODULE
-using Delta.Viu;
-using Delta.Viu.Avatar;
 using VRM;
 #endif
 

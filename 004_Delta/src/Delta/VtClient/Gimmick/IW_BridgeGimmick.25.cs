@@ -8,28 +8,13 @@ using UnityEngine;
 using Delta.Core.Utility;
 using Delta.Core;
 using Delta.Avatar;
-using iw_sdk;
-using Delta.Network.Gateway;
 using UnityEngine.Playables;
 using Delta.Device;
 using Newtonsoft.Json;
-using static Delta.VtClient.Gimmick.LimitCharacter;
 using Delta.Network.Container;
-using MaterialPropUtil;
-using Delta.Voice;
-using Unity.Jobs;
-using Delta.Gimmick.Hit;
-using PostProcessUtil;
-using FlagUtil;
-using MeshDisplayUtil;
 using VRM;
-using RenderTextureUtil;
-using Delta.VtClient.Gimmick.PickUp;
 using Delta.VtClient.Gimmick.Chair;
 using Delta.Network;
-using ExListProc.Utility;
-using ExListProc.Component;
-using Delta.VtClient.Utility;
 using Caldatra.Bassist;
 
 namespace Delta.VtClient.Gimmick

@@ -9,15 +9,12 @@ using IwSdk.Component.Gimmick.Action;
 using IwSdk.Component.Gimmick.Gadget;
 using Delta.Core.Utility;
 using UnityEngine.SceneManagement;
-using Delta.Constant;
 using Delta.Device;
 using RenderHeads.Media.AVProVideo;
 using System.Security;
 using ImageDistribution;
-using IwSdk.Data.Interface.Data.Constant;
 using Delta.Ui.World;
 using Delta.Ui.GameMenu;
-using IwSdk.Core;
 
 namespace Delta.VtClient.Gimmick
 {

@@ -3,29 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using IwSdk.Component.Area;
-using IwSdk.Component.Avatar;
 using IwSdk.Component.Gimmick;
 using IwSdk.Component.Gimmick.Action;
 using IwSdk.Component.Gimmick.Trigger;
-using IwSdk.Component.Type;
 using IwSdk.Component;
 using IwSdk.Common;
 using IwSdk.Common.Constant;
 using Delta.Core;
-using Delta.Core.Sound;
-using Delta.Camera;
 using Delta.Core.GameTime;
-using Delta.Custom.SelfieStick;
-using Delta.TouchPlayer;
-using Delta.Core.Input;
-using Delta.Common;
-using Delta.VtClient.Area;
-using Delta.Environment;
 using Delta.PrivateSpeakArea;
 using UnityEngine.Timeline;
-using Delta.Custom.WebView;
-using Delta.Core.WebRequest.ApiClient;
-using Delta.ExVideoPlayer;
 
 
 

@@ -9,13 +9,10 @@ using Delta.Core.Utility;
 using Delta.VtClient.Gimmick.PDF;
 using Delta.VtClient.Gimmick.Thumbnail;
 using Delta.Network.RealTime;
-using Delta.Network.Common;
 
 using IwSdk.Component.Gimmick;
 using IwSdk.Component.Gimmick.Gadget;
-using IwSdk.Component.Character.Body;
 using IwSdk.Common;
-using IwSdk.Component.Actor;
 using System.Text;
 using System.Linq;
 

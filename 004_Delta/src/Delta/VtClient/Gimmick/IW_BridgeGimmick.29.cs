@@ -11,7 +11,6 @@ using IwSdk.Component;
 using Delta.Core.Utility;
 using Delta.Webview;
 using Paroxe.PdfRenderer;
-using Delta.VtClient.Gimmick.AddOn.WebPage.WebPageDisplay;
 using IwSdk.Component.SaveData;
 using IwSdk.Component.Mark;
 using IwSdk.Component.Area;

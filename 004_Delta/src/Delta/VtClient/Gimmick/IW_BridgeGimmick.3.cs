@@ -2,23 +2,13 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Delta.Core.Utility;
-using Delta.Entities.Administration;
-using Delta.Entities.Space;
-using Delta.FaceTracking;
-using Delta.Model;
 using Delta.VtClient.Gimmick.PDF;
-using Delta.Web;
 using IwSdk;
-using IwSdk.AccountManager;
-using IwSdk.Avatar;
 using IwSdk.Common;
 using IwSdk.Common.Constant;
 using IwSdk.Component;
-using IwSdk.Component.Avatar;
 using IwSdk.Component.Gimmick;
 using IwSdk.Component.Gimmick.Action;
-using IwSdk.Component.Gimmick.Action.Physics;
-using IwSdk.Component.Gimmick.Change;
 using IwSdk.Component.Gimmick.Gadget;
 using IwSdk.Component.Gimmick.Trigger;
 using IwSdk.Component.Gimmick.World;
@@ -28,7 +18,6 @@ using UnityEngine;
 using VRM;
 using Delta.Core.Utility;
 using Delta.Ui.Common;
-using Delta.Player;
 
 namespace Delta.VtClient.Gimmick
 {

@@ -8,29 +8,16 @@ using IwSdk.Component.Gimmick.Action;
 using IwSdk.Component.Gimmick.Gadget;
 using IwSdk.Component.Gimmick.World;
 using IwSdk.Component.SaveData;
-using IwSdk.Component.OneMeter;
-using IwSdk.World;
 using Delta.Core.Utility;
-using Delta.Core.Device;
-using Delta.Vt.Common.Double.Stubs.Text;
 using Delta.Network.Container;
-using Delta.Network.Container.Core;
 using Delta.Network.WebRequest;
 using Delta.Ui.Common;
 using Delta.Ui.World;
 using Delta.Avatar;
-using Delta.Ui.GameMenu.Account;
-using Delta.Ui.Login.LoginOption;
 using Delta.Ui.GameMenu.ShareContent;
 using Delta.Device;
-using Delta.Unity;
-using Delta.Vt.Common.Double.Stubs.Text;
-using gimmickDebug = IwSdk.Component.Gimmick.Common.IW_GimmickDebug;
 using Cysharp.Text;
-using Delta.Audio;
 using Delta.Ui.GameMenu;
-using Delta.Ui.GameMenu.Room;
-using Delta.Ui.Parts.Room;
 using ImageDistribution;
 using UnityStandardAssets.CrossPlatformInput;
 using UnityEngine.UI;
@@ -38,7 +25,6 @@ using UniRx;
 
 namespace Delta.VtClient.Gimmick
 {
-    using ART = Delta.Vt.Common.Single.Art.ART;
 
     // ギャラリーシーンに配置する色々
     // システム共通のギミックもここからパーツ等へのアクセス

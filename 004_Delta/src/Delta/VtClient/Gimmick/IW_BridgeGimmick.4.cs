@@ -6,8 +6,6 @@ using Delta.Ui.Common;
 using IwSdk.Common;
 using IwSdk.Common.Constant;
 using IwSdk.Component.Gimmick;
-using IwSdk.Component.Gimmick.Audio;
-using IwSdk.Component.Gimmick.Document;
 using IwSdk.Component.Gimmick.Gadget;
 using IwSdk.Component.Gimmick.World;
 using Newtonsoft.Json;
@@ -16,7 +14,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 using PopupManager = Delta.Ui.Common.PopupManager;
-using ReloadType = GalveVia.Pdfviewer.ReloadType;
 using UserInfoManager = Delta.Avatar.UserInfoManager;
 using Delta.VtClient.Gimmick.PDF;
 

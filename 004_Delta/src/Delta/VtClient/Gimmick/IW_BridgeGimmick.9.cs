@@ -1,7 +1,5 @@
-using Delta.VtClient.Setting;
 using IwSdk.Component.Gimmick;
 using IwSdk.Component.Gimmick.Action;
-using IwSdk.Component.Gimmick.Input;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using VRoidSDK.Examples.Core.Localize;
 
 namespace VRoidSDK.Examples.MultiplayExample
 {

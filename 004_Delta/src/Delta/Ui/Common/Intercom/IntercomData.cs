@@ -1,5 +1,3 @@
-using Delta.Core.Http;
-using Delta.Core.Ui;
 using Delta.Core.Utility;
 using Delta.Ui.GameMenu;
 using UnityEngine;

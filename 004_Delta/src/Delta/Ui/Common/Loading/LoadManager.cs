@@ -5,7 +5,6 @@ using Delta.VtClient;
 using System;
 using System.Collections;
 using Delta.Core.Utility;
-using Delta.Extentions;
 using UnityEngine;
 using UnityEngine.Events;
 using VRM;

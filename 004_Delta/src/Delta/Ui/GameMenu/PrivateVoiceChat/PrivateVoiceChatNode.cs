@@ -1,4 +1,3 @@
-using Delta.GameSystem;
 using UnityEngine;
 using UnityEngine.UI;
 

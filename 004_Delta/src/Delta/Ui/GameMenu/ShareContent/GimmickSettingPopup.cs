@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Networking;
 using Delta.Ui.Common;
-using Delta.Core.Language.LocalizeTextLabel;
+using static Delta.Core.Language.LocalizeTextLabel;
 using Delta.Core.Utility;
 using Delta.Core.Language;
 using System.Collections;

@@ -11,7 +11,6 @@ using IwSdk.Component.Gimmick.Gadget;
 using Delta.Avatar;
 using Delta.Core.Language;
 using Delta.Core.Utility;
-using Delta.Multiplay;
 using Delta.Network.Container;
 using Delta.Network.WebRequest;
 using Delta.Ui.Common;

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 using UnityEngine.Events;
-using Delta.VtClient.Components;
 using Delta.VtClient.Gimmick;
 using Delta.Device;
 

@@ -1,5 +1,4 @@
 using Cysharp.Text;
-using IwSdk.Component.Gimmick.Common;
 using IwSdk.Component.Gimmick.Gadget;
 using System.Collections.Generic;
 using Delta.Core.Utility;
