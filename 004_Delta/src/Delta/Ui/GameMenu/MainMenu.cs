@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using Delta.Core.Utility;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu.VoiceChat;
@@ -24,13 +26,14 @@ namespace Delta.Ui.GameMenu
         [SerializeField] private HUDMiddle middle = null;
         [SerializeField] private HUDBottom bottom = null;
         [SerializeField] private HUDMoveButton moveButton = null;
-        [SerializeField] private PileupTabMenu pileUp = null;
+        [SerializeField] private PileUpArea pileUp = null;
         [SerializeField] private GameMenu gameMenu = null;
         [SerializeField] private MenuPurchaseHistory menuPurchaseHistory = null;
         [SerializeField] private MenuEmote emote = null;
         [SerializeField] private MenuFilter filter = null;
         [SerializeField] private MenuPose pose = null;
         [SerializeField] private MenuCamera menuCamera = null;
+        [SerializeField] private SimpleOtherPlayerController simpleOtherPlayerController = null;
 
         /// <summary>HUD(上・中・下)をまとめたオブジェクト</summary>
         [SerializeField] private GameObject hudArea = null;
@@ -42,13 +45,17 @@ namespace Delta.Ui.GameMenu
         public HUDMiddle Middle { get { return middle; } }
         public HUDBottom Bottom { get { return bottom; } }
         public HUDMoveButton MoveButton { get { return moveButton; } }
-        public PileupTabMenu PileUp { get { return pileUp; } }
+        public PileUpArea PileUp { get { return pileUp; } }
         public GameMenu GameMenu { get { return gameMenu; } }
         public MenuPurchaseHistory purchaseHistory { get { return menuPurchaseHistory; } }
         public MenuEmote Emote { get { return emote; } }
         public MenuFilter Filter { get { return filter; } }
         public MenuPose Pose { get { return pose; } }
         public MenuCamera Camera { get { return menuCamera; } }
+        public SimpleOtherPlayerController SimpleOtherPlayerController { get { return simpleOtherPlayerController; } }
+
+        /// <summary>バッジ(未読の数などの印)の管理</summary>
+        public BadgeManager badgeManager { get; } = new BadgeManager();
         public GameObject HudArea { get { return hudArea; } }
         public Transform getReceiveInviteRequestPos { get { return receiveInviteRequestPos; } }
 
@@ -147,6 +154,49 @@ namespace Delta.Ui.GameMenu
         public void ProfileTrade(string character_uuid)
         {
             SingletonMonoBehaviour<NameCardTradeManager>.Instance.SendProfileTradeApp(character_uuid);
+        }
+    }
+
+    /// <summary>
+    /// バッジをキーで管理する。MainMenu.BadgeId ごとのバッジは最初から持つ
+    /// </summary>
+    public class BadgeManager
+    {
+        private readonly Dictionary<string, BadgeController> badgeControllers_ = new Dictionary<string, BadgeController>();
+
+        public BadgeManager()
+        {
+            foreach (MainMenu.BadgeId id in Enum.GetValues(typeof(MainMenu.BadgeId)))
+            {
+                AddBadgeController(id.ToString(), new BadgeController(BadgeController.DisplyType.Mark, id.ToString(), null));
+            }
+        }
+
+        /// <summary>
+        /// ユーザーごとのバッジのキー
+        /// </summary>
+        public string MakeKey(string uuid)
+        {
+            return "user_" + uuid;
+        }
+
+        public BadgeController GetBadgeController(MainMenu.BadgeId id)
+        {
+            return GetBadgeController(id.ToString());
+        }
+
+        /// <summary>
+        /// キーのバッジ。無いときは null
+        /// </summary>
+        public BadgeController GetBadgeController(string key)
+        {
+            BadgeController badgeController;
+            return badgeControllers_.TryGetValue(key, out badgeController) ? badgeController : null;
+        }
+
+        public void AddBadgeController(string key, BadgeController badgeController)
+        {
+            badgeControllers_[key] = badgeController;
         }
     }
 }

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Delta.Ui.Common;
+using Delta.Avatar;
 using Delta.Avatar.Emote;
 using Delta.Device;
 using Delta.Core.Utility;

@@ -451,7 +451,7 @@ namespace Delta.Ui.GameMenu
                     gameObject.SetActive(true);
                     userBaseInfoDisplayController.Update();
                     if (Singleton<RoomInfoManager>.Instance.roomInfo != null
-                        && Singleton<Avatar.UserInfoManager>.getInstance.userRoomAuthority == IW_AuthorityType.OWNER
+                        && SingletonMonoBehaviour<Avatar.UserInfoManager>.getInstance.userRoomAuthority == IW_AuthorityType.OWNER
                         && userType == UserType.OtherUser
                         && Singleton<RoomInfoManager>.Instance.GetSearchAuthority(response.characterUuid) != IW_AuthorityType.OWNER)
                     {
@@ -1073,7 +1073,7 @@ namespace Delta.Ui.GameMenu
                         if (reponse.__bas.result == "OK")
                         {
                             Singleton<ReportManager>.Instance.AddBlockUser(character_uuid_);
-                            Singleton<Utility.MMVVServiceManager>.Instance.LocalMute(character_uuid_, true);
+                            SingletonMonoBehaviour<MMVVServiceManager>.Instance.LocalMute(character_uuid_, true);
                             ((PopupCommonOk)PopupManager.Instance.OpenPopup("Prefab/Menu/_Main/PopupCommon_ok", false, false))?.Initialize(
                             Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_confirm"),
                             Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_profilepopup_8_1"));
@@ -1389,7 +1389,7 @@ namespace Delta.Ui.GameMenu
 
         public void StuffInfo()
         {
-            var stuffIds = Singleton<Avatar.UserInfoManager>.getInstance.UserInfo.JoinRoomInfo.ownerCharacterIds;
+            var stuffIds = SingletonMonoBehaviour<Avatar.UserInfoManager>.getInstance.UserInfo.JoinRoomInfo.ownerCharacterIds;
             bool isAlreadyStaff = false;
             foreach (var stuffid in stuffIds)
             {
@@ -1400,7 +1400,7 @@ namespace Delta.Ui.GameMenu
             }
             Action success = () =>
             {
-                Singleton<Avatar.UserInfoManager>.getInstance.UserAuthorityUpdate();
+                SingletonMonoBehaviour<Avatar.UserInfoManager>.getInstance.UserAuthorityUpdate();
                 IW_BridgeGimmick.instance.WorldAuthorityAreaCheck();
                 isAlreadyLeaveRoom = false;
             };
@@ -1419,7 +1419,7 @@ namespace Delta.Ui.GameMenu
                     {
                         var tempids = new List<int>(stuffIds);
                         tempids.Remove(characterInfo.characterId);
-                        Singleton<Avatar.UserInfoManager>.getInstance.UserInfo.JoinRoomInfo.ownerCharacterIds = tempids.ToArray();
+                        SingletonMonoBehaviour<Avatar.UserInfoManager>.getInstance.UserInfo.JoinRoomInfo.ownerCharacterIds = tempids.ToArray();
                         success?.Invoke();
                     }, () => { failed?.Invoke(); }));
             }
@@ -1433,7 +1433,7 @@ namespace Delta.Ui.GameMenu
                         var temp = stuffIds;
                         Array.Resize(ref temp, temp.Length + 1);
                         temp[temp.Length - 1] = characterInfo.characterId;
-                        Singleton<Avatar.UserInfoManager>.getInstance.UserInfo.JoinRoomInfo.ownerCharacterIds = temp;
+                        SingletonMonoBehaviour<Avatar.UserInfoManager>.getInstance.UserInfo.JoinRoomInfo.ownerCharacterIds = temp;
                         success?.Invoke();
                     }, () => { failed?.Invoke(); }));
             }

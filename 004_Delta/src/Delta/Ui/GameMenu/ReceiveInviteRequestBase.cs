@@ -1,3 +1,4 @@
+using System.Collections;
 using Delta.Ui.Common;
 using UnityEngine;
 using UnityEngine.UI;
@@ -44,6 +45,21 @@ namespace Delta.Ui.GameMenu
         {
             base.Close();
             Destroy(gameObject);
+        }
+
+        /// <summary>
+        /// 指定のフレーム数だけ待ってからカードを閉じる
+        /// </summary>
+        public IEnumerator CloseInviteView(int waitFrame)
+        {
+            for (int i = 0; i < waitFrame; ++i)
+            {
+                yield return null;
+            }
+            if (this != null)
+            {
+                Close();
+            }
         }
     }
 }

@@ -1,3 +1,4 @@
+using Delta.Avatar;
 using Delta.Core.Utility;
 using UnityEngine;
 using UnityEngine.Android;
