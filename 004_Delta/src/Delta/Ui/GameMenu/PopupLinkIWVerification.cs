@@ -2,6 +2,7 @@ using System;
 using Delta.Network.Container;
 using UnityEngine;
 using UnityEngine.UI;
+using Delta.Core.Language;
 using Delta.Core.Utility;
 using Delta.Ui.Common;
 using Delta.Avatar;

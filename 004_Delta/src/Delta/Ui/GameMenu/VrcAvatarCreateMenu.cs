@@ -938,7 +938,7 @@ namespace Delta.Ui.GameMenu
                     AvatarInfo avatarInfo = new AvatarInfo();
                     avatarInfo.binaryName = Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_vrc_create_menu_avatar_name");
                     avatarInfo.binaryCode = vrcAvatarInfo.RelationId;
-                    avatarInfo.avatarType = AvatarType.VRC;
+                    avatarInfo.avatarType = (int)PopupAvatarListView.AvatarType.Vrc;
 
                     SingletonMonoBehaviour<UserInfoManager>.Instance.AvatarInfo.VrcAvatarInfo = avatarInfo;
 
@@ -972,7 +972,7 @@ namespace Delta.Ui.GameMenu
             int width = (int)avatarThumbnailRange.rect.width;
             int height = (int)avatarThumbnailRange.rect.height;
 
-            var tex = avatarPreview.texture.TextureToTexture2D();
+            var tex = Texture2DExtensions.TextureToTexture2D(avatarPreview.texture);
             var imageTex = new Texture2D(width, height, TextureFormat.RGBA32, false);
             var pixels = tex.GetPixels(x, y, width, height);
             imageTex.SetPixels(pixels);

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Delta.Avatar;
 using Delta.Device;
 using Delta.Ui.Common;
+using Delta.VtClient.Gimmick;
 using UnityEngine;
 
 namespace Delta.Ui.GameMenu.ShareContent {
