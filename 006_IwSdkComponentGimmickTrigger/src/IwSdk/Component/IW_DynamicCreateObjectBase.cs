@@ -34,6 +34,8 @@ namespace IwSdk.Component
         //--------------------------------------------------------------
         // 削除時にオブジェクトごと消すか
         public bool IsDestroy { get; protected set; } = true;
+        public ulong AuthorId { get; set; } = 0;                    //作成したユーザーのキャラクターID
+        public bool IsWaitingEntity { get; private set; } = false;  //エンティティの準備待ち
 
         //--------------------------------------------------------------
         public void SetEntityDelegate(EntityDelegate delg)
@@ -41,9 +43,16 @@ namespace IwSdk.Component
             entityDelegate_ = delg;
         }
 
+        // 作成されてエンティティ待ちに入った
+        public void InCheckAwake()
+        {
+            IsWaitingEntity = true;
+        }
+
         // エンティティが準備できた
         public void CallEntityDelegate()
         {
+            IsWaitingEntity = false;
             entityDelegate_?.Invoke(this);
         }
 

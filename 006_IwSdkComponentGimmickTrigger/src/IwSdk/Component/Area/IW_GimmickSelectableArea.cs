@@ -14,5 +14,15 @@ namespace IwSdk.Component.Area
 
         //--------------------------------------------------------------
         public List<IW_GimmickBase> TargetGimmicks => targetGimmicks_;
+
+        //--------------------------------------------------------------
+        // このエリアで選択できるギミックに加える
+        public void SetTargetGimmick(IW_GimmickBase gimmick)
+        {
+            if (!targetGimmicks_.Contains(gimmick))
+            {
+                targetGimmicks_.Add(gimmick);
+            }
+        }
     }
 }

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using IwSdk.Common;
 using IwSdk.Common.Constant;
+using IwSdk.Component.Area;
 using IwSdk.Component.Gimmick.Action;
 using IwSdk.Component.Gimmick.Trigger;
 using UnityEngine;
@@ -47,9 +48,12 @@ namespace IwSdk.Component.Gimmick
         float distance_ = 0f;           //インタラクトできる距離（負:制限なし 0:標準）
         [SerializeField]
         bool interactChild_ = true;     //子のギミックもまとめて選択する
+        [SerializeField]
+        List<IW_GimmickSelectableArea> selectableAreas_ = new List<IW_GimmickSelectableArea>();    //選択できるエリア（空:どこでも）
 
         readonly List<IW_GimmickTriggerCluster> triggers_ = new List<IW_GimmickTriggerCluster>();
         bool crawled_ = false;
+        readonly HashSet<IW_GimmickSelectableArea> inSelectableAreas_ = new HashSet<IW_GimmickSelectableArea>();  //プレイヤーが居るエリア
 
         //--------------------------------------------------------------
         public IW_CastType CastType => castType_;
@@ -316,8 +320,30 @@ namespace IwSdk.Component.Gimmick
         }
 
         //--------------------------------------------------------------
+        public List<IW_GimmickSelectableArea> GetSelectableAreaList()
+        {
+            return selectableAreas_;
+        }
+
+        public void RegistInSelectableArea(IW_GimmickSelectableArea area)
+        {
+            inSelectableAreas_.Add(area);
+        }
+
+        public void UnregistInSelectableArea(IW_GimmickSelectableArea area)
+        {
+            inSelectableAreas_.Remove(area);
+        }
+
+        // 選択できるか：エリアの指定が無いか、プレイヤーがそのどれかに居る
+        public bool IsEnableSelectableArea()
+        {
+            return selectableAreas_.Count == 0 || 0 < inSelectableAreas_.Count;
+        }
+
+        //--------------------------------------------------------------
         // 外からの手続き呼び出し（受け取るギミックが上書きする）
-        public virtual void ReceiveProcedureCall(IW_GimmickAction_ProcedureCall.CallMethod method, int parameterInteger, float parameterFloat, string parameterString)
+        public virtual void ReceiveProcedureCall(IW_GimmickAction_ProcedureCall.CallMethod method, int[] parameterInteger, float[] parameterFloat, string[] parameterString)
         {
         }
 

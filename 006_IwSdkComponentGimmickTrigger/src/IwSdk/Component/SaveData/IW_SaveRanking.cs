@@ -42,6 +42,8 @@ namespace IwSdk.Component.SaveData
         [SerializeField] Sprite backGround_ = null;
         [SerializeField] List<IW_SaveData> saveData_ = new List<IW_SaveData>();
         [SerializeField] List<DisplayData> displayData_ = new List<DisplayData>();
+        [SerializeField] float restrictTime_ = 5f;      //更新の最短間隔（秒）
+        float restrictEndTime_ = 0f;
 
         List<Ranking> ranking_ = new List<Ranking>();
         List<Ranking> rtRanking_ = new List<Ranking>();     //リアルタイムランキング
@@ -61,6 +63,18 @@ namespace IwSdk.Component.SaveData
         public List<DisplayData> GetDisplayData()
         {
             return displayData_;
+        }
+
+        //--------------------------------------------------------------
+        // 前の更新から最短間隔が過ぎていれば更新してよい
+        public bool IsUpdateOK()
+        {
+            return Time.time >= restrictEndTime_;
+        }
+
+        public void StartRestrictTimer()
+        {
+            restrictEndTime_ = Time.time + restrictTime_;
         }
 
         //--------------------------------------------------------------

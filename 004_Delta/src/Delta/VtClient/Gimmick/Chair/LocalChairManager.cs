@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Delta.Core.Utility;
 using Delta.Device;
 using Delta.Network.RealTime;
+using IwSdk.Component.Gimmick.Gadget;
 
 namespace Delta.VtClient.Gimmick.Chair
 {

@@ -1,4 +1,5 @@
 using IwSdk.Common.Constant;
+using IwSdk.Component.Gimmick.Gadget;
 using UnityEngine;
 
 namespace IwSdk.Component.Gimmick.Action
@@ -9,6 +10,8 @@ namespace IwSdk.Component.Gimmick.Action
     public class IW_GimmickAction_AudioChange : IW_GimmickActionCluster
     {
         //--------------------------------------------------------------
+        public IW_Sound _soundData = null;      //対象のサウンドギミック
+        public IW_Sound.eSET_TYPE _setType = IW_Sound.eSET_TYPE.Play;
         public AudioClip _setAudioClip = null;
         public bool _setClipLoop = false;
         public bool _clipPlayStart = true;

@@ -158,6 +158,12 @@ namespace IwSdk.Component.Gimmick.Action
             return FindParameter(SHARE_CAMERA, out var p) && 0 < p.FloatParams.Count ? p.FloatParams[0] : 0f;
         }
 
+        // 共有カメラを全員が使えるか（1:使える）
+        public int GetShareCameraAvailableToAllUser()
+        {
+            return FindParameter(SHARE_CAMERA, out var p) && 0 < p.IntParams.Count ? p.IntParams[0] : 0;
+        }
+
         //--------------------------------------------------------------
         public GameObject[] GetView3DObjectList()
         {

@@ -1,4 +1,5 @@
 using IwSdk.Common.Constant;
+using IwSdk.Component.Gimmick.Gadget;
 using UnityEngine;
 
 namespace IwSdk.Component.Gimmick.Action
@@ -11,6 +12,7 @@ namespace IwSdk.Component.Gimmick.Action
         //--------------------------------------------------------------
         public int ListId = -1;
         public int Page = 0;
+        public IW_PDFDisplay.Operation Operation = IW_PDFDisplay.Operation.Display;
         [SerializeField]
         bool useViewer_ = false;
 

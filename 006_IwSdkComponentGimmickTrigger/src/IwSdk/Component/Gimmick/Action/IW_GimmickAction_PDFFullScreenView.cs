@@ -1,4 +1,5 @@
 using IwSdk.Common.Constant;
+using IwSdk.Component.Gimmick.Gadget;
 
 namespace IwSdk.Component.Gimmick.Action
 {
@@ -7,6 +8,9 @@ namespace IwSdk.Component.Gimmick.Action
     /// </summary>
     public class IW_GimmickAction_PDFFullScreenView : IW_GimmickActionCluster
     {
+        //--------------------------------------------------------------
+        public IW_PDFDisplay PDFDisplay = null;     //全画面表示するPDFディスプレイ
+
         //--------------------------------------------------------------
         public override IW_GimmickActionType GetActionType()
         {

@@ -1,4 +1,5 @@
 using IwSdk.Common.Constant;
+using IwSdk.Component.SaveData;
 using UnityEngine;
 
 namespace IwSdk.Component.Gimmick.Action
@@ -17,6 +18,14 @@ namespace IwSdk.Component.Gimmick.Action
         }
 
         public RankingType RankType = RankingType.Point;
+        [SerializeField]
+        IW_SaveRanking saveDataRanking_ = null;
+
+        //--------------------------------------------------------------
+        public IW_SaveRanking GetSaveDataRanking()
+        {
+            return saveDataRanking_;
+        }
 
         //--------------------------------------------------------------
         public override IW_GimmickActionType GetActionType()

@@ -1,4 +1,5 @@
 using IwSdk.Common.Constant;
+using IwSdk.Component.SaveData;
 using UnityEngine;
 
 namespace IwSdk.Component.Gimmick.Action
@@ -10,6 +11,8 @@ namespace IwSdk.Component.Gimmick.Action
     {
         //--------------------------------------------------------------
         public bool IsFail = false;
+        public IW_SaveData SaveData = null;     //更新するセーブデータ
+        public string SubKey = "";              //更新するサブキー
 
         //--------------------------------------------------------------
         public override IW_GimmickActionType GetActionType()

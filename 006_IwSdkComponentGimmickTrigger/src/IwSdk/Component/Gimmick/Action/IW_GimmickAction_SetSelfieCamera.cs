@@ -1,4 +1,5 @@
 using IwSdk.Common.Constant;
+using IwSdk.Component.Gimmick.Gadget;
 using UnityEngine;
 
 namespace IwSdk.Component.Gimmick.Action
@@ -13,6 +14,7 @@ namespace IwSdk.Component.Gimmick.Action
         public HumanBodyBones actAttachAvatarBone_ = HumanBodyBones.Head;
         public HumanBodyBones actLockAtAvatarBone_ = HumanBodyBones.Head;
         public float actCameraOffset_ = 1f;
+        public IW_StreamingOBS SelfieStreamingOBS = null;   //カメラを配信に使うモニター
 
         //--------------------------------------------------------------
         public override IW_GimmickActionType GetActionType()

@@ -1,4 +1,5 @@
 using IwSdk.Common.Constant;
+using IwSdk.Component.Gimmick.Gadget;
 
 namespace IwSdk.Component.Gimmick.Action
 {
@@ -9,6 +10,7 @@ namespace IwSdk.Component.Gimmick.Action
     {
         //--------------------------------------------------------------
         public string sendURL_ = "";
+        public IW_StreamingOBS gmkOBS_ = null;      //URLを設定する配信モニター
 
         //--------------------------------------------------------------
         public override IW_GimmickActionType GetActionType()

@@ -1,4 +1,5 @@
 using IwSdk.Common.Constant;
+using IwSdk.Component.Gimmick.Gadget;
 
 namespace IwSdk.Component.Gimmick.Action
 {
@@ -7,6 +8,10 @@ namespace IwSdk.Component.Gimmick.Action
     /// </summary>
     public class IW_GimmickAction_Slide : IW_GimmickActionCluster
     {
+        //--------------------------------------------------------------
+        public IW_Slide slideGimmick_ = null;
+        public IW_Slide.eSLIDE_TYPE slideType_;
+
         //--------------------------------------------------------------
         public override IW_GimmickActionType GetActionType()
         {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using IwSdk.Common.Constant;
+using IwSdk.Component.Gimmick.Gadget;
 using UnityEngine;
 
 namespace IwSdk.Component.Gimmick.Action
@@ -12,6 +13,7 @@ namespace IwSdk.Component.Gimmick.Action
         //--------------------------------------------------------------
         public List<Camera> cameras = new List<Camera>();
         public bool[] active = new bool[0];
+        public IW_StreamingOBS TargetStreamingOBS = null;   //カメラの映像を表示するモニター
 
         //--------------------------------------------------------------
         public override IW_GimmickActionType GetActionType()

@@ -1,4 +1,5 @@
 using IwSdk.Common.Constant;
+using IwSdk.Component.Gimmick.Gadget;
 using UnityEngine;
 using UnityEngine.Video;
 
@@ -13,6 +14,8 @@ namespace IwSdk.Component.Gimmick.Action
         public double StartTime = 0;            //再生の基準時刻
         public int PlayClipIdx = -1;            //再生するクリップの番号（負:指定なし）
         public VideoClip PlayVideoClip = null;
+        public IW_VideoPlayer ControlVideoPlayer = null;    //操作するビデオプレイヤー
+        public IW_VideoPlayer.ControlType ControlType = IW_VideoPlayer.ControlType.Play;
 
         //--------------------------------------------------------------
         public override IW_GimmickActionType GetActionType()

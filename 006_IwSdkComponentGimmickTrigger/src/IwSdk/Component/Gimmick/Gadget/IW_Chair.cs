@@ -10,6 +10,7 @@ namespace IwSdk.Component.Gimmick.Gadget
     {
         //--------------------------------------------------------------
         public GameObject posGetObject_ = null;     //座る位置
+        public GameObject dirGetObject_ = null;     //座る向き
 
         //--------------------------------------------------------------
         public Transform SitAvatarObject { get; set; } = null;  //座っているアバター

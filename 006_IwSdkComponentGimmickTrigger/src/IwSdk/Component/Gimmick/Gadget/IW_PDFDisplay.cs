@@ -32,7 +32,7 @@ namespace IwSdk.Component.Gimmick.Gadget
 
         //--------------------------------------------------------------
         public string GimmickName => gimmickName_;
-        public List<int> Index => index_;
+        public List<int> Index { get => index_; set => index_ = value; }
         public bool IsThumbnail => isThumbnail_;
         public int ThumbnailPage { get => thumbnailPage_; set => thumbnailPage_ = value; }
         public string ThumbnailFileName { get; set; } = "";

@@ -18,6 +18,8 @@ namespace IwSdk.Component.Gimmick.Gadget
             public MeshRenderer displayMesh_ = null;
             public string displayMeshTextureName_ = "";
             public Image displaySprite_ = null;
+            public MeshRenderer spriteSizeReferenceMesh_ = null;        //スプライトの大きさを合わせるメッシュ
+            public Vector2 displaySpriteSizeDirect_ = Vector2.zero;     //スプライトの大きさの直接指定（0で指定なし）
         }
 
         // 読み込み時の表示

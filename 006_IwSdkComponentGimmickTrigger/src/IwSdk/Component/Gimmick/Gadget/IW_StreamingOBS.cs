@@ -32,12 +32,34 @@ namespace IwSdk.Component.Gimmick.Gadget
 
         //--------------------------------------------------------------
         public IStreamingController ControllerOBS { get; set; } = null;
+        public Camera SelfieCamera { get; private set; } = null;            //配信に使っている自撮りカメラ
+        public RenderTexture MonitorTexture { get; private set; } = null;   //モニターに表示するカメラ映像
 
         //--------------------------------------------------------------
         // urlの配信を始める
         public void BeginStreamingOBS(string url)
         {
             ControllerOBS?.BeginStreaming(url);
+        }
+
+        // 自撮りカメラを配信に使う
+        public void SetSelfieCamera(Camera camera)
+        {
+            SelfieCamera = camera;
+        }
+
+        // 有効なターゲットテクスチャカメラのうち最初のものの映像をモニターに表示する
+        public void SetMonitorRenderTexture(IW_GimmickAction_TargetTextureCameraActive act)
+        {
+            MonitorTexture = null;
+            for (int i = 0; i < act.cameras.Count && i < act.active.Length; ++i)
+            {
+                if (act.cameras[i] != null && act.active[i])
+                {
+                    MonitorTexture = act.cameras[i].targetTexture;
+                    break;
+                }
+            }
         }
     }
 }

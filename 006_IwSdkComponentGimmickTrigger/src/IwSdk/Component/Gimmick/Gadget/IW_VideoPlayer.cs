@@ -26,6 +26,7 @@ namespace IwSdk.Component.Gimmick.Gadget
         //--------------------------------------------------------------
         public int CurrentPlayIndex { get; set; } = -1;     //再生中の番号（-1で無し）
         public bool IsSetupPlayer { get; set; } = false;    //プレイヤーの準備ができた
+        public bool IsOperated { get; set; } = false;       //一度でも操作された
 
         //--------------------------------------------------------------
         // index番目のトリガー。無ければnull

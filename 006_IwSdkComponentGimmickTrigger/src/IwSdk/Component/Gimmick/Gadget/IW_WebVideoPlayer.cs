@@ -39,6 +39,7 @@ namespace IwSdk.Component.Gimmick.Gadget
         public bool DisableProgressBar { get; set; } = false;   //シークできない
         public double OnDemandOperateTime { get; set; } = 0;    //最後の操作の時刻
         public double OnDemandURLReloadtTime { get; set; } = 0; //URLを読み直した時刻
+        public double LiveStreamingOperateTime { get; set; } = 0;   //ライブ配信を操作した時刻
 
         //--------------------------------------------------------------
         public void SetMonitorName(string name)
