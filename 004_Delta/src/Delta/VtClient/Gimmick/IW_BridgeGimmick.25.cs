@@ -1,6 +1,7 @@
 using IwSdk.Common.Constant;
 using IwSdk.Component.Area;
 using IwSdk.Component.Gimmick;
+using IwSdk.Component.Gimmick.Action;
 using IwSdk.Component.Gimmick.Gadget;
 using System;
 using System.Collections.Generic;
@@ -889,6 +890,58 @@ namespace Delta.VtClient.Gimmick
                 else  if (os && os.TryPlay == false)
                 {
                     StopPlayVideoSetup(os);
+                }
+            }
+        }
+
+        // The rotate, live video and OnTimer actions, in the style of SetColorAction: a cast action
+        // is only sent, an uncast one is applied here.
+        private void SetRotateAction(IW_GimmickBase gimmick, IW_GimmickActionCluster action)
+        {
+            IW_GimmickAction_Rotate rotateAction = (IW_GimmickAction_Rotate)action;
+            foreach (GameObject gameObject in rotateAction.GetReceiver())
+            {
+                if (NeedCast(gimmick))
+                {
+                    SendRotate(gameObject, rotateAction.rotation_, rotateAction.isLocal_, gimmick.CastType == IW_CastType.BINARY);
+                }
+                else
+                {
+                    SetRotate(gameObject, rotateAction.rotation_, rotateAction.isLocal_);
+                }
+            }
+        }
+
+        private void SetLiveVideoPlayerAction(IW_GimmickBase gimmick, IW_GimmickActionCluster action)
+        {
+            IW_GimmickAction_LiveVideoPlayer liveAction = (IW_GimmickAction_LiveVideoPlayer)action;
+            double operationTime = IWTime.CurrentTime;
+            foreach (GameObject gameObject in liveAction.GetReceiver())
+            {
+                if (NeedCast(gimmick))
+                {
+                    SendLiveVideoPlayer(gameObject, operationTime, gimmick.CastType == IW_CastType.BINARY);
+                }
+                else
+                {
+                    SetLiveVideoPlayer(gameObject, operationTime);
+                }
+            }
+        }
+
+        private void OnTimerAction(IW_GimmickBase gimmick, IW_GimmickActionCluster action)
+        {
+            IW_GimmickAction_OnTimer timerAction = (IW_GimmickAction_OnTimer)action;
+            double operationTime = IWTime.CurrentTime;
+            foreach (GameObject gameObject in timerAction.GetReceiver())
+            {
+                if (NeedCast(gimmick))
+                {
+                    SendOnTimerAction(gameObject, operationTime, timerAction.timerIndex_);
+                }
+                else
+                {
+                    SetOnTimerAction(gameObject, operationTime, timerAction.timerIndex_);
                 }
             }
         }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using IwSdk.Common.Constant;
 using IwSdk.Component.Gimmick.Action;
 using UnityEngine;
 
@@ -12,7 +13,26 @@ namespace IwSdk.Component.Gimmick.Gadget
     public class IW_WorldParameter : MonoBehaviour
     {
         //--------------------------------------------------------------
+        // プラットフォームごとのビルド日時（"日時 - 付記"）
+        [System.Serializable]
+        public class MakeDateData
+        {
+            public PlatformId platform_ = PlatformId.Generic;
+            public string makeDate_ = "";
+        }
+
+        //--------------------------------------------------------------
         public List<GameObject> createActionList = new List<GameObject>();
+        [SerializeField]
+        List<MakeDateData> makeDateList_ = new List<MakeDateData>();
+
+        //--------------------------------------------------------------
+        // platform向けのビルド日時（無ければ空）
+        public string GetMakeDate(PlatformId platform)
+        {
+            var data = makeDateList_.Find(d => d != null && d.platform_ == platform);
+            return data == null ? "" : data.makeDate_;
+        }
 
         //--------------------------------------------------------------
         // objを作るアクションを一覧の最後に加えて、その番号を返す
