@@ -8,6 +8,9 @@ namespace IwSdk.Common
     public static class IWLog
     {
         //--------------------------------------------------------------
+        public static ulong EnabledCategories = ulong.MaxValue;     //出すログの種類（ビット）
+
+        //--------------------------------------------------------------
         public static void Log(object message)
         {
             Debug.Log(message);
@@ -17,6 +20,15 @@ namespace IwSdk.Common
         public static void Warning(object message)
         {
             Debug.LogWarning(message);
+        }
+
+        // category のビットが EnabledCategories に入っている時だけ出す
+        public static void Warning(object message, ulong category)
+        {
+            if ((EnabledCategories & category) != 0)
+            {
+                Debug.LogWarning(message);
+            }
         }
     }
 }

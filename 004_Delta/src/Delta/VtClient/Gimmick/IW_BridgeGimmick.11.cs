@@ -140,7 +140,7 @@ namespace Delta.VtClient.Gimmick
             worldAction.isChangeLobby_ = false;
             worldAction.spawnPointName_ = "";
 
-            if (ExecuteTriggerEntry(gmk, worldAction) == false)
+            if (ExecuteTriggerEntry(gmk, new[] { worldAction }) == false)
             {
                 Debug.Log(">. door gmk failed ...");
             }

@@ -706,7 +706,7 @@ namespace Delta.VtClient.Gimmick
             var sync = GetGimmickSynchronize(chair_.gameObject);
             if (sync)
             {
-                uint entity = sync.EntityID;
+                ulong entity = sync.EntityID;
             }
         }
 

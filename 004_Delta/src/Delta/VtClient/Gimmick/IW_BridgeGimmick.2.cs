@@ -38,7 +38,7 @@ namespace Delta.VtClient.Gimmick
                 // bankId and closeAction take effect only when the popup is first opened. Later
                 // calls reuse the open popup and ignore them.
                 imageFullView = PopupManager.Instance.OpenPopup("Prefab/Menu/_Main/Popup_FullScreenTexture");
-                imageFullView.GetComponentInChildren<Popup_FullScreenTexture>().Initialize(bankId, closeAction: closeAction);
+                imageFullView.GetComponentInChildren<Popup_FullScreenTexture>().Initialize(bankId, afterClose: closeAction);
             }
             if (imageFullView != null)
             {

@@ -61,9 +61,9 @@ namespace Delta.VtClient.Gimmick
 
             GameObject avatarObj = MoveManager.Instance.Avatar;
             Transform posTransform = MoveManager.Instance.AvatarPosTransform; //posTransform は未使用 削除しない
-            GameObject headObj = MoveManager.Instance.HeadObj;//headObj は未使用 削除しない
-            GameObject lhandObj = MoveManager.Instance.LHandObj;//handObj は未使用 削除しない
-            GameObject rhandObj = MoveManager.Instance.RHandObj;//handObj は未使用 削除しない
+            Transform headObj = MoveManager.Instance.HeadObj;//headObj は未使用 削除しない
+            Transform lhandObj = MoveManager.Instance.LHandObj;//handObj は未使用 削除しない
+            Transform rhandObj = MoveManager.Instance.RHandObj;//handObj は未使用 削除しない
 
             Transform posGetObject = (chair.posGetObject_ == null) ? chair.gameObject.transform : chair.posGetObject_.transform;
             Transform dirGetObject = (chair.dirGetObject_ == null) ? chair.gameObject.transform : chair.dirGetObject_.transform;

@@ -424,7 +424,7 @@ namespace Delta.VtClient.Gimmick
         {
             IW_GimmickAction_ImageFullScreenView imageFullScreenView = (IW_GimmickAction_ImageFullScreenView)action;
 
-            Texture texture = imageFullScreenView.DisplayTexture;
+            Texture2D texture = imageFullScreenView.DisplayTexture;
 
             SetSingleImageView(texture, null, -1, "");
         }
@@ -623,7 +623,7 @@ namespace Delta.VtClient.Gimmick
         void SetActivateObjectBundleAction(IW_GimmickBase gimmick, IW_GimmickActionCluster action)
         {
             IW_GimmickAction_ActivateObjectBundle activObject = (IW_GimmickAction_ActivateObjectBundle)action;
-            bool assign = activObject.Assign;
+            int assign = activObject.Assign;
             bool isEnable = activObject.IsEnable;
             bool IsRepeat = activObject.IsRepeat;
 

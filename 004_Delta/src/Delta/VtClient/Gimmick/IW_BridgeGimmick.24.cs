@@ -149,7 +149,7 @@ namespace Delta.VtClient.Gimmick
 			CheckPDFFullScreen();
 			CheckPlayVideoArea();
 			CheckSaveDataUpdate();
-			if (SingletonMonoBehaviour<Delta.VtClient.Gimmick.IW_Bridge>.Instance.EndGimmickSetting)
+			if (SingletonMonoBehaviour<Delta.VtClient.IW_Bridge>.Instance.EndGimmickSetting)
 			{
 				CheckDispVideoPlayerMenu();
 				CheckDispShareCameraPlayMenu();

@@ -719,7 +719,7 @@ namespace Delta.VtClient.Gimmick
                 }
 
 
-                ThreadFileLoader loader = SingletonMonoBehaviour<IW_Bridge>.Instance.GetLoader();
+                var loader = SingletonMonoBehaviour<IW_Bridge>.Instance.GetLoader();
                 loader.StartSave
                     (fileName
                     , filePath

@@ -253,7 +253,7 @@ namespace Delta.VtClient.Gimmick
         /// <param name="page">ページ番号</param>
         private void reload(IW_PDFBank bank, int dispAssign, int page)
         {
-            PDFDocument pdfDocument = GetPDFListMember(bank, dispAssign, page, true, null);
+            PDFDocument pdfDocument = GetPDFListMember(bank, dispAssign, page, true, null, ViewerType.OldViewer);
             if (pdfDocument == null)
             {
                 return;

@@ -9,7 +9,7 @@ namespace IwSdk.Component.Gimmick.Action
     public class IW_GimmickAction_ImageFullScreenView : IW_GimmickActionCluster
     {
         //--------------------------------------------------------------
-        public Texture DisplayTexture = null;
+        public Texture2D DisplayTexture = null;
 
         //--------------------------------------------------------------
         public override IW_GimmickActionType GetActionType()
