@@ -61,7 +61,7 @@ namespace Delta.Network.RealTime
             RoomUserinfo rui = SingletonMonoBehaviour<RoomInfoManager>.Instance.GetRoomUserinfo(to_uuid);
             if (rui != null)
             {
-                OnUserUnicast(rui.characterId, (UInt16)MrsSignalType.RPC_SEND_PRIVARE_TEXTCHAT_REJECT, data);
+                OnUserUnicast(rui.characterId, (UInt16)NearcastType.PRIVATETEXTCHAT_REJECT, data);
             }
         }
 
@@ -92,7 +92,7 @@ namespace Delta.Network.RealTime
             MrsGen.set_bool(data, ofs, raisedHandEnable); ofs += 2;
             // Nearcast goes to every nearby user; each receiver compares the uuid with its own
             // login uuid to decide whether the grant is for it.
-            OnNearcast(this, (UInt16)MrsSignalType.RPC_SEND_LOUDSPEAKER_VOICECHAT_GRANT, 0, data, false, true);
+            OnNearcast(this, (UInt16)NearcastType.LOUDSPEAKERVOICECHAT_GRANT, 0, data, false, true);
         }
 
         void RpcReceive_LoudSpeakerVoiceChatGrant(byte[] _data, UInt32 _ofs)
@@ -139,7 +139,7 @@ namespace Delta.Network.RealTime
             uint ofs = 0;
             MrsGen.set_u16(data, ofs, 0); ofs += 2;
             MrsGen.set_str(data, ofs, uuid, 64); ofs += 64;
-            OnNearcast(this, (UInt16)MrsSignalType.RPC_SEND_LOUDSPEAKER_VOICECHAT_RELEASE, 0, data, false, true);
+            OnNearcast(this, (UInt16)NearcastType.LOUDSPEAKERVOICECHAT_RELEASE, 0, data, false, true);
         }
 
         void RpcReceive_LoudSpeakerVoiceChatRelease(byte[] _data, UInt32 _ofs)
@@ -199,7 +199,7 @@ namespace Delta.Network.RealTime
             MrsGen.set_u16(data, ofs, 0); ofs += 2;
             MrsGen.set_str(data, ofs, uuid, 64); ofs += 64;
             MrsGen.set_bool(data, ofs, raisedHandEnable); ofs += 2;
-            OnNearcast(this, (UInt16)MrsSignalType.RPC_SEND_RAISEDHAND, 0, data, false, true);
+            OnNearcast(this, (UInt16)NearcastType.RAISEDHANDTEXT, 0, data, false, true);
 
         }
 
@@ -269,7 +269,7 @@ namespace Delta.Network.RealTime
             MrsGen.set_u16(data, ofs, 0); ofs += 2;
             MrsGen.set_str(data, ofs, uuid, 64); ofs += 64;
             MrsGen.set_str(data, ofs, grantoruuid, 64); ofs += 64;
-            OnNearcast(this, (UInt16)MrsSignalType.RPC_SEND_LOUDSPEAKER_VOICECHAT_MESSAGE, 0, data, false, true);
+            OnNearcast(this, (UInt16)NearcastType.LOUDSPEAKERVOICECHAT_CHATMESSAGE, 0, data, false, true);
         }
 
         public void RpcReceive_LoudSpeakerVoiceChatMessage(byte[] _data, UInt32 _ofs)
@@ -315,7 +315,7 @@ namespace Delta.Network.RealTime
             MrsGen.set_u16(data, ofs, 0); ofs += 2;
             MrsGen.set_str(data, ofs, uuid, 64); ofs += 64;
             MrsGen.set_str(data, ofs, grantoruuid, 64); ofs += 64;
-            OnNearcast(this, (UInt16)MrsSignalType.RPC_SEND_LOUDSPEAKER_VOICECHAT_CANCELMESSAGE, 0, data, false, true);
+            OnNearcast(this, (UInt16)NearcastType.LOUDSPEAKERVOICECHAT_CHATCANCELMESSAGE, 0, data, false, true);
 
         }
 
@@ -596,7 +596,7 @@ namespace Delta.Network.RealTime
             {
                 return;
             }
-            OnUserUnicast(ru.characterId, (UInt16)MrsSignalType.RPC_SEND_NAMETRADE_PROFILETRADE_APP, data);
+            OnUserUnicast(ru.characterId, (UInt16)NearcastType.PROFILE_TRADE_APP_SEND, data);
         }
 
         void RpcReceive_ProfileTradeApp(byte[] _data, UInt32 _ofs)
@@ -650,7 +650,7 @@ namespace Delta.Network.RealTime
             {
                 return;
             }
-            OnUserUnicast(ru.characterId, (UInt16)MrsSignalType.RPC_SEND_NAMETRADE_PROFILETRADECOMP_APP, data);
+            OnUserUnicast(ru.characterId, (UInt16)NearcastType.PROFILE_TRADE_APP_SEND_COMP, data);
         }
         void RpcReceive_ProfileTradeAppComp(byte[] _data, UInt32 _ofs)
         {
@@ -692,7 +692,7 @@ namespace Delta.Network.RealTime
             MrsGen.set_bool(data, ofs, setflag); ofs += 2;
             // The local flag is set even when no nearby user receives the message.
             privateSpeakFlag = setflag;
-            OnNearcast(this, (UInt16)MrsSignalType.RPC_SEND_PRIVATESPEAK_AREA_STATE, 0, data, false, true);
+            OnNearcast(this, (UInt16)NearcastType.PRIVATE_SPEAK_AREA_STATE, 0, data, false, true);
 
         }
 
@@ -739,7 +739,7 @@ namespace Delta.Network.RealTime
 
             MrsGen.set_i32(data, ofs, (int)mytype); ofs += 4;
 
-            OnNearcast(this, (UInt16)MrsSignalType.RPC_SEND_DELTASTT_TRANSLATIONTYPE_STATE, 0, data, false, true);
+            OnNearcast(this, (UInt16)NearcastType.SPEECH_TO_TEXT_TRANS_TYPE_SEND, 0, data, false, true);
         }
 
         void RpcReceive_SpeechToTextTranslation(byte[] _data, UInt32 _ofs)
@@ -824,7 +824,7 @@ namespace Delta.Network.RealTime
             MrsGen.set_str(data, ofs, entext, (UInt32)entext_length);
             ofs += (UInt32)entext_length;
 
-            OnNearcast(this, (UInt16)MrsSignalType.RPC_SEND_SPEECH_TO_TEXT, 0, data, false, true);
+            OnNearcast(this, (UInt16)NearcastType.SPEECH_TO_TEXT_SEND, 0, data, false, true);
         }
 
     }
