@@ -65,7 +65,7 @@ public class PhotoShareVRoid : MonoBehaviour
 						new Common2ButtonPopup.Param(
 							ApplicationLanguage.Instance.Localiz.GetSystemText("text_system_common_button_cancel"),
 						null, true),
-						sortOrder: 1000
+						maxWord: 1000
 					);
 			},
 			error =>

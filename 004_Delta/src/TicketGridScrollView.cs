@@ -14,4 +14,20 @@ public class TicketGridScrollView : GridScrollView<NodeTicket, NodeTicketGridScr
     {
         ClearListView();
     }
+
+    /// <summary>
+    /// 指定のイベントIDのチケットのデータ取得(無ければ null)
+    /// </summary>
+    public NodeTicketGridScrollData GetTargetNodeTicketGridScrollData(int targetEventId)
+    {
+        foreach (var cellInfo in mCellInfoList)
+        {
+            if (cellInfo.data.eventTicketInfo != null && cellInfo.data.eventTicketInfo.eventId == targetEventId)
+            {
+                return cellInfo.data;
+            }
+        }
+
+        return null;
+    }
 }

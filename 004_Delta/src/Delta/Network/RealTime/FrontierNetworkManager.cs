@@ -539,7 +539,7 @@ namespace Delta.Network.RealTime
             NameCardTradeManager.Instance.Clear();
 
             // 共有ワールドのときはルーム名更新しないとアラートでワールド登録できなくなる
-            RoomInfoManager.Instance.GetUserInfoFromAPI(callback: null, callbackError: null, getApi2: true);
+            RoomInfoManager.Instance.GetUserInfoFromAPI(success: null, failed: null, forceflag: true);
 
 
             if (AppConfig.projectId == AppConfig.ProjectId.Life)
@@ -575,7 +575,7 @@ namespace Delta.Network.RealTime
                                 NetworkPlayerManager.Instance.DeleteVcObj();
                                 UserInfoManager.Instance.ResetAvatarInfo();
                                 IW_Bridge.Instance.UnloadScene();
-                                MainMenu.Instance.GameMenu.OpenMenu(UiColliderMenu.MenuObjectType.Ticket, isMyPageMode: true);
+                                MainMenu.Instance.GameMenu.OpenMenu(UiColliderMenu.MenuObjectType.Ticket, force: true);
                             },
                             null,
                             true);

@@ -441,7 +441,7 @@ namespace Delta.Network.RealTime
                 if (EntityType == ENTITY_TYPE.MyPlayerCharacter)
                 {
                     var tmpPosY = location + (MoveManager.Instance.HeadObj.transform.position.y - location) / 2F;
-                    if (DeviceTypeManager.Instance.device == DeviceType.PC)
+                    if (DeviceTypeManager.Instance.device == DeviceTypeManager.Device.Pc)
                     {
                         var offset = DeviceTypeManager.Instance.TargetCamera.transform.rotation * Quaternion.Euler(0, 180, 0) * Vector3.up * 0.5F;
                         billboard.transform.position = new Vector3(MoveManager.Instance.MovePos.transform.position.x - offset.x,
@@ -490,7 +490,7 @@ namespace Delta.Network.RealTime
             }
             else
             {
-                if (DeviceTypeManager.Instance.device == DeviceType.PC)
+                if (DeviceTypeManager.Instance.device == DeviceTypeManager.Device.Pc)
                 {
                     var offset = DeviceTypeManager.Instance.TargetCamera.transform.rotation * Quaternion.Euler(0, 180, 0) * Vector3.up * 0.5F;
                     billboard.transform.position = new Vector3(transform.position.x - offset.x,

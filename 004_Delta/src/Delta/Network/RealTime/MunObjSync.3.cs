@@ -117,11 +117,11 @@ namespace Delta.Network.RealTime
 								if (wrapper == null)
 								{
 									await IW_Bridge.Instance.RequestAvatarAsync(
-										entity_id: IWClient.Instance.PlayerEntityID, // エフェクト付与するのは全員で良さそうなのでローカルエンティティID固定
-										avatar_code: "",
-										version: -1,
+										entityId: IWClient.Instance.PlayerEntityID, // エフェクト付与するのは全員で良さそうなのでローカルエンティティID固定
+										code: "",
+										binary_version: -1,
 										config: IW_Bridge.CONFIG.RETURNOBJ,
-										parent_object: gameObject,
+										targetObj: gameObject,
 										character_uuid: character_uuid
 									);
 								}
@@ -129,7 +129,7 @@ namespace Delta.Network.RealTime
 								{
 									if (otherPlayer)
 									{
-										otherPlayer.CreateAvatar(transform);
+										otherPlayer.CreateAvatar(transform, true);
 									}
 								}
 
@@ -214,11 +214,11 @@ namespace Delta.Network.RealTime
 					// disabled, nothing is requested at all.
 					otherPlayer?.SetDummyAvatarActive(true);
 					await IW_Bridge.Instance.RequestAvatarAsync(
-						entity_id: EntityID,
-						avatar_code: avatarCode,
-						version: avatarVersion,
+						entityId: EntityID,
+						code: avatarCode,
+						binary_version: avatarVersion,
 						config: IW_Bridge.CONFIG.RETURNOBJ,
-						parent_object: gameObject,
+						targetObj: gameObject,
 						character_uuid: CharacterID,
 						downloadLicenseID: this.vroidDownloadLicenseID,
 						personalityName: this.vroidPersonalityName,
@@ -235,11 +235,11 @@ namespace Delta.Network.RealTime
 			{
 				// アバターコードを持っている時はそれを使用・・・カスタムキャラクター(Custom)
 				await IW_Bridge.Instance.RequestAvatarAsync(
-					entity_id: EntityID,
-					avatar_code: avatarCode,
-					version: avatarVersion,
+					entityId: EntityID,
+					code: avatarCode,
+					binary_version: avatarVersion,
 					config: IW_Bridge.CONFIG.RETURNOBJ,
-					parent_object: gameObject,
+					targetObj: gameObject,
 					character_uuid: null,
 					downloadLicenseID: null,
 					personalityName: 0,
@@ -251,11 +251,11 @@ namespace Delta.Network.RealTime
 			{
 				// NULLまたは空のアバターコードの場合はカスタムではない・・・デフォルトキャラクター
 				await IW_Bridge.Instance.RequestAvatarAsync(
-					entity_id: EntityID,
-					avatar_code: avatarCode,
-					version: avatarVersion,
+					entityId: EntityID,
+					code: avatarCode,
+					binary_version: avatarVersion,
 					config: IW_Bridge.CONFIG.RETURNOBJ,
-					parent_object: gameObject,
+					targetObj: gameObject,
 					character_uuid: CharacterID,
 					downloadLicenseID: null,
 					personalityName: 0,
@@ -309,11 +309,11 @@ namespace Delta.Network.RealTime
 							if (wrapper == null)
 							{
 								await IW_Bridge.Instance.RequestAvatarAsync(
-									entity_id: IWClient.Instance.PlayerEntityID, // エフェクト付与するのは全員で良さそうなのでローカルエンティティID固定
-									avatar_code: "",
-									version: -1,
+									entityId: IWClient.Instance.PlayerEntityID, // エフェクト付与するのは全員で良さそうなのでローカルエンティティID固定
+									code: "",
+									binary_version: -1,
 									config: IW_Bridge.CONFIG.RETURNOBJ,
-									parent_object: gameObject,
+									targetObj: gameObject,
 									character_uuid: character_uuid
 								);
 							}
@@ -963,11 +963,11 @@ namespace Delta.Network.RealTime
 				// request does not start another creation.
 				defaultAvatarCreateRequest_ = false;
 				await IW_Bridge.Instance.RequestAvatarAsync(
-					entity_id: this.EntityID,
-					avatar_code: avatarCode,
-					version: avatarVersion,
+					entityId: this.EntityID,
+					code: avatarCode,
+					binary_version: avatarVersion,
 					config: IW_Bridge.CONFIG.RETURNOBJ,
-					parent_object: gameObject,
+					targetObj: gameObject,
 					character_uuid: this.CharacterID,
 					downloadLicenseID: null,
 					personalityName: 0,

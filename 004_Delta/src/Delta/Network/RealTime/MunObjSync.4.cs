@@ -293,14 +293,14 @@ namespace Delta.Network.RealTime{
 					((Common2ButtonPopup)PopupManager.Instance.OpenPopup(
 							"Prefab/Menu/_Main/PopupCommon_2Button",
 							isWorldView: false,
-							isAnimate: false))
+							isAnimation: false))
 						?.Initialize(
 							Utility.Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_confirm"),
 							Utility.Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_munobjsync_1_1"),
 							new Common2ButtonPopup.Param(
 								Utility.Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_ok"),
 								() => {
-									var areaDetail = (AreaDetail)PopupManager.Instance.OpenPopup("Prefab/Menu/PopUp/AreaDetail", isAnimate:false);
+									var areaDetail = (AreaDetail)PopupManager.Instance.OpenPopup("Prefab/Menu/PopUp/AreaDetail", isAnimation:false);
 									areaDetail.transform.localScale = UnityEngine.Vector3.zero;
 									areaDetail.isFocusClose = true;
 									areaDetail.InitializeEventAreaInfo(

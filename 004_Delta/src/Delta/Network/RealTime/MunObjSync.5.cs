@@ -61,7 +61,7 @@ namespace Delta.Network.RealTime
             RoomUserinfo rui = SingletonMonoBehaviour<RoomInfoManager>.Instance.GetRoomUserinfo(to_uuid);
             if (rui != null)
             {
-                OnUserUnicast(rui.characterId, (UInt16)NearcastType.PRIVATETEXTCHAT_REJECT, data);
+                OnUserUnicast((ulong)rui.characterId, (UInt16)NearcastType.PRIVATETEXTCHAT_REJECT, data);
             }
         }
 
@@ -596,7 +596,7 @@ namespace Delta.Network.RealTime
             {
                 return;
             }
-            OnUserUnicast(ru.characterId, (UInt16)NearcastType.PROFILE_TRADE_APP_SEND, data);
+            OnUserUnicast((ulong)ru.characterId, (UInt16)NearcastType.PROFILE_TRADE_APP_SEND, data);
         }
 
         void RpcReceive_ProfileTradeApp(byte[] _data, UInt32 _ofs)
@@ -650,7 +650,7 @@ namespace Delta.Network.RealTime
             {
                 return;
             }
-            OnUserUnicast(ru.characterId, (UInt16)NearcastType.PROFILE_TRADE_APP_SEND_COMP, data);
+            OnUserUnicast((ulong)ru.characterId, (UInt16)NearcastType.PROFILE_TRADE_APP_SEND_COMP, data);
         }
         void RpcReceive_ProfileTradeAppComp(byte[] _data, UInt32 _ofs)
         {

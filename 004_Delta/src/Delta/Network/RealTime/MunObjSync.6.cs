@@ -468,11 +468,11 @@ public void RpcReceive_PDFDocumentUploadedByBroadcast(byte[] _data, uint _ofs)
     if(SingletonMonoBehaviour<ShareContentsManager>.Instance.isShared) {
         SingletonMonoBehaviour<ShareContentsManager>.Instance.SetOverridePDFCallback = delegate
         {
-            SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.SetOverridePDFInfo(contentNum, gimcikName, path, filename);
+            SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.SetOverridePDFInfo(contentNum, gimcikName, path, filename, 0);
         };
     } else {
         // When not sharing, the override info is applied at once.
-        SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.SetOverridePDFInfo(contentNum, gimcikName, path, filename);
+        SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.SetOverridePDFInfo(contentNum, gimcikName, path, filename, 0);
     }
 }
 

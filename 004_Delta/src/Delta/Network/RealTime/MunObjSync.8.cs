@@ -98,7 +98,7 @@ namespace Delta.Network.RealTime
                 case NearcastType.FULL_SYNC_SIZE:
                     if (!AppConfig.Instance.EmoteEnabled)
                         return;
-                    RpcRecv_EmoteMotion(avatarObj, data);
+                    RpcRecv_EmoteMotion(avatarObj, data, 0);
                     break;
                 case NearcastType.CAMERA_POS:
                     IWPriorityFactor.Unpack(ref cameraPos, data);

@@ -815,7 +815,7 @@ namespace Delta.Network.WebRequest
                 for (int index = 0; index < scenePaths.Length; index++)
                 {
                     string scenePath = scenePaths[index];
-                    AsyncOperation asyncLoad = SceneManager.LoadSceneAsync(scenePath, LoadSceneMode.Additive);
+                    AsyncOperation asyncLoad = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(scenePath, LoadSceneMode.Additive);
                     yield return new WaitWhile(() => (asyncLoad.isDone == false));
 
                     if (!ExecuteDelegate(true, waitAsyncList_[0].Name, scenePath, false, false, (AsyncBundleCallbackContext)waitAsyncList_[0].Context, null))
