@@ -322,7 +322,7 @@ namespace Delta.Network.RealTime{
 								close:true,
 								_se:"se_common_cancel"
 							),
-							defaultSortOrder: 1000
+							maxWord: 1000
 					);
 					
 					return;
