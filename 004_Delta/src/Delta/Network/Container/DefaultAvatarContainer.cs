@@ -145,6 +145,17 @@ namespace Delta.Network.Container
 			public class PartsList
 			{
 				public SlotDetails[] slotList;
+				// 部位ごとの選べるパーツ
+				public PartsData[] topsList;
+				public PartsData[] bottomsList;
+				public PartsData[] socksList;
+				public PartsData[] shoesList;
+				public PartsData[] accessoryHeadList;
+				public PartsData[] accessoryFaceList;
+				public PartsData[] accessoryChestList;
+				public PartsData[] accessoryBackList;
+				public PartsData[] accessoryArmList;
+				public PartsData[] accessoryEarList;
 			}
 
 			/// <summary>

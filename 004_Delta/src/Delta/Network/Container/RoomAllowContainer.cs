@@ -47,32 +47,42 @@ namespace Delta.Network.Container
 		public VoiceChatServerInfo[] loudspeakerVoiceChatServerInfos;
 		public VoiceChatServerInfo[] pvcVoiceChatServerInfos;
 		public VoiceChatServerInfo[] threeDVoiceChatServerInfos;
-		public TipEquipmentInfo[] tipEquipmentList;				//!< キャストの装備中のチップ
-		public MstTipEquipmentInfo[] mstTipEquipmentList;			//!< チップ装備のマスター
-		public MstTipEquipmentLevelInfo[] mstTipEquipmentLevelList;	//!< チップ装備レベルのマスター
+		public TipEquipment[] tipEquipmentList;					//!< キャストの装備中のチップ
+		public MstTipEquipment[] mstTipEquipmentList;				//!< チップ装備のマスター
+		public MstTipEquipmentLevel[] mstTipEquipmentLevelList;	//!< チップ装備レベルのマスター
 	}
 
 	/// <summary>
-	/// キャストの装備中のチップ(中身は CastManager が読む)
+	/// キャストの装備中のチップ(CastManager が読む)
 	/// </summary>
 	[Serializable]
-	public class TipEquipmentInfo
+	public class TipEquipment
 	{
+		public string characterUuid;		//!< キャストのキャラクターUUID
+		public int mstTipEquipmentId;		//!< 装備のマスターID
+		public int totalPoint;				//!< 累計ポイント
+		public int level;					//!< 今のレベル
 	}
 
 	/// <summary>
-	/// チップ装備のマスター(中身は CastManager が読む)
+	/// チップ装備のマスター(CastManager が読む)
 	/// </summary>
 	[Serializable]
-	public class MstTipEquipmentInfo
+	public class MstTipEquipment
 	{
+		public int id;						//!< マスターID
+		public string styleName;			//!< 装飾の名前
 	}
 
 	/// <summary>
-	/// チップ装備レベルのマスター(中身は CastManager が読む)
+	/// チップ装備レベルのマスター(CastManager が読む)
 	/// </summary>
 	[Serializable]
-	public class MstTipEquipmentLevelInfo
+	public class MstTipEquipmentLevel
 	{
+		public int mstTipEquipmentId;		//!< 装備のマスターID
+		public int level;					//!< レベル
+		public int point;					//!< このレベルに要る累計ポイント
+		public string effectName;			//!< 付ける装飾エフェクトのプレハブ名
 	}
 }

@@ -66,5 +66,7 @@ namespace Delta.Network.Container
 		public int parallelNum;		//!< 並列番号
 		public int joinNum;			//!< 入室人数
 		public int joinRealNum;		//!< 実際の入室人数
+		[NonSerialized]
+		public UnityEngine.GameObject parallelObj;	//!< この並列ルームに結び付いたシーン上のオブジェクト(一覧に出すとき表示する)
 	}
 }

@@ -762,7 +762,7 @@ namespace Delta.Network.RealTime
 		/// <param name="avatarPos"></param>
 		/// <param name="isRideOn"></param>
 
-		public void SendLocalMode(Transform avatarPos, bool isRideOn, uint serialId, bool isBroadcast)
+		public void SendLocalMode(Transform avatarPos, bool isRideOn, uint serialId, bool isBroadcast = false)
         {
 			if (!netObj) { return; }
             // When riding, local coordinates relative to the parent are sent. Otherwise world
