@@ -329,7 +329,7 @@ namespace Delta.Avatar
                 return;
             }
             // 手元のオブジェクト
-            if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device != DeviceTypeManager.DeviceType.VR)
+            if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device != DeviceTypeManager.Device.VR)
             {
                 DoIf(Reading, TakeBook, ReleaseBook);
             }

@@ -29,6 +29,9 @@ namespace Delta.Device
             Keyboard = Pc,
             Desktop = Pc,
             Mobile = Smartphone,
+
+            /// <summary>据え置きの VR の次に並ぶ一体型の VR 端末(これより前の端末は移動の目印の向きをアバターに写す)</summary>
+            OculusQuest2 = Vive,
         }
 
         /// <summary>

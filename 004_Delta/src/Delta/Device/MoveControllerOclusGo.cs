@@ -31,7 +31,7 @@ namespace Delta.Device {
             SetVRAvatarRotation(0);
             // Only devices ordered before OculusQuest2 in DeviceType copy the move marker's
             // rotation to the avatar.
-            if ((int)DeviceTypeManager.Instance.device < (int)DeviceType.OculusQuest2)
+            if ((int)DeviceTypeManager.Instance.device < (int)DeviceTypeManager.Device.OculusQuest2)
             {
                 if (!moveMgr || !moveMgr.AvatarPosObject)
                 {

@@ -247,7 +247,7 @@ namespace Delta.Avatar.Default
             }
 
             // Device types ordered before VR, and 3D UI, show the preview at 1000x scale.
-            if ((int)SingletonMonoBehaviour<DeviceTypeManager>.Instance.device < (int)DeviceType.VR
+            if ((int)SingletonMonoBehaviour<DeviceTypeManager>.Instance.device < (int)DeviceTypeManager.Device.VR
                 || SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D)
             {
                 previewParent.localScale = new Vector3(1000.0f, 1000.0f, 1000.0f);
@@ -268,7 +268,7 @@ namespace Delta.Avatar.Default
             previewParent.rotation = Quaternion.identity;
             previewParent.localScale = Vector3.one;
 
-            if ((int)SingletonMonoBehaviour<DeviceTypeManager>.Instance.device < (int)DeviceType.VR
+            if ((int)SingletonMonoBehaviour<DeviceTypeManager>.Instance.device < (int)DeviceTypeManager.Device.VR
                 || SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D)
             {
                 previewParent.localScale = new Vector3(1000.0f, 1000.0f, 1000.0f);

@@ -55,7 +55,7 @@ namespace Delta.Ui.Common
 			var camera = DeviceTypeManager.Instance.Camera_;
 			// Device types ordered before PC, or 3D UI, shoot through the VR photo camera instead
 			// of the device camera.
-			if( DeviceTypeManager.Instance.device < DeviceTypeManager.DeviceType.PC || DeviceTypeManager.Instance.ui3D) {
+			if( DeviceTypeManager.Instance.device < DeviceTypeManager.Device.Pc || DeviceTypeManager.Instance.ui3D) {
 				camera = VRPhotoCamera;
 			}
 			// Reuses an existing ScreenShot on that camera so two never read pixels at once.

@@ -194,6 +194,15 @@ namespace Delta.Ui.Common
         }
 
         /// <summary>
+        /// 「チケット選択画面へ戻る」だけ
+        /// </summary>
+        public ErrorPopup BackToTicketMenuSetting(UiColliderBase.BtnActionDelegate onBackToTicketMenu = null)
+        {
+            SetButtons(UiColliderErrorPopup.State.BackToTicketMenu, onBackToTicketMenu, UiColliderErrorPopup.State.None, null);
+            return this;
+        }
+
+        /// <summary>
         /// 「キャンセル」と「リトライ」
         /// </summary>
         public ErrorPopup CancelOrRetryButtonSetting(UiColliderBase.BtnActionDelegate onCancel, UiColliderBase.BtnActionDelegate onRetry)

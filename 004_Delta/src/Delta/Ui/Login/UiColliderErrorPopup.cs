@@ -45,6 +45,10 @@ namespace Delta.Ui.Login
         [SerializeField]
         private ErrorPopup errorPopup;
 
+        /// <summary>ボタンのラベル</summary>
+        [SerializeField]
+        private Text text;
+
         /// <summary>
         /// Indexed by the State value, so only Continue, BackToTitle and Retry (0 to 2) have
         /// entries here; any other value reaching this array would be out of range.
@@ -143,7 +147,7 @@ namespace Delta.Ui.Login
             SingletonMonoBehaviour<MoveController>.Instance.EnableControlStacker.Remove("ErrorPopupCreate");
             // The bridge gimmick lock is released only for devices below Desktop or when the 3D UI
             // is on, matching the condition under which it is expected to have been taken.
-            if (DeviceTypeManager.Instance.device < DeviceType.Desktop || DeviceTypeManager.Instance.ui3D)
+            if (DeviceTypeManager.Instance.device < DeviceTypeManager.Device.Desktop || DeviceTypeManager.Instance.ui3D)
             {
                 SingletonMonoBehaviour<MoveController>.Instance.EnableBridgeGimmickStacker.Remove("ErrorPopupCreate");
             }

@@ -617,7 +617,7 @@ namespace Delta.Ui.Common.Loading
             base.Awake();
 
             // iwからはVR3dで動作する
-            is3D = DeviceTypeManager.Instance.device < DeviceType.VR || DeviceTypeManager.Instance.ui3D;
+            is3D = DeviceTypeManager.Instance.device < DeviceTypeManager.Device.VR || DeviceTypeManager.Instance.ui3D;
             if (is3D)
             {
                 ScreenFade3d screen3D = ScreenFade3d.Create();
@@ -784,7 +784,7 @@ namespace Delta.Ui.Common.Loading
                             {
                                 SingletonMonoBehaviour<ClickBlocker>.Instance.Open(ClickBlocker.LayerId.Back, 1.0f);
                             }
-                            if (DeviceTypeManager.Instance.device < DeviceType.VR || DeviceTypeManager.Instance.ui3D)
+                            if (DeviceTypeManager.Instance.device < DeviceTypeManager.Device.VR || DeviceTypeManager.Instance.ui3D)
                             {
                                 SingletonMonoBehaviour<MoveController>.Instance.EnableControlStacker.Add("LoadVR");
                             }
@@ -861,7 +861,7 @@ namespace Delta.Ui.Common.Loading
                 return;
             }
 
-            if (DeviceTypeManager.Instance.device < DeviceType.VR || DeviceTypeManager.Instance.ui3D)
+            if (DeviceTypeManager.Instance.device < DeviceTypeManager.Device.VR || DeviceTypeManager.Instance.ui3D)
             {
                 // Must match the "LoadVR" key added in LoadOn under the same device condition.
                 SingletonMonoBehaviour<MoveController>.Instance.EnableControlStacker.Remove("LoadVR");

@@ -94,7 +94,7 @@ namespace Delta.Ui.Common.Loading
 
 		void Start()
 		{
-			if (DeviceTypeManager.Instance.device < DeviceType.VR || DeviceTypeManager.Instance.ui3D)
+			if (DeviceTypeManager.Instance.device < DeviceTypeManager.Device.VR || DeviceTypeManager.Instance.ui3D)
 			{
 				// 3D layouts localize under this object; 2D looks two levels up, because the texts
 				// sit in the surrounding load screen.
