@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 using UnityEngine;
+using Delta.Core.Utility;
 using static SL.Screen_Capture;
 
 

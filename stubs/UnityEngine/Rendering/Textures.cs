@@ -417,6 +417,35 @@ namespace UnityEngine
     }
 
     // writes RGBA pixels (bottom row first, as the engine keeps them) as a PNG file
+    // raw pixel bytes (rows from the bottom, as GetRawTextureData gives them) written as a PNG file
+    public static class ImageConversion
+    {
+        public static byte[] EncodeArrayToPNG(byte[] array, Experimental.Rendering.GraphicsFormat format, uint width, uint height, uint rowBytes = 0)
+        {
+            int bpp;
+            switch (format)
+            {
+                case Experimental.Rendering.GraphicsFormat.R8_SRGB: case Experimental.Rendering.GraphicsFormat.R8_UNorm: bpp = 1; break;
+                case Experimental.Rendering.GraphicsFormat.R8G8_SRGB: bpp = 2; break;
+                case Experimental.Rendering.GraphicsFormat.R8G8B8_SRGB: case Experimental.Rendering.GraphicsFormat.R8G8B8_UNorm: bpp = 3; break;
+                default: bpp = 4; break;
+            }
+            bool bgra = format == Experimental.Rendering.GraphicsFormat.B8G8R8A8_SRGB || format == Experimental.Rendering.GraphicsFormat.B8G8R8A8_UNorm;
+            int w = (int)width, h = (int)height;
+            int stride = rowBytes != 0 ? (int)rowBytes : w * bpp;
+            var pixels = new Color32[w * h];
+            for (int y = 0; y < h; y++)
+                for (int x = 0; x < w; x++)
+                {
+                    int o = y * stride + x * bpp;
+                    if (o + bpp > array.Length) continue;
+                    byte r = array[o], g = bpp > 1 ? array[o + 1] : r, b = bpp > 2 ? array[o + 2] : (bpp > 1 ? (byte)0 : r), a = bpp > 3 ? array[o + 3] : (byte)255;
+                    pixels[y * w + x] = bgra ? new Color32(b, g, r, a) : new Color32(r, g, b, a);
+                }
+            return PngWriter.Write(w, h, pixels);
+        }
+    }
+
     internal static class PngWriter
     {
         static uint[] s_crcTable;
@@ -613,5 +642,5 @@ namespace UnityEngine
 
 namespace UnityEngine.Experimental.Rendering
 {
-    public enum GraphicsFormat { None = 0, R8_SRGB = 1, R8G8_SRGB = 2, R8G8B8_SRGB = 3, R8G8B8A8_SRGB = 4, R8_UNorm = 5, R8G8B8A8_UNorm = 8, B8G8R8A8_SRGB = 56, B8G8R8A8_UNorm = 60 }
+    public enum GraphicsFormat { None = 0, R8_SRGB = 1, R8G8_SRGB = 2, R8G8B8_SRGB = 3, R8G8B8A8_SRGB = 4, R8_UNorm = 5, R8G8B8_UNorm = 7, R8G8B8A8_UNorm = 8, B8G8R8A8_SRGB = 56, B8G8R8A8_UNorm = 60 }
 }

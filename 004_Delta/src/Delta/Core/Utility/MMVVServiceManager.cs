@@ -993,8 +993,8 @@ namespace Delta.Core.Utility
         }
 
         public void Connect(ConnectionType type, string roomId, bool transmission, UnityAction onJoinCallback
-            , UnityAction micHolderUpdateCallback
-            , UnityAction afterRegistrationCallback
+            , UnityAction micHolderUpdateCallback = null
+            , UnityAction afterRegistrationCallback = null
         )
         {
             StartCoroutine(ConnectAsync(type, null, roomId, transmission, onJoinCallback
@@ -1003,8 +1003,8 @@ namespace Delta.Core.Utility
             ));
         }
         public void Connect(ConnectionType type, string alias, string roomId, bool transmission, UnityAction onJoinCallback
-            , UnityAction micHolderUpdateCallback
-            , UnityAction afterRegistrationCallback
+            , UnityAction micHolderUpdateCallback = null
+            , UnityAction afterRegistrationCallback = null
         )
         {
             StartCoroutine(ConnectAsync(type, alias, roomId, transmission, onJoinCallback
@@ -1534,7 +1534,7 @@ namespace Delta.Core.Utility
             return mmvvEngineManager_.AudioEnergySelfRaw();
         }
 
-        public float AudioEnergySelf(bool enableInputThreshold, bool enableVolumeControl, bool enableSendVoiceDataDisabled)
+        public float AudioEnergySelf(bool enableInputThreshold = true, bool enableVolumeControl = true, bool enableSendVoiceDataDisabled = true)
         {
             if (mmvvEngineManager_ == null) return 0;
             return mmvvEngineManager_.AudioEnergySelf(enableInputThreshold, enableVolumeControl, enableSendVoiceDataDisabled);

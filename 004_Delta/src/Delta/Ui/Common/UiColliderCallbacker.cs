@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace Delta.Ui.Common
@@ -13,7 +14,7 @@ namespace Delta.Ui.Common
     public class UiColliderCallbacker : UiColliderBase
     {
         private Button colliderButton;
-        private Action callbacks;
+        private UnityAction callbacks;
 
         /// <summary>ボタン</summary>
         public Button ColliderButton
@@ -29,7 +30,7 @@ namespace Delta.Ui.Common
         }
 
         /// <summary>押されたときの処理を足す(代入するたびに増える)</summary>
-        public Action Callback
+        public UnityAction Callback
         {
             set
             {

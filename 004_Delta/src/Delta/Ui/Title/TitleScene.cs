@@ -37,7 +37,7 @@ namespace Delta.Ui.Title
             if (popupObj)
             {
                 GameObject titleUiObj = Instantiate(popupObj);
-                if (DeviceTypeManager.Instance.device < DeviceSystem.DeviceType.Mobile || DeviceTypeManager.Instance.ui3D)
+                if (DeviceTypeManager.Instance.device < DeviceTypeManager.Device.Mobile || DeviceTypeManager.Instance.ui3D)
                 {
                     titleUiObj.transform.localScale = new Vector3(1f, 1f, 1f) * MoveController.Instance.CameraRigScale;
                     HeadFrontMove headFrontMove = titleUiObj.GetComponent<HeadFrontMove>();

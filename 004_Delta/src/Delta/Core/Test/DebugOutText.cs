@@ -1,0 +1,45 @@
+using Delta.Core.Utility;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Delta.Core.Test
+{
+    /// <summary>
+    /// 開発用: 画面に文字を一定時間出す。SetText で出し、時間(秒)が過ぎると消える
+    /// </summary>
+    public class DebugOutText : SingletonMonoBehaviour<DebugOutText>
+    {
+        [SerializeField]
+        private Text text = null;
+
+        private float remainTime;
+
+        /// <summary>
+        /// 文字を出す
+        /// </summary>
+        /// <param name="message">出す文字</param>
+        /// <param name="displayTime">出しておく時間(秒)</param>
+        public void SetText(string message, float displayTime)
+        {
+            Debug.Log(message);
+            remainTime = displayTime;
+            if (text)
+            {
+                text.text = message;
+            }
+        }
+
+        private void Update()
+        {
+            if (remainTime <= 0f)
+            {
+                return;
+            }
+            remainTime -= Time.deltaTime;
+            if (remainTime <= 0f && text)
+            {
+                text.text = "";
+            }
+        }
+    }
+}
