@@ -80,7 +80,7 @@ namespace Delta.Ui
                             mLoadedResource = iconName;
                         }
                     }
-                }, isLoadFromCache: true, isUnloadAllLoadedObjects: false);
+                }, isImmediatelyUnload: true, unloadAllLoadedObjects: false);
             }
         }
 

@@ -81,7 +81,7 @@ namespace Delta.Ui
                             mIcon.sprite = (Sprite)item.Value;
                         }
                     }
-                }, isLoadFromCache: true, isUnloadAllLoadedObjects: false);
+                }, isImmediatelyUnload: true, unloadAllLoadedObjects: false);
             }
         }
 
