@@ -140,6 +140,8 @@ namespace Delta.Network.WebRequest
         private class Request
         {
             public string api;
+            /// <summary>GET で読む完全なURL(null なら api へ POST)</summary>
+            public string url;
             public ReceiveType receiveType;
             public WWWForm form;
             public Action success;
@@ -199,6 +201,25 @@ namespace Delta.Network.WebRequest
         }
 
         /// <summary>
+        /// 完全なURLを GET するリクエストを登録する。結果は StartRequest の Json と同じく JsonText で読む
+        /// </summary>
+        public void StartGetRequest(string url, Action onSuccess, Action<int, ErrorContainer> onError = null)
+        {
+            requests.Add(new Request
+            {
+                url = url,
+                receiveType = ReceiveType.Json,
+                success = onSuccess,
+                failure = onError ?? DefaultFailureHandling,
+            });
+
+            if (!isRunning)
+            {
+                StartCoroutine(SendRequests());
+            }
+        }
+
+        /// <summary>
         /// 失敗したリクエストを飛ばして次に進む
         /// </summary>
         public void FailedNextRequest()
@@ -233,7 +254,7 @@ namespace Delta.Network.WebRequest
                 var request = requests[0];
                 NowLoading = true;
 
-                using (var www = UnityWebRequest.Post(URL + request.api.TrimStart('/'), request.form))
+                using (var www = request.url != null ? UnityWebRequest.Get(request.url) : UnityWebRequest.Post(URL + request.api.TrimStart('/'), request.form))
                 {
                     yield return www.SendWebRequest();
 
