@@ -47,7 +47,7 @@ namespace Delta.Tests.P003
                 OfflineClient.Instance.Initialize(P003Env.Config());
                 Response qr = OfflineClient.Instance.CreateQrCode("BC-V1", "pw");
                 Assert.Equal("oq-5", qr.OfflineQrCode);
-                Assert.Equal("oq-5", Vrc.Platform.Management.DataFactory.GetInstance("E").GetAvatarByRelationId("BC-V1", "BC-R5").OfflineQrCode);
+                Assert.Equal("oq-5", global::Vrc.Platform.Management.DataFactory.GetInstance("E").GetAvatarByRelationId("BC-V1", "BC-R5").OfflineQrCode);
             }
         }
 

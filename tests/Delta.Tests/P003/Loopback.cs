@@ -113,7 +113,7 @@ namespace Delta.Tests.P003
             Environment.SetEnvironmentVariable("VRC_SOCIAL_URL_ROOT", server.Root + "{1}/{2}/{3}/");
         }
 
-        public static Vrc.Platform.Common.SDKConfig Config() => new Vrc.Platform.Common.SDKConfig
+        public static global::Vrc.Platform.Common.SDKConfig Config() => new global::Vrc.Platform.Common.SDKConfig
         {
             LocalStorage = Storage,
             OnlineApiKey = "online-key",
