@@ -226,7 +226,7 @@ namespace Delta.Ui.GameMenu
 					// webカメラ・配信用の表示を削除
 					if (roomUserinfo != null)
 					{
-						SingletonMonoBehaviour<ImageDistributionServiceManager>.Instance.RemoveWebCamRelatedForChat(roomUserinfo.characterUuid, removeRenderTextureOnly: true);
+						SingletonMonoBehaviour<ImageDistributionServiceManager>.Instance.RemoveWebCamRelatedForChat(roomUserinfo.characterUuid, checkUseWebCameraForChat: true);
 					}
 				}
 			}
@@ -563,7 +563,7 @@ namespace Delta.Ui.GameMenu
 					UpdatePrivateVoiceChatUserList();
 
 					StartCoroutine(SingletonMonoBehaviour<ShareContentManager>.Instance.OnOthereUserLeave(character_uuid, 1.0f));
-					SingletonMonoBehaviour<ImageDistributionServiceManager>.Instance.RemoveWebCamRelatedForChat(character_uuid, removeRenderTextureOnly: true);
+					SingletonMonoBehaviour<ImageDistributionServiceManager>.Instance.RemoveWebCamRelatedForChat(character_uuid, checkUseWebCameraForChat: true);
 				});
 		}
 
