@@ -5,6 +5,7 @@ using Delta.VtClient;
 using Delta.VtClient.Gimmick;
 using Delta.Core.Asset_Bundle;
 using Delta.Network.Master;
+using Delta.Network.WebRequest;
 using Delta.Core.Utility;
 using Delta.Ui.Common;
 using Delta.Webview;
@@ -51,8 +52,8 @@ namespace Delta.Ui.GameMenu
                     break;
                 case State.DebugFPS:
                     SingletonMonoBehaviour<DeviceTypeManager>.Instance.Camera_.transform.GetChild(0).gameObject.SetActive(!SingletonMonoBehaviour<DeviceTypeManager>.Instance.Camera_.transform.GetChild(0).gameObject.activeSelf);
-                    if (SingletonMonoBehaviour<IW_Bridge>.Instance != null && SingletonMonoBehaviour<IW_Bridge>.Instance.GetComponent<IW_AsyncBundleLoader>() != null)
-                        SingletonMonoBehaviour<IW_Bridge>.Instance.GetComponent<IW_AsyncBundleLoader>().DevelopDisplay(SingletonMonoBehaviour<DeviceTypeManager>.Instance.Camera_.transform.GetChild(0).gameObject.activeSelf);
+                    if (SingletonMonoBehaviour<IW_Bridge>.Instance != null && SingletonMonoBehaviour<IW_Bridge>.Instance.GetComponent<AsyncBundleLoader>() != null)
+                        SingletonMonoBehaviour<IW_Bridge>.Instance.GetComponent<AsyncBundleLoader>().DevelopDisplay(SingletonMonoBehaviour<DeviceTypeManager>.Instance.Camera_.transform.GetChild(0).gameObject.activeSelf);
                     break;
                 case State.ChangeFPSTPS:
                     if (menuOption)
