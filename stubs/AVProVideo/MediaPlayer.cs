@@ -1,4 +1,4 @@
-// Stand-in for AVPro Video's MediaPlayer, ApplyToMesh and the demos' MediaPlayerUI (RenderHeads.Media.AVProVideo).
+// Stand-in for AVPro Video's MediaPlayer, ApplyToMesh, DisplayUGUI and the demos' MediaPlayerUI (RenderHeads.Media.AVProVideo).
 // Nothing is decoded, drawn or heard: the player keeps a playback clock that runs on the engine's frames while
 // playing, with pause, stop, rewind, seek and loop. The duration of a local MP4/MOV file is read from its
 // movie header ('mvhd' box); for any other media it stays unknown (0).
@@ -221,6 +221,12 @@ namespace RenderHeads.Media.AVProVideo
     {
         public MediaPlayer Player { get; set; }
         public Texture DefaultTexture { get; set; }
+    }
+
+    /// <summary>Shows a media player's picture on a UI canvas (nothing is drawn here).</summary>
+    public class DisplayUGUI : MonoBehaviour
+    {
+        public MediaPlayer Player { get; set; }
     }
 }
 

@@ -427,7 +427,7 @@ namespace Delta.Avatar
                                 if (position == IWClient.NearcastPosition.OutsideNear)
                                 {
                                     // カメラがニアキャスト外の時だけ一般用ニアキャスト外を考慮する
-                                    if (AppConfig.Instance.camViewType == AppConfig.CameraViewType.Standard)
+                                    if (AppConfig.Instance.camViewType == (int)CameraViewType.Tps)
                                     {
                                         // 見えているエンティティアバターオブジェクトを除外リストに入れるのみ
                                         IWEntityQuery.EntityLost(otherPlayer.SyncObj.EntityID);

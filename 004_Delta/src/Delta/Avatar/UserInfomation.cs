@@ -61,6 +61,15 @@ namespace Delta.Avatar
 			{
 				return data_;
 			}
+
+			/// <summary>
+			/// 今の識別情報を端末に保存する
+			/// </summary>
+			public void SavePrefs()
+			{
+				SaveDataManager.SetString_Environment(UUID_KEY, data_.uuid);
+				SaveDataManager.SetString_Environment(PASSWORD_KEY, data_.password);
+			}
 		}
 
 		/// <summary>

@@ -99,7 +99,7 @@ namespace Delta.Device
         public virtual Vector3 GetCameraForward()
         {
             // 覗き込んだ時もカメラの向きに左右されたくないので,スクリーン表示中以外はlookAtの向きを返す
-            if( DeviceTypeManager.Instance.device >= ShareDefine.DeviceType.VIVE
+            if( DeviceTypeManager.Instance.device >= DeviceTypeManager.Device.Vive
                 && !DeviceTypeManager.Instance.ui3D )
             {
                 // Returns a fixed forward if the look-at target or camera is missing, so callers

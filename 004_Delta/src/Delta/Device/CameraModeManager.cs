@@ -135,7 +135,7 @@ namespace Delta.Device
             ChangeCameraMode(CameraMode.Normal);
 
             // VRモードではない && [UI出力]設定がVRモード
-            if((int)SingletonMonoBehaviour<DeviceTypeManager>.Instance.device >= (int)EmulationSetting.Emulator && !SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D)
+            if((int)SingletonMonoBehaviour<DeviceTypeManager>.Instance.device >= (int)DeviceTypeManager.Device.Pc && !SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D)
             {
                 // Forces the first-person view after the switch, so it applies to the Normal mode
                 // just selected.
@@ -283,7 +283,7 @@ namespace Delta.Device
             yield return null;
 
             // VRモードではない && [UI出力]設定がVRモード
-            if ((int)SingletonMonoBehaviour<DeviceTypeManager>.Instance.device >= (int)EmulationSetting.Emulator && !SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D)
+            if ((int)SingletonMonoBehaviour<DeviceTypeManager>.Instance.device >= (int)DeviceTypeManager.Device.Pc && !SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D)
             {
                 CurrentCameraModeInstance?.ResetCameraMode();
             }

@@ -472,7 +472,7 @@ namespace Delta.Device
             // ギミックア振動リセット
             if (SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick != null)
             {
-                SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.PostGimmickHit(GetHandType(), false, Vector3.zero, false);
+                SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.PostGimmickHit(GetHandType(), false, Vector3.zero, false, false);
             }
         }
 

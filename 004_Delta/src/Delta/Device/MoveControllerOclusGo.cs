@@ -1,3 +1,4 @@
+using Delta.Avatar;
 using Delta.VtClient;
 using UnityEngine;
 using UnityEngine.XR;

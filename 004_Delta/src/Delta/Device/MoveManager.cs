@@ -1547,7 +1547,7 @@ namespace Delta.Device
 
 
 			// VRの場合はアニメーションの値を同期する
-			if (AppStarter.device == CustomSDK.DeviceType.VR)
+			if (AppStarter.device == DeviceTypeManager.Device.VR)
 			{
 				SingletonMonoBehaviour<UserInfoManager>.Instance.SetAnimationParameterSync(this.VRVoice, this.IsSpeak);
 			}

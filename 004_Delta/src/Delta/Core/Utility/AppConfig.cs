@@ -412,7 +412,7 @@ namespace Delta.Core.Utility
         /// <summary>
         /// カメラ視点設定
         /// </summary>
-        public int camViewType { get; private set; } = (int)CameraManager.CameraViewType.Back;
+        public int camViewType { get; private set; } = (int)CameraViewType.Tps;
         /// <summary>
         /// マスターボリューム
         /// </summary>

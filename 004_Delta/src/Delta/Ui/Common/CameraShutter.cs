@@ -331,7 +331,7 @@ namespace Delta.Ui.Common
 		public void OnExitCameraMode()
 		{
 			// カメラボタンを無効化
-			if (MainMenu.IsExist) {
+			if (MainMenu.HasInstance) {
 				MainMenu.Instance.Bottom.SetButtonEnabled(HUDBottom.FooterType.Camera, false);
 			}
 

@@ -296,7 +296,7 @@ namespace Delta.Ui.World
 									if (MenuSingleton<CommonMenu>.Instance) MenuSingleton<CommonMenu>.Instance.CanOpenAndCloseMenu = true;
 									if (PopupManager.Instance) PopupManager.Instance.CanOpenAndCloseMenu = true;
 								}
-								SingletonMonoBehaviour<CameraModeManager>.Instance.ChangeToNormalCameraMode(isEnteredRoom: true);
+								SingletonMonoBehaviour<CameraModeManager>.Instance.ChangeToNormalCameraMode(force: true);
 							}
 							else
 							{
