@@ -29,6 +29,17 @@ namespace Delta.Core.Test
             }
         }
 
+        /// <summary>
+        /// 文字の表示・非表示を切り替える
+        /// </summary>
+        public void SetDebugOutText(bool show)
+        {
+            if (text)
+            {
+                text.gameObject.SetActive(show);
+            }
+        }
+
         private void Update()
         {
             if (remainTime <= 0f)
