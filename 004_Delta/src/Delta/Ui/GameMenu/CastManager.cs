@@ -29,14 +29,14 @@ namespace Delta.Ui.GameMenu
 
         private readonly Dictionary<string, Cast> casts_ = new Dictionary<string, Cast>();
 
-        private readonly Dictionary<int, MstTipEquipmentInfo> equipments_ = new Dictionary<int, MstTipEquipmentInfo>();
+        private readonly Dictionary<int, MstTipEquipment> equipments_ = new Dictionary<int, MstTipEquipment>();
 
-        private readonly List<MstTipEquipmentLevelInfo> levels_ = new List<MstTipEquipmentLevelInfo>();
+        private readonly List<MstTipEquipmentLevel> levels_ = new List<MstTipEquipmentLevel>();
 
         /// <summary>
         /// ルーム入室時: キャストの一覧と装飾のマスターを入れ直す
         /// </summary>
-        public void Initialize(TipEquipmentInfo[] tipEquipmentList, MstTipEquipmentInfo[] mstTipEquipmentList, MstTipEquipmentLevelInfo[] mstTipEquipmentLevelList)
+        public void Initialize(TipEquipment[] tipEquipmentList, MstTipEquipment[] mstTipEquipmentList, MstTipEquipmentLevel[] mstTipEquipmentLevelList)
         {
             foreach (var cast in casts_.Values)
             {
@@ -133,7 +133,7 @@ namespace Delta.Ui.GameMenu
         public string GetCastStyleName(string characterUuid)
         {
             Cast cast;
-            MstTipEquipmentInfo mst;
+            MstTipEquipment mst;
             if (characterUuid == null || !casts_.TryGetValue(characterUuid, out cast)
                 || !equipments_.TryGetValue(cast.mstTipEquipmentId, out mst))
             {

@@ -36,7 +36,7 @@ namespace Delta.Ui.GameMenu
                 item.gameObject.SetActive(true);
                 item.SetText = setting.Key;
                 item.ClearCallback();
-                item.Callback = setting.Value;
+                item.Callback = setting.Value.Invoke;
                 items_.Add(item);
             }
         }
