@@ -218,7 +218,7 @@ namespace Delta.Ui.GameMenu
 
             // This relies on DeviceType order: values below Tablet_Mobile, or 3D UI, also get the
             // bridge gimmick stack cleared.
-            if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device < Device.DeviceType.Tablet_Mobile || SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D)
+            if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device < DeviceTypeManager.Device.Tablet_Mobile || SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D)
             {
                 SingletonMonoBehaviour<MoveController>.Instance.EnableBridgeGimmickStacker.Clear();
             }
@@ -682,7 +682,7 @@ namespace Delta.Ui.GameMenu
             SingletonMonoBehaviour<MoveController>.Instance.EnableControl = false;
 
             // 他端末は操作可
-            if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device < Device.DeviceType.Tablet_Mobile || SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D)
+            if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device < DeviceTypeManager.Device.Tablet_Mobile || SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D)
             {
                 SingletonMonoBehaviour<MoveController>.Instance.EnableControl = true;
             }
@@ -696,7 +696,7 @@ namespace Delta.Ui.GameMenu
                     // button is hidden. The user stays on the menu until a room is entered.
                     SingletonMonoBehaviour<MainScene>.Instance.defaultLight.SetActive(true);
                     currentMenuClose.gameObject.SetActive(false);
-                    if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device == Device.DeviceType.VR)
+                    if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device == DeviceTypeManager.Device.VR)
                         SingletonMonoBehaviour<MoveManager>.Instance.AvatarPosObject?.SetActive(false);
                 }
                 else

@@ -186,7 +186,7 @@ namespace Delta.Ui.GameMenu
         {
             // Devices below WebVR, or in 3D UI, get a visible cancel button; the others close by
             // tapping a cancel screen behind the popup.
-            if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device < DeviceTypeManager.DeviceType.WebVR ||
+            if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device < DeviceTypeManager.Device.WebVR ||
                 SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D)
             {
                 cancelButton.SetActive(true);

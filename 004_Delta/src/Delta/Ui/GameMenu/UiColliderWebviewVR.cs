@@ -20,7 +20,7 @@ namespace Delta.Ui.GameMenu
         private void Start()
         {
             var deviceTypeManager = SingletonMonoBehaviour<DeviceTypeManager>.Instance;
-            if (deviceTypeManager.device >= DeviceType.VR && !deviceTypeManager.ui3D)
+            if (deviceTypeManager.device >= DeviceTypeManager.Device.VR && !deviceTypeManager.ui3D)
             {
                 this.enabled = false;
             }
