@@ -28,11 +28,11 @@ namespace Delta.Avatar
 		public HeartId heartId = HeartId.None;
 
 		/// <summary>
-		/// 現在のハートを自分のアバターから送信する。自分のアバターがまだ無ければ送らない
+		/// 現在のハートを自分のアバター(sender を渡せばそれ)から送信する。アバターがまだ無ければ送らない
 		/// </summary>
-		public void SendCommunicationHeart()
+		public void SendCommunicationHeart(MunObjSync sender = null)
 		{
-			var self = NetworkPlayerManager.Instance.SelfAvatar;
+			var self = sender ?? NetworkPlayerManager.Instance.SelfAvatar;
 			if (self == null)
 			{
 				return;

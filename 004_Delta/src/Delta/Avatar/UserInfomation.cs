@@ -104,6 +104,15 @@ namespace Delta.Avatar
 			public string socialType;
 			public string socialId;
 			public bool loginEnable;
+
+			/// <summary>
+			/// 端末に保存する(socialId が空なら連携なしとして読まれる)
+			/// </summary>
+			public void Save()
+			{
+				SaveDataManager.SetString_Environment(SOCIAL_TYPE_KEY, socialType ?? "");
+				SaveDataManager.SetString_Environment(SOCIAL_ID_KEY, socialId ?? "");
+			}
 		}
 
 		/// <summary>

@@ -555,7 +555,7 @@ namespace Delta.Device
 			return 0;
 		}
 
-		public void SetParentObject(GameObject parentObj, uint serialId)
+		public void SetParentObject(GameObject parentObj, uint serialId = 0)
 		{
 			avatarPosParentObj_ = parentObj;
 			parentAttachId_ = serialId;

@@ -10,6 +10,18 @@ namespace Delta.Ui.Common
     [RequireComponent(typeof(Toggle))]
     public class UiColliderToggleCallbacker : UiColliderBase
     {
+        /// <summary>トグル</summary>
+        public Toggle GetToggle
+        {
+            get { return GetComponent<Toggle>(); }
+        }
+
+        /// <summary>トグルをオンにする</summary>
+        public void SetOn()
+        {
+            GetToggle.isOn = true;
+        }
+
         /// <summary>トグルの子の Text の文字列を設定する</summary>
         public string SetText
         {

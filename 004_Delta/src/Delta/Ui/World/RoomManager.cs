@@ -66,7 +66,7 @@ namespace Delta.Ui.World
 		/// <param name="roomPassword">ルームパスワード.</param>
 		/// <param name="pointName">出現させるSpawnPoint名.</param>
 		/// <param name="loadView">ロード表示を行うフラグ</param>
-		public static void Join(RoomInfo info, string event_id, System.Action<GameObject[]> callBack = null, string roomPassword = null, string pointName = null, bool loadView = true)
+		public static void Join(RoomInfo info, string event_id = null, System.Action<GameObject[]> callBack = null, string roomPassword = null, string pointName = null, bool loadView = true)
 		{
 			// Only one join may be pending at a time. A second call while nextRoomInfo is set is
 			// dropped silently until the room/allow reply or ErrorHandling clears it.
