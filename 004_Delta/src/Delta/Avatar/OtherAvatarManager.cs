@@ -217,7 +217,7 @@ namespace Delta.Avatar
                             addPlayer.SyncObj.CharacterCreate();
                         }
                     }
-                    else if (CameraModeManager.CurrentCameraMode == CAM_MODE.FP)
+                    else if (AppConfig.Instance.camViewType == (int)CameraViewType.Fps)
                     {
                         bool handleSetActiveNameAndVoiceChat = false;
                         if (addPlayer.SyncObj.EntityType != DTConstants.EntityTypeChr.VEHICLE)

@@ -1,9 +1,11 @@
+using UnityEngine;
+
 namespace Delta.Avatar.Default
 {
 	/// <summary>
-	/// デフォルトアバターの共通定義
+	/// デフォルトアバターの共通定義(アバターのオブジェクトに付ける印のコンポーネントでもある)
 	/// </summary>
-	public static class DefaultAvatar
+	public class DefaultAvatar : MonoBehaviour
 	{
 		/// <summary>
 		/// 性別(マスターデータの gender の値。0:女性用 1:男性用)

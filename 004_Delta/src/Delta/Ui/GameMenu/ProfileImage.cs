@@ -1,3 +1,4 @@
+using Coffee.UIExtensions;
 using Delta.Core.Language;
 using Delta.Core.Utility;
 using Delta.Network;

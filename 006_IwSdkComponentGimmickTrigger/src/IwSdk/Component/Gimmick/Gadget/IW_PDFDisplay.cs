@@ -27,6 +27,7 @@ namespace IwSdk.Component.Gimmick.Gadget
         [SerializeField] List<int> index_ = new List<int>();    //PDFバンクの配列番号
         [SerializeField] bool isThumbnail_ = false;
         [SerializeField] int thumbnailPage_ = 0;
+        [SerializeField] List<string> filePath_ = new List<string>();   //添付ファイルのパス（ローカル番号順）
 
         List<string> overrideNameList_ = new List<string>();    //上書きしたファイル名
 
@@ -35,6 +36,7 @@ namespace IwSdk.Component.Gimmick.Gadget
         public List<int> Index { get => index_; set => index_ = value; }
         public bool IsThumbnail => isThumbnail_;
         public int ThumbnailPage { get => thumbnailPage_; set => thumbnailPage_ = value; }
+        public List<string> FilePath => filePath_;
         public string ThumbnailFileName { get; set; } = "";
         public bool IsUploadThumbnail { get; set; } = false;
 
