@@ -29,6 +29,10 @@ namespace Delta.Device
             Keyboard = Pc,
             Desktop = Pc,
             Mobile = Smartphone,
+            /// <summary>タブレット・スマートフォン(タッチの 2D 端末)の始まり</summary>
+            Tablet_Mobile = Smartphone,
+            /// <summary>画面のボタンで操作する端末の終わり(これ以降はタッチの端末)</summary>
+            WebVR = Smartphone,
 
             /// <summary>据え置きの VR の次に並ぶ一体型の VR 端末(これより前の端末は移動の目印の向きをアバターに写す)</summary>
             OculusQuest2 = Vive,

@@ -394,7 +394,7 @@ namespace Delta.VtClient.Gimmick
                 Debug.Log("[IW_BridgeGimmickAction_WebPageDisplay.FocusedInputFieldChanged] Focus on input.");
                 // Device types from MobileType upward without 3D UI use the on-screen text input;
                 // all others get the VR input.
-                if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device >= DeviceTypeManager.DeviceType.MobileType && !SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D)
+                if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device >= DeviceTypeManager.Device.Mobile && !SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D)
                 {
                     if (SingletonMonoBehaviour<WebviewControl>.Instance.inputObject.GetComponentInChildren<NodeWebViewInput>() != null && lastClick_ != null)
                     {

@@ -589,7 +589,7 @@ namespace Delta.VtClient.Gimmick
 				return true;
 			}
 
-			if (Delta.Core.Utility.SingletonMonoBehaviour<Delta.Device.DeviceTypeManager>.Instance.device == DeviceType.PC)
+			if (Delta.Core.Utility.SingletonMonoBehaviour<Delta.Device.DeviceTypeManager>.Instance.device == DeviceTypeManager.Device.Pc)
 			{
 				if((platform & PlatformGimmickId.PC) != 0)
 				{
