@@ -133,7 +133,7 @@ namespace NORMEREL.ReuseScroll
         /// <summary>
         /// セルをすべて外す(セルは使い回すために取っておく)
         /// </summary>
-        protected void ClearListView()
+        public void ClearListView()
         {
             foreach (TCell cell in mCellList)
             {

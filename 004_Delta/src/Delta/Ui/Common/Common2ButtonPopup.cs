@@ -43,9 +43,13 @@ namespace Delta.Ui.Common
         /// <summary>
         /// maxWord is clamped to the range 1000 to 2000 before line breaking. For example, 500
         /// becomes 1000 and 3000 becomes 2000.
+        /// distancefromFront: the pop-up is moved this far toward the viewer (local -z) so it shows in front of the UI behind it.
         /// </summary>
-        public void Initialize( string title, string body, Param btn1 = null, Param btn2 = null, int maxWord = 1000)
+        public void Initialize( string title, string body, Param btn1 = null, Param btn2 = null, int maxWord = 1000, float distancefromFront = 0f)
         {
+            if (distancefromFront != 0f)
+                transform.localPosition += new Vector3(0f, 0f, -distancefromFront);
+
             LocalizeTextManager.Instance.SetUITexts(transform, localizeTexts, Enum.GetNames(typeof(LocalizeTextLabel.TEXT_UI_POPUPCOMMON2BUTTON)));
 
             if (mTitle) mTitle.text = title;

@@ -71,12 +71,37 @@ namespace Delta.Ui.Common
 
         private IEnumerator PlayAnimation(string trigger)
         {
+            StartAnimation(trigger);
+            yield return CheckAnimationEnd();
+        }
+
+        /// <summary>
+        /// 閉じるアニメーション("out")を始める。終わりは CheckAnimationEnd で待つ
+        /// </summary>
+        protected void CloseAnimation()
+        {
+            StartAnimation("out");
+        }
+
+        private void StartAnimation(string trigger)
+        {
+            Animator animator = isAnimation ? GetComponent<Animator>() : null;
+            if (animator != null)
+            {
+                animator.SetTrigger(trigger);
+            }
+        }
+
+        /// <summary>
+        /// 始めたアニメーションが終わるまで待つ(アニメーションなしならすぐ終わる)
+        /// </summary>
+        protected IEnumerator CheckAnimationEnd()
+        {
             Animator animator = isAnimation ? GetComponent<Animator>() : null;
             if (animator == null)
             {
                 yield break;
             }
-            animator.SetTrigger(trigger);
             // Waits for the triggered state to start and then to finish.
             yield return null;
             while (animator.GetCurrentAnimatorStateInfo(0).normalizedTime < 1f)

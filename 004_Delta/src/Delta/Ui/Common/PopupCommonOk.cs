@@ -23,20 +23,34 @@ namespace Delta.Ui.Common
         [SerializeField]
         [EnumNamedArray(typeof(LocalizeTextLabel.TEXT_UI_POPUPCOMMONOK))]
         private Text[] localizeTexts;
+        /// <summary>閉じるボタン(押すと decide を呼ばずに閉じる)</summary>
+        [SerializeField]
+        private Button closeButton;
 
         private Action decideAction;
         private bool isMaskHidden;
+        private bool isRebootTitle;
 
         /// <summary>
-        /// notBlock が true なら後ろの入力を止めるマスクを出さない
+        /// notBlock が true なら後ろの入力を止めるマスクを出さない。
+        /// showCloseButton / isCloseButtonEnabled が true なら閉じるボタンを出す。
+        /// rebootTitle が true なら OK で閉じた後にタイトルへ戻る
         /// </summary>
-        public void Initialize(string title, string body, Action decide = null, Action afterClose = null, bool notBlock = false)
+        public void Initialize(string title, string body, Action decide = null, Action afterClose = null, bool notBlock = false,
+            bool showCloseButton = false, bool isCloseButtonEnabled = false, bool rebootTitle = false)
         {
             LocalizeTextManager.Instance.SetUITexts(transform, localizeTexts, Enum.GetNames(typeof(LocalizeTextLabel.TEXT_UI_POPUPCOMMONOK)));
             if (titleText) titleText.text = title;
             if (bodyText) bodyText.text = body;
             decideAction = decide;
             afterCloseAnimationCallback = afterClose;
+            isRebootTitle = rebootTitle;
+            if (closeButton)
+            {
+                closeButton.gameObject.SetActive(showCloseButton || isCloseButtonEnabled);
+                closeButton.onClick.RemoveAllListeners();
+                closeButton.onClick.AddListener(() => Close());
+            }
 
             if (notBlock && PopupManager.HasInstance)
             {
@@ -50,7 +64,14 @@ namespace Delta.Ui.Common
         /// </summary>
         public void Decision()
         {
-            Close(decideAction);
+            Close(() =>
+            {
+                decideAction?.Invoke();
+                if (isRebootTitle && Delta.Ui.GameMenu.MainScene.HasInstance)
+                {
+                    Delta.Ui.GameMenu.MainScene.Instance.BackToTitle();
+                }
+            });
         }
 
         protected override IEnumerator LeaveAction()
