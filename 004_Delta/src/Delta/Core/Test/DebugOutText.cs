@@ -19,14 +19,16 @@ namespace Delta.Core.Test
         /// </summary>
         /// <param name="message">出す文字</param>
         /// <param name="displayTime">出しておく時間(秒)</param>
-        public void SetText(string message, float displayTime)
+        /// <returns>画面に出せたか(出す Text が無い・非表示なら false)</returns>
+        public bool SetText(string message, float displayTime)
         {
-            Debug.Log(message);
-            remainTime = displayTime;
-            if (text)
+            if (!text || !text.gameObject.activeInHierarchy)
             {
-                text.text = message;
+                return false;
             }
+            remainTime = displayTime;
+            text.text = message;
+            return true;
         }
 
         /// <summary>

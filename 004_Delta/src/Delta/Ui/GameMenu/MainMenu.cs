@@ -198,5 +198,24 @@ namespace Delta.Ui.GameMenu
         {
             badgeControllers_[key] = badgeController;
         }
+
+        /// <summary>
+        /// 追加したバッジ(ユーザーごとなど)を外し、MainMenu.BadgeId ごとのバッジだけにする
+        /// </summary>
+        public void Clear()
+        {
+            var fixedKeys = new HashSet<string>(Enum.GetNames(typeof(MainMenu.BadgeId)));
+            foreach (var key in new List<string>(badgeControllers_.Keys))
+            {
+                if (fixedKeys.Contains(key))
+                {
+                    badgeControllers_[key].childBadgeControllers.Clear();
+                }
+                else
+                {
+                    badgeControllers_.Remove(key);
+                }
+            }
+        }
     }
 }
