@@ -12,54 +12,50 @@ namespace Delta.Avatar
 	public class UserInfomation
 	{
 		/// <summary>
-		/// 端末の識別情報。端末ごとに1度作って保存しておく
+		/// 端末の識別情報。端末ごとに1度作って保存しておく。GetData は自身を返す
 		/// </summary>
-		public class DeviceInfomation
+		[Serializable]
+		public class DeviceData
 		{
-			[Serializable]
-			public class Data
-			{
-				public string uuid = "";
-				public string password = "";
-				public string location = "";
-				/// <summary>
-				/// この起動で新しく作ったか(初回起動)
-				/// </summary>
-				public bool newUuid = false;
-			}
+			public string uuid = "";
+			public string password = "";
+			public string location = "";
+			/// <summary>
+			/// 新しく作ったがまだサーバーに登録していないか
+			/// </summary>
+			public bool newUuid = false;
 
 			private const string UUID_KEY = "Delta_DeviceUUID";
 			private const string PASSWORD_KEY = "Delta_DevicePassword";
-
-			private Data data_ = new Data();
-
-			public string uuid { get { return data_.uuid; } }
-			public string password { get { return data_.password; } }
-			public string location { get { return data_.location; } }
 
 			/// <summary>
 			/// 保存済みの識別情報を読む。無ければ作って保存する
 			/// </summary>
 			public void Initialize()
 			{
-				var data = new Data();
-				data.uuid = SaveDataManager.GetString_Environment(UUID_KEY, "");
-				data.password = SaveDataManager.GetString_Environment(PASSWORD_KEY, "");
-				if (string.IsNullOrEmpty(data.uuid) || string.IsNullOrEmpty(data.password))
+				uuid = SaveDataManager.GetString_Environment(UUID_KEY, "");
+				password = SaveDataManager.GetString_Environment(PASSWORD_KEY, "");
+				if (string.IsNullOrEmpty(uuid) || string.IsNullOrEmpty(password))
 				{
-					data.uuid = Guid.NewGuid().ToString();
-					data.password = Guid.NewGuid().ToString("N");
-					data.newUuid = true;
-					SaveDataManager.SetString_Environment(UUID_KEY, data.uuid);
-					SaveDataManager.SetString_Environment(PASSWORD_KEY, data.password);
+					SetUuid();
+					newUuid = true;
+					SavePrefs();
 				}
-				data.location = System.Globalization.RegionInfo.CurrentRegion.TwoLetterISORegionName;
-				data_ = data;
+				location = System.Globalization.RegionInfo.CurrentRegion.TwoLetterISORegionName;
 			}
 
-			public Data GetData()
+			public DeviceData GetData()
 			{
-				return data_;
+				return this;
+			}
+
+			/// <summary>
+			/// 新しい識別情報を作る(保存は SavePrefs)
+			/// </summary>
+			public void SetUuid()
+			{
+				uuid = Guid.NewGuid().ToString();
+				password = Guid.NewGuid().ToString("N");
 			}
 
 			/// <summary>
@@ -67,8 +63,8 @@ namespace Delta.Avatar
 			/// </summary>
 			public void SavePrefs()
 			{
-				SaveDataManager.SetString_Environment(UUID_KEY, data_.uuid);
-				SaveDataManager.SetString_Environment(PASSWORD_KEY, data_.password);
+				SaveDataManager.SetString_Environment(UUID_KEY, uuid);
+				SaveDataManager.SetString_Environment(PASSWORD_KEY, password);
 			}
 		}
 
@@ -137,7 +133,7 @@ namespace Delta.Avatar
 
 		public LoginInfomation LoginInfo { get; private set; } = new LoginInfomation();
 
-		public DeviceInfomation DeviceInfo { get; private set; } = new DeviceInfomation();
+		public DeviceData DeviceInfo { get; private set; } = new DeviceData();
 
 		public DefaultInfomation DefaultInfo { get; private set; } = new DefaultInfomation();
 

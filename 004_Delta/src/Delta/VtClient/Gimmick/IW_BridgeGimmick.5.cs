@@ -860,7 +860,7 @@ namespace Delta.VtClient.Gimmick
 			}
 		}
 
-		private void SetPDFFullScreenView(IW_PDFDisplay display)
+		public void SetPDFFullScreenView(IW_PDFDisplay display)
 		{
 			int bankSection = display.GetBankIndex(display.CurrentPDF());
 			// An out-of-range or negative bank index is ignored.

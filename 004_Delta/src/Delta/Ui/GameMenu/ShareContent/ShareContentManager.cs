@@ -662,6 +662,30 @@ namespace Delta.Ui.GameMenu.ShareContent
             return ret;
         }
 
+        /// <summary>
+        /// Opens the shop page of the watched gimmick's notify action in the system browser. That browser has no
+        /// close handler, so onClose is not called.
+        /// </summary>
+        public void OpenBrowser(Action onClose)
+        {
+            foreach (IW_Thumbnail thumbnail in FindObjectsOfType<IW_Thumbnail>())
+            {
+                if (thumbnail.GimmickName != curWatchGimmickName) continue;
+                var notify = thumbnail.GetComponentInChildren<IwSdk.Component.Gimmick.Action.IW_GimmickAction_LocalNotify>();
+                if (notify != null) DeltaUtility.OpenUrl(notify.GetBrowserURL());
+                return;
+            }
+        }
+
+        /// <summary>
+        /// Shows the named gimmick's sample PDF full screen.
+        /// </summary>
+        public void LocalNotify_WildCard_OpenPDF(string gimmickName, string guid)
+        {
+            IW_PDFDisplay pdf = GetTargetPDFDisplay(gimmickName);
+            if (pdf != null) IW_Bridge.Instance.BridgeGimmick.SetPDFFullScreenView(pdf);
+        }
+
 
 
 
