@@ -99,6 +99,9 @@ namespace UniTaskStandIn
             return default(VoidMethodBuilder);
         }
 
+        // The method's result: a UniTaskVoid carries nothing.
+        public UniRx.Async.UniTaskVoid Task { get { return default(UniRx.Async.UniTaskVoid); } }
+
         public void Start<TStateMachine>(ref TStateMachine stateMachine) where TStateMachine : IAsyncStateMachine
         {
             stateMachine.MoveNext();

@@ -1,0 +1,29 @@
+#!/usr/bin/env bash
+# The start: builds what it needs, starts the GameServer stand-in on 127.0.0.1, runs the client in the Player
+# stand-in until it quits or reaches its frame limit, then stops the server.
+#   ./start.sh [Player arguments...]       e.g. ./start.sh --frames 600 --project Delta
+#   ./start.sh -batchmode -m=1 -n=3 -ip=127.0.0.1 -p=5000     (the DummyTest load-test client)
+set -euo pipefail
+cd "$(dirname "$0")"
+ROOT=$PWD
+export DELTA_MASTER_KEY=${DELTA_MASTER_KEY:-delta-master-key}
+export DELTA_SERVER=${DELTA_SERVER:-127.0.0.1:8080/}
+export DELTA_VOICE_SERVER=${DELTA_VOICE_SERVER:-127.0.0.1}
+export AVATAR_PLATFORM_HOST=${AVATAR_PLATFORM_HOST:-http://127.0.0.1:8080}
+export UNITY_STANDIN_DATA=${UNITY_STANDIN_DATA:-$ROOT/run/data}
+export UNITY_STANDIN_RESOURCES=${UNITY_STANDIN_RESOURCES:-$ROOT/004_Delta/Resources}
+
+dotnet build stubs/MasterDataBuilder/MasterDataBuilder.csproj -v q -nologo
+dotnet build stubs/GameServer/GameServer.csproj -v q -nologo
+dotnet build stubs/Player/Player.csproj -v q -nologo
+mkdir -p run "$UNITY_STANDIN_DATA/Data/StreamingAssets"
+cp -r 004_Delta/StreamingAssets/db "$UNITY_STANDIN_DATA/Data/StreamingAssets/"
+
+mono stubs/GameServer/bin/Debug/net48/GameServer.exe --ignore-stdin --seconds 300 --data 004_Delta/StreamingAssets/db > "$ROOT/run/gameserver.log" 2>&1 &
+SERVER=$!
+trap 'kill $SERVER 2>/dev/null || true' EXIT
+sleep 2
+PLAYER=$(ls stubs/Player/bin/Debug/net48/linux-*/Player.exe | head -1)
+mono "$PLAYER" "$@"
+echo "--- GameServer log (run/gameserver.log) ---"
+cat "$ROOT/run/gameserver.log"
