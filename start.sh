@@ -13,9 +13,9 @@ export AVATAR_PLATFORM_HOST=${AVATAR_PLATFORM_HOST:-http://127.0.0.1:8080}
 export UNITY_STANDIN_DATA=${UNITY_STANDIN_DATA:-$ROOT/run/data}
 export UNITY_STANDIN_RESOURCES=${UNITY_STANDIN_RESOURCES:-$ROOT/004_Delta/Resources}
 
-dotnet build stubs/MasterDataBuilder/MasterDataBuilder.csproj -v q -nologo
-dotnet build stubs/GameServer/GameServer.csproj -v q -nologo
-dotnet build stubs/Player/Player.csproj -v q -nologo
+dotnet build stubs/MasterDataBuilder/MasterDataBuilder.csproj -v q -nologo -clp:ErrorsOnly
+dotnet build stubs/GameServer/GameServer.csproj -v q -nologo -clp:ErrorsOnly
+dotnet build stubs/Player/Player.csproj -v q -nologo -clp:ErrorsOnly
 mkdir -p run "$UNITY_STANDIN_DATA/Data/StreamingAssets"
 cp -r 004_Delta/StreamingAssets/db "$UNITY_STANDIN_DATA/Data/StreamingAssets/"
 
@@ -24,6 +24,6 @@ SERVER=$!
 trap 'kill $SERVER 2>/dev/null || true' EXIT
 sleep 2
 PLAYER=$(ls stubs/Player/bin/Debug/net48/linux-*/Player.exe | head -1)
-mono "$PLAYER" "$@"
+mono --debug "$PLAYER" "$@"
 echo "--- GameServer log (run/gameserver.log) ---"
 cat "$ROOT/run/gameserver.log"

@@ -120,6 +120,7 @@ namespace UnityEngine
                 foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                     if (rt != null && GetComponent(rt) == null) AddComponent(rt);
             var c = CreateComponent(componentType);
+            if (c is MonoBehaviour && componentType.Assembly != typeof(Object).Assembly) Cloner.FillSerializedDefaults(c, typeof(MonoBehaviour), 0);
             Lifecycle.ComponentAdded(c);
             return c;
         }

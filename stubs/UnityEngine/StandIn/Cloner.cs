@@ -86,6 +86,29 @@ namespace UnityEngine.StandIn
                 }
         }
 
+        // As the engine's serializer does for a new script component: a serialized string, array, list or
+        // [Serializable] class field left null comes up empty, never null (object references stay null).
+        internal static void FillSerializedDefaults(object target, Type stopAt, int depth)
+        {
+            if (depth > 7) return;
+            foreach (var f in SerializedFields(target.GetType(), stopAt))
+            {
+                if (f.GetValue(target) != null) continue;
+                var t = f.FieldType;
+                object value = null;
+                if (t == typeof(string)) value = "";
+                else if (t.IsArray && t.GetArrayRank() == 1) value = Array.CreateInstance(t.GetElementType(), 0);
+                else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(t);
+                else if (t.IsClass && !t.IsAbstract && Attribute.IsDefined(t, typeof(SerializableAttribute)) && !typeof(Object).IsAssignableFrom(t)
+                         && !typeof(Delegate).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    value = Activator.CreateInstance(t);
+                    FillSerializedDefaults(value, typeof(object), depth + 1);
+                }
+                if (value != null) f.SetValue(target, value);
+            }
+        }
+
         static void CopyFields(Component src, Component dst, Dictionary<Object, Object> map)
         {
             // the stand-in's own components: the fields they declare, less run-time state (readonly, [NonSerialized], events)

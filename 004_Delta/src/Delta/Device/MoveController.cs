@@ -8,7 +8,7 @@ namespace Delta.Device
     /// 端末ごとの移動とカメラの操作のベース。カメラリグ(このオブジェクト)をアバターに合わせて動かす。
     /// 操作は EnableControl が true で、EnableControlStacker に止めているキーが無い間だけ OnUpdate で行う
     /// </summary>
-    public abstract class MoveController : BaseCameraController
+    public class MoveController : BaseCameraController
     {
         /// <summary>
         /// トラッカーの種類
