@@ -1,5 +1,5 @@
-// Part of the plain engine stand-in: Resources (text assets and ScriptableObject assets, see Assets/ScriptableObjectAsset.cs,
-// from Resources folders on disk; anything else is not found).
+// Part of the plain engine stand-in: Resources (text assets, ScriptableObject assets and prefabs, see
+// Assets/ScriptableObjectAsset.cs and Assets/PrefabAsset.cs, from Resources folders on disk; anything else is not found).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -45,7 +45,7 @@ namespace UnityEngine
         public static Object Load(string path, Type systemTypeInstance)
         {
             if (path == null) return null;
-            var asset = ScriptableObjectAsset.Load(Roots(), path, systemTypeInstance);
+            var asset = ScriptableObjectAsset.Load(Roots(), path, systemTypeInstance) ?? PrefabAsset.Load(Roots(), path, systemTypeInstance);
             if (asset != null || !systemTypeInstance.IsAssignableFrom(typeof(TextAsset))) return asset;
             var f = FindFile(path);
             return f == null ? null : LoadText(f, Path.GetFileName(path));

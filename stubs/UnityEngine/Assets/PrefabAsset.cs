@@ -1,0 +1,211 @@
+// Part of the plain engine stand-in: prefab assets for Resources.Load. The engine's prefab files are not read: such a
+// prefab is a text file <path>.prefab.json in a Resources folder describing a GameObject tree:
+//   {"name": "Root", "active": true, "rect": false,
+//    "components": [{"m_Script": "Namespace.TypeName", "field": value, ..., "m_Refs": {"refField": "Child/Path", "listField": ["A", "B"]}}],
+//    "children": [ {...same form...} ]}
+// A component's plain serialized values are set with JsonUtility.FromJsonOverwrite; "m_Refs" names object-reference
+// fields and the objects (paths inside the prefab, "" the root) they point at: a GameObject, its Transform or its
+// component of the field's type. Resources.Load gives the template: it is kept out of the scene (no Awake, no Update,
+// not found by Find/FindObjectOfType, not destroyed by a scene load); Instantiate copies it.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine.StandIn;
+
+namespace UnityEngine
+{
+    internal static class PrefabAsset
+    {
+        const string Extension = ".prefab.json";
+
+        class NodeHeader
+        {
+            public string name = "GameObject";
+            public bool active = true;
+            public bool rect;
+            public string tag;
+            public int layer;
+        }
+
+        class ComponentHeader
+        {
+            public string m_Script;
+        }
+
+        class StringBox
+        {
+            public string v;
+        }
+
+        static readonly Dictionary<string, GameObject> s_loaded = new Dictionary<string, GameObject>();
+
+        /// <summary>The prefab at path in the first root that has one, as a GameObject or the root's component of systemType; else null.</summary>
+        internal static Object Load(IEnumerable<string> roots, string path, Type systemType)
+        {
+            foreach (var root in roots)
+            {
+                string file = Path.GetFullPath(Path.Combine(root, path + Extension));
+                if (!File.Exists(file)) continue;
+                if (!s_loaded.TryGetValue(file, out var go) || go == null)
+                {
+                    var fixups = new List<KeyValuePair<Component, string>>();
+                    go = Build(File.ReadAllText(file), fixups, file);
+                    foreach (var f in fixups) SetRefs(f.Key, f.Value, go, file);
+                    s_loaded[file] = go;
+                }
+                if (systemType.IsInstanceOfType(go)) return go;
+                return typeof(Component).IsAssignableFrom(systemType) ? go.GetComponent(systemType) : null;
+            }
+            return null;
+        }
+
+        static GameObject Build(string json, List<KeyValuePair<Component, string>> fixups, string file)
+        {
+            var h = JsonUtility.FromJson<NodeHeader>(json);
+            var go = new GameObject(h.name, h.rect, h.active);
+            if (!string.IsNullOrEmpty(h.tag)) go.tag = h.tag;
+            go.layer = h.layer;
+            var members = Members(json);
+            if (members.TryGetValue("components", out var comps))
+                foreach (var c in Items(comps))
+                {
+                    string typeName = JsonUtility.FromJson<ComponentHeader>(c).m_Script;
+                    var type = FindType(typeName);
+                    if (type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract)
+                    {
+                        Debug.LogWarning("Resources: " + file + " names no component type (\"" + typeName + "\")");
+                        continue;
+                    }
+                    var comp = typeof(Transform).IsAssignableFrom(type) ? go.transform : go.CreateComponent(type);
+                    if (comp is MonoBehaviour && type.Assembly != typeof(Object).Assembly) Cloner.FillSerializedDefaults(comp, typeof(MonoBehaviour), 0);
+                    JsonUtility.FromJsonOverwrite(c, comp);
+                    if (Members(c).TryGetValue("m_Refs", out var refs)) fixups.Add(new KeyValuePair<Component, string>(comp, refs));
+                }
+            if (members.TryGetValue("children", out var children))
+                foreach (var child in Items(children))
+                {
+                    var cgo = Build(child, fixups, file);
+                    cgo.transform.m_parent = go.transform;
+                    go.transform.m_children.Add(cgo.transform);
+                }
+            // a template, not a scene object
+            EngineLoop.World.Remove(go);
+            foreach (var comp in go.m_components) EngineLoop.World.RemoveComponent(comp);
+            return go;
+        }
+
+        static void SetRefs(Component comp, string refs, GameObject root, string file)
+        {
+            foreach (var kv in Members(refs))
+            {
+                FieldInfoOrNull(comp.GetType(), kv.Key, out var field);
+                if (field == null) { Debug.LogWarning("Resources: " + file + ": " + comp.GetType().Name + " has no field " + kv.Key); continue; }
+                var ft = field.FieldType;
+                var et = ft.IsArray ? ft.GetElementType() : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
+                if (et == null) { field.SetValue(comp, Resolve(root, Text(kv.Value), ft, file)); continue; }
+                var items = new List<object>();
+                foreach (var item in Items(kv.Value)) items.Add(Resolve(root, Text(item), et, file));
+                IList value = ft.IsArray ? (IList)Array.CreateInstance(et, items.Count) : (IList)Activator.CreateInstance(ft);
+                for (int i = 0; i < items.Count; i++)
+                    if (ft.IsArray) value[i] = items[i]; else value.Add(items[i]);
+                field.SetValue(comp, value);
+            }
+        }
+
+        static void FieldInfoOrNull(Type type, string name, out System.Reflection.FieldInfo field)
+        {
+            field = null;
+            foreach (var f in Cloner.SerializedFields(type, typeof(object)))
+                if (f.Name == name) field = f;
+        }
+
+        static Object Resolve(GameObject root, string path, Type type, string file)
+        {
+            var t = string.IsNullOrEmpty(path) ? root.transform : root.transform.Find(path);
+            Object o = t == null ? null : type == typeof(GameObject) ? (Object)t.gameObject : t.gameObject.GetComponent(type);
+            if (o == null) Debug.LogWarning("Resources: " + file + ": no " + type.Name + " at \"" + path + "\"");
+            return o;
+        }
+
+        static Type FindType(string name)
+        {
+            if (string.IsNullOrEmpty(name)) return null;
+            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                var t = asm.GetType(name);
+                if (t != null) return t;
+            }
+            return null;
+        }
+
+        static string Text(string jsonString) { return JsonUtility.FromJson<StringBox>("{\"v\":" + jsonString + "}").v; }
+
+        // ---- the raw text of a JSON object's members and an array's items (values are read by JsonUtility) ----
+
+        static Dictionary<string, string> Members(string obj)
+        {
+            var result = new Dictionary<string, string>();
+            int i = Skip(obj, 0);
+            if (i >= obj.Length || obj[i] != '{') return result;
+            i = Skip(obj, i + 1);
+            while (i < obj.Length && obj[i] != '}')
+            {
+                int keyEnd = ValueEnd(obj, i);
+                string key = Text(obj.Substring(i, keyEnd - i));
+                i = Skip(obj, keyEnd);
+                i = Skip(obj, i + 1); // ':'
+                int end = ValueEnd(obj, i);
+                result[key] = obj.Substring(i, end - i);
+                i = Skip(obj, end);
+                if (i < obj.Length && obj[i] == ',') i = Skip(obj, i + 1);
+            }
+            return result;
+        }
+
+        static List<string> Items(string arr)
+        {
+            var result = new List<string>();
+            int i = Skip(arr, 0);
+            if (i >= arr.Length || arr[i] != '[') return result;
+            i = Skip(arr, i + 1);
+            while (i < arr.Length && arr[i] != ']')
+            {
+                int end = ValueEnd(arr, i);
+                result.Add(arr.Substring(i, end - i));
+                i = Skip(arr, end);
+                if (i < arr.Length && arr[i] == ',') i = Skip(arr, i + 1);
+            }
+            return result;
+        }
+
+        static int Skip(string s, int i)
+        {
+            while (i < s.Length && char.IsWhiteSpace(s[i])) i++;
+            return i;
+        }
+
+        static int ValueEnd(string s, int i)
+        {
+            if (s[i] == '"')
+            {
+                for (i++; i < s.Length && s[i] != '"'; i++) if (s[i] == '\\') i++;
+                return i + 1;
+            }
+            if (s[i] == '{' || s[i] == '[')
+            {
+                int depth = 0;
+                for (; i < s.Length; i++)
+                {
+                    char c = s[i];
+                    if (c == '"') { i = ValueEnd(s, i) - 1; continue; }
+                    if (c == '{' || c == '[') depth++;
+                    else if ((c == '}' || c == ']') && --depth == 0) return i + 1;
+                }
+                return i;
+            }
+            while (i < s.Length && s[i] != ',' && s[i] != '}' && s[i] != ']' && !char.IsWhiteSpace(s[i])) i++;
+            return i;
+        }
+    }
+}
