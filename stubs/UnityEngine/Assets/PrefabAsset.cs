@@ -152,6 +152,7 @@ namespace UnityEngine
             while (i < obj.Length && obj[i] != '}')
             {
                 int keyEnd = ValueEnd(obj, i);
+                if (keyEnd == i) break; // not JSON
                 string key = Text(obj.Substring(i, keyEnd - i));
                 i = Skip(obj, keyEnd);
                 i = Skip(obj, i + 1); // ':'
@@ -172,6 +173,7 @@ namespace UnityEngine
             while (i < arr.Length && arr[i] != ']')
             {
                 int end = ValueEnd(arr, i);
+                if (end == i) break; // not JSON
                 result.Add(arr.Substring(i, end - i));
                 i = Skip(arr, end);
                 if (i < arr.Length && arr[i] == ',') i = Skip(arr, i + 1);
