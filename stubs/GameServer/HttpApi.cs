@@ -252,6 +252,8 @@ namespace GameServer
                 ["accessKey"] = a.AccessKey, ["accountMail"] = a.Mail, ["accountGrade"] = 0, ["isMaintenanceAccount"] = false,
                 ["nearDistance"] = NearDistance, ["farDistance"] = FarDistance, ["defaultAvatarSlotNo"] = 0,
                 ["defaultRoom"] = Room(""), ["validateUrl"] = "", ["validateExprire"] = "",
+                // the avatar the account made itself; the load-test client shows it on its dummies
+                ["originalAvatar"] = new JObject { ["binaryCode"] = "original-" + a.CharacterId, ["binaryVersion"] = 1, ["binaryName"] = a.Name, ["characterId"] = a.CharacterId.ToString() },
             };
         }
 
