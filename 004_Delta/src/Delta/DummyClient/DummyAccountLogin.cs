@@ -74,6 +74,8 @@ namespace Delta.DummyClient
                 }, (errorCode, container) =>
                 {
                     Debug.LogWarning("[DummyAccountLogin] login failed: " + errorCode);
+                    // a failed request holds the queue until skipped; the next account logs in after it
+                    WebRequestManager.Instance.FailedNextRequest();
                     done = true;
                 });
                 yield return new WaitUntil(() => done);
