@@ -441,11 +441,12 @@ namespace MrsCore
             {
                 if (state == 2) return;
                 wasOpen = state == 1;
+                // The events go in before the link is marked finished, so the pump cannot drop it first.
+                Push(new Event { Kind = Ev.Error, Error = error });
+                if (wasOpen) Push(new Event { Kind = Ev.Disconnected });
                 state = 2;
             }
             CloseSockets();
-            Push(new Event { Kind = Ev.Error, Error = error });
-            if (wasOpen) Push(new Event { Kind = Ev.Disconnected });
         }
 
         void PeerClosed()
@@ -455,10 +456,10 @@ namespace MrsCore
             {
                 if (state == 2) return;
                 wasOpen = state == 1;
+                Push(wasOpen ? new Event { Kind = Ev.Disconnected } : new Event { Kind = Ev.Error, Error = LinkError.ConnectFailed });
                 state = 2;
             }
             CloseSockets();
-            Push(wasOpen ? new Event { Kind = Ev.Disconnected } : new Event { Kind = Ev.Error, Error = LinkError.ConnectFailed });
         }
 
         void Push(Event e)

@@ -27,6 +27,7 @@ namespace Delta.Tests.P004
             if (IWClient.InstanceExist) UnityEngine.Object.DestroyImmediate(IWClient.Instance.gameObject);
             IWClient.OnJoinRoom = null;
             IWClient.OnLeftRoom = null;
+            IWClient.OnConnectionNotFound = null;
             server.Stop();
             EngineLoop.Reset();
         }
@@ -50,6 +51,22 @@ namespace Delta.Tests.P004
             client.Leave(false);
             Assert.True(EngineLoop.TickUntil(() => left, 600));
             Assert.False(client.inRoom);
+        }
+
+        [Fact]
+        public void EveryPortRefused_ReportsConnectionNotFound()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            ushort closed = (ushort)((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            bool notFound = false;
+            IWClient.OnConnectionNotFound += () => notFound = true;
+            var client = IWClient.Instance;
+
+            client.ConnectServer(new[] { new PortData { port = closed, type = Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP } }, "127.0.0.1", 3000);
+            Assert.True(EngineLoop.TickUntil(() => notFound, 600));
+            Assert.False(client.isConnect);
         }
     }
 }
