@@ -1,0 +1,70 @@
+using System;
+using Delta.VtClient.Gimmick;
+using IwSdk.Common.Constant;
+using IwSdk.Component;
+using IwSdk.Component.Gimmick;
+using IwSdk.Component.Gimmick.Action;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Delta.Tests.P004
+{
+    /// <summary>
+    /// A world gimmick run through the bridge: the player walks into its collider, the bridge (set up
+    /// on its Start as the program's IW_Bridge adds it) runs the trigger's actions on this client.
+    /// </summary>
+    [Collection("Engine")]
+    public class GimmickBridgeTests : IDisposable
+    {
+        readonly IW_WorldBuffer.FileSystemSchemeDelegate scheme = IW_WorldBuffer.localFileSystemScheme;
+
+        public GimmickBridgeTests()
+        {
+            EngineLoop.Reset();
+        }
+
+        // the bridge's Start hooks the gimmick statics; give the other tests them back unhooked
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            IW_GimmickBase.SetOnCollisionDelegate(null);
+            IW_GimmickBase.SetServerTimeDelegate(null);
+            IW_GimmickBase.SetOnTimerDelegate(null);
+            IW_GimmickBase.SetExternalExecuteDelegate(null);
+            IW_GimmickBase.SetExternalExecuteActionDelegate(null);
+            IW_GimmickBase.SetUISupport_DropDownDelegate(null);
+            IW_GimmickBase.SetOnEnableDelegate(null);
+            IW_EntryAuthorityArea.GlobalAuthoritySelfCheck = null;
+            IW_WorldBuffer.localFileSystemScheme = scheme;
+        }
+
+        [Fact]
+        public void PlayerEntersGimmick_BridgeRunsItsColourActionLocally()
+        {
+            StandInLayers.SetLayerName(8, "Delta_Player");
+            new GameObject("IW_Bridge").AddComponent<IW_BridgeGimmick>();
+            EngineLoop.Tick();
+
+            var gimmick = new GameObject("lamp gimmick").AddComponent<IW_GimmickBase>();
+            gimmick.SetCastType(IW_CastType.Broadcast);                // out of a room nothing is sent
+            var trigger = new GameObject("enter").AddComponent<IW_GimmickTriggerCluster>();
+            trigger.transform.SetParent(gimmick.transform, false);
+            trigger.trigger_ = IW_GimmickTriggerType.COLLISION_ENTER;
+            var action = new GameObject("colour").AddComponent<IW_GimmickAction_SetColor>();
+            action.transform.SetParent(trigger.transform, false);
+            action.color = Color.red;
+            var lamp = gimmick.gameObject.AddComponent<MeshRenderer>();
+            var shared = new Material(Shader.Find("Standard")) { color = Color.white };
+            lamp.sharedMaterial = shared;
+
+            var player = new GameObject("player") { layer = 8 }.AddComponent<BoxCollider>();
+            var stranger = new GameObject("ball").AddComponent<BoxCollider>();
+            gimmick.SendMessage("OnTriggerEnter", stranger);
+            Assert.Equal(Color.white, lamp.sharedMaterial.color);
+            gimmick.SendMessage("OnTriggerEnter", player);
+            Assert.Equal(Color.red, lamp.sharedMaterial.color);
+            Assert.Equal(Color.white, shared.color);              // the renderer got its own material
+        }
+    }
+}
