@@ -13,7 +13,7 @@ using Newtonsoft.Json.Linq;
 
 namespace GameServer
 {
-    public sealed class HttpApi
+    public sealed partial class HttpApi
     {
         const int NearDistance = 20, FarDistance = 50, RoomCapacity = 100;
 
@@ -23,6 +23,8 @@ namespace GameServer
         readonly Action<string> log;
         readonly string dataDir;
         readonly Dictionary<string, Func<Dictionary<string, string>, JObject>> json;
+        // Downloads: a path prefix, and the bytes for the rest of the path (null: not found).
+        readonly Dictionary<string, Func<string, Dictionary<string, string>, byte[]>> files = new Dictionary<string, Func<string, Dictionary<string, string>, byte[]>>();
         readonly VoiceChannels voiceChannels = new VoiceChannels();
         readonly Dictionary<string, Dictionary<string, string>> options = new Dictionary<string, Dictionary<string, string>>();
         public readonly int Port;
@@ -63,7 +65,26 @@ namespace GameServer
                 { "option/save", OptionSave },
                 { "option/load", f => new JObject { ["option"] = JObject.FromObject(OptionsOf(f)) } },
             };
+            files["master_data/download/"] = (name, f) => MasterFiles().Where(x => x.Name == name).Select(x => File.ReadAllBytes(x.FullName)).FirstOrDefault();
+            // Each area of the client adds its answers in a file of its own (HttpApi.<Area>.cs).
+            AddTitleAnswers();
+            AddMainSceneAnswers();
+            AddWorldAnswers();
+            AddMediaAnswers();
+            AddSocialAnswers();
+            AddRoomAnswers();
+            AddServiceAnswers();
+            AddAvatarPlatformAnswers();
         }
+
+        partial void AddTitleAnswers();
+        partial void AddMainSceneAnswers();
+        partial void AddWorldAnswers();
+        partial void AddMediaAnswers();
+        partial void AddSocialAnswers();
+        partial void AddRoomAnswers();
+        partial void AddServiceAnswers();
+        partial void AddAvatarPlatformAnswers();
 
         public void Start()
         {
@@ -98,11 +119,21 @@ namespace GameServer
                 // The client's base URL may carry a path of its own: leading segments are dropped
                 // until a known path is left.
                 string known = path;
-                while (!json.ContainsKey(known) && !known.StartsWith("master_data/download/") && known.Contains("/"))
+                string Download() { return files.Keys.FirstOrDefault(p => known.StartsWith(p)); }
+                while (!json.ContainsKey(known) && Download() == null && known.Contains("/"))
                     known = known.Substring(known.IndexOf('/') + 1);
-                if (known.StartsWith("master_data/download/"))
+                string prefix = Download();
+                if (prefix != null)
                 {
-                    ServeMaster(c, known.Substring("master_data/download/".Length));
+                    var bytes = files[prefix](known.Substring(prefix.Length), form);
+                    if (bytes == null)
+                    {
+                        Reply(c, 404, Error(-404, "not found " + known));
+                        log("http " + known + " -> 404");
+                        return;
+                    }
+                    Reply(c, 200, "application/octet-stream", bytes);
+                    log("http " + known + " -> " + bytes.Length + " bytes");
                     return;
                 }
                 bool own = json.TryGetValue(known, out var handler);
@@ -229,19 +260,6 @@ namespace GameServer
                     ["modified"] = (int)(file.LastWriteTimeUtc - new DateTime(1970, 1, 1)).TotalSeconds,
                 });
             return new JObject { ["masterVersionList"] = list, ["assetBundleVersionList"] = new JArray() };
-        }
-
-        void ServeMaster(HttpListenerContext c, string name)
-        {
-            var file = MasterFiles().FirstOrDefault(x => x.Name == name);
-            if (file == null)
-            {
-                Reply(c, 404, Error(-404, "no master " + name));
-                log("http master_data/download/" + name + " -> 404");
-                return;
-            }
-            Reply(c, 200, "application/octet-stream", File.ReadAllBytes(file.FullName));
-            log("http master_data/download/" + name + " -> " + file.Length + " bytes");
         }
 
         JObject Login(Account a)
