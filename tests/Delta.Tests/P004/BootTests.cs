@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Delta.Core.Utility;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -13,34 +12,8 @@ namespace Delta.Tests.P004
     /// against the GameServer stand-in on 127.0.0.1.
     /// </summary>
     [Collection("Engine")]
-    public class BootTests : IDisposable
+    public class BootTests : ClientTest
     {
-        readonly GameServer.Server server;
-        readonly List<string> serverLog = new List<string>();
-        readonly string data;
-
-        public BootTests()
-        {
-            EngineLoop.Reset();
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Delta.sln"))) root = Path.GetDirectoryName(root);
-            data = Path.Combine(Path.GetTempPath(), "delta-boot-" + Guid.NewGuid().ToString("N"));
-            EngineLoop.DataFolder = data;
-            EngineLoop.ResourceRoots.Add(Path.Combine(root, "004_Delta", "Resources"));
-            Environment.SetEnvironmentVariable("DELTA_MASTER_KEY", "delta-master-key");
-            Assert.Equal(0, MasterDataBuilder.Program.Main(new[] { Path.Combine(root, "004_Delta", "MasterData"), Path.Combine(data, "Data", "StreamingAssets", "db") }));
-            server = new GameServer.Server(0, 0, new[] { 0 });
-            server.Log = line => { lock (serverLog) serverLog.Add(line); };
-            Environment.SetEnvironmentVariable("DELTA_SERVER", "127.0.0.1:" + server.HttpPort + "/");
-        }
-
-        public void Dispose()
-        {
-            server.Stop();
-            EngineLoop.Reset();
-            try { Directory.Delete(data, true); } catch (IOException) { }
-        }
-
         [Fact]
         public void Boot_RunsTheWholeStartAndAsksForTheTitleScene()
         {
@@ -57,7 +30,7 @@ namespace Delta.Tests.P004
 
             string title = SceneManager.SceneName.Normerel_Title.ToString();
             Assert.True(EngineLoop.TickUntil(() => loaded.Contains(title), 3000), "scenes loaded: " + string.Join(", ", loaded));
-            lock (serverLog) Assert.Contains(serverLog, l => l.Contains("check_version"));
+            Assert.True(ServerSaw("check_version"));
         }
     }
 }

@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine.StandIn;
+
+namespace Delta.Tests.P004
+{
+    /// <summary>
+    /// Fresh engine state for one test of the client as the start runs it: the shipped Resources, the master tables
+    /// built from 004_Delta/MasterData into StreamingAssets, and the GameServer stand-in on 127.0.0.1 named by DELTA_SERVER.
+    /// </summary>
+    public abstract class ClientTest : IDisposable
+    {
+        protected static readonly string Root = FindRoot();
+        protected readonly string Data = Path.Combine(Path.GetTempPath(), "delta-" + Guid.NewGuid().ToString("N"));
+        protected readonly GameServer.Server Server;
+        readonly List<string> serverLog = new List<string>();
+
+        protected ClientTest()
+        {
+            EngineLoop.Reset();
+            EngineLoop.DataFolder = Data;
+            EngineLoop.ResourceRoots.Add(Path.Combine(Root, "004_Delta", "Resources"));
+            Environment.SetEnvironmentVariable("DELTA_MASTER_KEY", "delta-master-key");
+            if (MasterDataBuilder.Program.Main(new[] { Path.Combine(Root, "004_Delta", "MasterData"), Path.Combine(Data, "Data", "StreamingAssets", "db") }) != 0)
+                throw new InvalidOperationException("master tables not built");
+            Server = new GameServer.Server(0, 0, new[] { 0 }, Path.Combine(Data, "Data", "StreamingAssets", "db"));
+            Server.Log = line => { lock (serverLog) serverLog.Add(line); };
+            Environment.SetEnvironmentVariable("DELTA_SERVER", "127.0.0.1:" + Server.HttpPort + "/");
+        }
+
+        static string FindRoot()
+        {
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Delta.sln"))) root = Path.GetDirectoryName(root);
+            return root;
+        }
+
+        /// <summary>The server's log lines so far.</summary>
+        protected string[] ServerLog { get { lock (serverLog) return serverLog.ToArray(); } }
+
+        protected bool ServerSaw(string path) => ServerLog.Any(l => l.StartsWith("http ") && l.Contains(path));
+
+        public virtual void Dispose()
+        {
+            Server.Stop();
+            EngineLoop.Reset();
+            try { Directory.Delete(Data, true); } catch (IOException) { }
+        }
+    }
+}
