@@ -1,5 +1,5 @@
 // Stand-in for the game's servers, as a console program:
-//   GameServer [--http PORT] [--realtime PORT] [--voice PORT,PORT,...] [--data DIR] [--seconds N] [--ignore-stdin]
+//   GameServer [--http PORT] [--realtime PORT] [--voice PORT,PORT,...] [--translation PORT] [--data DIR] [--seconds N] [--ignore-stdin]
 // Binds 127.0.0.1 only; prints one line per request handled; stops on Ctrl-C, when stdin closes (unless
 // --ignore-stdin, for a start in the background), or after N seconds.
 using System;
@@ -12,7 +12,7 @@ namespace GameServer
     {
         public static int Main(string[] args)
         {
-            int httpPort = 8080, rtPort = 5000, seconds = 0;
+            int httpPort = 8080, rtPort = 5000, translationPort = 8090, seconds = 0;
             int[] voicePorts = { 3478, 3479, 3480 };
             string dataDir = null;
             bool watchStdin = true;
@@ -26,6 +26,7 @@ namespace GameServer
                         case "--http": httpPort = int.Parse(v); i++; break;
                         case "--realtime": rtPort = int.Parse(v); i++; break;
                         case "--voice": voicePorts = v.Split(',').Select(int.Parse).ToArray(); i++; break;
+                        case "--translation": translationPort = int.Parse(v); i++; break;
                         case "--data": dataDir = v; i++; break;
                         case "--seconds": seconds = int.Parse(v); i++; break;
                         case "--ignore-stdin": watchStdin = false; break;
@@ -36,14 +37,14 @@ namespace GameServer
             catch (Exception e) when (e is FormatException || e is ArgumentNullException)
             {
                 Console.Error.WriteLine(e.Message);
-                Console.Error.WriteLine("usage: GameServer [--http PORT] [--realtime PORT] [--voice PORT,PORT,...] [--data DIR] [--seconds N] [--ignore-stdin]");
+                Console.Error.WriteLine("usage: GameServer [--http PORT] [--realtime PORT] [--voice PORT,PORT,...] [--translation PORT] [--data DIR] [--seconds N] [--ignore-stdin]");
                 return 2;
             }
 
             Server server;
             try
             {
-                server = new Server(httpPort, rtPort, voicePorts, dataDir);
+                server = new Server(httpPort, rtPort, voicePorts, dataDir, translationPort);
             }
             catch (Exception e) when (e is System.Net.Sockets.SocketException || e is System.Net.HttpListenerException)
             {
@@ -51,7 +52,7 @@ namespace GameServer
                 return 1;
             }
             Console.WriteLine("game server stand-in: http://127.0.0.1:" + server.HttpPort + "/ realtime 127.0.0.1:" + server.RealtimePort
-                + " voice 127.0.0.1:" + string.Join(",", server.VoicePorts) + " (TCP and UDP)");
+                + " voice 127.0.0.1:" + string.Join(",", server.VoicePorts) + " (TCP and UDP) translation http://127.0.0.1:" + server.TranslationPort + "/");
             var done = new ManualResetEvent(false);
             Console.CancelKeyPress += (s, e) =>
             {

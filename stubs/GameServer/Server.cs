@@ -1,5 +1,6 @@
-// Stand-in for the game's servers: the web API, the realtime (iw) record port and the voice (mmvv)
-// record ports together on 127.0.0.1, started and stopped as one (the console program and tests).
+// Stand-in for the game's servers: the web API, the realtime (iw) record port, the voice (mmvv)
+// record ports and the translation service together on 127.0.0.1, started and stopped as one (the
+// console program and tests).
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -10,18 +11,20 @@ namespace GameServer
     public sealed class Server
     {
         readonly HttpApi http;
+        readonly Translation translation;
         readonly List<RecordServer> records = new List<RecordServer>();
         readonly object logGate = new object();
 
         public int HttpPort { get { return http.Port; } }
         public int RealtimePort { get; private set; }
         public List<int> VoicePorts { get; } = new List<int>();
+        public int TranslationPort { get { return translation.Port; } }
 
         /// <summary>One line per request handled; the console by default.</summary>
         public Action<string> Log;
 
         /// <summary>Ports 0 take free ones. Master tables (*.db) are served from dataDir when given.</summary>
-        public Server(int httpPort, int realtimePort, IEnumerable<int> voicePorts, string dataDir = null)
+        public Server(int httpPort, int realtimePort, IEnumerable<int> voicePorts, string dataDir = null, int translationPort = 0)
         {
             Log = line => { lock (logGate) Console.WriteLine(DateTime.Now.ToString("HH:mm:ss.fff") + " " + line); };
             Action<string> log = line => Log?.Invoke(line);
@@ -39,6 +42,7 @@ namespace GameServer
                     records.Add(v);
                     VoicePorts.Add(v.Port);
                 }
+                translation = new Translation(translationPort, log);
                 http = new HttpApi(httpPort == 0 ? FreePort() : httpPort, accounts, realtime.UsersIn, dataDir, log) { RealtimePort = RealtimePort };
                 http.Start();
             }
@@ -46,6 +50,7 @@ namespace GameServer
             {
                 // A port that cannot be taken ends the start: the ports already taken are let go.
                 foreach (var r in records) r.Stop();
+                translation?.Stop();
                 throw;
             }
         }
@@ -62,6 +67,7 @@ namespace GameServer
         public void Stop()
         {
             http.Stop();
+            translation.Stop();
             foreach (var r in records) r.Stop();
         }
     }

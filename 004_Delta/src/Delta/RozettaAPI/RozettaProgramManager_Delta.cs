@@ -282,7 +282,8 @@ namespace Delta.RozettaAPI
         public List<CustomTextInfo> GetCustomTextInfos { get { return changeTexts; } }
 
         //ロゼッタテキスト翻訳URL
-        private static readonly string ROSETTA_TEXT_CHANGE_URL = "https://translate.rozetta-api.io/api/v1/translate";
+        // The service's base URL comes from the setting DELTA_TRANSLATE_SERVER (default: its own host).
+        private static string ROSETTA_TEXT_CHANGE_URL { get { return (Environment.GetEnvironmentVariable("DELTA_TRANSLATE_SERVER") ?? "https://translate.rozetta-api.io") + "/api/v1/translate"; } }
 
         //翻訳したテキストの情報
         [Header("翻訳したテキスト格納用リスト")]
@@ -550,9 +551,12 @@ namespace Delta.RozettaAPI
     {
         private static readonly string host = "translate.classiii.io";
         private static readonly string path = "/api/v1/translate/stt-streaming";
-        private static readonly string sttEndpoint = "wss://" + host + path;
+        // The service's base URL comes from the setting DELTA_SPEECH_SERVER (default: https:// and the host); the
+        // stream is its ws:// or wss:// form.
+        private static string server { get { return Environment.GetEnvironmentVariable("DELTA_SPEECH_SERVER") ?? "https://" + host; } }
+        private static string sttEndpoint { get { return "ws" + server.Substring(4) + path; } }
 
-        private static readonly string jwtEndpoint = "https://" + host + "/api/v1/token";
+        private static string jwtEndpoint { get { return server + "/api/v1/token"; } }
 
         // Threadの終了制御フラグ
         private bool threadLoop_ = false;
