@@ -1,6 +1,13 @@
 using System;
 using System.Linq;
+using Delta.Core.Utility;
+using Delta.EditMode;
+using Delta.Network.Container;
 using Delta.RozettaAPI;
+using Delta.ShopifyEC;
+using Delta.Ui.Common;
+using Delta.Webview;
+using IwSdk.Component.Area;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -19,6 +26,7 @@ namespace Delta.Tests.P004
             string translation = "http://127.0.0.1:" + Server.TranslationPort;
             Environment.SetEnvironmentVariable("DELTA_TRANSLATE_SERVER", translation);
             Environment.SetEnvironmentVariable("DELTA_SPEECH_SERVER", translation);
+            Delta.Network.WebRequest.WebRequestManager.SSLEnabled = false;
         }
 
         [Fact]
@@ -41,6 +49,31 @@ namespace Delta.Tests.P004
             Assert.Equal("[en] [ja] 320 bytes of audio", texts[2].changeText);
             manager.StopSpeechClient();
             EngineLoop.TickUntil(() => voice == null, 100);
+        }
+
+        [Fact]
+        public void WebView_TheShopOpensItsPageInTheIndicateArea()
+        {
+            var web = SingletonMonoBehaviour<WebviewControl>.Instance;
+            web.Initialized();
+            const string page = "http://127.0.0.1:9/shop/products/1";
+            SingletonMonoBehaviour<ShopifyECManager>.Instance.CoolShopifyECGimmick(null, page);
+
+            var area = web.IndicateAreaObj.GetComponent<IndicateArea>();
+            var view = area.webviewArea.GetComponentInChildren<Vuplex.WebView.CanvasWebViewPrefab>();
+            Assert.Equal(page, ((Vuplex.WebView.StandInWebView)view.WebView).Url);
+            Assert.True(area.head.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void EditMode_TheEditMenuListsTheNoSpeakingAreasAndAsksForTheirState()
+        {
+            new GameObject("Stage front").AddComponent<IW_NotSpeakerArea>();
+            SingletonMonoBehaviour<EditModeManager>.Instance.WorldJoinSetUp();
+
+            var row = SingletonMonoBehaviour<EditModeManager>.Instance.getEditUI.GetComponentInChildren<NotSpeakerAreaElement>(true);
+            Assert.Equal("Stage front", row.getNotSpeakerAreaName);
+            Assert.True(EngineLoop.TickUntil(() => ServerSaw(GimmickContentListContainer.URL), 600));
         }
     }
 }
