@@ -5,7 +5,8 @@
 //    "children": [ {...same form...} ]}
 // A component's plain serialized values are set with JsonUtility.FromJsonOverwrite; "m_Refs" names object-reference
 // fields and the objects (paths inside the prefab, "" the root) they point at: a GameObject, its Transform or its
-// component of the field's type. Resources.Load gives the template: it is kept out of the scene (no Awake, no Update,
+// component of the field's type; "@Path" names an asset in a Resources folder instead, "@Path:Group" a group of the
+// audio mixer asset at Path. Resources.Load gives the template: it is kept out of the scene (no Awake, no Update,
 // not found by Find/FindObjectOfType, not destroyed by a scene load); Instantiate copies it.
 using System;
 using System.Collections;
@@ -122,6 +123,14 @@ namespace UnityEngine
 
         static Object Resolve(GameObject root, string path, Type type, string file)
         {
+            if (path != null && path.StartsWith("@"))
+            {
+                int colon = path.IndexOf(':');
+                var asset = Resources.Load(colon < 0 ? path.Substring(1) : path.Substring(1, colon - 1), colon < 0 ? type : typeof(Audio.AudioMixer));
+                if (colon >= 0) asset = asset == null ? null : Array.Find(((Audio.AudioMixer)asset).FindMatchingGroups(""), g => g.name == path.Substring(colon + 1));
+                if (asset == null) Debug.LogWarning("Resources: " + file + ": no " + type.Name + " at \"" + path + "\"");
+                return asset;
+            }
             var t = string.IsNullOrEmpty(path) ? root.transform : root.transform.Find(path);
             Object o = t == null ? null : type == typeof(GameObject) ? (Object)t.gameObject : t.gameObject.GetComponent(type);
             if (o == null) Debug.LogWarning("Resources: " + file + ": no " + type.Name + " at \"" + path + "\"");

@@ -1,8 +1,10 @@
 // Part of the plain engine stand-in: ScriptableObject assets for Resources.Load. The engine's asset files are not
 // read: such an asset is a text file <path>.asset.json in a Resources folder holding the script's type name and its
 // serialized fields, {"m_Script": "Namespace.TypeName", "field": value, ...}. The type is made with
-// ScriptableObject.CreateInstance and its fields set with JsonUtility.FromJsonOverwrite. As in the engine, loading
-// the same asset again gives the same object while it lives.
+// ScriptableObject.CreateInstance and its fields set with JsonUtility.FromJsonOverwrite. Two engine assets are read
+// the same way: an audio clip, {"m_Script": "UnityEngine.AudioClip", "samples": n, "channels": c, "frequency": hz}
+// (blank samples), and an audio mixer, {"m_Script": "UnityEngine.Audio.AudioMixer", "groups": ["Name", ...]}. As in
+// the engine, loading the same asset again gives the same object while it lives.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,9 +18,11 @@ namespace UnityEngine
         class Header
         {
             public string m_Script;
+            public int samples, channels = 1, frequency = 44100;
+            public string[] groups = new string[0];
         }
 
-        static readonly Dictionary<string, ScriptableObject> s_loaded = new Dictionary<string, ScriptableObject>();
+        static readonly Dictionary<string, Object> s_loaded = new Dictionary<string, Object>();
 
         /// <summary>The asset at path in the first root that has one, when it is a systemType; else null.</summary>
         internal static Object Load(IEnumerable<string> roots, string path, Type systemType)
@@ -30,14 +34,17 @@ namespace UnityEngine
                 if (!s_loaded.TryGetValue(file, out var asset) || asset == null)
                 {
                     string json = File.ReadAllText(file);
-                    string typeName = JsonUtility.FromJson<Header>(json)?.m_Script;
-                    asset = string.IsNullOrEmpty(typeName) ? null : ScriptableObject.CreateInstance(typeName);
+                    var header = JsonUtility.FromJson<Header>(json);
+                    string typeName = header?.m_Script;
+                    asset = typeName == typeof(AudioClip).FullName ? AudioClip.Create(Path.GetFileName(path), header.samples, header.channels, header.frequency, false)
+                        : typeName == typeof(Audio.AudioMixer).FullName ? new Audio.AudioMixer(header.groups)
+                        : string.IsNullOrEmpty(typeName) ? null : ScriptableObject.CreateInstance(typeName);
                     if (asset == null)
                     {
                         Debug.LogWarning("Resources: " + file + " names no ScriptableObject type (\"" + typeName + "\")");
                         return null;
                     }
-                    JsonUtility.FromJsonOverwrite(json, asset);
+                    if (asset is ScriptableObject) JsonUtility.FromJsonOverwrite(json, asset);
                     asset.name = Path.GetFileName(path);
                     s_loaded[file] = asset;
                 }

@@ -1,11 +1,12 @@
 // Part of the plain engine stand-in (assembly UnityEngine): the engine's AudioSource. No sound is
 // output; the play head moves with engine time (Time.time) at the clip's frequency, so timeSamples,
-// isPlaying and looping behave as they would while playing.
+// isPlaying and looping behave as they would while playing; a one-shot counts as playing for its clip's length.
 namespace UnityEngine
 {
     public sealed class AudioSource : Behaviour
     {
-        private AudioClip m_Clip;
+        [SerializeField] private AudioClip m_Clip;
+        private float m_OneShotEnd = float.NegativeInfinity;
         private bool m_Playing;
         private int m_StartSample;   // play head when m_StartTime was taken
         private float m_StartTime;
@@ -22,7 +23,7 @@ namespace UnityEngine
             set { m_Clip = value; m_Playing = false; m_StartSample = 0; }
         }
 
-        public bool isPlaying { get { Advance(); return m_Playing; } }
+        public bool isPlaying { get { Advance(); return m_Playing || Time.time < m_OneShotEnd; } }
 
         public int timeSamples
         {
@@ -47,6 +48,7 @@ namespace UnityEngine
         {
             m_Playing = false;
             m_StartSample = 0;
+            m_OneShotEnd = float.NegativeInfinity;
         }
 
         public void Pause()
@@ -62,9 +64,10 @@ namespace UnityEngine
             m_StartTime = Time.time;
         }
 
-        /// <summary>Plays a clip once over the current one; with no output it leaves no state.</summary>
+        /// <summary>Plays a clip once over the current one: the source counts as playing until it has run out.</summary>
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
         {
+            if (clip != null) m_OneShotEnd = Mathf.Max(m_OneShotEnd, Time.time + clip.length);
         }
 
         private void Advance()

@@ -1,5 +1,6 @@
-// Part of the plain engine stand-in: Resources (text assets, ScriptableObject assets and prefabs, see
-// Assets/ScriptableObjectAsset.cs and Assets/PrefabAsset.cs, from Resources folders on disk; anything else is not found).
+// Part of the plain engine stand-in: Resources (text assets, ScriptableObject, audio clip and audio mixer assets and
+// prefabs, see Assets/ScriptableObjectAsset.cs and Assets/PrefabAsset.cs, from Resources folders on disk; anything else is
+// not found).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,6 +11,7 @@ namespace UnityEngine
     public static class Resources
     {
         static readonly string[] s_textExtensions = { ".txt", ".json", ".bytes", ".xml", ".csv", ".html", ".htm", ".yaml", ".fnt", ".md" };
+        static readonly string[] s_assetExtensions = { ".prefab.json", ".asset.json" };
 
         static IEnumerable<string> Roots()
         {
@@ -71,17 +73,29 @@ namespace UnityEngine
 
         public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
 
+        // the folder's prefabs and assets of the type asked for, and its text assets when those are asked for
         public static Object[] LoadAll(string path, Type systemTypeInstance)
         {
             var list = new List<Object>();
-            if (!systemTypeInstance.IsAssignableFrom(typeof(TextAsset))) return list.ToArray();
+            bool text = systemTypeInstance.IsAssignableFrom(typeof(TextAsset));
             foreach (var root in Roots())
             {
                 string dir = Path.Combine(root, path ?? "");
                 if (!Directory.Exists(dir)) continue;
-                foreach (var f in Directory.GetFiles(dir))
-                    if (Array.IndexOf(s_textExtensions, Path.GetExtension(f).ToLowerInvariant()) >= 0)
+                var files = Directory.GetFiles(dir);
+                Array.Sort(files, StringComparer.Ordinal);
+                foreach (var f in files)
+                {
+                    string file = Path.GetFileName(f);
+                    string ext = Array.Find(s_assetExtensions, e => file.EndsWith(e, StringComparison.Ordinal));
+                    if (ext != null)
+                    {
+                        var asset = Load(Path.Combine(path ?? "", file.Substring(0, file.Length - ext.Length)), systemTypeInstance);
+                        if (asset != null) list.Add(asset);
+                    }
+                    else if (text && Array.IndexOf(s_textExtensions, Path.GetExtension(f).ToLowerInvariant()) >= 0)
                         list.Add(LoadText(f, Path.GetFileNameWithoutExtension(f)));
+                }
             }
             return list.ToArray();
         }

@@ -5,6 +5,7 @@ using Delta.EditMode;
 using Delta.Network.Container;
 using Delta.RozettaAPI;
 using Delta.ShopifyEC;
+using Delta.Sound;
 using Delta.Ui.Common;
 using Delta.Webview;
 using IwSdk.Component.Area;
@@ -74,6 +75,25 @@ namespace Delta.Tests.P004
             var row = SingletonMonoBehaviour<EditModeManager>.Instance.getEditUI.GetComponentInChildren<NotSpeakerAreaElement>(true);
             Assert.Equal("Stage front", row.getNotSpeakerAreaName);
             Assert.True(EngineLoop.TickUntil(() => ServerSaw(GimmickContentListContainer.URL), 600));
+        }
+
+        [Fact]
+        public void Sound_AnEffectAndTheBgmPlayAtTheirVolumes()
+        {
+            IWSound.SetMixerVolume(AudioType.SE, 0.5f);
+            IWSound.SetMixerVolume(AudioType.APP, 0.25f);
+            IWSound.PlaySe("se_privatevoicechatjoin");
+            IWSound.PlayBgm("bgm_001", 1f);
+
+            var se = IWAudioManager.Instance.seIWAudioPlayer.Single();
+            Assert.Equal("se_privatevoicechatjoin", se.name);
+            Assert.True(se.audioSource.isPlaying);
+            EngineLoop.Tick(90);
+            var bgm = IWAudioManager.Instance.CurrentBGM;
+            Assert.True(bgm.audioSource.isPlaying && !se.audioSource.isPlaying);
+            Assert.Equal(0.8f, bgm.audioSource.volume, 3);
+            Assert.Equal(0.25f, IWSound.GetMixerVolume(AudioType.APP), 3);
+            Assert.Equal(0.5f, IWSound.GetMixerVolume(AudioType.SE), 3);
         }
     }
 }
