@@ -1,8 +1,13 @@
 using System;
+using System.Collections.Specialized;
 using System.Linq;
+using System.Net;
+using Delta.Avatar;
 using Delta.Core.Utility;
 using Delta.EditMode;
 using Delta.Network.Container;
+using Delta.Network.Inventory;
+using Delta.Network.Master;
 using Delta.RozettaAPI;
 using Delta.ShopifyEC;
 using Delta.Sound;
@@ -94,6 +99,53 @@ namespace Delta.Tests.P004
             Assert.Equal(0.8f, bgm.audioSource.volume, 3);
             Assert.Equal(0.25f, IWSound.GetMixerVolume(AudioType.APP), 3);
             Assert.Equal(0.5f, IWSound.GetMixerVolume(AudioType.SE), 3);
+        }
+
+        [Fact]
+        public void Inventory_ListsTheAccountsItemsByTheirCategories()
+        {
+            using (var web = new WebClient())
+                web.UploadValues("http://127.0.0.1:" + Server.HttpPort + "/login", new NameValueCollection { { "device_password", "inventory-test-device" } });
+            var masters = SingletonMonoBehaviour<MasterDataManager>.Instance;
+            masters.Init(Singleton<Delta.Core.Language.ApplicationLanguage>.Instance.Language);
+            // the item and category masters, as the main scene downloads them
+            var versions = new[] { "mst_item", "mst_category" }.Select(n => new MasterVersionRecord { name = n, version = 1 }).ToArray();
+            bool loaded = false;
+            System.Collections.IEnumerator Download()
+            {
+                yield return masters.StartCoroutine(masters.DownloadCheck(versions));
+                yield return masters.StartCoroutine(masters.DownloadMasters());
+                loaded = true;
+            }
+            Delta.SaveData.SaveDataManager.Initialize();
+            SingletonMonoBehaviour<UserInfoManager>.Instance.ToString();
+            SingletonMonoBehaviour<Delta.Network.WebRequest.WebRequestManager>.Instance.ToString();
+            EngineLoop.Tick(1);
+            masters.StartCoroutine(Download());
+            Assert.True(EngineLoop.TickUntil(() => loaded, 600));
+
+            InventoryManager.Initialize();
+            var fetch = InventoryManager.Instance.GetInventoryData();
+            Assert.True(EngineLoop.TickUntil(() => !fetch.MoveNext(), 600));
+            Assert.Equal(new[] { 1001, 1001, 1001, 1002 }, InventoryManager.Instance.GetItemListToCategory<InventoryContainer.ItemData>(1).Select(i => i.mstId));
+            Assert.Equal(3001, InventoryManager.Instance.GetItemListToLargeCategory<InventoryContainer.ItemBase>(3).Single().mstId);
+            Assert.Equal("Clap", Singleton<InventoryMasterManager>.Instance.GetItemMaster(1001).name);
+        }
+
+        [Fact]
+        public void DeepLink_ALinkWithATokenReachesItsEventsRoom()
+        {
+            var links = SingletonMonoBehaviour<UniversalDeepLinkManager>.Instance;
+            UniversalDeepLinkManager.RemoveAllParameter();
+            var link = UniversalDeepLinkManager.DecodeQueryParameters(new Uri(UniversalDeepLinkManager.URLScheme + "?ec=event_0001&token=guest-0001-a7c3"));
+            foreach (var kv in link) UniversalDeepLinkManager.SetParameter(kv.Key, kv.Value);
+            Assert.False(UniversalDeepLinkManager.IsGuestDirectLink);
+
+            links.DirectLinkAllow();
+            Assert.True(EngineLoop.TickUntil(() => links.isEndDirectLinkAllow, 600));
+            Assert.Equal("6f1c2a4e-0b1d-5e7a-9c3f-2d8e4b6a1c01", SingletonMonoBehaviour<UserInfoManager>.Instance.LoginWorldUuid);
+            Assert.False(AppConfig.IsJoinGuest);
+            Assert.Equal("event_0001", AppConfig.EventCode);
         }
     }
 }

@@ -97,6 +97,7 @@ namespace Delta.Ui.GameMenu
 
       LoadManager.Instance.ProgressNext();
       Network.Inventory.InventoryManager.Initialize();
+      yield return StartCoroutine(Network.Inventory.InventoryManager.Instance.GetInventoryData());
 
       LoadManager.Instance.ProgressNext();
 	  yield return StartCoroutine(MenuOptionLoadCoroutine());
