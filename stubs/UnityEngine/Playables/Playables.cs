@@ -1,5 +1,6 @@
 // Part of the plain engine stand-in: Playables (graphs of playable nodes with inputs, weights and behaviours) and the
-// PlayableDirector (play state and time; an asset bundle's timeline is not evaluated, there are none in the stand-in).
+// PlayableDirector (play state and time; a timeline is played: each frame every clip gets its weight and local time from
+// the director's time and each track's mixer processes the frame with the object the track is bound to).
 using System;
 using System.Collections.Generic;
 using UnityEngine.StandIn;
@@ -111,6 +112,8 @@ namespace UnityEngine.Playables
         public double speed = 1;
         public PlayState state = PlayState.Playing;
         public bool valid = true;
+        public Timeline.TrackAsset track;   // a timeline track's mixer: its inputs are the track's clips, in order
+        public bool playing;                // a clip's playable inside its clip's time
     }
 
     public struct PlayableHandle : IEquatable<PlayableHandle>
@@ -276,6 +279,54 @@ namespace UnityEngine.Playables
             }
         }
 
+        // a timeline at the director's time: each clip's weight (ramped over its ease-in and ease-out) and local time,
+        // the clips' behaviours while inside their time, then each track's mixer, all with the track's bound object
+        internal void EvaluateTimeline(double time, float deltaTime, bool atEnd, PlayableDirector director)
+        {
+            if (m_Data == null) return;
+            foreach (var n in m_Data.nodes.ToArray())
+            {
+                if (!n.valid || n.track == null) continue;
+                object bound = director.GetGenericBinding(n.track);
+                var clips = n.track.Clips;
+                for (int i = 0; i < n.inputs.Count && i < clips.Count; i++)
+                {
+                    var c = clips[i];
+                    bool inside = time >= c.start && (time < c.end || atEnd && time <= c.end);
+                    float w = 0f;
+                    if (inside)
+                    {
+                        w = 1f;
+                        if (c.easeInDuration > 0 && time - c.start < c.easeInDuration) w = (float)((time - c.start) / c.easeInDuration);
+                        if (c.easeOutDuration > 0 && c.end - time < c.easeOutDuration) w = Math.Min(w, (float)((c.end - time) / c.easeOutDuration));
+                    }
+                    n.weights[i] = w;
+                    var input = n.inputs[i];
+                    if (input == null || !input.valid) continue;
+                    var p = new Playable(new PlayableHandle(input));
+                    var b = input.behaviour as IPlayableBehaviour;
+                    var info = new FrameData { deltaTime = deltaTime, weight = w, effectiveSpeed = 1f, evaluationType = FrameData.EvaluationType.Playback };
+                    if (inside) input.time = (time - c.start) * c.timeScale + c.clipIn;
+                    if (inside != input.playing)
+                    {
+                        input.playing = inside;
+                        if (inside) b?.OnBehaviourPlay(p, info); else b?.OnBehaviourPause(p, info);
+                    }
+                    if (!inside) continue;
+                    b?.PrepareFrame(p, info);
+                    b?.ProcessFrame(p, info, bound);
+                }
+                n.time = time;
+                if (n.behaviour is IPlayableBehaviour mixer)
+                {
+                    var p = new Playable(new PlayableHandle(n));
+                    var info = new FrameData { deltaTime = deltaTime, weight = 1f, effectiveSpeed = 1f, evaluationType = FrameData.EvaluationType.Playback };
+                    mixer.PrepareFrame(p, info);
+                    mixer.ProcessFrame(p, info, bound);
+                }
+            }
+        }
+
         public void Destroy() { if (m_Data != null) { m_Data.valid = false; m_Data.nodes.Clear(); } }
         public int GetPlayableCount() { return m_Data == null ? 0 : m_Data.nodes.Count; }
         public int GetRootPlayableCount() { return GetPlayableCount() > 0 ? 1 : 0; }
@@ -382,9 +433,9 @@ namespace UnityEngine.Playables
         {
             if (m_destroyed) return false;
             if (m_State != PlayState.Playing) { m_Hooked = false; return false; }
-            if (enabled && gameObject.activeInHierarchy) m_Graph.Evaluate(Time.deltaTime);
             Advance();
             if (m_State != PlayState.Playing) { m_Hooked = false; return false; }
+            if (enabled && gameObject.activeInHierarchy) EvaluateGraph(Time.deltaTime);
             return true;
         }
 
@@ -407,7 +458,13 @@ namespace UnityEngine.Playables
             stopped?.Invoke(this);
         }
 
-        public void Evaluate() { EnsureGraph(); m_Graph.Evaluate(0f); }
+        public void Evaluate() { EnsureGraph(); EvaluateGraph(0f); }
+
+        void EvaluateGraph(float deltaTime)
+        {
+            if (playableAsset is Timeline.TimelineAsset) m_Graph.EvaluateTimeline(m_Time, deltaTime, duration > 0 && m_Time >= duration, this);
+            else m_Graph.Evaluate(deltaTime);
+        }
         public void DeferredEvaluate() { Evaluate(); }
         public void RebuildGraph() { if (m_Graph.IsValid()) m_Graph.Destroy(); m_Graph = default(PlayableGraph); EnsureGraph(); }
 

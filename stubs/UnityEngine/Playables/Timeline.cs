@@ -1,4 +1,5 @@
-// Part of the plain engine stand-in: Timeline assets, tracks and clips (plain data; a track mixes its clips' playables).
+// Part of the plain engine stand-in: Timeline assets, tracks and clips (plain data; a track mixes its clips' playables,
+// which the PlayableDirector weighs by its time, see Playables.cs).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Playables;
@@ -85,6 +86,7 @@ namespace UnityEngine.Timeline
         public bool hasClips { get { return m_Clips.Count > 0; } }
 
         public IEnumerable<TimelineClip> GetClips() { return m_Clips.ToArray(); }
+        internal List<TimelineClip> Clips { get { return m_Clips; } }
 
         public TimelineClip CreateDefaultClip()
         {
@@ -99,6 +101,7 @@ namespace UnityEngine.Timeline
         public override Playable CreatePlayable(PlayableGraph graph, GameObject go)
         {
             var mixer = CreateTrackMixer(graph, go, m_Clips.Count);
+            if (mixer.GetHandle().IsValid()) mixer.GetHandle().m_Node.track = this;
             for (int i = 0; i < m_Clips.Count; i++)
             {
                 if (m_Clips[i].asset is IPlayableAsset a)

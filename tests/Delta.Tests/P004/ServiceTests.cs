@@ -15,6 +15,8 @@ using Delta.Ui.Common;
 using Delta.Webview;
 using IwSdk.Component.Area;
 using UnityEngine;
+using UnityEngine.Playables;
+using UnityEngine.Timeline;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -146,6 +148,39 @@ namespace Delta.Tests.P004
             Assert.Equal("6f1c2a4e-0b1d-5e7a-9c3f-2d8e4b6a1c01", SingletonMonoBehaviour<UserInfoManager>.Instance.LoginWorldUuid);
             Assert.False(AppConfig.IsJoinGuest);
             Assert.Equal("event_0001", AppConfig.EventCode);
+        }
+
+        [Fact]
+        public void Timeline_ALightTrackChangesTheLightByItsClipsWeight()
+        {
+            var light = new GameObject("Stage light").AddComponent<Light>();
+            light.intensity = 1f;
+            var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+            timeline.durationMode = TimelineAsset.DurationMode.FixedLength;
+            timeline.fixedDuration = 3;
+            var track = timeline.CreateTrack<LightControlTrack>("Light");
+            var clip = track.CreateDefaultClip();
+            clip.start = 0.5;
+            clip.duration = 1.5;
+            clip.easeInDuration = 0.5;
+            var settings = ScriptableObject.CreateInstance<LightControlClip>();
+            settings.template.intensity = 3f;
+            settings.template.color = Color.red;
+            clip.asset = settings;
+            var director = new GameObject("Director").AddComponent<PlayableDirector>();
+            director.playableAsset = timeline;
+            director.SetGenericBinding(track, light);
+            director.Play();
+
+            EngineLoop.Tick(20);    // before the clip: the light's own values
+            Assert.Equal(1f, light.intensity, 3);
+            EngineLoop.Tick(25);    // easing in: part of the way
+            Assert.InRange(light.intensity, 1.5f, 2.5f);
+            EngineLoop.Tick(45);    // inside the clip
+            Assert.Equal(3f, light.intensity, 3);
+            Assert.Equal(Color.red, light.color);
+            EngineLoop.Tick(60);    // after it: back to the light's own values
+            Assert.Equal(1f, light.intensity, 3);
         }
     }
 }
