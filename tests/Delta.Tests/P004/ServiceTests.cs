@@ -151,6 +151,21 @@ namespace Delta.Tests.P004
         }
 
         [Fact]
+        public void DeepLink_ATokenTheEventDidNotGiveOutIsRefused()
+        {
+            var links = SingletonMonoBehaviour<UniversalDeepLinkManager>.Instance;
+            UniversalDeepLinkManager.RemoveAllParameter();
+            UniversalDeepLinkManager.SetParameter(UniversalDeepLinkManager.EventCodeKey, "event_0001");
+            UniversalDeepLinkManager.SetParameter(UniversalDeepLinkManager.TokenKey, "forged-token");
+
+            links.DirectLinkAllow();
+            Assert.True(EngineLoop.TickUntil(() => ServerSaw("direct_link/allow"), 600));
+            EngineLoop.Tick(10);
+            Assert.False(links.isEndDirectLinkAllow);
+            Assert.Equal("", SingletonMonoBehaviour<UserInfoManager>.Instance.LoginWorldUuid);
+        }
+
+        [Fact]
         public void Timeline_ALightTrackChangesTheLightByItsClipsWeight()
         {
             var light = new GameObject("Stage light").AddComponent<Light>();
