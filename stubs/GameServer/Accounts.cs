@@ -1,6 +1,8 @@
 // Stand-in for the game's servers: the accounts the web API's logins make, kept in memory. The
 // character UUID is derived from the login's device password and account name, so a device that
 // logs in again is the same character; token and access key are new random values per login.
+// An account may carry a mail address and password (a sign-up, or a device account's mail link):
+// its mail counts as verified once the key of the link sent to it comes back.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,6 +14,9 @@ namespace GameServer
     public sealed class Account
     {
         public string Uuid, Token, Name = "", Mail = "", Comment = "", Profile = "";
+        /// <summary>The mail login's password, and the key of the verification link last sent to Mail ("" once used).</summary>
+        public string Password = "", ValidateKey = "";
+        public bool Verified;
         public int CharacterId;
         public ulong AccessKey;
     }
@@ -70,6 +75,56 @@ namespace GameServer
                 a.Token = BitConverter.ToString(Random(16)).Replace("-", "").ToLowerInvariant();
                 a.AccessKey = BitConverter.ToUInt64(Random(8), 0) | 1;
                 Last = a;
+                return a;
+            }
+        }
+
+        /// <summary>The account of a device's own login (no account name), or null.</summary>
+        public Account ByDevice(string deviceSecret)
+        {
+            return ByUuid(UuidOf((deviceSecret ?? "") + "\n"));
+        }
+
+        public Account ByMail(string mail)
+        {
+            lock (gate) return string.IsNullOrEmpty(mail) ? null : byUuid.Values.FirstOrDefault(x => string.Equals(x.Mail, mail, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>A new account of a mail address and password; its mail is not verified yet.</summary>
+        public Account SignUp(string mail, string password)
+        {
+            lock (gate)
+            {
+                var a = new Account { Uuid = UuidOf("mail\n" + mail), CharacterId = byUuid.Count + 1, Name = mail.Split('@')[0] };
+                byUuid[a.Uuid] = a;
+                LinkMail(a, mail, password);
+                return a;
+            }
+        }
+
+        /// <summary>Gives the account this mail address and password, unverified, and a new verification key.</summary>
+        public string LinkMail(Account a, string mail, string password)
+        {
+            lock (gate)
+            {
+                a.Mail = mail;
+                a.Password = password;
+                a.Verified = false;
+                return a.ValidateKey = BitConverter.ToString(Random(16)).Replace("-", "").ToLowerInvariant();
+            }
+        }
+
+        /// <summary>The account whose verification link has this key, now verified; null for an unknown or used key.</summary>
+        public Account Validate(string key)
+        {
+            lock (gate)
+            {
+                var a = string.IsNullOrEmpty(key) ? null : byUuid.Values.FirstOrDefault(x => x.ValidateKey == key);
+                if (a != null)
+                {
+                    a.Verified = true;
+                    a.ValidateKey = "";
+                }
                 return a;
             }
         }

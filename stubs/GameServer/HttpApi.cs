@@ -147,6 +147,11 @@ namespace GameServer
                 Reply(c, 200, new JObject { ["__bas"] = Bas(), ["__dat"] = dat }.ToString(Newtonsoft.Json.Formatting.None));
                 log("http " + path + (own ? " -> OK" : " -> OK (plain, nothing to answer)"));
             }
+            catch (ApiError e)
+            {
+                Reply(c, 200, Error(e.Code, e.Message));
+                log("http " + path + " -> error " + e.Code);
+            }
             catch (Exception e)
             {
                 Reply(c, 500, Error(-500, e.Message));

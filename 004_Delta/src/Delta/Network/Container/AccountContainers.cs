@@ -64,7 +64,7 @@ namespace Delta.Network.Container
 	public class AccountMailLinkCheckData
 	{
 		public string mail;			//!< 連携したメールアドレス
-		public int mailStatus;		//!< 認証の状態(2 で認証待ち)
+		public int mailStatus;		//!< 認証の状態(0 未連携、1 認証待ち、2 認証済み)
 	}
 
 	/// <summary>
