@@ -85,6 +85,11 @@ namespace GameServer
             return ByUuid(UuidOf((deviceSecret ?? "") + "\n"));
         }
 
+        public Account ByToken(string token)
+        {
+            lock (gate) return string.IsNullOrEmpty(token) ? null : byUuid.Values.FirstOrDefault(x => x.Token == token);
+        }
+
         public Account ByMail(string mail)
         {
             lock (gate) return string.IsNullOrEmpty(mail) ? null : byUuid.Values.FirstOrDefault(x => string.Equals(x.Mail, mail, StringComparison.OrdinalIgnoreCase));
@@ -103,14 +108,14 @@ namespace GameServer
         }
 
         /// <summary>Gives the account this mail address and password, unverified, and a new verification key.</summary>
-        public string LinkMail(Account a, string mail, string password)
+        public void LinkMail(Account a, string mail, string password)
         {
             lock (gate)
             {
                 a.Mail = mail;
                 a.Password = password;
                 a.Verified = false;
-                return a.ValidateKey = BitConverter.ToString(Random(16)).Replace("-", "").ToLowerInvariant();
+                a.ValidateKey = BitConverter.ToString(Random(16)).Replace("-", "").ToLowerInvariant();
             }
         }
 

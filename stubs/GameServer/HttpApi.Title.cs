@@ -41,16 +41,19 @@ namespace GameServer
             return Login(accounts.Renew(a));
         }
 
-        JObject Validation(string key)
+        /// <summary>The verification mail: its link goes to the log (the stand-in's outbox) and back in the answer.</summary>
+        JObject Validation(Account a)
         {
-            return new JObject { ["validateUrl"] = "http://127.0.0.1:" + Port + "/" + ValidatePath + key };
+            string url = "http://127.0.0.1:" + Port + "/" + ValidatePath + a.ValidateKey;
+            log("mail to " + a.Mail + ": " + url);
+            return new JObject { ["validateUrl"] = url };
         }
 
         JObject SignUp(Dictionary<string, string> f)
         {
             string mail = Get(f, "mail_address");
             if (accounts.ByMail(mail) != null) throw new ApiError(MailTaken, "mail address already registered");
-            return Validation(accounts.SignUp(mail, Get(f, "password")).ValidateKey);
+            return Validation(accounts.SignUp(mail, Get(f, "password")));
         }
 
         /// <summary>The mail address and password go to the account of the requesting device.</summary>
@@ -60,7 +63,8 @@ namespace GameServer
             if (a == null) throw new ApiError(WrongLogin, "no account to link");
             var owner = accounts.ByMail(Get(f, "mail_address"));
             if (owner != null && owner != a) throw new ApiError(MailTaken, "mail address already registered");
-            return Validation(accounts.LinkMail(a, Get(f, "mail_address"), Get(f, "password")));
+            accounts.LinkMail(a, Get(f, "mail_address"), Get(f, "password"));
+            return Validation(a);
         }
 
         /// <summary>A new verification link for a mail address not verified yet.</summary>
@@ -69,7 +73,8 @@ namespace GameServer
             var a = accounts.ByMail(Get(f, "mail_address"));
             if (a == null || a.Password != Get(f, "password")) throw new ApiError(WrongLogin, "mail address or password is wrong");
             if (a.Verified) throw new ApiError(MailTaken, "mail address already verified");
-            return Validation(accounts.LinkMail(a, a.Mail, a.Password));
+            accounts.LinkMail(a, a.Mail, a.Password);
+            return Validation(a);
         }
 
         /// <summary>mailStatus: 0 no mail linked, 1 not verified yet, 2 verified.</summary>

@@ -282,8 +282,8 @@ namespace GameServer
 
         Account TokenFits(Dictionary<string, string> f)
         {
-            var a = accounts.ByUuid(Get(f, "character_uuid"));
-            return a != null && a.Token == Get(f, "account_token") ? a : null;
+            // The token names its login: the character UUID saved beside it may be an earlier login's.
+            return accounts.ByToken(Get(f, "account_token"));
         }
 
         JObject LoginAccountToken(Dictionary<string, string> f)
