@@ -69,6 +69,8 @@ namespace Delta.Ui.GameMenu
         /// </summary>
         public void OKButton()
         {
+            // The address just registered is the one the login checks against, as after a link.
+            SingletonMonoBehaviour<AccountLinkageManager>.Instance.SetAuthMailAddress(mailAddress);
             // The login popup is opened before this one closes; the returned reference is not used
             // further.
             PopupLoginAccount popLogin = PopupManager.Instance.OpenPopup("Prefab/Menu/PopUp/AccountLoginPopup") as PopupLoginAccount;
