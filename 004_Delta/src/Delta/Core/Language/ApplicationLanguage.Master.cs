@@ -21,5 +21,21 @@ namespace Delta.Core.Language
             }
             localiz.SetTexts(type, labelTexts);
         }
+
+        /// <summary>
+        /// 起動時に読んだマスター(StreamingAssets)を今の言語で読み直し、システムテキストを設定し直す。
+        /// マスターの初期化前(起動中の LanguageSetup)は何もしない
+        /// </summary>
+        private void ReloadMasterTexts()
+        {
+            MasterDataManager masters = MasterDataManager.getInstance;
+            if (masters == null || masters.GetMasterData<LocalizeSystemTextMaster>() == null)
+            {
+                return;
+            }
+            masters.ResetMasters(language);
+            masters.StartCoroutine(masters.LoadMastersFromStreamingAssets(() =>
+                SetMasterText(Localizer.Type.System, masters.GetMasterData<LocalizeSystemTextMaster>())));
+        }
     }
 }

@@ -34,6 +34,7 @@ namespace Delta.Core.Language
         public void LanguageSetup(SystemLanguage systemLanguage)
         {
             language = code.GetCode(systemLanguage);
+            ReloadMasterTexts();
         }
 
         /// <summary>
