@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Collections.Generic;
+using Delta.Avatar;
 using Delta.Core.Language;
 using Delta.Core.Utility;
 using Delta.Network.WebRequest;
@@ -131,6 +132,32 @@ namespace Delta.Tests.P004
             Assert.True(EngineLoop.TickUntil(() => loaded.Contains(SceneName.Normerel_Main.ToString()), 600));
             Assert.True(ServerSaw("account/token_check"));
             Assert.True(EngineLoop.TickUntil(() => ServerSaw("http login -> OK"), 600));
+        }
+
+        [Fact]
+        public void AccountLinking_OfTheDeviceAccount_LinksAMailThatThenLogsIn()
+        {
+            AppConfig.projectId = AppConfig.ProjectId.Delta;
+            WebRequestManager.URLtype = WebRequestManager.ConnectURLtype.Release;
+            SaveDataManager.Initialize();
+            SaveDataManager.SetBool_Environment(SaveDataManager.AUTO_LOGIN_ENABLED, true);
+            PressStart(OpenTitle());
+            Assert.True(EngineLoop.TickUntil(() => ServerSaw("http login -> OK"), 1200));
+
+            // The menu's account-linking entry: no mail linked yet, so the form opens in its link mode.
+            SingletonMonoBehaviour<AccountLinkageManager>.Instance.Open();
+            var entry = Wait<PopupEntryIW>();
+            Type(entry, "MailAddress", "device.user@mail.example");
+            Type(entry, "Password", "secret1");
+            Type(entry, "PassConfirmation", "secret1");
+            entry.TryEntry();
+            var check = Wait<PopupLinkAccountEntryMailCheck>();
+            Assert.True(ServerSaw("account/mail_link -> OK"));
+            Verify("device.user@mail.example");
+            check.OKButton();
+
+            Assert.True(EngineLoop.TickUntil(() => UserInfoManager.Instance.UserInfo.linkLoginData.accountName == "device.user@mail.example", 600));
+            Assert.True(ServerSaw("login_pc -> OK"));
         }
 
         [Fact]
