@@ -198,7 +198,7 @@ namespace Delta.Tests.P004
         }
 
         [Fact]
-        public void SignUp_WithARegisteredAddress_IsRefusedAndTheFormComesBackWithoutIt()
+        public void SignUp_WithARegisteredAddress_IsRefusedAndTheFormComesBackForAnother()
         {
             var title = OpenTitle();
             SignUp(title, "taken@mail.example", "secret1");
@@ -217,7 +217,15 @@ namespace Delta.Tests.P004
             Assert.True(EngineLoop.TickUntil(() => ServerSaw("account/create_link -> error -15013"), 600));
             Wait<PopupCommonOk>().Decision();
             Assert.True(EngineLoop.TickUntil(() => Popup<PopupEntryIW>() != null && Popup<PopupEntryIW>() != entry, 600));
-            Assert.Equal("", Popup<PopupEntryIW>().transform.Find("MailAddress").GetComponent<InputField>().text);
+            entry = Popup<PopupEntryIW>();
+            Assert.Equal("", entry.transform.Find("MailAddress").GetComponent<InputField>().text);
+
+            // Another address goes through.
+            Type(entry, "MailAddress", "second@mail.example");
+            Type(entry, "Password", "other22");
+            Type(entry, "PassConfirmation", "other22");
+            entry.TryEntry();
+            Wait<PopupEntryIWMailCheck>();
         }
 
         [Fact]

@@ -482,6 +482,8 @@ namespace Delta.Ui.GameMenu
         public void CreateFailedEntry(int errorCode, ErrorContainer errorContainer)
         {
             // Create errors all go to the shared failure dialog, which then leads to Retry.
+            // The refused request is dropped, so the retried entry's request is the next one sent.
+            SingletonMonoBehaviour<WebRequestManager>.Instance.ClearRequests();
             DeltaWorldLinkHandler.FaildEntryMailSend(errorCode, errorContainer, () =>
             {
                 Retry(Mode.Create, errorCode);
