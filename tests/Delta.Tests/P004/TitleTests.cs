@@ -229,6 +229,23 @@ namespace Delta.Tests.P004
         }
 
         [Fact]
+        public void VersionCheck_WithTheServerDown_ShowsTheErrorWhoseButtonEndsTheApp()
+        {
+            Server.Stop();
+            var go = new GameObject("AppStarter");
+            go.SetActive(false);
+            go.AddComponent<AppStarter>().SSLEnabled = false;
+            go.SetActive(true);
+
+            Assert.True(EngineLoop.TickUntil(() => Popup<ErrorPopup>() != null, 3000));
+            var error = Popup<ErrorPopup>();
+            Assert.Equal(ApplicationLanguage.Instance.Localiz.GetSystemText("text_system_error_webrequestmanager_1_1"), error.transform.Find("Body").GetComponent<Text>().text);
+            error.transform.Find("Button1").GetComponent<Delta.Ui.Login.UiColliderErrorPopup>().ButtonAction_play();
+            Assert.True(EngineLoop.TickUntil(() => EngineLoop.QuitRequested, 100));
+            Assert.DoesNotContain(SceneName.Normerel_Title.ToString(), loaded);
+        }
+
+        [Fact]
         public void LanguageSwitch_ToEnglish_ChangesTheLookedUpTexts()
         {
             var title = OpenTitle();
