@@ -79,6 +79,15 @@ namespace Delta.Tests.P004
             return title;
         }
 
+        /// <summary>Auto-login saved by an earlier run, under the boot's project and connection.</summary>
+        static void SaveAutoLogin()
+        {
+            AppConfig.projectId = AppConfig.ProjectId.Delta;
+            WebRequestManager.URLtype = WebRequestManager.ConnectURLtype.Release;
+            SaveDataManager.Initialize();
+            SaveDataManager.SetBool_Environment(SaveDataManager.AUTO_LOGIN_ENABLED, true);
+        }
+
         static T Popup<T>() where T : PopupBase => PopupManager.HasInstance ? PopupManager.Instance.GetPopup<T>() : null;
 
         static T Wait<T>() where T : PopupBase
@@ -125,10 +134,7 @@ namespace Delta.Tests.P004
         [Fact]
         public void Title_WithAutoLoginSaved_StartGoesOnToTheMainSceneAndItsLogin()
         {
-            AppConfig.projectId = AppConfig.ProjectId.Delta;
-            WebRequestManager.URLtype = WebRequestManager.ConnectURLtype.Release;
-            SaveDataManager.Initialize();
-            SaveDataManager.SetBool_Environment(SaveDataManager.AUTO_LOGIN_ENABLED, true);
+            SaveAutoLogin();
 
             PressStart(OpenTitle());
 
@@ -140,10 +146,7 @@ namespace Delta.Tests.P004
         [Fact]
         public void AccountLinking_OfTheDeviceAccount_LinksAMailThatThenLogsIn()
         {
-            AppConfig.projectId = AppConfig.ProjectId.Delta;
-            WebRequestManager.URLtype = WebRequestManager.ConnectURLtype.Release;
-            SaveDataManager.Initialize();
-            SaveDataManager.SetBool_Environment(SaveDataManager.AUTO_LOGIN_ENABLED, true);
+            SaveAutoLogin();
             PressStart(OpenTitle());
             Assert.True(EngineLoop.TickUntil(() => ServerSaw("http login -> OK"), 1200));
 
