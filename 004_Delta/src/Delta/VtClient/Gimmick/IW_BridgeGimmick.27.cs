@@ -335,6 +335,8 @@ namespace Delta.VtClient.Gimmick
 
                 // サーバー同期用にカレント時間で実行確認
                 float current = (float)trigger.GetCurrentFreq(cur, trigger.BasisTime, trigger.GetMaxTime());
+                // Before the schedule's start date there is no position in the loop: nothing fires.
+                if (current < 0) continue;
                 float registTime = trigger.RegistTime;
                 bool firstFrame = trigger.IsUseFirstFrame();
                 // A pending skip rebases the cycle to SkipTime, forces a first-frame pass and
