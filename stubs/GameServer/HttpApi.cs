@@ -95,7 +95,10 @@ namespace GameServer
         public void Stop()
         {
             try { listener.Close(); } catch (Exception) { }
+            StopAvatarPlatform();
         }
+
+        partial void StopAvatarPlatform();
 
         static string Get(Dictionary<string, string> f, string key) { return f.TryGetValue(key, out var v) ? v : ""; }
 
