@@ -7,7 +7,7 @@
 //   vrc/<category>/<service>/<ver>/<action>  the avatar-generation platform (003): accounts (VrcId), avatars made
 //                                        from an uploaded face image, .vrc files (flat buffers, parts AES-encrypted
 //                                        with the avatar's seed key) and seed keys; every call needs an x-api-key
-//                                        the platform has issued (the keys named by VRC_PLATFORM_API_KEY)
+//                                        the platform has issued (its setting AVATAR_PLATFORM_ISSUED_KEYS, comma-separated)
 //   files/upload/<id>, files/vrc/<id>    where images are PUT and .vrc files fetched
 // State is kept in memory for the life of the server.
 using System;
@@ -317,7 +317,7 @@ namespace GameServer
 
         int Vrc(HttpListenerRequest req, string action, byte[] body, out byte[] reply)
         {
-            var issued = (Environment.GetEnvironmentVariable("VRC_PLATFORM_API_KEY") ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            var issued = (Environment.GetEnvironmentVariable("AVATAR_PLATFORM_ISSUED_KEYS") ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             if (!issued.Contains(req.Headers["x-api-key"] ?? ""))
             {
                 reply = Json(new JObject { ["message"] = "Forbidden" });

@@ -297,8 +297,7 @@ namespace Delta.Core.Utility
             // VRoidローダー起動も先に起動しておく
             if (AppConfig.VRoidEnabled == true)
             {
-                // The VRoid loader survives scene loads while the VRC loader does not, so the VRC
-                // loader belongs to the current scene only.
+                // The VRoid loader is kept over scene loads here; the VRC loader keeps itself.
                 DontDestroyOnLoad(Instantiate(Resources.Load("Prefab/VRoid/VRoidLoader"), Vector3.zero, Quaternion.identity) as GameObject);
             }
             // VRCローダー起動

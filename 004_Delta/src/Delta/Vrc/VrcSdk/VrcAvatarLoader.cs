@@ -20,9 +20,11 @@ namespace Delta.Vrc.VrcSdk
     public class VrcAvatarLoader : MonoBehaviour
     {
         /// <summary>
-        /// プラットフォームの API キー(設定で与える)
+        /// プラットフォームの API キー(設定 VRC_PLATFORM_API_KEY で与える)
         /// </summary>
         [SerializeField] private string onlineApiKey = "";
+
+        private const string ApiKeySettingName = "VRC_PLATFORM_API_KEY";
 
         /// <summary>
         /// 生成を頼むときの体型(S, M, L, R のいずれか)
@@ -48,6 +50,9 @@ namespace Delta.Vrc.VrcSdk
 
         private void Awake()
         {
+            // 起動時に一度だけ作られ、以降のシーンの呼び出し元も同じマネージャーを使う
+            DontDestroyOnLoad(gameObject);
+            onlineApiKey = Environment.GetEnvironmentVariable(ApiKeySettingName) ?? onlineApiKey;
             var storage = Path.Combine(Application.persistentDataPath, "vrc");
             Directory.CreateDirectory(storage);
             createInfosSavePath_ = Application.persistentDataPath + "/VrcAvatarCreateInfos.json";
