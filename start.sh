@@ -9,7 +9,12 @@ ROOT=$PWD
 export DELTA_MASTER_KEY=${DELTA_MASTER_KEY:-delta-master-key}
 export DELTA_SERVER=${DELTA_SERVER:-127.0.0.1:8080/}
 export DELTA_VOICE_SERVER=${DELTA_VOICE_SERVER:-127.0.0.1}
-export AVATAR_PLATFORM_HOST=${AVATAR_PLATFORM_HOST:-http://127.0.0.1:8080}
+# The avatar platform's stand-ins run in the GameServer stand-in under /avatar-platform/; its platform issues the API key.
+export AVATAR_PLATFORM_HOST=${AVATAR_PLATFORM_HOST:-http://127.0.0.1:8080/avatar-platform/hub}
+export VRC_PLATFORM_URL_ROOT=${VRC_PLATFORM_URL_ROOT:-"http://127.0.0.1:8080/avatar-platform/vrc/{1}/{2}/{3}/"}
+export VRC_SOCIAL_URL_ROOT=${VRC_SOCIAL_URL_ROOT:-"http://127.0.0.1:8080/avatar-platform/vrc/{1}/{2}/{3}/"}
+export AVATAR_PLATFORM_ISSUED_KEYS=${AVATAR_PLATFORM_ISSUED_KEYS:-stand-in-platform-key}
+export VRC_PLATFORM_API_KEY=${VRC_PLATFORM_API_KEY:-${AVATAR_PLATFORM_ISSUED_KEYS%%,*}}
 export UNITY_STANDIN_DATA=${UNITY_STANDIN_DATA:-$ROOT/run/data}
 export UNITY_STANDIN_RESOURCES=${UNITY_STANDIN_RESOURCES:-$ROOT/004_Delta/Resources}
 

@@ -2,7 +2,7 @@
 // context turns it into engine objects: one GameObject per glTF node with its name and local transform (glTF's
 // right-handed axes mirrored on X, as the engine is left-handed), a renderer per mesh node holding that mesh's
 // materials (made from material descriptors, with the textures decoded by the texture deserializer), hidden
-// until ShowMeshes, and on the root the blend shape proxy and the first-person bone. No mesh geometry is built.
+// until ShowMeshes, and on the root the animator, the blend shape proxy and the first-person bone. No mesh geometry is built.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -258,6 +258,8 @@ namespace VRM
                 if (!parented.Contains(i)) nodes[i].SetParent(root.transform, false);
             }
 
+            // The humanoid's animator on the root, as the importer sets up for a VRM model.
+            root.AddComponent<Animator>();
             root.AddComponent<VRMBlendShapeProxy>();
             int? bone = (int?)data.VrmExtension.Json.SelectToken("firstPerson.firstPersonBone");
             root.AddComponent<VRMFirstPerson>().FirstPersonBone = bone.HasValue && bone.Value >= 0 && bone.Value < nodes.Count ? nodes[bone.Value] : root.transform;
