@@ -18,6 +18,8 @@ namespace Delta.Tests.P004
     [Collection("Engine")]
     public class GimmickScheduleTests : IDisposable
     {
+        readonly IW_WorldBuffer.FileSystemSchemeDelegate scheme = IW_WorldBuffer.localFileSystemScheme;
+
         public GimmickScheduleTests()
         {
             EngineLoop.Reset();
@@ -34,6 +36,7 @@ namespace Delta.Tests.P004
             IW_GimmickBase.SetUISupport_DropDownDelegate(null);
             IW_GimmickBase.SetOnEnableDelegate(null);
             IW_EntryAuthorityArea.GlobalAuthoritySelfCheck = null;
+            IW_WorldBuffer.localFileSystemScheme = scheme;
         }
 
         [Fact]
