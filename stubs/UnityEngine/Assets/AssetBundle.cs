@@ -1,5 +1,17 @@
-// Part of the plain engine stand-in: asset bundles and the bundle cache. The stand-in has no reader for the engine's
-// bundle format: a bundle keeps its bytes and name and holds no assets or scenes.
+// Part of the plain engine stand-in: asset bundles and the bundle cache. The engine's bundle files are not read: a
+// bundle here is UTF-8 JSON text of its own plain format, writable by any program (the GameServer stand-in writes it):
+//   {"name": "world/w1",                                  the bundle's name (else the file or URL's last segment)
+//    "assets": {"Assets/Worlds/Thing.prefab": {"prefab": {...a prefab tree, as <path>.prefab.json...}},
+//               "Assets/Data/Setting.asset":  {"asset":  {...a ScriptableObject, as <path>.asset.json...}}},
+//    "scenes": {"Assets/Worlds/W1.unity": {...a prefab tree...}},
+//    "manifest": {"world/w1": {"hash": "32 hex digits", "dependencies": ["shared"]}, ...}}
+// All members are optional. LoadAsset finds an asset by its name or by the name's last segment without extension,
+// ignoring case; a prefab loads as its template GameObject (or the root's component of the type asked for), an asset
+// as its ScriptableObject, each built once per bundle. GetAllAssetNames and GetAllScenePaths give the names as
+// written. While the bundle is loaded, SceneManager.LoadScene(Async) of a scene path (or its file name without
+// extension) makes a scene of that name holding an instance of the scene's tree. A bundle with "manifest" is the
+// manifest bundle: LoadAsset<AssetBundleManifest>("AssetBundleManifest") gives the bundles, their hashes and direct
+// dependencies. Anything that is not such JSON fails to load, as a damaged bundle does.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -155,27 +167,90 @@ namespace UnityEngine
 
     public sealed class AssetBundleManifest : Object
     {
-        public string[] GetAllAssetBundles() { return new string[0]; }
-        public string[] GetAllDependencies(string assetBundleName) { return new string[0]; }
-        public string[] GetDirectDependencies(string assetBundleName) { return new string[0]; }
-        public Hash128 GetAssetBundleHash(string assetBundleName) { return new Hash128(); }
+        internal readonly Dictionary<string, KeyValuePair<Hash128, string[]>> m_Bundles = new Dictionary<string, KeyValuePair<Hash128, string[]>>();
+
+        class Entry
+        {
+            public string hash;
+            public string[] dependencies = new string[0];
+        }
+
+        internal AssetBundleManifest(string json)
+        {
+            name = "AssetBundleManifest";
+            foreach (var kv in PrefabAsset.Members(json))
+            {
+                var e = JsonUtility.FromJson<Entry>(kv.Value);
+                m_Bundles[kv.Key] = new KeyValuePair<Hash128, string[]>(Hash128.Parse(e.hash), e.dependencies ?? new string[0]);
+            }
+        }
+
+        public string[] GetAllAssetBundles() { return new List<string>(m_Bundles.Keys).ToArray(); }
+
+        public string[] GetAllDependencies(string assetBundleName)
+        {
+            var all = new List<string>();
+            var todo = new Queue<string>(GetDirectDependencies(assetBundleName));
+            while (todo.Count > 0)
+            {
+                var d = todo.Dequeue();
+                if (d == assetBundleName || all.Contains(d)) continue;
+                all.Add(d);
+                foreach (var dd in GetDirectDependencies(d)) todo.Enqueue(dd);
+            }
+            return all.ToArray();
+        }
+
+        public string[] GetDirectDependencies(string assetBundleName) { return m_Bundles.TryGetValue(assetBundleName ?? "", out var b) ? (string[])b.Value.Clone() : new string[0]; }
+        public Hash128 GetAssetBundleHash(string assetBundleName) { return m_Bundles.TryGetValue(assetBundleName ?? "", out var b) ? b.Key : new Hash128(); }
     }
 
     public class AssetBundle : Object
     {
         static readonly List<AssetBundle> s_Loaded = new List<AssetBundle>();
-        byte[] m_Data;
+        // the bundle's assets (name -> {"prefab"|"asset": json}) and scenes (path -> tree json) as written
+        Dictionary<string, string> m_Assets = new Dictionary<string, string>();
+        Dictionary<string, string> m_Scenes = new Dictionary<string, string>();
+        string m_Manifest;
+        readonly Dictionary<string, Object> m_Built = new Dictionary<string, Object>();
+
+        class Header
+        {
+            public string name;
+        }
 
         AssetBundle() { }
 
-        public bool isStreamedSceneAssetBundle { get { return false; } }
+        public bool isStreamedSceneAssetBundle { get { return m_Scenes.Count > 0 && m_Assets.Count == 0; } }
 
         static AssetBundle Make(byte[] data, string name)
         {
-            if (data == null || data.Length == 0) { Debug.LogError("Failed to decompress data for the AssetBundle 'Memory'."); return null; }
-            var b = new AssetBundle { m_Data = data, name = name ?? "" };
+            string json = null;
+            try { if (data != null) json = new System.Text.UTF8Encoding(false, true).GetString(data).Trim(); }
+            catch (ArgumentException) { }
+            if (string.IsNullOrEmpty(json) || json[0] != '{') { Debug.LogError("Failed to decompress data for the AssetBundle '" + (string.IsNullOrEmpty(name) ? "Memory" : name) + "'."); return null; }
+            var members = PrefabAsset.Members(json);
+            string own = JsonUtility.FromJson<Header>(json).name;
+            var b = new AssetBundle { name = string.IsNullOrEmpty(own) ? name ?? "" : own };
+            if (members.TryGetValue("assets", out var assets)) b.m_Assets = PrefabAsset.Members(assets);
+            if (members.TryGetValue("scenes", out var scenes)) b.m_Scenes = PrefabAsset.Members(scenes);
+            members.TryGetValue("manifest", out b.m_Manifest);
             lock (s_Loaded) s_Loaded.Add(b);
             return b;
+        }
+
+        /// <summary>The tree of a scene, by path or name, in a loaded bundle; null when none has it.</summary>
+        internal static string SceneTree(string scene, out string sceneName)
+        {
+            sceneName = Path.GetFileNameWithoutExtension(scene);
+            foreach (var b in GetAllLoadedAssetBundles())
+                foreach (var kv in b.m_Scenes)
+                    if (string.Equals(kv.Key, scene, StringComparison.OrdinalIgnoreCase) || string.Equals(Path.GetFileNameWithoutExtension(kv.Key), scene, StringComparison.OrdinalIgnoreCase))
+                    {
+                        sceneName = Path.GetFileNameWithoutExtension(kv.Key);
+                        return kv.Value;
+                    }
+            return null;
         }
 
         static AssetBundleCreateRequest Later(AssetBundle b)
@@ -196,7 +271,9 @@ namespace UnityEngine
         public static AssetBundle LoadFromFile(string path, uint crc, ulong offset)
         {
             if (!File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
-            return Make(File.ReadAllBytes(path), Path.GetFileName(path));
+            var data = File.ReadAllBytes(path);
+            if (offset > 0) data = offset < (ulong)data.Length ? new List<byte>(data).GetRange((int)offset, data.Length - (int)offset).ToArray() : new byte[0];
+            return Make(data, Path.GetFileName(path));
         }
 
         public static AssetBundleCreateRequest LoadFromFileAsync(string path) { return Later(LoadFromFile(path)); }
@@ -217,39 +294,96 @@ namespace UnityEngine
         public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() { lock (s_Loaded) return s_Loaded.ToArray(); }
         public static void UnloadAllAssetBundles(bool unloadAllObjects) { foreach (var b in GetAllLoadedAssetBundles()) b.Unload(unloadAllObjects); }
 
-        public bool Contains(string name) { return false; }
-        public string[] GetAllAssetNames() { return new string[0]; }
-        public string[] GetAllScenePaths() { return new string[0]; }
-
-        public Object LoadAsset(string name) { return null; }
-        public T LoadAsset<T>(string name) where T : Object { return null; }
-        public Object LoadAsset(string name, Type type) { return null; }
-        public Object[] LoadAllAssets() { return new Object[0]; }
-        public T[] LoadAllAssets<T>() where T : Object { return new T[0]; }
-        public Object[] LoadAllAssets(Type type) { return new Object[0]; }
-        public Object[] LoadAssetWithSubAssets(string name) { return new Object[0]; }
-        public T[] LoadAssetWithSubAssets<T>(string name) where T : Object { return new T[0]; }
-
-        static AssetBundleRequest None()
+        /// <summary>The written name of the asset called name (full or last segment without extension); else null.</summary>
+        string Find(string name)
         {
-            var r = new AssetBundleRequest();
+            if (name == null) return null;
+            if (m_Manifest != null && name == "AssetBundleManifest") return name;
+            foreach (var key in m_Assets.Keys)
+                if (string.Equals(key, name, StringComparison.OrdinalIgnoreCase)) return key;
+            foreach (var key in m_Assets.Keys)
+                if (string.Equals(Path.GetFileNameWithoutExtension(key), name, StringComparison.OrdinalIgnoreCase)) return key;
+            return null;
+        }
+
+        Object Build(string key)
+        {
+            if (m_Built.TryGetValue(key, out var o) && o != null) return o;
+            string where = "bundle " + name + ": " + key;
+            if (key == "AssetBundleManifest" && m_Manifest != null) o = new AssetBundleManifest(m_Manifest);
+            else
+            {
+                var m = PrefabAsset.Members(m_Assets[key]);
+                if (m.TryGetValue("prefab", out var tree)) { var go = PrefabAsset.Template(tree, where); go.name = Path.GetFileNameWithoutExtension(key); o = go; }
+                else if (m.TryGetValue("asset", out var fields)) o = ScriptableObjectAsset.FromJson(fields, Path.GetFileNameWithoutExtension(key), where);
+            }
+            m_Built[key] = o;
+            return o;
+        }
+
+        static Object As(Object o, Type type)
+        {
+            if (o == null || type == null) return o;
+            return o is GameObject go ? PrefabAsset.As(go, type) : type.IsInstanceOfType(o) ? o : null;
+        }
+
+        public bool Contains(string name) { return Find(name) != null; }
+        public string[] GetAllAssetNames() { return new List<string>(m_Assets.Keys).ToArray(); }
+        public string[] GetAllScenePaths() { return new List<string>(m_Scenes.Keys).ToArray(); }
+
+        public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
+        public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
+
+        public Object LoadAsset(string name, Type type)
+        {
+            var key = Find(name);
+            return key == null ? null : As(Build(key), type);
+        }
+
+        public Object[] LoadAllAssets() { return LoadAllAssets(typeof(Object)); }
+        public T[] LoadAllAssets<T>() where T : Object { return Array.ConvertAll(LoadAllAssets(typeof(T)), o => (T)o); }
+
+        public Object[] LoadAllAssets(Type type)
+        {
+            var all = new List<Object>();
+            foreach (var key in GetAllAssetNames())
+            {
+                var o = As(Build(key), type);
+                if (o != null) all.Add(o);
+            }
+            if (m_Manifest != null && As(Build("AssetBundleManifest"), type) is Object m) all.Add(m);
+            return all.ToArray();
+        }
+
+        public Object[] LoadAssetWithSubAssets(string name) { return LoadAssetWithSubAssets(name, typeof(Object)); }
+        public T[] LoadAssetWithSubAssets<T>(string name) where T : Object { return Array.ConvertAll(LoadAssetWithSubAssets(name, typeof(T)), o => (T)o); }
+        Object[] LoadAssetWithSubAssets(string name, Type type) { var o = LoadAsset(name, type); return o == null ? new Object[0] : new[] { o }; }
+
+        static AssetBundleRequest Later(Object[] all)
+        {
+            var r = new AssetBundleRequest { m_All = all, m_asset = all.Length > 0 ? all[0] : null };
             MainThread.Post(r.Complete);
             return r;
         }
 
-        public AssetBundleRequest LoadAssetAsync(string name) { return None(); }
-        public AssetBundleRequest LoadAssetAsync<T>(string name) { return None(); }
-        public AssetBundleRequest LoadAssetAsync(string name, Type type) { return None(); }
-        public AssetBundleRequest LoadAllAssetsAsync() { return None(); }
-        public AssetBundleRequest LoadAllAssetsAsync<T>() { return None(); }
-        public AssetBundleRequest LoadAllAssetsAsync(Type type) { return None(); }
-        public AssetBundleRequest LoadAssetWithSubAssetsAsync(string name) { return None(); }
-        public AssetBundleRequest LoadAssetWithSubAssetsAsync<T>(string name) { return None(); }
+        Object[] One(Object o) { return o == null ? new Object[0] : new[] { o }; }
+
+        public AssetBundleRequest LoadAssetAsync(string name) { return Later(One(LoadAsset(name))); }
+        public AssetBundleRequest LoadAssetAsync<T>(string name) { return Later(One(LoadAsset(name, typeof(T)))); }
+        public AssetBundleRequest LoadAssetAsync(string name, Type type) { return Later(One(LoadAsset(name, type))); }
+        public AssetBundleRequest LoadAllAssetsAsync() { return Later(LoadAllAssets()); }
+        public AssetBundleRequest LoadAllAssetsAsync<T>() { return Later(LoadAllAssets(typeof(T))); }
+        public AssetBundleRequest LoadAllAssetsAsync(Type type) { return Later(LoadAllAssets(type)); }
+        public AssetBundleRequest LoadAssetWithSubAssetsAsync(string name) { return Later(LoadAssetWithSubAssets(name, typeof(Object))); }
+        public AssetBundleRequest LoadAssetWithSubAssetsAsync<T>(string name) { return Later(LoadAssetWithSubAssets(name, typeof(T))); }
 
         public void Unload(bool unloadAllLoadedObjects)
         {
             lock (s_Loaded) s_Loaded.Remove(this);
-            m_Data = null;
+            m_Built.Clear();
+            m_Assets.Clear();
+            m_Scenes.Clear();
+            m_Manifest = null;
             DestroyImmediate(this);
         }
 

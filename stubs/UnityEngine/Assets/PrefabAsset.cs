@@ -48,16 +48,26 @@ namespace UnityEngine
                 string file = Path.GetFullPath(Path.Combine(root, path + Extension));
                 if (!File.Exists(file)) continue;
                 if (!s_loaded.TryGetValue(file, out var go) || go == null)
-                {
-                    var fixups = new List<KeyValuePair<Component, string>>();
-                    go = Build(File.ReadAllText(file), fixups, file);
-                    foreach (var f in fixups) SetRefs(f.Key, f.Value, go, file);
-                    s_loaded[file] = go;
-                }
-                if (systemType.IsInstanceOfType(go)) return go;
-                return typeof(Component).IsAssignableFrom(systemType) ? go.GetComponent(systemType) : null;
+                    s_loaded[file] = go = Template(File.ReadAllText(file), file);
+                return As(go, systemType);
             }
             return null;
+        }
+
+        /// <summary>The template built from a prefab tree's JSON text (where: the file or bundle named in warnings).</summary>
+        internal static GameObject Template(string json, string where)
+        {
+            var fixups = new List<KeyValuePair<Component, string>>();
+            var go = Build(json, fixups, where);
+            foreach (var f in fixups) SetRefs(f.Key, f.Value, go, where);
+            return go;
+        }
+
+        /// <summary>The template as a GameObject, or its root's component of systemType; else null.</summary>
+        internal static Object As(GameObject go, Type systemType)
+        {
+            if (systemType.IsInstanceOfType(go)) return go;
+            return typeof(Component).IsAssignableFrom(systemType) ? go.GetComponent(systemType) : null;
         }
 
         static GameObject Build(string json, List<KeyValuePair<Component, string>> fixups, string file)
@@ -139,11 +149,11 @@ namespace UnityEngine
             return null;
         }
 
-        static string Text(string jsonString) { return JsonUtility.FromJson<StringBox>("{\"v\":" + jsonString + "}").v; }
+        internal static string Text(string jsonString) { return JsonUtility.FromJson<StringBox>("{\"v\":" + jsonString + "}").v; }
 
         // ---- the raw text of a JSON object's members and an array's items (values are read by JsonUtility) ----
 
-        static Dictionary<string, string> Members(string obj)
+        internal static Dictionary<string, string> Members(string obj)
         {
             var result = new Dictionary<string, string>();
             int i = Skip(obj, 0);
@@ -164,7 +174,7 @@ namespace UnityEngine
             return result;
         }
 
-        static List<string> Items(string arr)
+        internal static List<string> Items(string arr)
         {
             var result = new List<string>();
             int i = Skip(arr, 0);

@@ -1,5 +1,5 @@
 // Part of the plain engine stand-in: scenes. A scene load destroys the objects DontDestroyOnLoad did not keep,
-// logs the scene's name and creates nothing.
+// logs the scene's name and creates nothing, unless a loaded asset bundle holds the scene: then its tree is made.
 using System;
 using System.Collections.Generic;
 using UnityEngine.StandIn;
@@ -182,14 +182,21 @@ namespace UnityEngine.SceneManagement
                 foreach (var h in unloaded) sceneUnloaded?.Invoke(new Scene(h));
             }
             int handle = ++s_nextHandle;
+            string tree = AssetBundle.SceneTree(name, out var bundleScene);
+            if (tree != null) name = bundleScene;
             s_loaded[handle] = name;
             Debug.Log("[stand-in] scene loaded: " + name);
             var scene = new Scene(handle);
-            if (mode == LoadSceneMode.Single)
+            int active = s_activeHandle;
+            s_activeHandle = handle;
+            if (mode == LoadSceneMode.Single) Time.s_timeSinceLevelLoadStart = Time.s_time;
+            // a scene from a loaded asset bundle: an instance of its tree, made in the new scene
+            if (tree != null)
             {
-                s_activeHandle = handle;
-                Time.s_timeSinceLevelLoadStart = Time.s_time;
+                var template = PrefabAsset.Template(tree, "scene " + name);
+                Object.Instantiate(template).name = template.name;
             }
+            if (mode != LoadSceneMode.Single) s_activeHandle = active;
             sceneLoaded?.Invoke(scene, mode);
             if (mode == LoadSceneMode.Single) activeSceneChanged?.Invoke(old, scene);
         }
