@@ -309,9 +309,9 @@ namespace GameServer
         {
             var a = accounts.Of(f);
             if (a == null) return null;
-            if (f.TryGetValue("account_name", out var name)) a.Name = name;
-            if (f.TryGetValue("account_comment", out var comment)) a.Comment = comment;
-            if (f.TryGetValue("account_profile", out var profile)) a.Profile = profile;
+            if (f.TryGetValue("name", out var name)) a.Name = name;
+            if (f.TryGetValue("comment", out var comment)) a.Comment = comment;
+            if (f.TryGetValue("profile", out var profile)) a.Profile = profile;
             return MyProfile(f);
         }
 
