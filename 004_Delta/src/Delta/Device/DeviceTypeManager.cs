@@ -16,11 +16,12 @@ namespace Delta.Device
         /// </summary>
         public enum Device
         {
-            VR,
             Vive,
             PcVr,
             AndroidLow,
             AndroidHigh,
+            /// <summary>VR の端末。大小の比較では、これより前が 3D の UI の端末</summary>
+            VR,
             Pc,
             Smartphone,
 
@@ -28,14 +29,14 @@ namespace Delta.Device
             VRHMD = Pc,
             Keyboard = Pc,
             Desktop = Pc,
-            Mobile = Smartphone,
+            Mobile = Pc,
             /// <summary>タブレット・スマートフォン(タッチの 2D 端末)の始まり</summary>
             Tablet_Mobile = Smartphone,
             /// <summary>画面のボタンで操作する端末の終わり(これ以降はタッチの端末)</summary>
             WebVR = Smartphone,
 
-            /// <summary>据え置きの VR の次に並ぶ一体型の VR 端末(これより前の端末は移動の目印の向きをアバターに写す)</summary>
-            OculusQuest2 = Vive,
+            /// <summary>一体型の VR 端末(これより前の端末は移動の目印の向きをアバターに写す)</summary>
+            OculusQuest2 = AndroidHigh,
         }
 
         /// <summary>
@@ -152,6 +153,12 @@ namespace Delta.Device
             HandControllerBase hand;
             hands.TryGetValue(type, out hand);
             return hand;
+        }
+
+        protected override void Awake()
+        {
+            base.Awake();
+            DontDestroyOnLoad(gameObject);
         }
 
         /// <summary>

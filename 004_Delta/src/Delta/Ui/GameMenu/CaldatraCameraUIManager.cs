@@ -175,7 +175,7 @@ namespace Delta.Ui.GameMenu
             // This is null when the move controller is not the non-VR type.
             nonVRMoveController = MoveController.Instance as MoveControllerNonVR;
 
-            // The world-space layout applies to non-VR devices and to any device that uses 3D UI.
+            // The world-space layout applies to VR devices (ordered before VR) and to any device that uses 3D UI.
             // The same test guards the world-space branches in ShowCameraUI, HideCameraUI,
             // LateUpdate, OnInOut and the zoom methods, so change them together.
             if(SingletonMonoBehaviour<DeviceTypeManager>.Instance.device < DeviceTypeManager.Device.VR || SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D)
