@@ -291,6 +291,12 @@ namespace UnityEngine
 
         internal static AssetBundle FromDownload(byte[] data, string url) { return Make(data, Caching.NameOf(url)); }
 
+        internal static void Reset()
+        {
+            lock (s_Loaded) s_Loaded.Clear();
+            Caching.ClearCache();
+        }
+
         public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() { lock (s_Loaded) return s_Loaded.ToArray(); }
         public static void UnloadAllAssetBundles(bool unloadAllObjects) { foreach (var b in GetAllLoadedAssetBundles()) b.Unload(unloadAllObjects); }
 

@@ -115,6 +115,7 @@ namespace UnityEngine.StandIn
             Time.Reset();
             SceneManager.Reset();
             PlayerPrefs.Unload();
+            AssetBundle.Reset();
             QuitRequested = false;
             ExitCode = 0;
             s_quitHandled = false;
