@@ -3,6 +3,7 @@
 //   {"name": "Root", "active": true, "rect": false,
 //    "components": [{"m_Script": "Namespace.TypeName", "field": value, ..., "m_Refs": {"refField": "Child/Path", "listField": ["A", "B"]}}],
 //    "children": [ {...same form...} ]}
+// Inside "m_Refs", {"field": {...}} or {"list": [{...}, ...]} gives the refs of a serializable value or of each item.
 // A component's plain serialized values are set with JsonUtility.FromJsonOverwrite; "m_Refs" names object-reference
 // fields and the objects (paths inside the prefab, "" the root) they point at: a GameObject, its Transform or its
 // component of the field's type. Resources.Load gives the template: it is kept out of the scene (no Awake, no Update,
@@ -95,7 +96,9 @@ namespace UnityEngine
             return go;
         }
 
-        static void SetRefs(Component comp, string refs, GameObject root, string file)
+        // refs of a component, or of a [Serializable] class/struct value inside one ("field": {...} or "list": [{...}, ...]:
+        // the refs of that value or of each item, kept with its plain values); returns the value (a struct is a copy)
+        static object SetRefs(object comp, string refs, GameObject root, string file)
         {
             foreach (var kv in Members(refs))
             {
@@ -103,14 +106,19 @@ namespace UnityEngine
                 if (field == null) { Debug.LogWarning("Resources: " + file + ": " + comp.GetType().Name + " has no field " + kv.Key); continue; }
                 var ft = field.FieldType;
                 var et = ft.IsArray ? ft.GetElementType() : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
+                if (kv.Value.StartsWith("{")) { field.SetValue(comp, SetRefs(field.GetValue(comp) ?? Activator.CreateInstance(ft), kv.Value, root, file)); continue; }
                 if (et == null) { field.SetValue(comp, Resolve(root, Text(kv.Value), ft, file)); continue; }
                 var items = new List<object>();
-                foreach (var item in Items(kv.Value)) items.Add(Resolve(root, Text(item), et, file));
+                var old = field.GetValue(comp) as IList;
+                foreach (var item in Items(kv.Value))
+                    items.Add(!item.StartsWith("{") ? Resolve(root, Text(item), et, file)
+                        : SetRefs(old != null && items.Count < old.Count ? old[items.Count] : Activator.CreateInstance(et), item, root, file));
                 IList value = ft.IsArray ? (IList)Array.CreateInstance(et, items.Count) : (IList)Activator.CreateInstance(ft);
                 for (int i = 0; i < items.Count; i++)
                     if (ft.IsArray) value[i] = items[i]; else value.Add(items[i]);
                 field.SetValue(comp, value);
             }
+            return comp;
         }
 
         static void FieldInfoOrNull(Type type, string name, out System.Reflection.FieldInfo field)
