@@ -14,6 +14,8 @@ namespace GameServer
         readonly object logGate = new object();
 
         public int HttpPort { get { return http.Port; } }
+        /// <summary>The asset bundles the web API serves.</summary>
+        public AssetBundles Bundles { get { return http.Bundles; } }
         public int RealtimePort { get; private set; }
         public List<int> VoicePorts { get; } = new List<int>();
 

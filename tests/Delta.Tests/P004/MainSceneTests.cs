@@ -1,9 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using Delta.Avatar;
+using Delta.Avatar.Default;
+using Delta.Core.Asset_Bundle;
 using Delta.Core.Utility;
 using Delta.Device;
+using Delta.Network.Master;
+using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -12,39 +19,54 @@ namespace Delta.Tests.P004
 {
     /// <summary>
     /// The main scene's boot through the program's own objects: AppStarter as the Player makes it, the title's
-    /// request for the main scene, and MainScene built when that scene loads, against the GameServer stand-in.
+    /// request for the main scene, and MainScene built when that scene loads as the Player builds it, against the
+    /// GameServer stand-in. A new run resets the engine and boots again on the same data folder and server.
     /// </summary>
     [Collection("Engine")]
     public class MainSceneTests : ClientTest
     {
         readonly List<string> loaded = new List<string>();
+        readonly Action<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> onLoaded;
 
         public MainSceneTests()
         {
             // the shipped StreamingAssets bundles beside the built master tables, as the start copies them
-            CopyDir(Path.Combine(Root, "004_Delta", "StreamingAssets", "Windows"), Path.Combine(Data, "Data", "StreamingAssets", "Windows"));
-            UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+            string from = Path.Combine(Root, "004_Delta", "StreamingAssets", "Windows");
+            foreach (var f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                var to = Path.Combine(Data, "Data", "StreamingAssets", "Windows", f.Substring(from.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(to));
+                File.Copy(f, to, true);
+            }
+            onLoaded = (scene, mode) =>
             {
                 loaded.Add(scene.name);
                 // the main scene's root object, as the Player builds it
                 if (scene.name == SceneManager.SceneName.Normerel_Main.ToString())
-                    new GameObject("MainScene").AddComponent<MainScene>().defaultLight = new GameObject("Directional Light");
+                {
+                    var main = new GameObject("MainScene");
+                    main.SetActive(false);
+                    main.AddComponent<MainScene>().defaultLight = new GameObject("Directional Light");
+                    main.SetActive(true);
+                }
             };
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded += onLoaded;
         }
 
-        static void CopyDir(string from, string to)
+        public override void Dispose()
         {
-            foreach (var f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-            {
-                var t = Path.Combine(to, f.Substring(from.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(t));
-                File.Copy(f, t, true);
-            }
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded -= onLoaded;
+            base.Dispose();
         }
 
-        /// <summary>Boots to the title scene, then (as the title's auto-registration start) asks for the main scene.</summary>
-        void BootToMain()
+        /// <summary>A run of the program: the boot to the title, then the title's start of an automatically registered account.</summary>
+        void Run()
         {
+            // a run is a new process: AppStarter's once-per-process flag starts cleared, AppConfig's settings unread
+            const System.Reflection.BindingFlags Static = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            typeof(AppStarter).GetField("initialized_", Static).SetValue(null, false);
+            typeof(AppConfig).GetField("instance_", Static).SetValue(null, null);
+            loaded.Clear();
             var go = new GameObject("AppStarter");
             go.SetActive(false);
             var starter = go.AddComponent<AppStarter>();
@@ -59,17 +81,118 @@ namespace Delta.Tests.P004
             Assert.True(EngineLoop.TickUntil(() => loaded.Contains(SceneManager.SceneName.Normerel_Main.ToString()), 600), "scenes: " + string.Join(", ", loaded));
         }
 
-        [Fact]
-        public void MainScene_SetsTheFirstNameAndAsksToJoinTheRoomWithItsMenusBuilt()
+        /// <summary>A new run of the program on the same data folder (the server keeps running).</summary>
+        void NewRun()
         {
-            BootToMain();
-            Assert.True(EngineLoop.TickUntil(() => FindObjectOfType<PopupFirstStartNameSet>() != null, 3000), string.Join("\n", ServerLog));
-            var popup = UnityEngine.Object.FindObjectOfType<PopupFirstStartNameSet>();
-            popup.GetComponentInChildren<UnityEngine.UI.InputField>().text = "Alice";
-            popup.Decision();
-            Assert.True(EngineLoop.TickUntil(() => ServerSaw("room/allow"), 3000), string.Join("\n", ServerLog));
+            EngineLoop.Reset();
+            EngineLoop.DataFolder = Data;
+            Run();
         }
 
-        static T FindObjectOfType<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
+        /// <summary>Gives the first-start name as the user types it and presses OK.</summary>
+        void SetFirstName(string name)
+        {
+            Assert.True(EngineLoop.TickUntil(() => UnityEngine.Object.FindObjectOfType<PopupFirstStartNameSet>() != null, 3000), Log());
+            var popup = UnityEngine.Object.FindObjectOfType<PopupFirstStartNameSet>();
+            popup.GetComponentInChildren<UnityEngine.UI.InputField>().text = name;
+            popup.Decision();
+        }
+
+        /// <summary>Runs frames until the main scene's boot asks to join the room (once more than so far).</summary>
+        void UntilRoomRequest()
+        {
+            int before = Seen("room/allow");
+            Assert.True(EngineLoop.TickUntil(() => Seen("room/allow") > before, 3000), Log());
+        }
+
+        string Log() => string.Join("\n", ServerLog);
+
+        int Seen(string path) => ServerLog.Count(l => l.StartsWith("http ") && l.Contains(path));
+
+        [Fact]
+        public void FirstStart_SetsTheNameAndAsksToJoinTheRoomWithItsMenusBuilt()
+        {
+            Run();
+            SetFirstName("Alice");
+            UntilRoomRequest();
+            Assert.Equal("Alice", UserInfoManager.Instance.myProfileData.accountName);
+            Assert.True(ServerSaw("profile/edit"));
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<CommonMenu>());
+            Assert.True(MainMenu.Instance.IsInitialized);
+            Assert.NotNull(MainMenu.Instance.GameMenu);
+        }
+
+        [Fact]
+        public void Options_SavedInOneRun_AreRestoredInTheNext()
+        {
+            Run();
+            SetFirstName("Alice");
+            UntilRoomRequest();
+            // the option menu's name-plate switch, then closing the menu saves the view settings
+            Assert.True(AppConfig.Instance.SetNameplateDisplay(false));
+            MenuOption.SaveViewSetting(null);
+
+            NewRun();
+            UntilRoomRequest();
+            Assert.False(AppConfig.Instance.showOtherNamePlate);
+        }
+
+        [Fact]
+        public void SaveData_KeepsTheCharacterAcrossRuns_SoTheNameIsAskedOnlyAtTheFirstStart()
+        {
+            Run();
+            SetFirstName("Alice");
+            UntilRoomRequest();
+            string uuid = UserInfoManager.Instance.UserInfo.LoginInfo.characterUuid;
+            Assert.True(Delta.SaveData.SaveDataManager.GetBool_UserData(uuid, "IsFirstStart", false));
+
+            NewRun();
+            UntilRoomRequest();
+            Assert.Equal(uuid, UserInfoManager.Instance.UserInfo.LoginInfo.characterUuid);
+            Assert.Equal("Alice", UserInfoManager.Instance.myProfileData.accountName);
+            Assert.False(Delta.SaveData.SaveDataManager.GetBool_UserData(uuid, "IsFirstStart", true));
+            Assert.Null(UnityEngine.Object.FindObjectOfType<PopupFirstStartNameSet>());
+            Assert.Equal(1, Seen("account/create"));
+        }
+
+        [Fact]
+        public void Masters_AreReadAfterTheirDownload_AndFromTheLocalCopyInTheNextRun()
+        {
+            Run();
+            SetFirstName("Alice");
+            UntilRoomRequest();
+            Assert.True(ServerSaw("master_data/download/mst_avatar_parts.db"));
+            var parts = MasterDataManager.Instance.GetMasterData<AvatarPartsMaster>().GetRecordValues<AvatarPartsRecord>();
+            Assert.Contains(parts, p => p.mst_category_id == DefaultAvatarCache.mst_category_avatar_parts_body && p.gender == (int)DefaultAvatar.Gender.Male);
+            // the default avatar is made up from the avatar masters; any table out of step with the others gives null
+            DefaultAvatarCache.Instance.Initialize();
+            var male = DefaultAvatarCache.Instance.GetDefaultData(DefaultAvatar.Gender.Male);
+            Assert.NotNull(male);
+            Assert.Equal((int)DefaultAvatar.Gender.Male, parts.First(p => p.id == male.mstAvatarPartsBodyId).gender);
+
+            int downloads = Seen("master_data/download/");
+            NewRun();
+            UntilRoomRequest();
+            Assert.Equal(downloads, Seen("master_data/download/"));
+            Assert.Equal(parts.Length, MasterDataManager.Instance.GetMasterData<AvatarPartsMaster>().Records.Length);
+        }
+
+        [Fact]
+        public void Bundles_ListedByCheckDownload_AreFetchedAtBoot_AndTheirAssetsLoad()
+        {
+            var tree = new JObject { ["name"] = "Sign", ["components"] = new JArray(new JObject { ["m_Script"] = "UnityEngine.BoxCollider" }) };
+            Server.Bundles.Add("props/sign", new JObject { ["Assets/Props/Sign.prefab"] = GameServer.AssetBundles.Prefab(tree) });
+            Run();
+            SetFirstName("Alice");
+            UntilRoomRequest();
+            Assert.True(ServerSaw("asset_bundle/download/Windows/Windows"));
+            Assert.True(ServerSaw("asset_bundle/download/Windows/props/sign"));
+
+            GameObject sign = null;
+            AssetBundleManager.Instance.StartLoadAssetBundle<GameObject>("props/sign", prefab => sign = prefab);
+            Assert.True(EngineLoop.TickUntil(() => sign != null, 600), Log());
+            Assert.Equal("Sign", sign.name);
+            Assert.NotNull(sign.GetComponent<BoxCollider>());
+        }
     }
 }
