@@ -56,16 +56,27 @@ namespace Delta.Tests.P004
         public override void Dispose()
         {
             UnityEngine.SceneManagement.SceneManager.sceneLoaded -= onLoaded;
+            EndRun();
+            // the process-wide state the runs set, as the other tests expect to find it
+            ResetProcessState();
+            IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme = scheme;
             base.Dispose();
+        }
+
+        readonly IwSdk.Component.Gimmick.IW_WorldBuffer.FileSystemSchemeDelegate scheme = IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme;
+
+        /// <summary>What a new process starts with: AppStarter's once-per-process flag cleared, AppConfig's settings unread.</summary>
+        static void ResetProcessState()
+        {
+            const System.Reflection.BindingFlags Static = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            typeof(AppStarter).GetField("initialized_", Static).SetValue(null, false);
+            typeof(AppConfig).GetField("instance_", Static).SetValue(null, null);
         }
 
         /// <summary>A run of the program: the boot to the title, then the title's start of an automatically registered account.</summary>
         void Run()
         {
-            // a run is a new process: AppStarter's once-per-process flag starts cleared, AppConfig's settings unread
-            const System.Reflection.BindingFlags Static = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
-            typeof(AppStarter).GetField("initialized_", Static).SetValue(null, false);
-            typeof(AppConfig).GetField("instance_", Static).SetValue(null, null);
+            ResetProcessState();
             loaded.Clear();
             var go = new GameObject("AppStarter");
             go.SetActive(false);
@@ -81,9 +92,16 @@ namespace Delta.Tests.P004
             Assert.True(EngineLoop.TickUntil(() => loaded.Contains(SceneManager.SceneName.Normerel_Main.ToString()), 600), "scenes: " + string.Join(", ", loaded));
         }
 
+        /// <summary>The end of a run's process also ends the avatar manager's worker thread.</summary>
+        static void EndRun()
+        {
+            if (OtherAvatarManager.HasInstance) UnityEngine.Object.DestroyImmediate(OtherAvatarManager.Instance);
+        }
+
         /// <summary>A new run of the program on the same data folder (the server keeps running).</summary>
         void NewRun()
         {
+            EndRun();
             EngineLoop.Reset();
             EngineLoop.DataFolder = Data;
             Run();
