@@ -29,8 +29,16 @@ namespace UnityEngine
                 if (!File.Exists(file)) continue;
                 if (!s_loaded.TryGetValue(file, out var asset) || asset == null)
                 {
-                    asset = FromJson(File.ReadAllText(file), Path.GetFileName(path), file);
-                    if (asset == null) return null;
+                    string json = File.ReadAllText(file);
+                    string typeName = JsonUtility.FromJson<Header>(json)?.m_Script;
+                    asset = string.IsNullOrEmpty(typeName) ? null : ScriptableObject.CreateInstance(typeName);
+                    if (asset == null)
+                    {
+                        Debug.LogWarning("Resources: " + file + " names no ScriptableObject type (\"" + typeName + "\")");
+                        return null;
+                    }
+                    JsonUtility.FromJsonOverwrite(json, asset);
+                    asset.name = Path.GetFileName(path);
                     s_loaded[file] = asset;
                 }
                 return systemType.IsInstanceOfType(asset) ? asset : null;
@@ -38,7 +46,8 @@ namespace UnityEngine
             return null;
         }
 
-        /// <summary>The asset made from its JSON text and named name; null (with a warning naming where) when its type is unknown.</summary>
+        /// <summary>The ScriptableObject made from its JSON text (as in an .asset.json file) and named name; null, with a
+        /// warning naming where, when its type is unknown.</summary>
         internal static ScriptableObject FromJson(string json, string name, string where)
         {
             string typeName = JsonUtility.FromJson<Header>(json)?.m_Script;
