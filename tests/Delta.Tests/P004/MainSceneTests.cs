@@ -65,12 +65,14 @@ namespace Delta.Tests.P004
 
         readonly IwSdk.Component.Gimmick.IW_WorldBuffer.FileSystemSchemeDelegate scheme = IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme;
 
-        /// <summary>What a new process starts with: AppStarter's once-per-process flag cleared, AppConfig's settings unread.</summary>
+        /// <summary>What a new process starts with: AppStarter's once-per-process flag cleared, AppConfig's settings unread,
+        /// no inventory fetched.</summary>
         static void ResetProcessState()
         {
             const System.Reflection.BindingFlags Static = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
             typeof(AppStarter).GetField("initialized_", Static).SetValue(null, false);
             typeof(AppConfig).GetField("instance_", Static).SetValue(null, null);
+            typeof(Delta.Network.Inventory.InventoryManager).GetField("instance", Static).SetValue(null, null);
         }
 
         /// <summary>A run of the program: the boot to the title, then the title's start of an automatically registered account.</summary>
