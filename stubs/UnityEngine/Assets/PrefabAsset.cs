@@ -3,6 +3,7 @@
 //   {"name": "Root", "active": true, "rect": false,
 //    "components": [{"m_Script": "Namespace.TypeName", "field": value, ..., "m_Refs": {"refField": "Child/Path", "listField": ["A", "B"]}}],
 //    "children": [ {...same form...} ]}
+// Inside "m_Refs", {"field": {...}} or {"list": [{...}, ...]} gives the refs of a serializable value or of each item.
 // A component's plain serialized values are set with JsonUtility.FromJsonOverwrite; "m_Refs" names object-reference
 // fields and the objects (paths inside the prefab, "" the root) they point at: a GameObject, its Transform or its
 // component of the field's type; "@Path" names an asset in a Resources folder instead, "@Path:Group" a group of the
@@ -49,16 +50,26 @@ namespace UnityEngine
                 string file = Path.GetFullPath(Path.Combine(root, path + Extension));
                 if (!File.Exists(file)) continue;
                 if (!s_loaded.TryGetValue(file, out var go) || go == null)
-                {
-                    var fixups = new List<KeyValuePair<Component, string>>();
-                    go = Build(File.ReadAllText(file), fixups, file);
-                    foreach (var f in fixups) SetRefs(f.Key, f.Value, go, file);
-                    s_loaded[file] = go;
-                }
-                if (systemType.IsInstanceOfType(go)) return go;
-                return typeof(Component).IsAssignableFrom(systemType) ? go.GetComponent(systemType) : null;
+                    s_loaded[file] = go = Template(File.ReadAllText(file), file);
+                return As(go, systemType);
             }
             return null;
+        }
+
+        /// <summary>The template built from a prefab tree's JSON text (where: the file or bundle named in warnings).</summary>
+        internal static GameObject Template(string json, string where)
+        {
+            var fixups = new List<KeyValuePair<Component, string>>();
+            var go = Build(json, fixups, where);
+            foreach (var f in fixups) SetRefs(f.Key, f.Value, go, where);
+            return go;
+        }
+
+        /// <summary>The template as a GameObject, or its root's component of systemType; else null.</summary>
+        internal static Object As(GameObject go, Type systemType)
+        {
+            if (systemType.IsInstanceOfType(go)) return go;
+            return typeof(Component).IsAssignableFrom(systemType) ? go.GetComponent(systemType) : null;
         }
 
         static GameObject Build(string json, List<KeyValuePair<Component, string>> fixups, string file)
@@ -96,7 +107,9 @@ namespace UnityEngine
             return go;
         }
 
-        static void SetRefs(Component comp, string refs, GameObject root, string file)
+        // refs of a component, or of a [Serializable] class/struct value inside one ("field": {...} or "list": [{...}, ...]:
+        // the refs of that value or of each item, kept with its plain values); returns the value (a struct is a copy)
+        static object SetRefs(object comp, string refs, GameObject root, string file)
         {
             foreach (var kv in Members(refs))
             {
@@ -104,14 +117,19 @@ namespace UnityEngine
                 if (field == null) { Debug.LogWarning("Resources: " + file + ": " + comp.GetType().Name + " has no field " + kv.Key); continue; }
                 var ft = field.FieldType;
                 var et = ft.IsArray ? ft.GetElementType() : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
+                if (kv.Value.StartsWith("{")) { field.SetValue(comp, SetRefs(field.GetValue(comp) ?? Activator.CreateInstance(ft), kv.Value, root, file)); continue; }
                 if (et == null) { field.SetValue(comp, Resolve(root, Text(kv.Value), ft, file)); continue; }
                 var items = new List<object>();
-                foreach (var item in Items(kv.Value)) items.Add(Resolve(root, Text(item), et, file));
+                var old = field.GetValue(comp) as IList;
+                foreach (var item in Items(kv.Value))
+                    items.Add(!item.StartsWith("{") ? Resolve(root, Text(item), et, file)
+                        : SetRefs(old != null && items.Count < old.Count ? old[items.Count] : Activator.CreateInstance(et), item, root, file));
                 IList value = ft.IsArray ? (IList)Array.CreateInstance(et, items.Count) : (IList)Activator.CreateInstance(ft);
                 for (int i = 0; i < items.Count; i++)
                     if (ft.IsArray) value[i] = items[i]; else value.Add(items[i]);
                 field.SetValue(comp, value);
             }
+            return comp;
         }
 
         static void FieldInfoOrNull(Type type, string name, out System.Reflection.FieldInfo field)
@@ -148,11 +166,11 @@ namespace UnityEngine
             return null;
         }
 
-        static string Text(string jsonString) { return JsonUtility.FromJson<StringBox>("{\"v\":" + jsonString + "}").v; }
+        internal static string Text(string jsonString) { return JsonUtility.FromJson<StringBox>("{\"v\":" + jsonString + "}").v; }
 
         // ---- the raw text of a JSON object's members and an array's items (values are read by JsonUtility) ----
 
-        static Dictionary<string, string> Members(string obj)
+        internal static Dictionary<string, string> Members(string obj)
         {
             var result = new Dictionary<string, string>();
             int i = Skip(obj, 0);
@@ -173,7 +191,7 @@ namespace UnityEngine
             return result;
         }
 
-        static List<string> Items(string arr)
+        internal static List<string> Items(string arr)
         {
             var result = new List<string>();
             int i = Skip(arr, 0);

@@ -52,5 +52,21 @@ namespace UnityEngine
             }
             return null;
         }
+
+        /// <summary>The ScriptableObject made from its JSON text (as in an .asset.json file) and named name; null, with a
+        /// warning naming where, when its type is unknown.</summary>
+        internal static ScriptableObject FromJson(string json, string name, string where)
+        {
+            string typeName = JsonUtility.FromJson<Header>(json)?.m_Script;
+            var asset = string.IsNullOrEmpty(typeName) ? null : ScriptableObject.CreateInstance(typeName);
+            if (asset == null)
+            {
+                Debug.LogWarning("Resources: " + where + " names no ScriptableObject type (\"" + typeName + "\")");
+                return null;
+            }
+            JsonUtility.FromJsonOverwrite(json, asset);
+            asset.name = name;
+            return asset;
+        }
     }
 }
