@@ -25,6 +25,7 @@ dotnet build stubs/GameServer/GameServer.csproj -v q -nologo -clp:ErrorsOnly
 dotnet build stubs/Player/Player.csproj -v q -nologo -clp:ErrorsOnly
 mkdir -p run "$UNITY_STANDIN_DATA/Data/StreamingAssets"
 cp -r 004_Delta/StreamingAssets/db "$UNITY_STANDIN_DATA/Data/StreamingAssets/"
+cp -r 004_Delta/StreamingAssets/Windows "$UNITY_STANDIN_DATA/Data/StreamingAssets/"
 
 mono stubs/GameServer/bin/Debug/net48/GameServer.exe --ignore-stdin --seconds 300 --data 004_Delta/StreamingAssets/db > "$ROOT/run/gameserver.log" 2>&1 &
 SERVER=$!
