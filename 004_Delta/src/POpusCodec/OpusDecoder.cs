@@ -6,11 +6,14 @@ namespace POpusCodec
     /// Opus decoder of one voice stream (Concentus does the decoding). Packets come with the
     /// sender's 16-bit sequence number; the numbers skipped between two packets are counted, and
     /// when enableRepeatOnPacketLoss is set one concealment frame stands in for the lost audio.
+    /// An empty packet, and each frame of no bytes in a packet (what the sender's DTX sends for
+    /// silence), is a lost frame that the codec's concealment fills, as Opus decodes it.
     /// </summary>
     public class OpusDecoder
     {
         readonly Concentus.Structs.OpusDecoder decoder;
         readonly int channels;
+        readonly int sampleRate;
         // Longest Opus packet: 120 ms.
         readonly float[] frameBuffer;
         bool hasLastSeqnum;
@@ -23,6 +26,7 @@ namespace POpusCodec
         public OpusDecoder(SamplingRate samplingRate, Channels channels)
         {
             this.channels = (int)channels;
+            sampleRate = (int)samplingRate;
             decoder = new Concentus.Structs.OpusDecoder((int)samplingRate, this.channels);
             frameBuffer = new float[(int)samplingRate * 120 / 1000 * this.channels];
         }
@@ -53,8 +57,11 @@ namespace POpusCodec
             hasLastSeqnum = true;
             lastSeqnum = seqnum;
 
-            float[] samples = DecodeFrame(packet, packet.Length, frameBuffer.Length / channels);
-            lastFrameSize = samples.Length / channels;
+            float[] samples = DecodePacket(packet);
+            if (samples.Length > 0)
+            {
+                lastFrameSize = samples.Length / channels;
+            }
             if (concealed == null)
             {
                 return samples;
@@ -63,6 +70,33 @@ namespace POpusCodec
             concealed.CopyTo(joined, 0);
             samples.CopyTo(joined, concealed.Length);
             return joined;
+        }
+
+        // Concentus throws on a frame of no bytes, so the packet is decoded frame by frame, each
+        // one as a packet of its own (the TOC byte with the one-frame code), and an empty frame,
+        // or an empty packet, goes to concealment for its length.
+        float[] DecodePacket(byte[] packet)
+        {
+            if (packet == null || packet.Length == 0)
+            {
+                return lastFrameSize > 0 ? DecodeFrame(null, 0, lastFrameSize) : new float[0];
+            }
+            var info = Concentus.Structs.OpusPacketInfo.ParseOpusPacket(packet, 0, packet.Length);
+            int frameSize = info.NumSamplesPerFrame(sampleRate);
+            var samples = new System.Collections.Generic.List<float>();
+            foreach (byte[] frame in info.Frames)
+            {
+                if (frame.Length == 0)
+                {
+                    samples.AddRange(DecodeFrame(null, 0, frameSize));
+                    continue;
+                }
+                byte[] single = new byte[frame.Length + 1];
+                single[0] = (byte)(info.TOCByte & 0xfc);
+                frame.CopyTo(single, 1);
+                samples.AddRange(DecodeFrame(single, single.Length, frameSize));
+            }
+            return samples.ToArray();
         }
 
         // A null packet asks Opus for packet-loss concealment of frameSize samples.
