@@ -1,0 +1,74 @@
+// Stand-in for the game's web API, media area: the camera settings of the event (ticket/guest) and the
+// camera shares on the room's gimmicks (gimmick_content/share_camera/play, status, stop), kept per room
+// and gimmick name.
+using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+    public sealed partial class HttpApi
+    {
+        // The event's camera settings: chat cameras on, and the bitrates of the camera and panel encoders.
+        readonly bool EventUsesCamera = true;
+        readonly int EventCameraBitrate = 256000, EventPanelBitrate = 1024000;
+
+        sealed class CameraShare
+        {
+            public string Uuid;
+            public int Width, Height, Flip;
+        }
+
+        readonly Dictionary<string, CameraShare> cameraShares = new Dictionary<string, CameraShare>();
+
+        partial void AddMediaAnswers()
+        {
+            // No events are held here: the event asked for has no areas.
+            json["ticket/guest"] = f => new JObject
+            {
+                ["eventTicketInfo"] = new JObject
+                {
+                    ["eventAreaInfos"] = new JArray(),
+                    ["isUseCamera"] = EventUsesCamera,
+                    ["cameraBitrate"] = EventCameraBitrate,
+                    ["panelBitrate"] = EventPanelBitrate,
+                },
+            };
+            json["gimmick_content/share_camera/play"] = f => WithAccount(f, a =>
+            {
+                lock (cameraShares)
+                {
+                    // A gimmick shared by someone else is taken over by the new sharer.
+                    cameraShares[ShareKey(f)] = new CameraShare
+                    {
+                        Uuid = a.Uuid,
+                        Width = MediaInt(f, "resolution_width"),
+                        Height = MediaInt(f, "resolution_height"),
+                        Flip = MediaInt(f, "camera_flip"),
+                    };
+                }
+                return new JObject();
+            });
+            json["gimmick_content/share_camera/status"] = f =>
+            {
+                lock (cameraShares)
+                {
+                    if (!cameraShares.TryGetValue(ShareKey(f), out var s)) return new JObject { ["status"] = 0 };
+                    return new JObject
+                    {
+                        ["status"] = 1, ["shareCharacterUuid"] = s.Uuid,
+                        ["resolutionWidth"] = s.Width, ["resolutionHeight"] = s.Height, ["cameraFlip"] = s.Flip,
+                    };
+                }
+            };
+            json["gimmick_content/share_camera/stop"] = f =>
+            {
+                lock (cameraShares) cameraShares.Remove(ShareKey(f));
+                return new JObject();
+            };
+        }
+
+        static string ShareKey(Dictionary<string, string> f) { return Get(f, "room_id") + "/" + Get(f, "gimmick_name"); }
+
+        static int MediaInt(Dictionary<string, string> f, string key) { return int.TryParse(Get(f, key), out var v) ? v : 0; }
+    }
+}
