@@ -546,65 +546,6 @@ namespace UnityEngine
         public static void ReleaseTemporary(RenderTexture temp) { temp?.Release(); }
     }
 
-    public struct WebCamDevice
-    {
-        public string name { get; internal set; }
-        public bool isFrontFacing { get; internal set; }
-        public WebCamKind kind { get; internal set; }
-        public string depthCameraName { get; internal set; }
-        public bool isAutoFocusPointSupported { get { return false; } }
-        public Resolution[] availableResolutions { get { return null; } }
-    }
-
-    public enum WebCamKind { WideAngle = 1, Telephoto = 2, ColorAndDepth = 3, UltraWideAngle = 4 }
-
-    // a camera device the stand-in has none of: devices is empty and a texture plays blank frames of the requested size
-    public sealed class WebCamTexture : Texture
-    {
-        bool m_Playing;
-
-        public WebCamTexture() : this("", 0, 0, 0) { }
-        public WebCamTexture(string deviceName) : this(deviceName, 0, 0, 0) { }
-        public WebCamTexture(int requestedWidth, int requestedHeight) : this("", requestedWidth, requestedHeight, 0) { }
-        public WebCamTexture(int requestedWidth, int requestedHeight, int requestedFPS) : this("", requestedWidth, requestedHeight, requestedFPS) { }
-        public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight) : this(deviceName, requestedWidth, requestedHeight, 0) { }
-
-        public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS)
-        {
-            this.deviceName = deviceName;
-            this.requestedWidth = requestedWidth;
-            this.requestedHeight = requestedHeight;
-            this.requestedFPS = requestedFPS;
-            m_Width = m_Height = 16;
-        }
-
-        public static WebCamDevice[] devices { get { return new WebCamDevice[0]; } }
-        public string deviceName { get; set; }
-        public float requestedFPS { get; set; }
-        public int requestedWidth { get; set; }
-        public int requestedHeight { get; set; }
-        public bool isPlaying { get { return m_Playing; } }
-        public bool didUpdateThisFrame { get { return m_Playing; } }
-        public int videoRotationAngle { get { return 0; } }
-        public bool videoVerticallyMirrored { get { return false; } }
-        public Vector2? autoFocusPoint { get; set; }
-
-        public void Play()
-        {
-            m_Playing = true;
-            if (requestedWidth > 0) m_Width = requestedWidth;
-            if (requestedHeight > 0) m_Height = requestedHeight;
-        }
-
-        public void Pause() { m_Playing = false; }
-        public void Stop() { m_Playing = false; }
-        public Color GetPixel(int x, int y) { return Color.clear; }
-        public Color[] GetPixels() { return new Color[m_Width * m_Height]; }
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight) { return new Color[blockWidth * blockHeight]; }
-        public Color32[] GetPixels32() { return new Color32[m_Width * m_Height]; }
-        public Color32[] GetPixels32(Color32[] colors) { return colors ?? GetPixels32(); }
-    }
-
     public enum SpriteMeshType { FullRect = 0, Tight = 1 }
     public enum SpritePackingMode { Tight = 0, Rectangle = 1 }
 
