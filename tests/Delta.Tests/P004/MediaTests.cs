@@ -1,6 +1,11 @@
 using System;
 using System.Linq;
+using Delta.Avatar;
 using Delta.Core.Utility;
+using Delta.Network.Container;
+using Delta.Network.WebRequest;
+using Delta.Ui.GameMenu.VoiceChat;
+using ImageDistribution;
 using mmvv;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -26,6 +31,7 @@ namespace Delta.Tests.P004
 
         public override void Dispose()
         {
+            if (ImageDistributionManager.getInstance != null) ImageDistributionManager.Instance.Destroy();
             MMVVEngineManager.Instance.Destroy();
             AppConfig.VoiceChatEnabled = savedVoice;
             Environment.SetEnvironmentVariable("DELTA_VOICE_SERVER", null);
@@ -48,15 +54,84 @@ namespace Delta.Tests.P004
         }
 
         // The other user: an engine of its own in the same room.
-        MMVVEngine Other(string uuid, string type, string roomId, MMVVEngine.CastMode castMode, bool transmission)
+        MMVVEngine Other(string uuid, string type, string roomId, MMVVEngine.CastMode castMode, bool transmission, MMVVEngine.UseMode useMode = MMVVEngine.UseMode.Sound)
         {
             var manager = new MMVVEngineManager { serverIp = "127.0.0.1" };
             manager.Login(uuid, "room-1");
             bool joined = false;
-            var prop = new MMVVEngineManager.ConnectProperties { serverInfos = VoiceServer, castMode = castMode, skipNearcastDistanceCheck = true };
+            var prop = new MMVVEngineManager.ConnectProperties { serverInfos = VoiceServer, castMode = castMode, useMode = useMode, skipNearcastDistanceCheck = true };
             manager.Connect(type, null, roomId, transmission, prop, () => joined = true, null, null);
             Assert.True(EngineLoop.TickUntil(() => joined, 600));
             return manager.GetMMVVEngine(type, null);
+        }
+
+        // The image distribution manager as the boot makes it, with the event's camera settings read as the main scene reads them.
+        ImageDistributionServiceManager BootImageDistribution()
+        {
+            WebRequestManager.SSLEnabled = false;
+            var go = UnityEngine.Object.Instantiate(Resources.Load("Prefab/ImageDistribution/ImageDistributionServiceManager") as GameObject);
+            EngineLoop.Tick();
+            EventTicketInfo ticket = null;
+            WebRequestManager.Instance.StartRequest(TicketGuestContainer.URL, WebRequestManager.ReceiveType.Json, TicketGuestContainer.GetRequestData(),
+                () => ticket = TicketGuestContainer.GetResponse(WebRequestManager.Instance.JsonText).__dat.eventTicketInfo);
+            Assert.True(EngineLoop.TickUntil(() => ticket != null, 500));
+            UserInfoManager.Instance.eventTicketInfo = ticket;
+            var service = go.GetComponent<ImageDistributionServiceManager>();
+            service.WorldJoinSetUp();
+            return service;
+        }
+
+        static VoiceChatInfo VoiceChatUser(string uuid, bool self)
+        {
+            var info = new VoiceChatInfo { isSelfPlayer = self, voiceChatMode = UserInfoManager.VoiceChatMode.Loudspeaker, camResolutionWidth = 32, camResolutionHeight = 24 };
+            info.userBaseInfoDisplayController.uuid = uuid;
+            VoiceChatInfoManager.Instance.AddVoiceChatInfo(uuid, info);
+            return info;
+        }
+
+        // What a camera device sees: a colour per column.
+        static Color32[] Picture(int width, int height)
+        {
+            var pixels = new Color32[width * height];
+            for (int i = 0; i < pixels.Length; i++) pixels[i] = new Color32((byte)(i % width * 8), 200, 40, 255);
+            return pixels;
+        }
+
+        [Fact]
+        public void Webcam_BsCameraFramesShowInAsChatCamera()
+        {
+            Boot("character-A");
+            var a = BootImageDistribution();
+            VoiceChatUser("character-A", true);
+            var b = VoiceChatUser("character-B", false);
+            a.ConnectForChat(MMVVServiceManager.ConnectionType.PrivateWorld, "private-room-1");
+            var chat = a.GetConnectionInfoFromConnectionType(MMVVServiceManager.ConnectionType.PrivateWorld);
+            Assert.NotNull(chat);
+            Assert.True(EngineLoop.TickUntil(() => MMVVServiceManager.Instance.IsConnected(chat.videoConnectionType, chat.videoConnectionAlias), 600));
+
+            // B: its camera and its cast controller on the chat camera channel.
+            var bEngine = Other("character-B", "WebCameraForChat", chat.roomId, MMVVEngine.CastMode.OTHERCAST, false, MMVVEngine.UseMode.Video);
+            WebCamTexture.StandInFeed(null, 32, 24, Picture(32, 24));
+            var camera = new WebCamTexture(WebCamTexture.devices[0].name, 320, 240);
+            camera.Play();
+            var frame = new Texture2D(camera.width, camera.height, TextureFormat.RGBA32, false);
+            frame.SetPixels32(camera.GetPixels32());
+            frame.Apply();
+            var cast = new CastController();
+            cast.Initialize(CastController.UseMode.Chat);
+            cast.mmvvEngine = bEngine;
+            cast.SetTexture(frame);
+            cast.encodeEnabled = true;
+
+            WebCamImage image = null;
+            Assert.True(EngineLoop.TickUntil(() =>
+            {
+                cast.Encode();
+                image = a.GetWebCamImage("character-B");
+                return image != null && image.image.sprite != null && image.image.sprite.texture.GetPixel(10, 12).r > 0.3f;
+            }, 600), "B's frames: " + cast.castCounter + " cast");
+            Assert.Equal(new Color32(80, 200, 40, 255), (Color32)image.image.sprite.texture.GetPixel(10, 12));
+            cast.Destroy();
         }
 
         [Fact]
