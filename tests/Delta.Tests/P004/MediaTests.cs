@@ -26,6 +26,7 @@ namespace Delta.Tests.P004
         public MediaTests()
         {
             AppConfig.VoiceChatEnabled = true;
+            WebRequestManager.SSLEnabled = false;   // as AppStarter sets it for the plain-HTTP stand-in
             Environment.SetEnvironmentVariable("DELTA_VOICE_SERVER", "127.0.0.1");
         }
 
@@ -68,7 +69,6 @@ namespace Delta.Tests.P004
         // The image distribution manager as the boot makes it, with the event's camera settings read as the main scene reads them.
         ImageDistributionServiceManager BootImageDistribution()
         {
-            WebRequestManager.SSLEnabled = false;
             var go = UnityEngine.Object.Instantiate(Resources.Load("Prefab/ImageDistribution/ImageDistributionServiceManager") as GameObject);
             EngineLoop.Tick();
             EventTicketInfo ticket = null;
@@ -103,26 +103,14 @@ namespace Delta.Tests.P004
             Boot("character-A");
             var a = BootImageDistribution();
             VoiceChatUser("character-A", true);
-            var b = VoiceChatUser("character-B", false);
+            VoiceChatUser("character-B", false);
             a.ConnectForChat(MMVVServiceManager.ConnectionType.PrivateWorld, "private-room-1");
             var chat = a.GetConnectionInfoFromConnectionType(MMVVServiceManager.ConnectionType.PrivateWorld);
             Assert.NotNull(chat);
             Assert.True(EngineLoop.TickUntil(() => MMVVServiceManager.Instance.IsConnected(chat.videoConnectionType, chat.videoConnectionAlias), 600));
 
             // B: its camera and its cast controller on the chat camera channel.
-            var bEngine = Other("character-B", "WebCameraForChat", chat.roomId, MMVVEngine.CastMode.OTHERCAST, false, MMVVEngine.UseMode.Video);
-            WebCamTexture.StandInFeed(null, 32, 24, Picture(32, 24));
-            var camera = new WebCamTexture(WebCamTexture.devices[0].name, 320, 240);
-            camera.Play();
-            var frame = new Texture2D(camera.width, camera.height, TextureFormat.RGBA32, false);
-            frame.SetPixels32(camera.GetPixels32());
-            frame.Apply();
-            var cast = new CastController();
-            cast.Initialize(CastController.UseMode.Chat);
-            cast.mmvvEngine = bEngine;
-            cast.SetTexture(frame);
-            cast.encodeEnabled = true;
-
+            var cast = CameraCast(Other("character-B", "WebCameraForChat", chat.roomId, MMVVEngine.CastMode.OTHERCAST, false, MMVVEngine.UseMode.Video), CastController.UseMode.Chat);
             WebCamImage image = null;
             Assert.True(EngineLoop.TickUntil(() =>
             {
@@ -131,6 +119,68 @@ namespace Delta.Tests.P004
                 return image != null && image.image.sprite != null && image.image.sprite.texture.GetPixel(10, 12).r > 0.3f;
             }, 600), "B's frames: " + cast.castCounter + " cast");
             Assert.Equal(new Color32(80, 200, 40, 255), (Color32)image.image.sprite.texture.GetPixel(10, 12));
+            cast.Destroy();
+        }
+
+        T Request<T>(string url, BaseRequestData form, Func<string, T> read) where T : class
+        {
+            T answer = null;
+            WebRequestManager.Instance.StartRequest(url, WebRequestManager.ReceiveType.Json, form, () => answer = read(WebRequestManager.Instance.JsonText));
+            Assert.True(EngineLoop.TickUntil(() => answer != null, 500), url);
+            return answer;
+        }
+
+        // A cast controller of B's sending what B's camera sees on engine.
+        static CastController CameraCast(MMVVEngine engine, CastController.UseMode mode)
+        {
+            WebCamTexture.StandInFeed(null, 32, 24, Picture(32, 24));
+            var camera = new WebCamTexture(WebCamTexture.devices[0].name, 320, 240);
+            camera.Play();
+            var frame = new Texture2D(camera.width, camera.height, TextureFormat.RGBA32, false);
+            frame.SetPixels32(camera.GetPixels32());
+            frame.Apply();
+            var cast = new CastController();
+            cast.Initialize(mode);
+            cast.mmvvEngine = engine;
+            cast.SetTexture(frame);
+            cast.encodeEnabled = true;
+            return cast;
+        }
+
+        [Fact]
+        public void ShareCamera_AFindsBsShareOnTheMonitorAndShowsItsFrames()
+        {
+            // B logs in and starts sharing its camera on the room's monitor.
+            string b = Request(LoginContainer.URL, LoginContainer.GetRequestData("device-B", "room"), j => LoginContainer.GetResponse(j).__dat).characterUuid;
+            Request(GimmickContentShareCameraPlayContainer.URL, GimmickContentShareCameraPlayContainer.GetRequestData(7, "ShareMonitor", 32, 24, 0), GimmickContentShareCameraPlayContainer.GetResponse);
+
+            // A logs in and is in the room's world.
+            var login = Request(LoginContainer.URL, LoginContainer.GetRequestData("device-A", "room"), j => LoginContainer.GetResponse(j).__dat);
+            UserInfoManager.Instance.enabled = true;
+            EngineLoop.TickUntil(() => UserInfoManager.Instance.UserInfo != null, 5);
+            UserInfoManager.Instance.UserInfo.SetLoginData(new LoginInfomation { characterUuid = login.characterUuid, accountToken = login.accountToken, characterId = login.characterId, accessKey = login.accessKey });
+            Boot(login.characterUuid);
+            var a = BootImageDistribution();
+            Delta.VtClient.IW_Bridge.Instance.Initialize();
+            new GameObject("IW_Bridge").AddComponent<Delta.VtClient.Gimmick.IW_BridgeGimmick>();
+            RoomInfoManager.Instance.roomInfo = new RoomInfo { roomId = 7 };
+
+            // A's monitor asks for the share and joins B's camera channel.
+            var monitor = new GameObject("ShareMonitor", typeof(RectTransform));
+            var screen = monitor.AddComponent<UnityEngine.UI.Image>();
+            a.PlayShareWebCamReceiver(monitor);
+            Assert.True(EngineLoop.TickUntil(() => a.IsShareWebCamReceiverEnabled(monitor), 500), string.Join("\n", ServerLog));
+            MMVVEngine aEngine = null;
+            Assert.True(EngineLoop.TickUntil(() => (aEngine = MMVVEngineManager.Instance.mmvvEngines.Where(e => e.Key.StartsWith("WebCameraForShare/")).Select(e => e.Value).FirstOrDefault()) != null
+                && aEngine.CompareState(MMVVEngine.State.JOIN_SUCCESS), 600));
+
+            var cast = CameraCast(Other(b, "WebCameraForShare", aEngine.appRoomId, MMVVEngine.CastMode.OTHERCAST, false, MMVVEngine.UseMode.Video), CastController.UseMode.Share);
+            Assert.True(EngineLoop.TickUntil(() =>
+            {
+                cast.Encode();
+                return screen.sprite != null && screen.sprite.texture.GetPixel(10, 12).r > 0.3f;
+            }, 600), "B's frames: " + cast.castCounter + " cast");
+            Assert.Equal(new Color32(80, 200, 40, 255), (Color32)screen.sprite.texture.GetPixel(10, 12));
             cast.Destroy();
         }
 
