@@ -1173,6 +1173,8 @@ namespace ImageDistribution
                     if (mmvvEngine != null)
                     {
                         mmvvEngine.RecvDataCallback = RecvDataMonitorScreen;
+                        // The cast controller prepared above sends the desktop on this connection.
+                        imageDistributionManager_.castController.mmvvEngine = mmvvEngine;
                     }
                 });
 

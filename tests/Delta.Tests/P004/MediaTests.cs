@@ -185,6 +185,48 @@ namespace Delta.Tests.P004
         }
 
         [Fact]
+        public void DesktopShare_BsMonitorReachesA()
+        {
+            AppConfig.MonitorScreenShareEnabled = true;
+            var desktop = new byte[160 * 90 * 4];
+            for (int i = 0; i < desktop.Length; i += 4) { desktop[i] = 30; desktop[i + 1] = 100; desktop[i + 2] = 200; desktop[i + 3] = 255; }
+            SL.Screen_Capture.StandInDesktop.SetMonitors(new SL.Screen_Capture.CaptureRect(0, 0, 160, 90));
+            SL.Screen_Capture.StandInDesktop.WritePixels(0, desktop);
+            try
+            {
+                // B shares its desktop through its image distribution manager.
+                var service = Boot("character-B");
+                var b = BootImageDistribution();
+                b.SetupMonitorScreen();
+                Assert.True(EngineLoop.TickUntil(() => service.IsConnected(MMVVServiceManager.ConnectionType.ImageDistribution), 600));
+
+                // A on the same channel gets B's frames: the monitor, cropped square to the cast size.
+                var a = Other("character-A", "ImageDistribution", service.GetMMVVEngine(MMVVServiceManager.ConnectionType.ImageDistribution).appRoomId, MMVVEngine.CastMode.OTHERCAST, false, MMVVEngine.UseMode.Video);
+                byte[] received = null;
+                a.RecvDataCallback = (engine, data, seqnum, seqnumSub, sender, senderAppId) => received = data;
+                Assert.True(EngineLoop.TickUntil(() => received != null, 600), "nothing cast");
+
+                int size = MonitorScreenController.CastTextureSize;
+                var pixels = new Color32[size * size];
+                var handle = System.Runtime.InteropServices.GCHandle.Alloc(pixels, System.Runtime.InteropServices.GCHandleType.Pinned);
+                var packet = System.Runtime.InteropServices.GCHandle.Alloc(received, System.Runtime.InteropServices.GCHandleType.Pinned);
+                IntPtr decoder = FFmpeg.CreateDecoder();
+                FFmpeg.Decode(decoder, packet.AddrOfPinnedObject(), received.Length, size, size);
+                FFmpeg.UpdateTexture2D(decoder, handle.AddrOfPinnedObject(), size, size);
+                FFmpeg.DeleteDecoder(decoder);
+                packet.Free();
+                handle.Free();
+                Assert.Equal(new Color32(200, 100, 30, 255), pixels[size * size / 2 + size / 2]);
+                b.FinishMonitorScreen();
+            }
+            finally
+            {
+                AppConfig.MonitorScreenShareEnabled = false;
+                SL.Screen_Capture.StandInDesktop.SetMonitors(new SL.Screen_Capture.CaptureRect(0, 0, 1920, 1080));
+            }
+        }
+
+        [Fact]
         public void Voice_BsToneIsPlayedByAsEngine()
         {
             // B talks through the app's own driver; A listens with an engine of its own.
