@@ -227,6 +227,46 @@ namespace Delta.Tests.P004
         }
 
         [Fact]
+        public void ShareCamera_AStoppedShareIsNotJoined()
+        {
+            Request(LoginContainer.URL, LoginContainer.GetRequestData("device-B", "room"), j => LoginContainer.GetResponse(j).__dat);
+            Request(GimmickContentShareCameraPlayContainer.URL, GimmickContentShareCameraPlayContainer.GetRequestData(7, "ShareMonitor", 32, 24, 0), GimmickContentShareCameraPlayContainer.GetResponse);
+            Request(GimmickContentShareCameraStopContainer.URL, GimmickContentShareCameraStopContainer.GetRequestData(7, "ShareMonitor"), GimmickContentShareCameraStopContainer.GetResponse);
+
+            Boot("character-A");
+            var a = BootImageDistribution();
+            RoomInfoManager.Instance.roomInfo = new RoomInfo { roomId = 7 };
+            var monitor = new GameObject("ShareMonitor", typeof(RectTransform));
+            a.PlayShareWebCamReceiver(monitor);
+            Assert.True(EngineLoop.TickUntil(() => ServerLog.Count(l => l.Contains("share_camera/status")) > 0, 500));
+            EngineLoop.TickUntil(() => false, 10);
+            Assert.False(a.IsShareWebCamReceiverEnabled(monitor));
+            Assert.DoesNotContain(MMVVEngineManager.Instance.mmvvEngines.Keys, key => key.StartsWith("WebCameraForShare/"));
+        }
+
+        [Fact]
+        public void OpusDecoder_ConcealsDtxFramesAndEmptyPackets()
+        {
+            var encoder = new POpusCodec.OpusEncoder(POpusCodec.Enums.SamplingRate.Sampling24000, POpusCodec.Enums.Channels.Mono, 20000, POpusCodec.Enums.OpusApplicationType.Voip, POpusCodec.Enums.Delay.Delay40ms) { DtxEnabled = true };
+            var decoder = new POpusCodec.OpusDecoder(POpusCodec.Enums.SamplingRate.Sampling24000, POpusCodec.Enums.Channels.Mono);
+            Assert.Empty(decoder.DecodePacketFloat(new byte[0], 0));   // nothing to conceal before the first frame
+
+            ushort seqnum = 1;
+            int dtxPackets = 0;
+            for (int frame = 0; frame < 40; frame++, seqnum++)
+            {
+                var pcm = new short[960];
+                if (frame < 10)
+                    for (int i = 0; i < pcm.Length; i++) pcm[i] = (short)(8000 * Math.Sin(2 * Math.PI * 440 * (frame * 960 + i) / 24000.0));
+                byte[] packet = encoder.Encode(pcm);
+                if (packet.Length <= 2) dtxPackets++;
+                Assert.Equal(960, decoder.DecodePacketFloat(packet, seqnum).Length);
+            }
+            Assert.True(dtxPackets > 0);
+            Assert.Equal(960, decoder.DecodePacketFloat(new byte[0], seqnum).Length);   // a lost frame of the last frame's length
+        }
+
+        [Fact]
         public void Voice_BsToneIsPlayedByAsEngine()
         {
             // B talks through the app's own driver; A listens with an engine of its own.
