@@ -21,7 +21,9 @@ namespace Delta.Tests.P004
     [Collection("Engine")]
     public class MediaTests : ClientTest
     {
-        readonly bool savedVoice = AppConfig.VoiceChatEnabled;
+        readonly bool savedVoice = AppConfig.VoiceChatEnabled, savedSsl = WebRequestManager.SSLEnabled;
+        // the world's bridge sets the scheme of local files for the whole process
+        readonly IwSdk.Component.Gimmick.IW_WorldBuffer.FileSystemSchemeDelegate savedScheme = IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme;
 
         public MediaTests()
         {
@@ -35,6 +37,8 @@ namespace Delta.Tests.P004
             if (ImageDistributionManager.getInstance != null) ImageDistributionManager.Instance.Destroy();
             MMVVEngineManager.Instance.Destroy();
             AppConfig.VoiceChatEnabled = savedVoice;
+            WebRequestManager.SSLEnabled = savedSsl;
+            IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme = savedScheme;
             Environment.SetEnvironmentVariable("DELTA_VOICE_SERVER", null);
             base.Dispose();
         }
