@@ -231,6 +231,53 @@ namespace Delta.Tests.P004
         }
 
         [Fact]
+        public void ShareCamera_BStartsFromTheSetupPopupAndASeesTheShareAndItsFrames()
+        {
+            // B logs in, is in the room's world and picks its camera in the set-up popup.
+            Delta.SaveData.SaveDataManager.Initialize();   // as the boot does: the chosen camera is saved per user
+            var login = Request(LoginContainer.URL, LoginContainer.GetRequestData("device-B", "room"), j => LoginContainer.GetResponse(j).__dat);
+            UserInfoManager.Instance.enabled = true;
+            EngineLoop.TickUntil(() => UserInfoManager.Instance.UserInfo != null, 5);
+            UserInfoManager.Instance.UserInfo.SetLoginData(new LoginInfomation { characterUuid = login.characterUuid, accountToken = login.accountToken, characterId = login.characterId, accessKey = login.accessKey });
+            Boot(login.characterUuid);
+            var b = BootImageDistribution();
+            Delta.VtClient.IW_Bridge.Instance.Initialize();
+            new GameObject("IW_Bridge").AddComponent<Delta.VtClient.Gimmick.IW_BridgeGimmick>();
+            RoomInfoManager.Instance.roomInfo = new RoomInfo { roomId = 7 };
+            WebCamTexture.StandInFeed(null, 32, 24, Picture(32, 24));
+            var monitor = new GameObject("ShareMonitor", typeof(RectTransform));
+            monitor.AddComponent<UnityEngine.UI.Image>();
+
+            b.PlayShareWebCamSender(monitor, 0);
+            var popup = Delta.Ui.Common.PopupManager.Instance.GetPopup() as Delta.Ui.Common.SetupShareCameraPopup;
+            Assert.NotNull(popup);
+            var ok = popup.eventbtn.GetComponent<UnityEngine.UI.Button>();
+            Assert.True(EngineLoop.TickUntil(() => ok.interactable, 500), "the camera never started");
+            popup.eventbtn.ButtonAction_play();
+            Assert.True(EngineLoop.TickUntil(() => b.IsShareWebCamSenderEnabled(monitor), 500), string.Join("\n", ServerLog));
+
+            // A sees the share on the monitor (the server's status) and B's frames on B's camera channel.
+            // (B's own request queue stops at the sync message to the world, which this test has no realtime room for.)
+            string answer;
+            using (var web = new System.Net.WebClient())
+                answer = System.Text.Encoding.UTF8.GetString(web.UploadValues("http://127.0.0.1:" + Server.HttpPort + "/" + GimmickContentShareCameraStatusContainer.URL,
+                    new System.Collections.Specialized.NameValueCollection { { "room_id", "7" }, { "gimmick_name", "ShareMonitor" } }));
+            var status = GimmickContentShareCameraStatusContainer.GetResponse(answer).__dat;
+            Assert.Equal(1, status.status);
+            Assert.Equal(login.characterUuid, status.shareCharacterUuid);
+            Assert.Equal(32, status.resolutionWidth);
+            MMVVEngine bEngine = null;
+            Assert.True(EngineLoop.TickUntil(() => (bEngine = MMVVEngineManager.Instance.mmvvEngines.Where(e => e.Key.StartsWith("WebCameraForShare/")).Select(e => e.Value).FirstOrDefault()) != null
+                && bEngine.CompareState(MMVVEngine.State.JOIN_SUCCESS), 600));
+            var a = Other("character-A", "WebCameraForShare", bEngine.appRoomId, MMVVEngine.CastMode.OTHERCAST, false, MMVVEngine.UseMode.Video);
+            byte[] received = null;
+            a.RecvDataCallback = (engine, data, seqnum, seqnumSub, sender, senderAppId) => received = data;
+            Assert.True(EngineLoop.TickUntil(() => received != null, 600), "nothing cast");
+            Assert.Equal(32, BitConverter.ToInt32(received, 0));   // the codec stand-in's frame: width, height, pixels
+            Assert.Equal(24, BitConverter.ToInt32(received, 4));
+        }
+
+        [Fact]
         public void ShareCamera_AStoppedShareIsNotJoined()
         {
             Request(LoginContainer.URL, LoginContainer.GetRequestData("device-B", "room"), j => LoginContainer.GetResponse(j).__dat);
