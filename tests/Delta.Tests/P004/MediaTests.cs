@@ -85,12 +85,12 @@ namespace Delta.Tests.P004
             return service;
         }
 
-        static VoiceChatInfo VoiceChatUser(string uuid, bool self)
+        // A voice chat user as the room's sync reports one (a loudspeaker's camera shows in the wipe list).
+        static void VoiceChatUser(string uuid, bool self)
         {
             var info = new VoiceChatInfo { isSelfPlayer = self, voiceChatMode = UserInfoManager.VoiceChatMode.Loudspeaker, camResolutionWidth = 32, camResolutionHeight = 24 };
             info.userBaseInfoDisplayController.uuid = uuid;
             VoiceChatInfoManager.Instance.AddVoiceChatInfo(uuid, info);
-            return info;
         }
 
         // What a camera device sees: a colour per column.
