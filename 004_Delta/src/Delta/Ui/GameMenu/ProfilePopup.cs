@@ -894,7 +894,7 @@ namespace Delta.Ui.GameMenu
                 // 自分のプロフィールを見た場合
                 if (userType == UserType.User)
                 {
-                    PopupProfileSocialList popup = (PopupProfileSocialList)PopupManager.Instance.OpenPopup("Profile_list", false);
+                    PopupProfileSocialList popup = (PopupProfileSocialList)PopupManager.Instance.OpenPopup(UIPrefabPath.Profile_list, false);
                     popup.Initialize(Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_profilepopup_1_1"), userBaseInfoDisplayController.uuid, SocialType.Requested, userType, SelectNodeOpenProfile);
                 }
                 else
@@ -950,13 +950,13 @@ namespace Delta.Ui.GameMenu
 
         public void FriendList()
         {
-            PopupProfileSocialList popup = (PopupProfileSocialList)PopupManager.Instance.OpenPopup("Profile_list", false);
+            PopupProfileSocialList popup = (PopupProfileSocialList)PopupManager.Instance.OpenPopup(UIPrefabPath.Profile_list, false);
             popup.Initialize(Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_profilepopup_2_1"), userBaseInfoDisplayController.uuid, SocialType.Friend, userType, SelectNodeOpenProfile);
         }
 
         public void FavoriteList()
         {
-            PopupProfileSocialList popup = (PopupProfileSocialList)PopupManager.Instance.OpenPopup("Profile_list", false);
+            PopupProfileSocialList popup = (PopupProfileSocialList)PopupManager.Instance.OpenPopup(UIPrefabPath.Profile_list, false);
             popup.Initialize(Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_profilepopup_3_1"), userBaseInfoDisplayController.uuid, SocialType.Favorite, userType, SelectNodeOpenProfile);
         }
 
@@ -1561,7 +1561,7 @@ namespace Delta.Ui.GameMenu
                 switch (friendStatus)
                 {
                     case 0://未登録
-                        newButton = SetButtonChange(friendButton, (int)ProfileButtonType.Cancel, (int)ProfileButtonType.MAX);
+                        newButton = SetButtonChange(friendButton, (int)ProfileButtonType.Registration, (int)ProfileButtonType.MAX);
                         break;
                     case 1://申請済み
                         newButton = SetButtonChange(friendButton, (int)ProfileButtonType.Reject, (int)ProfileButtonType.MAX);
@@ -1570,7 +1570,7 @@ namespace Delta.Ui.GameMenu
                         newButton = SetButtonChange(friendButton, (int)ProfileButtonType.Accept, (int)ProfileButtonType.MAX);
                         break;
                     default://その他（フレンド含む）
-                        newButton = SetButtonChange(friendButton, (int)ProfileButtonType.Registration, (int)ProfileButtonType.MAX);
+                        newButton = SetButtonChange(friendButton, (int)ProfileButtonType.Cancel, (int)ProfileButtonType.MAX);
                         break;
                 }
             }
