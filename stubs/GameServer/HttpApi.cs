@@ -147,6 +147,11 @@ namespace GameServer
                 Reply(c, 200, new JObject { ["__bas"] = Bas(), ["__dat"] = dat }.ToString(Newtonsoft.Json.Formatting.None));
                 log("http " + path + (own ? " -> OK" : " -> OK (plain, nothing to answer)"));
             }
+            catch (ApiError e)
+            {
+                Reply(c, 200, Error(e.Code, e.Message));
+                log("http " + path + " -> error " + e.Code);
+            }
             catch (Exception e)
             {
                 Reply(c, 500, Error(-500, e.Message));
@@ -277,8 +282,8 @@ namespace GameServer
 
         Account TokenFits(Dictionary<string, string> f)
         {
-            var a = accounts.ByUuid(Get(f, "character_uuid"));
-            return a != null && a.Token == Get(f, "account_token") ? a : null;
+            // The token names its login: the character UUID saved beside it may be an earlier login's.
+            return accounts.ByToken(Get(f, "account_token"));
         }
 
         JObject LoginAccountToken(Dictionary<string, string> f)
