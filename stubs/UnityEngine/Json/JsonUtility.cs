@@ -37,6 +37,8 @@ namespace UnityEngine
             var root = Parser.Parse(json) as Dictionary<string, object>;
             if (root == null) throw new ArgumentException("JSON must represent an object type.");
             object result = Create(type);
+            // as the engine's serializer makes it: a string, array, list or [Serializable] class field the text leaves out is empty, not null
+            StandIn.Cloner.FillSerializedDefaults(result, StopAt(type), 0);
             return Reader.ReadInto(result, type, root, 0);
         }
 

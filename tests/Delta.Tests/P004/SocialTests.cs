@@ -99,5 +99,103 @@ namespace Delta.Tests.P004
                 Assert.False(profile.gameObject.activeSelf);
             }
         }
+
+        static T Find<T>(Component root, string path) where T : Component { return root.transform.Find(path).GetComponent<T>(); }
+
+        /// <summary>A profile opened as the lists open one (PopupProfileSocialList.OnSelect), once its detail is in.</summary>
+        ProfilePopup OpenProfile(string uuid)
+        {
+            int seen = ServerLog.Count(l => l.Contains("profile/detail"));
+            var popup = PopupManager.Instance.OpenPopup<ProfilePopup>("Prefab/Menu/PopUp/Profile_user", false, false);
+            popup.Initialize(uuid);
+            Assert.True(EngineLoop.TickUntil(() => ServerLog.Count(l => l.Contains("profile/detail")) >= seen + 2, 600));
+            EngineLoop.Tick(2);
+            return popup;
+        }
+
+        static string[] Listed(SocialType type, string uuid)
+        {
+            string[] names = null;
+            SocialManager.RequestList(type, uuid, list => names = list.Select(c => c.name).ToArray());
+            Assert.True(EngineLoop.TickUntil(() => names != null, 600));
+            return names;
+        }
+
+        [Fact]
+        public void Profile_EditedByOneIsSeenByTheOther_AndAFriendRequestIsSentListedAndAccepted()
+        {
+            var b = EnterMainScene("device-b");
+            var a = LogIn("device-a");
+            OpenCommonMenu();
+            MainMenu.Instance.GameMenu.OpenMenu(UiColliderMenu.MenuObjectType.Profile);
+            var own = (ProfilePopup)MainMenu.Instance.GameMenu.GetMenuObj(UiColliderMenu.MenuObjectType.Profile);
+            Assert.True(EngineLoop.TickUntil(() => ServerSaw("profile/detail"), 600));
+            EngineLoop.Tick(2);
+            own.ProfileTextEdit();
+            var edit = PopupManager.Instance.GetPopup<PopupProfileTextEdit>();
+            Find<UnityEngine.UI.InputField>(edit, "Name").text = "Aiko";
+            Find<UnityEngine.UI.InputField>(edit, "Profile").text = "likes rooms with a view";
+            edit.Decision();
+            Assert.True(EngineLoop.TickUntil(() => ServerSaw("profile/edit") && PopupManager.Instance.GetPopup<PopupProfileTextEdit>() == null, 600));
+
+            var ofB = OpenProfile(b.characterUuid);
+            Assert.True(Find<Transform>(ofB, "FriendButton/FriendButton0").gameObject.activeSelf);   // no friend yet: request
+            ofB.Friend();
+            Assert.True(EngineLoop.TickUntil(() => ServerSaw("user_friend/request"), 600));
+            Assert.True(EngineLoop.TickUntil(() => Find<Transform>(ofB, "FriendButton/FriendButton2").gameObject.activeSelf, 60));
+
+            LogIn("device-b");
+            Assert.Equal(new[] { "Aiko" }, Listed(SocialType.Requested, b.characterUuid));
+            var ofA = OpenProfile(a.characterUuid);
+            Assert.Equal("Aiko", Find<UnityEngine.UI.Text>(ofA, "UserBaseInfo/Name").text);
+            Assert.Equal("likes rooms with a view", Find<UnityEngine.UI.Text>(ofA, "ProfileSentence").text);
+            Assert.True(Find<Transform>(ofA, "FriendButton/FriendButton3").gameObject.activeSelf);   // asked: accept
+            ofA.Friend();
+            Assert.True(EngineLoop.TickUntil(() => ServerSaw("user_friend/accept"), 600));
+            Assert.Equal(new[] { "Aiko" }, Listed(SocialType.Friend, b.characterUuid));
+            Assert.Empty(Listed(SocialType.Requested, b.characterUuid));
+        }
+
+        /// <summary>The account's default room as the one it is in (room/info), with the given users in it.</summary>
+        static RoomInfo EnterRoom(params RoomUserinfo[] users)
+        {
+            UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(UserInfoManager.Instance.UserInfo.DefaultInfo.DefaultRoomInfo, "");
+            bool got = false;
+            RoomInfoManager.Instance.GetRoomInfoFromAPI(() => got = true);
+            Assert.True(EngineLoop.TickUntil(() => got, 600));
+            foreach (var user in users) RoomInfoManager.Instance.AddJoinUser(user);
+            return RoomInfoManager.Instance.roomInfo;
+        }
+
+        [Fact]
+        public void VoiceChat_AnInvitationArrivesAsACard_AndAcceptingJoinsTheInvitersChannel()
+        {
+            var b = EnterMainScene("device-b");
+            var a = LogIn("device-a");
+            OpenCommonMenu();
+            var room = EnterRoom();
+            // the inviter's channel, made as SendApply makes it once confirmed
+            string channel = a.characterUuid + "-PVC-20260101120000";
+            Post("voice/channel/join", VoiceChannelJoinContainer.GetRequestData(VoiceChannelType.Private, (int)room.roomId, channel, JoinVoiceChannelMode.Force, 10));
+
+            LogIn("device-b");
+            var inviter = new RoomUserinfo { characterUuid = a.characterUuid, name = "A", isOnline = true };
+            EnterRoom(inviter);
+            PrivateVoiceChatManager.Instance.RecvPrivateVoiceChatInvite(inviter, new PrivateVoiceChatLogInfo
+            {
+                id = PrivateVoiceChatLogId.RecvApply, channelId = channel, from_uuid = a.characterUuid, to_uuid = b.characterUuid, name = "A",
+            });
+            var card = MainMenu.Instance.getReceiveInviteRequestPos.GetComponentInChildren<PrivateVoiceChatInvite>();
+            Assert.True(card.gameObject.activeSelf);
+            Find<UiColliderButton>(card, "Button").ButtonAction_play();
+            var profile = PopupManager.Instance.GetPopup<ProfilePopup>();
+            Assert.True(Find<Transform>(profile, "Buttons/AcceptButton").gameObject.activeSelf);
+            profile.OnClickAccept();
+
+            Assert.True(EngineLoop.TickUntil(() => PrivateVoiceChatManager.Instance.connectionState == ConnectionState.Connected, 600));
+            Assert.Equal(channel, PrivateVoiceChatManager.Instance.channelId);
+            var list = Post("voice/channel/list", VoiceChannelListContainer.GetRequestData(VoiceChannelType.Private, (int)room.roomId, channel));
+            Assert.Equal(2, (int)list["list"][0]["joinCount"]);
+        }
     }
 }
