@@ -1,5 +1,7 @@
 // Stand-in for the game's realtime (iw) server: rooms by world id, one player entity per joined link,
-// entities created by clients, and relays of nearcasts, unicasts and chat to the room's members.
+// entities created by clients, and relays of nearcasts, unicasts and chat to the room's members. Each entity keeps a
+// data block: a nearcast is written into it at its offset (the block grows to hold it), and an entity query answers
+// with the whole block.
 // Payload layouts are those of the client's iw/Client.cs (little endian).
 using System;
 using System.Collections.Generic;
@@ -116,7 +118,8 @@ namespace GameServer
                     r.U8();
                     byte[] data = r.Bytes();
                     if (!entities.TryGetValue(id, out var e)) break;
-                    e.Data = data;
+                    if (e.Data.Length < offset + data.Length) Array.Resize(ref e.Data, offset + data.Length);
+                    Buffer.BlockCopy(data, 0, e.Data, offset, data.Length);
                     if (type == 8) ToRoom(me, false, 4, new FieldWriter().U64(id).I32(x).I32(y).I32(z).ToArray(), RecordServer.Unreliable);
                     ToRoom(me, false, 3, new FieldWriter().U64(id).U16(offset).Bytes(data).ToArray());
                     log("rt " + peer + " nearcast entity " + id + " " + data.Length + " bytes");
@@ -143,6 +146,7 @@ namespace GameServer
                     byte[] data = r.Bytes();
                     ushort maxLen = r.U16();
                     var e = new Entity { Id = ++lastEntityId, Uuid = ++lastSerial, Type = EntityGimmick, Data = data, Owner = me };
+                    if (e.Data.Length < maxLen) Array.Resize(ref e.Data, maxLen);
                     entities[e.Id] = e;
                     peer.Send(14, new FieldWriter().U64(e.Id).F64(Now()).U16(maxLen).ToArray());
                     log("rt " + peer + " entity create -> " + e.Id);

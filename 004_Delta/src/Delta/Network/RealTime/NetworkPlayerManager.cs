@@ -554,8 +554,8 @@ namespace Delta.Network.RealTime
 				netObj = CreateAvatarObject(IWClient.Instance.PlayerEntityID, MunObjSync.ENTITY_TYPE.MyPlayerCharacter);
 				netObj.RpcSend_CharacterInfo(
 					SingletonMonoBehaviour<Avatar.UserInfoManager>.Instance.UserInfo.LoginInfo.characterUuid.ToString(),
-					SingletonMonoBehaviour<Avatar.UserInfoManager>.Instance.myProfileData.accountName,
-					SingletonMonoBehaviour<Avatar.UserInfoManager>.Instance.myProfileData.accountComment,
+					SingletonMonoBehaviour<Avatar.UserInfoManager>.Instance.myProfileData.accountName ?? "",
+					SingletonMonoBehaviour<Avatar.UserInfoManager>.Instance.myProfileData.accountComment ?? "",
 					SingletonMonoBehaviour<Avatar.UserInfoManager>.Instance.UserInfo.LoginInfo.characterId
 					);
 				netObj.RpcSend_MicIcon(SingletonMonoBehaviour<Core.Utility.MMVVServiceManager>.Instance.GetMicIsMute());

@@ -201,12 +201,12 @@ namespace IwSdk.Component.Gimmick
         }
 
         //--------------------------------------------------------------
-        // ニアキャスト用の整数座標（センチメートル）
+        // ニアキャスト用の整数座標（0.1単位、NetworkPlayerManager.EntityPosition が 10 で割る）
         public static void ConvertNearcastPosition(Vector3 position, ref int x, ref int y, ref int z)
         {
-            x = Mathf.RoundToInt(position.x * 100f);
-            y = Mathf.RoundToInt(position.y * 100f);
-            z = Mathf.RoundToInt(position.z * 100f);
+            x = Mathf.RoundToInt(position.x * 10f);
+            y = Mathf.RoundToInt(position.y * 10f);
+            z = Mathf.RoundToInt(position.z * 10f);
         }
 
         //--------------------------------------------------------------
