@@ -6,7 +6,7 @@ namespace Delta.Device
 {
     /// <summary>
     /// 端末ごとの移動とカメラの操作のベース。カメラリグ(このオブジェクト)をアバターに合わせて動かす。
-    /// 操作は EnableControl が true で、EnableControlStacker に止めているキーが無い間だけ OnUpdate で行う
+    /// 操作は Initialize の後、EnableControl が true で、EnableControlStacker に止めているキーが無い間だけ OnUpdate で行う
     /// </summary>
     public class MoveController : BaseCameraController
     {
@@ -112,7 +112,7 @@ namespace Delta.Device
         private void Update()
         {
             onGUI = EventSystem.current != null && EventSystem.current.IsPointerOverGameObject();
-            if (EnableControl)
+            if (moveMgr && EnableControl)
             {
                 OnUpdate();
             }
