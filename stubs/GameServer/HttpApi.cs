@@ -328,7 +328,7 @@ namespace GameServer
             return new JObject
             {
                 ["roomUuid"] = uuid, ["roomId"] = id, ["roomName"] = "room " + id,
-                ["binaryCode"] = "", ["binarySize"] = 0, ["binaryVersion"] = 0, ["characterId"] = 0, ["eventId"] = 0,
+                ["binaryCode"] = WorldBinaryCode, ["binarySize"] = 0, ["binaryVersion"] = WorldBinaryVersion, ["characterId"] = 0, ["eventId"] = 0,
                 ["nearDistance"] = NearDistance, ["farDistance"] = FarDistance, ["roomJoinRealNum"] = usersIn((ulong)id).Count,
                 ["roomJoinMaxNum"] = RoomCapacity, ["roomProfile"] = "",
             };

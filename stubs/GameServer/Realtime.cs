@@ -1,7 +1,7 @@
 // Stand-in for the game's realtime (iw) server: rooms by world id, one player entity per joined link,
 // entities created by clients, and relays of nearcasts, unicasts and chat to the room's members. Each entity keeps a
-// data block: a nearcast is written into it at its offset (the block grows to hold it), and an entity query answers
-// with the whole block.
+// data block (a player's as long as its join's max length, a created entity's as its creation's): a nearcast is
+// written into it at its offset (the block grows to hold it), and an entity query answers with the whole block.
 // Payload layouts are those of the client's iw/Client.cs (little endian).
 using System;
 using System.Collections.Generic;
@@ -70,7 +70,7 @@ namespace GameServer
             {
                 ulong world = r.U64(), user = r.U64(), key = r.U64();
                 r.U16();
-                r.U16();
+                ushort maxLen = r.U16();
                 if (me != null) Leave(me);
                 if (!accounts.AccessKeyFits(user, key))
                 {
@@ -79,7 +79,7 @@ namespace GameServer
                     return;
                 }
                 me = new Member { Peer = peer, World = world, UserId = user };
-                var player = new Entity { Id = ++lastEntityId, Uuid = user, Type = EntityAvatar, Owner = me };
+                var player = new Entity { Id = ++lastEntityId, Uuid = user, Type = EntityAvatar, Data = new byte[maxLen], Owner = me };
                 player.HolderId = player.Id;
                 me.Player = player;
                 entities[player.Id] = player;

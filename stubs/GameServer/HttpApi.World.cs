@@ -1,0 +1,211 @@
+// Stand-in for the game's web API, world area: the binaries of worlds and avatars (binary/download, binary/crypt_key,
+// binary/info/avatar), the emotes a user owns (emote/list), default avatars (default_avatar/*) and the contents of a
+// room's gimmicks (gimmick_content/list, permission, reset). Worlds and avatars are art: each binary is a blank
+// placeholder, a bundle in the engine stand-in's plain format (see stubs/UnityEngine/Assets/AssetBundle.cs) holding
+// the components the client reads and no mesh, served encrypted as the client's encrypted bundle ("IWBD", body
+// length big-endian, the 16-byte IV, the AES-CBC body) with a key made for each binary when it is first asked for.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+    public sealed partial class HttpApi
+    {
+        const int CategoryWorld = 1, CategoryAvatar = 2;
+
+        /// <summary>The one world every room shows: its binary code and version.</summary>
+        public const string WorldBinaryCode = "wld_00000000-0000-4000-8000-000000000001";
+        const int WorldBinaryVersion = 1, AvatarBinaryVersion = 1;
+
+        readonly Dictionary<string, byte[]> binaryKeys = new Dictionary<string, byte[]>();
+        // per account uuid: its saved default-avatar slots; per room id and gimmick name: its contents were reset
+        readonly Dictionary<string, JArray> defaultAvatarSlots = new Dictionary<string, JArray>();
+        readonly Dictionary<string, int> gimmickResets = new Dictionary<string, int>();
+
+        partial void AddWorldAnswers()
+        {
+            files["binary/download"] = (rest, f) => Binary(Get(f, "binary_id"), Int(Get(f, "category")));
+            files["binary/crypt_key"] = (rest, f) => Known(Get(f, "binary_id"), Int(Get(f, "category"))) ? KeyOf(Get(f, "binary_id")) : null;
+            json["binary/info/avatar"] = AvatarInfo;
+            json["emote/list"] = f => WithAccount(f, a => new JObject
+            {
+                // every emote of the master is usable: none is sold here
+                ["userEmoteList"] = new JArray(),
+                ["shortcut"] = new JObject { ["shortcut1Id"] = 0, ["shortcut2Id"] = 0, ["shortcut3Id"] = 0 },
+            });
+            json["default_avatar/list"] = f => WithAccount(f, a => new JObject
+            {
+                ["slotList"] = new JArray(SlotsOf(a).Select(s => new JObject { ["slotNo"] = s["slotNo"], ["slotName"] = "slot " + s["slotNo"] })),
+                ["topsList"] = new JArray(), ["bottomsList"] = new JArray(), ["socksList"] = new JArray(), ["shoesList"] = new JArray(),
+                ["accessoryHeadList"] = new JArray(), ["accessoryFaceList"] = new JArray(), ["accessoryChestList"] = new JArray(),
+                ["accessoryBackList"] = new JArray(), ["accessoryArmList"] = new JArray(), ["accessoryEarList"] = new JArray(),
+            });
+            json["default_avatar/load"] = f => WithAccount(f, a => new JObject { ["slotList"] = SlotsOf(a) });
+            json["default_avatar/save"] = f => WithAccount(f, a =>
+            {
+                var slots = (JArray)JObject.Parse(Get(f, "slot_list"))["slotList"] ?? new JArray();
+                lock (defaultAvatarSlots) defaultAvatarSlots[a.Uuid] = slots;
+                return new JObject();
+            });
+            json["default_avatar/detail"] = f =>
+            {
+                // the first saved slot of the character asked for
+                var a = accounts.ByUuid(Get(f, "character_uuid"));
+                var list = new JArray();
+                var slot = a == null ? null : SlotsOf(a).FirstOrDefault();
+                if (slot != null) list.Add(new JObject { ["characterUuid"] = a.Uuid, ["defaultAvatar"] = slot["defaultAvatar"] });
+                return new JObject { ["list"] = list };
+            };
+            json["gimmick_content/list"] = f => new JObject
+            {
+                // no content is registered for a gimmick here: each kind's list is empty
+                ["gimmickPdf"] = new JArray(), ["gimmickMovieOnDemand"] = new JArray(), ["gimmickMovieLive"] = new JArray(),
+                ["gimmickWebview"] = new JArray(), ["gimmickBrowser"] = new JArray(), ["gimmickImage"] = new JArray(),
+                ["gimmickShareCamera"] = new JArray(), ["gimmickPikeViewer"] = new JArray(), ["gimmickVoiceChatArea"] = new JArray(),
+            };
+            // A gimmick of a room may be worked by the users joined to that room on the realtime port.
+            json["gimmick_content/permission"] = f => WithAccount(f, a => new JObject
+            {
+                ["isPermission"] = usersIn((ulong)Int(Get(f, "room_id"))).Contains((ulong)a.CharacterId),
+            });
+            json["gimmick_content/reset"] = f =>
+            {
+                string key = Get(f, "room_id") + "/" + Get(f, "gimmick_name");
+                lock (gimmickResets) gimmickResets[key] = gimmickResets.TryGetValue(key, out var n) ? n + 1 : 1;
+                return new JObject();
+            };
+        }
+
+        static int Int(string s) { return int.TryParse(s, out var v) ? v : 0; }
+
+        JArray SlotsOf(Account a)
+        {
+            lock (defaultAvatarSlots) return defaultAvatarSlots.TryGetValue(a.Uuid, out var s) ? s : new JArray();
+        }
+
+        /// <summary>The account whose own avatar a binary code names ("original-" and its character id), else null.</summary>
+        Account AvatarOwner(string code)
+        {
+            return code.StartsWith("original-") && ulong.TryParse(code.Substring(9), out var id) ? accounts.ByCharacterId(id) : null;
+        }
+
+        bool Known(string code, int category)
+        {
+            return category == CategoryWorld ? code == WorldBinaryCode : category == CategoryAvatar && AvatarOwner(code) != null;
+        }
+
+        JObject AvatarInfo(Dictionary<string, string> f)
+        {
+            string code = Get(f, "binary_code");
+            var a = AvatarOwner(code);
+            if (a == null) return null;
+            return new JObject
+            {
+                ["binaryInfo"] = new JObject
+                {
+                    ["binaryId"] = a.CharacterId, ["characterId"] = a.CharacterId.ToString(), ["binaryCode"] = code,
+                    ["binaryVersion"] = AvatarBinaryVersion, ["binaryName"] = a.Name, ["binaryProfile"] = a.Profile,
+                    ["binaryPath"] = "binary/download", ["publicStarted"] = "", ["publicEnded"] = "", ["created"] = "", ["modified"] = "",
+                },
+            };
+        }
+
+        byte[] KeyOf(string code)
+        {
+            lock (binaryKeys)
+            {
+                if (!binaryKeys.TryGetValue(code, out var key))
+                {
+                    key = new byte[32];
+                    using (var rng = RandomNumberGenerator.Create()) rng.GetBytes(key);
+                    binaryKeys[code] = key;
+                }
+                return key;
+            }
+        }
+
+        /// <summary>The encrypted bundle of a known world or avatar binary; null (not found) for any other.</summary>
+        byte[] Binary(string code, int category)
+        {
+            if (!Known(code, category)) return null;
+            var bundle = category == CategoryWorld ? WorldBundle(code) : AvatarBundle(code);
+            byte[] plain = Encoding.UTF8.GetBytes(bundle.ToString(Newtonsoft.Json.Formatting.None));
+            using (var aes = Aes.Create())
+            {
+                aes.Mode = CipherMode.CBC;
+                aes.Padding = PaddingMode.PKCS7;
+                aes.Key = KeyOf(code);
+                aes.GenerateIV();
+                byte[] body;
+                using (var e = aes.CreateEncryptor()) body = e.TransformFinalBlock(plain, 0, plain.Length);
+                var result = new List<byte>(Encoding.ASCII.GetBytes("IWBD"));
+                result.AddRange(new[] { (byte)(body.Length >> 24), (byte)(body.Length >> 16), (byte)(body.Length >> 8), (byte)body.Length });
+                result.AddRange(aes.IV);
+                result.AddRange(body);
+                return result.ToArray();
+            }
+        }
+
+        static JObject Component(string type, JObject fields = null, JObject refs = null)
+        {
+            var c = new JObject { ["m_Script"] = type };
+            if (fields != null) foreach (var kv in fields) c[kv.Key] = kv.Value;
+            if (refs != null) c["m_Refs"] = refs;
+            return c;
+        }
+
+        static JObject Node(string name, JArray components, params JObject[] children)
+        {
+            var n = new JObject { ["name"] = name, ["components"] = components };
+            if (children.Length > 0) n["children"] = new JArray(children.Cast<object>().ToArray());
+            return n;
+        }
+
+        /// <summary>
+        /// The avatar: its animator and avatar parameter (male motions), no mesh.
+        /// </summary>
+        static JObject AvatarBundle(string code)
+        {
+            var avatar = Node(code, new JArray(Component("UnityEngine.Animator"), Component("IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter")));
+            return new JObject
+            {
+                ["name"] = code,
+                ["assets"] = new JObject { ["Assets/Avatar/" + code + ".prefab"] = AssetBundles.Prefab(avatar) },
+            };
+        }
+
+        /// <summary>
+        /// The world: a scene named by the code whose root holds the world and its parameter, a spawn point and two
+        /// lamps, synchronised gimmicks whose collision-enter trigger colours them (red and blue), no art.
+        /// </summary>
+        static JObject WorldBundle(string code)
+        {
+            JObject Lamp(string name, string colour)
+            {
+                return Node(name, new JArray(
+                        Component("IwSdk.Component.Gimmick.IW_GimmickBase"),
+                        Component("IwSdk.Component.Gimmick.IW_GimmickSynchronize"),
+                        Component("UnityEngine.BoxCollider"),
+                        Component("UnityEngine.MeshRenderer")),
+                    Node("enter", new JArray(Component("IwSdk.Component.Gimmick.IW_GimmickTriggerCluster", new JObject { ["trigger_"] = 9 })),   // COLLISION_ENTER
+                        Node("colour", new JArray(Component("IwSdk.Component.Gimmick.Action.IW_GimmickAction_SetColor", JObject.Parse("{\"color\":" + colour + "}"))))));
+            }
+
+            var world = Node("World", new JArray(
+                    Component("IwSdk.Component.Gimmick.World.IW_World", null, new JObject { ["spawnPoints_"] = new JArray("SpawnPoint") }),
+                    Component("IwSdk.Component.Gimmick.Gadget.IW_WorldParameter")),
+                Node("SpawnPoint", new JArray()),
+                Lamp("Lamp A", "{\"r\":1,\"g\":0,\"b\":0,\"a\":1}"),
+                Lamp("Lamp B", "{\"r\":0,\"g\":0,\"b\":1,\"a\":1}"));
+            return new JObject
+            {
+                ["name"] = code,
+                ["scenes"] = new JObject { ["Assets/Worlds/" + code + ".unity"] = world },
+            };
+        }
+    }
+}
