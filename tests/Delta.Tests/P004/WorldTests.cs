@@ -1,0 +1,180 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Net;
+using System.Runtime.InteropServices;
+using Delta.Avatar;
+using Delta.Network.RealTime;
+using Delta.VtClient;
+using iw;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Delta.Tests.P004
+{
+    /// <summary>
+    /// Two users in one world against the GameServer stand-in. User A is this process's client: its realtime client,
+    /// its network player manager and its bridge (which loads the bundles), made as the main scene has them. The realtime
+    /// client is one per process, so user B is a second realtime connection that sends and reads the records the
+    /// client's iw Client writes, with B's avatar as the client sends it.
+    /// </summary>
+    [Collection("Engine")]
+    public class WorldTests : ClientTest
+    {
+        /// <summary>User B: a logged-in account on a realtime connection of its own.</summary>
+        sealed class Peer
+        {
+            public IntPtr Conn;
+            public ulong EntityId;
+            public readonly List<KeyValuePair<ushort, byte[]>> Records = new List<KeyValuePair<ushort, byte[]>>();
+            Mrs.MrsReadRecordCallback read;
+
+            public void Open(int port)
+            {
+                Conn = Mrs.mrs_connect(Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP, "127.0.0.1", (ushort)port, 3000);
+                read = (c, d, seq, options, type, payload, len) =>
+                {
+                    var bytes = new byte[len];
+                    if (len > 0) Marshal.Copy(payload, bytes, 0, (int)len);
+                    lock (Records) Records.Add(new KeyValuePair<ushort, byte[]>(type, bytes));
+                };
+                Mrs.mrs_set_read_record_callback(Conn, read);
+            }
+
+            public IEnumerable<GameServer.FieldReader> Of(ushort type)
+            {
+                lock (Records) return Records.Where(r => r.Key == type).Select(r => new GameServer.FieldReader(r.Value)).ToList();
+            }
+        }
+
+        Peer peerB;
+        readonly IwSdk.Component.Gimmick.IW_WorldBuffer.FileSystemSchemeDelegate scheme = IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme;
+
+        public override void Dispose()
+        {
+            if (peerB != null) Mrs.mrs_close(peerB.Conn);
+            if (IWClient.InstanceExist) UnityEngine.Object.DestroyImmediate(IWClient.Instance.gameObject);
+            IWClient.OnJoinRoom = null;
+            MunObjSync.OnNearcast = null;
+            // the bridge's Start hooks the gimmick statics: the other tests get them back unhooked
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetOnCollisionDelegate(null);
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetServerTimeDelegate(null);
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetOnTimerDelegate(null);
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetExternalExecuteDelegate(null);
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetExternalExecuteActionDelegate(null);
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetUISupport_DropDownDelegate(null);
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetOnEnableDelegate(null);
+            IwSdk.Component.IW_EntryAuthorityArea.GlobalAuthoritySelfCheck = null;
+            IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme = scheme;
+            base.Dispose();
+        }
+
+        JObject Post(string path, params string[] fields)
+        {
+            using (var web = new WebClient())
+            {
+                var form = new NameValueCollection();
+                for (int i = 0; i + 1 < fields.Length; i += 2) form[fields[i]] = fields[i + 1];
+                var body = System.Text.Encoding.UTF8.GetString(web.UploadValues("http://127.0.0.1:" + Server.HttpPort + "/" + path, form));
+                return (JObject)JObject.Parse(body)["__dat"];
+            }
+        }
+
+        /// <summary>A logs in and is this process's user; B logs in; both join the default room's world.</summary>
+        (JObject a, JObject b, ulong world, Peer peer) JoinBoth()
+        {
+            var a = Post("login", "device_password", "user-a");
+            var b = Post("login", "device_password", "user-b");
+            var login = new Delta.Avatar.LoginInfomation
+            {
+                accountToken = (string)a["accountToken"], characterUuid = (string)a["characterUuid"],
+                characterId = (int)a["characterId"], accessKey = (ulong)a["accessKey"],
+            };
+            // as AppStarter sets them up
+            Delta.Network.WebRequest.WebRequestManager.SSLEnabled = false;
+            Delta.Network.Thumbnail.ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
+            var users = UserInfoManager.Instance;
+            EngineLoop.Tick();
+            users.UserInfo.SetLoginData(login);
+            ulong world = (ulong)(int)a["defaultRoom"]["roomId"];
+
+            // the device AppStarter makes, the avatar position the room join makes, the main scene's list of other players
+            UnityEngine.Object.Instantiate(Resources.Load("Prefab/Device/PlayerDevice"));
+            UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/_Main/MainMenu"));
+            var others = new GameObject("OtherAvatarManager").AddComponent<OtherAvatarManager>();
+            others.OtherList = new GameObject("OtherPlayerList").AddComponent<OtherPlayerList>();
+            others.OtherList.transform.SetParent(others.transform);
+            EngineLoop.Tick();
+            Delta.Device.MoveManager.Instance.MoveSimulateObjInstance();
+            var bridge = IW_Bridge.Instance;
+            bridge.Initialize();
+            var players = NetworkPlayerManager.Instance;
+            var client = IWClient.Instance;
+            EngineLoop.Tick();
+            bool joined = false;
+            IWClient.OnJoinRoom += () => joined = true;
+            client.ConnectServer(new[] { new PortData { port = (ushort)Server.RealtimePort, type = Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP } }, "127.0.0.1", 3000);
+            Assert.True(EngineLoop.TickUntil(() => client.isConnect, 600));
+            client.Join(world, (ulong)login.characterId, login.accessKey);
+            Assert.True(EngineLoop.TickUntil(() => joined, 600));
+
+            var peer = peerB = new Peer();
+            peer.Open(Server.RealtimePort);
+            Assert.True(EngineLoop.TickUntil(() => Mrs.mrs_connection_is_connected(peer.Conn), 600));
+            Client.send_join(peer.Conn, world, (ulong)(int)b["characterId"], (ulong)b["accessKey"], (ushort)MunObjSync.NearcastType.FULL_SYNC_SIZE, (ushort)MunObjSync.NearcastType.MAX_);
+            Assert.True(EngineLoop.TickUntil(() => peer.Of(2).Any(), 600));
+            var result = peer.Of(2).First();
+            Assert.Equal(0, result.I32());
+            peer.EntityId = result.U64();
+            return (a, b, world, peer);
+        }
+
+        [Fact]
+        public void TwoClients_SeeEachOthersPositionAndAvatar()
+        {
+            var (a, b, world, peer) = JoinBoth();
+            NetworkPlayerManager.Instance.CreateVcObj();
+
+            // B announces itself and its avatar as the client's own avatar object does, then stands at (3, 0, 4).
+            var info = new byte[258];
+            MrsGen.set_str(info, 0, (string)b["characterUuid"], 64);
+            MrsGen.set_str(info, 64, "B", 64);
+            MrsGen.set_str(info, 128, "", 64);
+            MrsGen.set_i64(info, 192, (int)b["characterId"]);
+            var avatar = new byte[124];
+            MrsGen.set_i32(avatar, 0, (int)b["originalAvatar"]["binaryVersion"]);
+            MrsGen.set_str(avatar, 4, (string)b["originalAvatar"]["binaryCode"], 50);
+            MrsGen.set_str(avatar, 54, "", 50);
+            MrsGen.set_str(avatar, 108, "", 16);
+            Client.send_entity_nearcast(peer.Conn, peer.EntityId, (ushort)MunObjSync.NearcastType.AVATAR_BINCODE, 0, 0, avatar);
+            Client.send_entity_nearcast(peer.Conn, peer.EntityId, (ushort)MunObjSync.NearcastType.CHARACTER_INFO, 0, 0, info);
+
+            // each frame B sends where it stands, (3, 0, 4) in the nearcast's tenths, as a client's pose does
+            MunObjSync other = null;
+            Assert.True(EngineLoop.TickUntil(() =>
+            {
+                Client.send_entity_nearcast_pos(peer.Conn, peer.EntityId, 30, 0, 40, (ushort)MunObjSync.NearcastType.MIC, 0, 0, new byte[1]);
+                return (other = NetworkPlayerManager.Instance.GetSyncObject(peer.EntityId)) != null && other.transform.position == new Vector3(3, 0, 4);
+            }, 600));
+            Assert.Equal((string)b["characterUuid"], other.CharacterID);
+            // B's avatar: its bundle downloaded, decrypted with its key and made under B's object
+            Assert.True(EngineLoop.TickUntil(() => other.avatarObj != null, 600), string.Join("\n", ServerLog));
+            Assert.NotNull(other.avatarObj.GetComponent<IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter>());
+
+            // B asks for A's entity and reads who it is from its block, as a client's query result is read
+            Client.send_entity_query(peer.Conn, IWClient.Instance.PlayerEntityID);
+            Assert.True(EngineLoop.TickUntil(() => peer.Of(25).Any(), 600));
+            var query = peer.Of(25).First();
+            Assert.Equal(IWClient.Instance.PlayerEntityID, query.U64());
+            query.U64();
+            query.U64();
+            Assert.Equal(1, query.I32());
+            string uuid = "";
+            MrsGen.get_str(query.Bytes(), (uint)MunObjSync.NearcastType.CHARACTER_INFO, ref uuid, 64);
+            Assert.Equal((string)a["characterUuid"], uuid);
+        }
+    }
+}
