@@ -176,5 +176,33 @@ namespace Delta.Tests.P004
             MrsGen.get_str(query.Bytes(), (uint)MunObjSync.NearcastType.CHARACTER_INFO, ref uuid, 64);
             Assert.Equal((string)a["characterUuid"], uuid);
         }
+
+        [Fact]
+        public void KeysMoveTheOwnAvatarsTarget_AndTheCameraModeAndViewChange()
+        {
+            JoinBoth();
+            var move = Delta.Device.MoveManager.Instance;
+            var controller = (Delta.Device.MoveControllerPc)Delta.Device.MoveController.Instance;
+            var cameras = Delta.Device.CameraModeManager.Instance;
+            // the device initialises a second after it is made, in the normal mode's first-person view
+            Assert.True(EngineLoop.TickUntil(() => cameras.CurrentCameraModeInstance != null && !cameras.isCameraChanging, 600));
+            Assert.Equal(Delta.Device.CameraMode.Normal, Delta.Device.CameraModeManager.CurrentCameraMode);
+            Assert.Equal(Delta.Device.MoveControllerNonVR.ControllType.Fps, controller.GetControllType());
+
+            // W held: the controller walks the avatar's target forward, as far as a step at the move speed
+            var start = move.AvatarPosTransform.position;
+            StandInInput.SetKey(KeyCode.W, true);
+            Assert.True(EngineLoop.TickUntil(() => (move.MovePos.position - start).magnitude > 0.01f, 60));
+            StandInInput.SetKey(KeyCode.W, false);
+            Assert.True(Vector3.Dot(move.MovePos.position - start, controller.transform.forward) > 0);
+
+            // the third-person view and then the fixed-view mode
+            cameras.ChangeCameraViewType(Delta.Device.CameraViewType.Tps);
+            Assert.Equal(Delta.Device.MoveControllerNonVR.ControllType.Tps, controller.GetControllType());
+            cameras.ChangeCameraMode(Delta.Device.CameraMode.NoMove);
+            Assert.True(EngineLoop.TickUntil(() => !cameras.isCameraChanging, 60));
+            Assert.Equal(Delta.Device.CameraMode.NoMove, Delta.Device.CameraModeManager.CurrentCameraMode);
+            Assert.IsType<Delta.Device.NoMoveCameraMode>(cameras.CurrentCameraModeInstance);
+        }
     }
 }
