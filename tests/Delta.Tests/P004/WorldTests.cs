@@ -56,7 +56,9 @@ namespace Delta.Tests.P004
         public override void Dispose()
         {
             if (peerB != null) Mrs.mrs_close(peerB.Conn);
-            if (IWClient.InstanceExist) UnityEngine.Object.DestroyImmediate(IWClient.Instance.gameObject);
+            // every object goes with its OnDestroy, which lets go of the client's static events and singletons
+            foreach (var go in UnityEngine.Object.FindObjectsOfType<GameObject>())
+                if (go != null && go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
             IWClient.OnJoinRoom = null;
             MunObjSync.OnNearcast = null;
             // the bridge's Start hooks the gimmick statics: the other tests get them back unhooked
