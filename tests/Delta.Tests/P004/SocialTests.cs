@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.InteropServices;
+using Delta.Network.RealTime;
+using Delta.VtClient;
 using Delta.Avatar;
 using Delta.Core.Language;
 using Delta.Core.Utility;
@@ -196,6 +200,104 @@ namespace Delta.Tests.P004
             Assert.Equal(channel, PrivateVoiceChatManager.Instance.channelId);
             var list = Post("voice/channel/list", VoiceChannelListContainer.GetRequestData(VoiceChannelType.Private, (int)room.roomId, channel));
             Assert.Equal(2, (int)list["list"][0]["joinCount"]);
+        }
+
+        /// <summary>The other user: a logged-in account on a realtime connection of its own (the client's realtime part is one per process).</summary>
+        sealed class Peer
+        {
+            public IntPtr Conn;
+            public readonly List<KeyValuePair<ushort, byte[]>> Records = new List<KeyValuePair<ushort, byte[]>>();
+            Mrs.MrsReadRecordCallback read;
+
+            public Peer(int port, ulong world, LoginInfomation login)
+            {
+                Conn = Mrs.mrs_connect(Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP, "127.0.0.1", (ushort)port, 3000);
+                read = (c, d, seq, options, type, payload, len) =>
+                {
+                    var bytes = new byte[len];
+                    if (len > 0) Marshal.Copy(payload, bytes, 0, (int)len);
+                    lock (Records) Records.Add(new KeyValuePair<ushort, byte[]>(type, bytes));
+                };
+                Mrs.mrs_set_read_record_callback(Conn, read);
+                Assert.True(EngineLoop.TickUntil(() => Mrs.mrs_connection_is_connected(Conn), 600));
+                iw.Client.send_join(Conn, world, (ulong)login.characterId, login.accessKey, (ushort)MunObjSync.NearcastType.FULL_SYNC_SIZE, (ushort)MunObjSync.NearcastType.MAX_);
+                Assert.True(EngineLoop.TickUntil(() => Got(2).Any(), 600));
+            }
+
+            public List<byte[]> Got(ushort type) { lock (Records) return Records.Where(r => r.Key == type).Select(r => r.Value).ToList(); }
+        }
+
+        Peer peer;
+
+        public override void Dispose()
+        {
+            if (peer != null) Mrs.mrs_close(peer.Conn);
+            foreach (var go in UnityEngine.Object.FindObjectsOfType<GameObject>())
+                if (go != null && go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
+            IWClient.OnJoinRoom = null;
+            MunObjSync.OnNearcast = null;
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetOnCollisionDelegate(null);
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetServerTimeDelegate(null);
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetOnTimerDelegate(null);
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetExternalExecuteDelegate(null);
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetExternalExecuteActionDelegate(null);
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetUISupport_DropDownDelegate(null);
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetOnEnableDelegate(null);
+            IwSdk.Component.IW_EntryAuthorityArea.GlobalAuthoritySelfCheck = null;
+            base.Dispose();
+        }
+
+        /// <summary>The logged-in user joins its default room's world as the main scene's room join has it (device, other-player list,
+        /// bridge, network players, realtime client, own avatar object); the other user joins on a connection of its own.</summary>
+        void JoinWorld(LoginInfomation other)
+        {
+            var login = UserInfoManager.Instance.UserInfo.LoginInfo;
+            ulong world = UserInfoManager.Instance.UserInfo.DefaultInfo.DefaultRoomInfo.roomId;
+            Delta.Network.Thumbnail.ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
+            UnityEngine.Object.Instantiate(Resources.Load("Prefab/Device/PlayerDevice"));
+            var others = new GameObject("OtherAvatarManager").AddComponent<OtherAvatarManager>();
+            others.OtherList = new GameObject("OtherPlayerList").AddComponent<OtherPlayerList>();
+            others.OtherList.transform.SetParent(others.transform);
+            EngineLoop.Tick();
+            Delta.Device.MoveManager.Instance.MoveSimulateObjInstance();
+            IW_Bridge.Instance.Initialize();
+            var players = NetworkPlayerManager.Instance;
+            var client = IWClient.Instance;
+            EngineLoop.Tick();
+            bool joined = false;
+            IWClient.OnJoinRoom += () => joined = true;
+            client.ConnectServer(new[] { new PortData { port = (ushort)Server.RealtimePort, type = Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP } }, "127.0.0.1", 3000);
+            Assert.True(EngineLoop.TickUntil(() => client.isConnect, 600));
+            client.Join(world, (ulong)login.characterId, login.accessKey);
+            Assert.True(EngineLoop.TickUntil(() => joined, 600));
+            players.CreateVcObj();
+            peer = new Peer(Server.RealtimePort, world, other);
+        }
+
+        [Fact]
+        public void TextChat_ALineFromEachReachesTheOther_ThroughTheRealtimeStandIn()
+        {
+            var b = EnterMainScene("device-b");
+            var a = LogIn("device-a");
+            OpenCommonMenu();
+            JoinWorld(b);
+            Assert.True(EngineLoop.TickUntil(() => NetworkPlayerManager.Instance.SelfAvatar != null, 600));
+
+            // A writes in the HUD's text chat and sends
+            MainMenu.Instance.Bottom.OnSelectTextChatInput();
+            var input = MainMenu.Instance.Bottom.GetComponentInChildren<NodeTextChatInput>();
+            Assert.True(input.gameObject.activeSelf);
+            Find<UnityEngine.UI.InputField>(input, "Message").text = "hello B";
+            Find<UiColliderBase>(input, "Send").ButtonAction_play();
+            Assert.True(EngineLoop.TickUntil(() => peer.Got(36).Any(r => System.Text.Encoding.UTF8.GetString(r).Contains("hello B")), 600));
+
+            // B's line, written as the client writes one, reaches A's room log
+            var line = JsonUtility.ToJson(new IWClient.TextChatMessage("m1", "hi A", "", b.characterUuid, "", "Bea", false, false));
+            WordChecker.AddFieldString(ref line, ((int)ClientReceiver.ChannelType.C_WORLD).ToString());
+            iw.Client.send_text_chat(peer.Conn, (byte)ClientReceiver.ChannelType.C_WORLD, System.Text.Encoding.UTF8.GetBytes(line), 0);
+            Assert.True(EngineLoop.TickUntil(() => RTLogManager.Instance.GetRTLogCount(RTLogType.Room) > 0
+                && RTLogManager.Instance.GetRTLogData(RTLogType.Room, RTLogManager.Instance.GetRTLogCount(RTLogType.Room) - 1).msg == "hi A", 600));
+            Assert.Equal("Bea", RTLogManager.Instance.GetRTLogData(RTLogType.Room, RTLogManager.Instance.GetRTLogCount(RTLogType.Room) - 1).GetAccountName());
         }
     }
 }
