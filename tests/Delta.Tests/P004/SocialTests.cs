@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using Delta.Network.RealTime;
 using Delta.VtClient;
+using mmvv;
 using Delta.Avatar;
 using Delta.Core.Language;
 using Delta.Core.Utility;
@@ -34,6 +35,9 @@ namespace Delta.Tests.P004
             WebRequestManager.SSLEnabled = false;
             SaveDataManager.Initialize();
             new GameObject("Main Camera").AddComponent<Camera>();
+            // the voice and image services AppStarter makes
+            foreach (var service in new[] { "Prefab/MMVV/MMVVServiceManager", "Prefab/ImageDistribution/ImageDistributionServiceManager" })
+                UnityEngine.Object.Instantiate(Resources.Load(service) as GameObject).name = service.Substring(service.LastIndexOf('/') + 1);
             var scene = new GameObject("MainScene").AddComponent<MainScene>();
             scene.enabled = false;   // the scene's object as the scene gives it; its boot is not run here
             scene.defaultLight = new GameObject("Light");
@@ -58,6 +62,8 @@ namespace Delta.Tests.P004
         {
             Post(LoginContainer.URL, LoginContainer.GetRequestData(device, ""));
             MainScene.Instance.CompleteLogin(LoginContainer.GetResponse(WebRequestManager.Instance.JsonText).__dat);
+            Post("/ticket/guest", TicketGuestContainer.GetRequestData());
+            UserInfoManager.Instance.eventTicketInfo = TicketGuestContainer.GetResponse(WebRequestManager.Instance.JsonText).__dat.eventTicketInfo;
             bool profile = false;
             UserInfoManager.Instance.GetMyProfileData(() => profile = true);
             Assert.True(EngineLoop.TickUntil(() => profile, 600));
@@ -174,6 +180,8 @@ namespace Delta.Tests.P004
         [Fact]
         public void VoiceChat_AnInvitationArrivesAsACard_AndAcceptingJoinsTheInvitersChannel()
         {
+            AppConfig.VoiceChatEnabled = true;   // as the start's --voice-chat sets it, the voice server the stand-in
+            Environment.SetEnvironmentVariable("DELTA_VOICE_SERVER", "127.0.0.1");
             var b = EnterMainScene("device-b");
             var a = LogIn("device-a");
             OpenCommonMenu();
@@ -185,6 +193,10 @@ namespace Delta.Tests.P004
             LogIn("device-b");
             var inviter = new RoomUserinfo { characterUuid = a.characterUuid, name = "A", isOnline = true };
             EnterRoom(inviter);
+            // the voice service logged in to the room, its servers the stand-in's, as the room join has it
+            Assert.True(MMVVServiceManager.Instance.Login(b.characterUuid, room.roomUuid));
+            foreach (MMVVServiceManager.ConnectionType type in Enum.GetValues(typeof(MMVVServiceManager.ConnectionType)))
+                MMVVServiceManager.Instance.SetServerInfos(type, new[,] { { new ServerInfo("null", (ushort)Server.VoicePorts[0], Mrs3.MrsConnectionType.TCP) } });
             PrivateVoiceChatManager.Instance.RecvPrivateVoiceChatInvite(inviter, new PrivateVoiceChatLogInfo
             {
                 id = PrivateVoiceChatLogId.RecvApply, channelId = channel, from_uuid = a.characterUuid, to_uuid = b.characterUuid, name = "A",
@@ -232,6 +244,9 @@ namespace Delta.Tests.P004
         public override void Dispose()
         {
             if (peer != null) Mrs.mrs_close(peer.Conn);
+            if (AppConfig.VoiceChatEnabled) MMVVEngineManager.Instance.Destroy();
+            AppConfig.VoiceChatEnabled = false;
+            Environment.SetEnvironmentVariable("DELTA_VOICE_SERVER", null);
             foreach (var go in UnityEngine.Object.FindObjectsOfType<GameObject>())
                 if (go != null && go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
             IWClient.OnJoinRoom = null;
