@@ -178,46 +178,75 @@ namespace Delta.Tests.P004
         }
 
         [Fact]
-        public void VoiceChat_AnInvitationArrivesAsACard_AndAcceptingJoinsTheInvitersChannel()
+        public void VoiceChat_AnInvitationArrivesAsACardAndIsAccepted_AndOneIsSentThroughTheConfirmPopup()
         {
             AppConfig.VoiceChatEnabled = true;   // as the start's --voice-chat sets it, the voice server the stand-in
             Environment.SetEnvironmentVariable("DELTA_VOICE_SERVER", "127.0.0.1");
             var b = EnterMainScene("device-b");
             var a = LogIn("device-a");
             OpenCommonMenu();
+            JoinWorld(b);
             var room = EnterRoom();
-            // the inviter's channel, made as SendApply makes it once confirmed
-            string channel = a.characterUuid + "-PVC-20260101120000";
-            Post("voice/channel/join", VoiceChannelJoinContainer.GetRequestData(VoiceChannelType.Private, (int)room.roomId, channel, JoinVoiceChannelMode.Force, 10));
-
-            LogIn("device-b");
-            var inviter = new RoomUserinfo { characterUuid = a.characterUuid, name = "A", isOnline = true };
-            EnterRoom(inviter);
             // the voice service logged in to the room, its servers the stand-in's, as the room join has it
-            Assert.True(MMVVServiceManager.Instance.Login(b.characterUuid, room.roomUuid));
+            Assert.True(MMVVServiceManager.Instance.Login(a.characterUuid, room.roomUuid));
             foreach (MMVVServiceManager.ConnectionType type in Enum.GetValues(typeof(MMVVServiceManager.ConnectionType)))
                 MMVVServiceManager.Instance.SetServerInfos(type, new[,] { { new ServerInfo("null", (ushort)Server.VoicePorts[0], Mrs3.MrsConnectionType.TCP) } });
-            PrivateVoiceChatManager.Instance.RecvPrivateVoiceChatInvite(inviter, new PrivateVoiceChatLogInfo
-            {
-                id = PrivateVoiceChatLogId.RecvApply, channelId = channel, from_uuid = a.characterUuid, to_uuid = b.characterUuid, name = "A",
-            });
-            var card = MainMenu.Instance.getReceiveInviteRequestPos.GetComponentInChildren<PrivateVoiceChatInvite>();
-            Assert.True(card.gameObject.activeSelf);
+
+            // B says who it is, as its avatar object does, and is then in A's list of the room's users
+            var info = new byte[258];
+            MrsGen.set_str(info, 0, b.characterUuid, 64);
+            MrsGen.set_str(info, 64, "Bea", 64);
+            MrsGen.set_str(info, 128, "", 64);
+            MrsGen.set_i64(info, 192, b.characterId);
+            iw.Client.send_entity_nearcast(peer.Conn, peer.EntityId, (ushort)MunObjSync.NearcastType.CHARACTER_INFO, 0, 0, info);
+            Assert.True(EngineLoop.TickUntil(() => NetworkPlayerManager.Instance.GetSyncObject(peer.EntityId)?.CharacterID == b.characterUuid, 600));
+            bool listed = false;
+            RoomInfoManager.Instance.GetUserInfoFromAPI(() => listed = true, null, true);
+            Assert.True(EngineLoop.TickUntil(() => listed && RoomInfoManager.Instance.GetRoomUserinfo(b.characterUuid) != null, 600));
+
+            // B's client makes its channel and invites A (the record its RpcSend_PrivateVoiceChat_Apply writes)
+            string channel = b.characterUuid + "-PVC-20260101120000";
+            var join = VoiceChannelJoinContainer.GetRequestData(VoiceChannelType.Private, (int)room.roomId, channel, JoinVoiceChannelMode.Force, 10);
+            join.AddField("character_uuid", b.characterUuid);
+            Post("voice/channel/join", join);
+            var apply = new byte[330];
+            MrsGen.set_str(apply, 2, b.characterUuid, 64);
+            MrsGen.set_str(apply, 66, a.characterUuid, 64);
+            MrsGen.set_str(apply, 130, channel, 200);
+            iw.Client.send_user_unicast(peer.Conn, (ulong)a.characterId, (ushort)MunObjSync.NearcastType.PRIVATEVOICECHAT_APPLY, apply);
+
+            // A: the invitation's card, the inviter's profile from it, accepted
+            PrivateVoiceChatInvite card = null;
+            Assert.True(EngineLoop.TickUntil(() => (card = MainMenu.Instance.getReceiveInviteRequestPos.GetComponentInChildren<PrivateVoiceChatInvite>()) != null, 600));
             Find<UiColliderButton>(card, "Button").ButtonAction_play();
             var profile = PopupManager.Instance.GetPopup<ProfilePopup>();
             Assert.True(Find<Transform>(profile, "Buttons/AcceptButton").gameObject.activeSelf);
             profile.OnClickAccept();
-
             Assert.True(EngineLoop.TickUntil(() => PrivateVoiceChatManager.Instance.connectionState == ConnectionState.Connected, 600));
             Assert.Equal(channel, PrivateVoiceChatManager.Instance.channelId);
             var list = Post("voice/channel/list", VoiceChannelListContainer.GetRequestData(VoiceChannelType.Private, (int)room.roomId, channel));
             Assert.Equal(2, (int)list["list"][0]["joinCount"]);
+
+            // A invites B into the channel through the confirm popup; B's client gets the invitation
+            PrivateVoiceChatManager.Instance.SendApply(b.characterUuid);
+            Find<UnityEngine.UI.Button>(PopupManager.Instance.GetPopup<Common2ButtonPopup>(), "Button1").onClick.Invoke();
+            Assert.True(EngineLoop.TickUntil(() => peer.Got(12).Select(r => new GameServer.FieldReader(r)).Any(r =>
+            {
+                r.U64(); r.U64();
+                if (r.U16() != (ushort)MunObjSync.NearcastType.PRIVATEVOICECHAT_APPLY) return false;
+                string to = "", id = "";
+                var data = r.Bytes();
+                MrsGen.get_str(data, 66, ref to, 64);
+                MrsGen.get_str(data, 130, ref id, 200);
+                return to == b.characterUuid && id == channel;
+            }), 600));
         }
 
         /// <summary>The other user: a logged-in account on a realtime connection of its own (the client's realtime part is one per process).</summary>
         sealed class Peer
         {
             public IntPtr Conn;
+            public ulong EntityId;
             public readonly List<KeyValuePair<ushort, byte[]>> Records = new List<KeyValuePair<ushort, byte[]>>();
             Mrs.MrsReadRecordCallback read;
 
@@ -234,6 +263,9 @@ namespace Delta.Tests.P004
                 Assert.True(EngineLoop.TickUntil(() => Mrs.mrs_connection_is_connected(Conn), 600));
                 iw.Client.send_join(Conn, world, (ulong)login.characterId, login.accessKey, (ushort)MunObjSync.NearcastType.FULL_SYNC_SIZE, (ushort)MunObjSync.NearcastType.MAX_);
                 Assert.True(EngineLoop.TickUntil(() => Got(2).Any(), 600));
+                var result = new GameServer.FieldReader(Got(2)[0]);
+                Assert.Equal(0, result.I32());
+                EntityId = result.U64();
             }
 
             public List<byte[]> Got(ushort type) { lock (Records) return Records.Where(r => r.Key == type).Select(r => r.Value).ToList(); }
