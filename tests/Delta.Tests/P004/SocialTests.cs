@@ -139,8 +139,8 @@ namespace Delta.Tests.P004
             OpenCommonMenu();
             MainMenu.Instance.GameMenu.OpenMenu(UiColliderMenu.MenuObjectType.Profile);
             var own = (ProfilePopup)MainMenu.Instance.GameMenu.GetMenuObj(UiColliderMenu.MenuObjectType.Profile);
-            Assert.True(EngineLoop.TickUntil(() => ServerSaw("profile/detail"), 600));
-            EngineLoop.Tick(2);
+            // the page's buttons are live once its detail is in
+            Assert.True(EngineLoop.TickUntil(() => Find<UnityEngine.UI.Button>(own, "Buttons/ReportButton").interactable, 600));
             own.ProfileTextEdit();
             var edit = PopupManager.Instance.GetPopup<PopupProfileTextEdit>();
             Find<UnityEngine.UI.InputField>(edit, "Name").text = "Aiko";
