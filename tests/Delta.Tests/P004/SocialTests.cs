@@ -123,12 +123,60 @@ namespace Delta.Tests.P004
             return popup;
         }
 
-        static string[] Listed(SocialType type, string uuid)
+        static string[] Listed(SocialType type, string uuid, bool names = true)
         {
-            string[] names = null;
-            SocialManager.RequestList(type, uuid, list => names = list.Select(c => c.name).ToArray());
-            Assert.True(EngineLoop.TickUntil(() => names != null, 600));
-            return names;
+            string[] listed = null;
+            SocialManager.RequestList(type, uuid, list => listed = list.Select(c => names ? c.name : c.characterUuid).ToArray());
+            Assert.True(EngineLoop.TickUntil(() => listed != null, 600));
+            return listed;
+        }
+
+        /// <summary>The answer to a request, or the error code it fails with.</summary>
+        static (JObject dat, int error) Ask(string api, params string[] fields)
+        {
+            var form = new BaseRequestData();
+            for (int i = 0; i + 1 < fields.Length; i += 2) form.AddField(fields[i], fields[i + 1]);
+            JObject dat = null;
+            int error = 0;
+            WebRequestManager.Instance.StartRequest(api, WebRequestManager.ReceiveType.Json, form,
+                () => dat = (JObject)JObject.Parse(WebRequestManager.Instance.JsonText)["__dat"], (code, container) => { error = code; WebRequestManager.Instance.FailedNextRequest(); });
+            Assert.True(EngineLoop.TickUntil(() => dat != null || error != 0, 600), api);
+            return (dat, error);
+        }
+
+        [Fact]
+        public void SocialAnswers_FriendRequestsBlocksAndNameCardsFollowTheirRules()
+        {
+            var b = EnterMainScene("device-b");
+            var a = LogIn("device-a");
+            // accepting what was never asked is refused; a request to one who asked already makes friends
+            Assert.NotEqual(0, Ask("user_friend/accept", "target_character_uuid", b.characterUuid).error);
+            Ask("user_friend/request", "target_character_uuid", b.characterUuid);
+            Assert.Equal(1, (int)Ask("profile/detail", "target_character_uuid", b.characterUuid).dat["character"]["friendStatus"]);
+            LogIn("device-b");
+            Assert.Equal(2, (int)Ask("profile/detail", "target_character_uuid", a.characterUuid).dat["character"]["friendStatus"]);
+            Ask("user_friend/request", "target_character_uuid", a.characterUuid);
+            Assert.Equal(new[] { a.characterUuid }, Listed(SocialType.Friend, b.characterUuid, false));
+            Assert.Equal(new[] { b.characterUuid }, Listed(SocialType.Friend, a.characterUuid, false));
+
+            // a name card: none yet, then written; another sees it only once the cards are traded
+            Assert.Equal(-20013, Ask("/profile/exchange/detail", "character_uuid", b.characterUuid).error);
+            Ask("/profile/business_info/edit", "first_name", "Bea", "last_name", "Ito", "company", "Kite Works");
+            Assert.Contains("Kite Works", (string)Ask("/profile/exchange/detail", "character_uuid", b.characterUuid).dat["exchangeInfo"]);
+            LogIn("device-a");
+            Assert.Equal("", (string)Ask("profile/detail", "target_character_uuid", b.characterUuid).dat["company"]);
+            Assert.NotEqual(0, Ask("/profile/exchange", "target_character_uuid", b.characterUuid).error);   // A has no card to give
+            LogIn("device-b");
+            Ask("/profile/exchange", "target_character_uuid", a.characterUuid);
+            LogIn("device-a");
+            Assert.Equal("Kite Works", (string)Ask("profile/detail", "target_character_uuid", b.characterUuid).dat["company"]);
+
+            // a block shows in the profile and the block list, and goes again
+            Ask("user_block/add", "target_character_uuid", b.characterUuid);
+            Assert.True((bool)Ask("profile/detail", "target_character_uuid", b.characterUuid).dat["character"]["isBlocked"]);
+            Assert.Equal(new[] { b.characterUuid }, Listed(SocialType.Blocked, a.characterUuid, false));
+            Ask("user_block/delete", "target_character_uuid", b.characterUuid);
+            Assert.Empty(Listed(SocialType.Blocked, a.characterUuid, false));
         }
 
         [Fact]
