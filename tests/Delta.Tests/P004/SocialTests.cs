@@ -202,8 +202,15 @@ namespace Delta.Tests.P004
             Assert.True(EngineLoop.TickUntil(() => ServerSaw("user_friend/request"), 600));
             Assert.True(EngineLoop.TickUntil(() => Find<Transform>(ofB, "FriendButton/FriendButton2").gameObject.activeSelf, 60));
 
+            // B: its own page's requests list shows A
             LogIn("device-b");
-            Assert.Equal(new[] { "Aiko" }, Listed(SocialType.Requested, b.characterUuid));
+            MainMenu.Instance.GameMenu.OpenMenu(UiColliderMenu.MenuObjectType.Profile);
+            Assert.True(EngineLoop.TickUntil(() => Find<UnityEngine.UI.Button>(own, "Buttons/ReportButton").interactable, 600));
+            own.Friend();
+            var requests = PopupManager.Instance.GetPopup<PopupProfileSocialList>();
+            Assert.True(EngineLoop.TickUntil(() => requests.transform.Find("Grid/Content").GetComponentsInChildren<NodeProfileSmall>().Length == 1, 600));
+            Assert.Equal("Aiko", Find<UnityEngine.UI.Text>(requests.transform.Find("Grid/Content").GetComponentInChildren<NodeProfileSmall>(), "Name").text);
+            requests.Close();
             var ofA = OpenProfile(a.characterUuid);
             Assert.Equal("Aiko", Find<UnityEngine.UI.Text>(ofA, "UserBaseInfo/Name").text);
             Assert.Equal("likes rooms with a view", Find<UnityEngine.UI.Text>(ofA, "ProfileSentence").text);
