@@ -108,6 +108,13 @@ namespace Delta.Tests.P004
                 Assert.True(EngineLoop.TickUntil(() => MainMenu.Instance.GameMenu.GetMenuObj(page).gameObject.activeSelf, 300), page.ToString());
                 Assert.False(profile.gameObject.activeSelf);
             }
+
+            // the HUD's support: a report written and sent
+            MainMenu.Instance.Top.OnSupport();
+            var report = PopupManager.Instance.GetPopup<ReportTextEdit>();
+            Find<UnityEngine.UI.InputField>(report, "Input").text = "the door does not open";
+            report.Send();
+            Assert.True(EngineLoop.TickUntil(() => ServerSaw("kick_report/send") && PopupManager.Instance.GetPopup<ReportTextEdit>() == null, 600));
         }
 
         static T Find<T>(Component root, string path) where T : Component { return root.transform.Find(path).GetComponent<T>(); }
