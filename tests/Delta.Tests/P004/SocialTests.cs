@@ -334,6 +334,7 @@ namespace Delta.Tests.P004
         }
 
         Peer peer;
+        readonly IwSdk.Component.Gimmick.IW_WorldBuffer.FileSystemSchemeDelegate scheme = IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme;
 
         public override void Dispose()
         {
@@ -353,6 +354,7 @@ namespace Delta.Tests.P004
             IwSdk.Component.Gimmick.IW_GimmickBase.SetUISupport_DropDownDelegate(null);
             IwSdk.Component.Gimmick.IW_GimmickBase.SetOnEnableDelegate(null);
             IwSdk.Component.IW_EntryAuthorityArea.GlobalAuthoritySelfCheck = null;
+            IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme = scheme;
             base.Dispose();
         }
 
