@@ -1,0 +1,70 @@
+// Stand-in for the user at the player's screen: the Player's --press and --type arguments, done in order, each once
+// its object has been active for a frame. --press NAME[/child/path] presses that object's button as a click would:
+// a collider button (UiColliderBase) gets ButtonAction_play, a UI Button its onClick. --press NAME[/path].Method
+// presses a button whose click the scene wires to that method of the object (the plain prefabs leave such buttons
+// out). --type NAME[/path]=TEXT types TEXT into that InputField. NAME is an object's name, with or without the
+// "(Clone)" an instantiated prefab gets. --wait SECONDS: the user is away (reading mail) for that long.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Player
+{
+    public sealed class User : MonoBehaviour
+    {
+        /// <summary>"press", "type" or "wait"; the object's path (or the seconds); the text typed.</summary>
+        public readonly Queue<string[]> Steps = new Queue<string[]>();
+        GameObject seen;
+        float away = -1;
+
+        void Update()
+        {
+            if (Steps.Count == 0) return;
+            var step = Steps.Peek();
+            if (step[0] == "wait")
+            {
+                if (away < 0) away = Time.time + float.Parse(step[1], System.Globalization.CultureInfo.InvariantCulture);
+                if (Time.time < away) return;
+                Steps.Dequeue();
+                away = -1;
+                Debug.Log("Player: the user is back after " + step[1] + " s");
+                return;
+            }
+            string path = step[1], method = null;
+            int dot = path.LastIndexOf('.');
+            if (step[0] == "press" && dot > path.LastIndexOf('/')) { method = path.Substring(dot + 1); path = path.Substring(0, dot); }
+            var go = Find(path);
+            // A popup just opened gets its first frame before the user acts on it.
+            if (go == null || go != seen) { seen = go; return; }
+            Steps.Dequeue();
+            seen = null;
+            Debug.Log("Player: the user " + (step[0] == "type" ? "types \"" + step[2] + "\" into " : "presses ") + step[1]);
+            if (step[0] == "type")
+                go.GetComponent<InputField>().text = step[2];
+            else if (method != null)
+            {
+                var target = go.GetComponents<MonoBehaviour>().First(c => c.GetType().GetMethod(method, Type.EmptyTypes) != null);
+                target.GetType().GetMethod(method, Type.EmptyTypes).Invoke(target, null);
+            }
+            else if (go.GetComponent<Delta.Ui.Common.UiColliderBase>() is Delta.Ui.Common.UiColliderBase collider)
+                collider.ButtonAction_play();
+            else
+                go.GetComponent<Button>().onClick.Invoke();
+        }
+
+        static GameObject Find(string path)
+        {
+            int slash = path.IndexOf('/');
+            string name = slash < 0 ? path : path.Substring(0, slash);
+            foreach (var t in FindObjectsOfType<Transform>())
+            {
+                if (t.name != name && t.name != name + "(Clone)") continue;
+                var found = slash < 0 ? t : t.Find(path.Substring(slash + 1));
+                if (found != null && found.gameObject.activeInHierarchy) return found.gameObject;
+            }
+            return null;
+        }
+    }
+}
