@@ -27,7 +27,7 @@ mkdir -p run "$UNITY_STANDIN_DATA/Data/StreamingAssets"
 cp -r 004_Delta/StreamingAssets/db "$UNITY_STANDIN_DATA/Data/StreamingAssets/"
 cp -r 004_Delta/StreamingAssets/Windows "$UNITY_STANDIN_DATA/Data/StreamingAssets/"
 
-mono stubs/GameServer/bin/Debug/net48/GameServer.exe --ignore-stdin --seconds 300 --data 004_Delta/StreamingAssets/db > "$ROOT/run/gameserver.log" 2>&1 &
+mono stubs/GameServer/bin/Debug/net48/GameServer.exe --ignore-stdin --seconds 300 --data 004_Delta/StreamingAssets/db --accounts "$ROOT/run/accounts.json" > "$ROOT/run/gameserver.log" 2>&1 &
 SERVER=$!
 trap 'kill $SERVER 2>/dev/null || true' EXIT
 sleep 2

@@ -1,13 +1,16 @@
-// Stand-in for the game's servers: the accounts the web API's logins make, kept in memory. The
+// Stand-in for the game's servers: the accounts the web API's logins make, kept in memory (and in a file between
+// runs, when one is named). The
 // character UUID is derived from the login's device password and account name, so a device that
 // logs in again is the same character; token and access key are new random values per login.
 // An account may carry a mail address and password (a sign-up, or a device account's mail link):
 // its mail counts as verified once the key of the link sent to it comes back.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using Newtonsoft.Json;
 
 namespace GameServer
 {
@@ -26,6 +29,22 @@ namespace GameServer
         readonly object gate = new object();
         readonly Dictionary<string, Account> byUuid = new Dictionary<string, Account>();
         readonly RandomNumberGenerator rng = RandomNumberGenerator.Create();
+
+        /// <summary>The file the accounts are kept in between runs (null: memory only).</summary>
+        readonly string storeFile;
+
+        public Accounts(string storeFile = null)
+        {
+            this.storeFile = storeFile;
+            if (storeFile != null && File.Exists(storeFile))
+                foreach (var a in JsonConvert.DeserializeObject<List<Account>>(File.ReadAllText(storeFile))) byUuid[a.Uuid] = a;
+        }
+
+        /// <summary>Writes the accounts to their file, when one is named.</summary>
+        public void Save()
+        {
+            if (storeFile != null) lock (gate) File.WriteAllText(storeFile, JsonConvert.SerializeObject(byUuid.Values));
+        }
 
         /// <summary>The account of the latest login, for requests that name none.</summary>
         public Account Last { get; private set; }

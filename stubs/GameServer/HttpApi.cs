@@ -160,6 +160,8 @@ namespace GameServer
                 Reply(c, 500, Error(-500, e.Message));
                 log("http " + path + " failed: " + e.Message);
             }
+            // What a request changed in the accounts is kept for the next run.
+            accounts.Save();
         }
 
         static JObject Bas()

@@ -1,5 +1,5 @@
 // Stand-in for the game's servers, as a console program:
-//   GameServer [--http PORT] [--realtime PORT] [--voice PORT,PORT,...] [--translation PORT] [--data DIR] [--seconds N] [--ignore-stdin]
+//   GameServer [--http PORT] [--realtime PORT] [--voice PORT,PORT,...] [--translation PORT] [--data DIR] [--accounts FILE] [--seconds N] [--ignore-stdin]
 // Binds 127.0.0.1 only; prints one line per request handled; stops on Ctrl-C, when stdin closes (unless
 // --ignore-stdin, for a start in the background), or after N seconds.
 using System;
@@ -14,7 +14,7 @@ namespace GameServer
         {
             int httpPort = 8080, rtPort = 5000, translationPort = 8090, seconds = 0;
             int[] voicePorts = { 3478, 3479, 3480 };
-            string dataDir = null;
+            string dataDir = null, accountsFile = null;
             bool watchStdin = true;
             try
             {
@@ -28,6 +28,7 @@ namespace GameServer
                         case "--voice": voicePorts = v.Split(',').Select(int.Parse).ToArray(); i++; break;
                         case "--translation": translationPort = int.Parse(v); i++; break;
                         case "--data": dataDir = v; i++; break;
+                        case "--accounts": accountsFile = v; i++; break;
                         case "--seconds": seconds = int.Parse(v); i++; break;
                         case "--ignore-stdin": watchStdin = false; break;
                         default: throw new FormatException("unknown argument " + args[i]);
@@ -37,14 +38,14 @@ namespace GameServer
             catch (Exception e) when (e is FormatException || e is ArgumentNullException)
             {
                 Console.Error.WriteLine(e.Message);
-                Console.Error.WriteLine("usage: GameServer [--http PORT] [--realtime PORT] [--voice PORT,PORT,...] [--translation PORT] [--data DIR] [--seconds N] [--ignore-stdin]");
+                Console.Error.WriteLine("usage: GameServer [--http PORT] [--realtime PORT] [--voice PORT,PORT,...] [--translation PORT] [--data DIR] [--accounts FILE] [--seconds N] [--ignore-stdin]");
                 return 2;
             }
 
             Server server;
             try
             {
-                server = new Server(httpPort, rtPort, voicePorts, dataDir, translationPort);
+                server = new Server(httpPort, rtPort, voicePorts, dataDir, translationPort, accountsFile);
             }
             catch (Exception e) when (e is System.Net.Sockets.SocketException || e is System.Net.HttpListenerException)
             {

@@ -25,14 +25,14 @@ namespace GameServer
         /// <summary>One line per request handled; the console by default.</summary>
         public Action<string> Log;
 
-        /// <summary>Ports 0 take free ones. Master tables (*.db) are served from dataDir when given.</summary>
-        public Server(int httpPort, int realtimePort, IEnumerable<int> voicePorts, string dataDir = null, int translationPort = 0)
+        /// <summary>Ports 0 take free ones. Master tables (*.db) are served from dataDir when given; accounts are kept in accountsFile when given.</summary>
+        public Server(int httpPort, int realtimePort, IEnumerable<int> voicePorts, string dataDir = null, int translationPort = 0, string accountsFile = null)
         {
             Log = line => { lock (logGate) Console.WriteLine(DateTime.Now.ToString("HH:mm:ss.fff") + " " + line); };
             Action<string> log = line => Log?.Invoke(line);
             try
             {
-                var accounts = new Accounts();
+                var accounts = new Accounts(accountsFile);
                 var realtime = new Realtime(accounts, log);
                 var rt = new RecordServer(realtimePort, realtime);
                 records.Add(rt);
