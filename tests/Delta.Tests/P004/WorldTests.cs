@@ -206,5 +206,27 @@ namespace Delta.Tests.P004
             Assert.Equal(Delta.Device.CameraMode.NoMove, Delta.Device.CameraModeManager.CurrentCameraMode);
             Assert.IsType<Delta.Device.NoMoveCameraMode>(cameras.CurrentCameraModeInstance);
         }
+
+        [Fact]
+        public void EmotePlayed_ReachesTheOtherAndStaysInTheAvatarsBlock()
+        {
+            var (a, b, world, peer) = JoinBoth();
+            NetworkPlayerManager.Instance.CreateVcObj();
+            ulong self = IWClient.Instance.PlayerEntityID;
+
+            // A plays emote 3 as the emote menu does; B gets it under the emote offset
+            NetworkPlayerManager.Instance.SetEmoteMotion(3);
+            Assert.True(EngineLoop.TickUntil(() => peer.Of(3).Any(r => r.U64() == self && r.U16() == (ushort)MunObjSync.NearcastType.EMOTE_MOTION), 600));
+            var emote = peer.Of(3).Select(r => { r.U64(); return new { offset = r.U16(), data = r.Bytes() }; })
+                .Last(u => u.offset == (ushort)MunObjSync.NearcastType.EMOTE_MOTION);
+            Assert.Equal(3, MrsGen.get_i32(emote.data, 0));
+
+            // one who comes later reads it from A's block
+            Client.send_entity_query(peer.Conn, self);
+            Assert.True(EngineLoop.TickUntil(() => peer.Of(25).Any(), 600));
+            var query = peer.Of(25).First();
+            query.U64(); query.U64(); query.U64(); query.I32();
+            Assert.Equal(3, MrsGen.get_i32(query.Bytes(), (uint)MunObjSync.NearcastType.EMOTE_MOTION));
+        }
     }
 }
