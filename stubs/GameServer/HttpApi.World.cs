@@ -180,15 +180,15 @@ namespace GameServer
 
         /// <summary>
         /// The world: a scene named by the code whose root holds the world and its parameter, a spawn point and two
-        /// lamps, synchronised gimmicks whose collision-enter trigger colours them (red and blue), no art.
+        /// lamps, synchronised gimmicks (UUIDs 1 and 2) whose collision-enter trigger colours them (red and blue), no art.
         /// </summary>
         static JObject WorldBundle(string code)
         {
-            JObject Lamp(string name, string colour)
+            JObject Lamp(string name, int uuid, string colour)
             {
                 return Node(name, new JArray(
                         Component("IwSdk.Component.Gimmick.IW_GimmickBase"),
-                        Component("IwSdk.Component.Gimmick.IW_GimmickSynchronize"),
+                        Component("IwSdk.Component.Gimmick.IW_GimmickSynchronize", new JObject { ["uuid_"] = uuid }),
                         Component("UnityEngine.BoxCollider"),
                         Component("UnityEngine.MeshRenderer")),
                     Node("enter", new JArray(Component("IwSdk.Component.Gimmick.IW_GimmickTriggerCluster", new JObject { ["trigger_"] = 9 })),   // COLLISION_ENTER
@@ -199,8 +199,8 @@ namespace GameServer
                     Component("IwSdk.Component.Gimmick.World.IW_World", null, new JObject { ["spawnPoints_"] = new JArray("SpawnPoint") }),
                     Component("IwSdk.Component.Gimmick.Gadget.IW_WorldParameter")),
                 Node("SpawnPoint", new JArray()),
-                Lamp("Lamp A", "{\"r\":1,\"g\":0,\"b\":0,\"a\":1}"),
-                Lamp("Lamp B", "{\"r\":0,\"g\":0,\"b\":1,\"a\":1}"));
+                Lamp("Lamp A", 1, "{\"r\":1,\"g\":0,\"b\":0,\"a\":1}"),
+                Lamp("Lamp B", 2, "{\"r\":0,\"g\":0,\"b\":1,\"a\":1}"));
             return new JObject
             {
                 ["name"] = code,

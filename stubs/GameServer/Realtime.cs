@@ -2,6 +2,8 @@
 // entities created by clients, and relays of nearcasts, unicasts and chat to the room's members. Each entity keeps a
 // data block (a player's as long as its join's max length, a created entity's as its creation's): a nearcast is
 // written into it at its offset (the block grows to hold it), and an entity query answers with the whole block.
+// A gimmick of a world (asked for by its UUID) gets its entity on first asking; a gimmick's nearcasts reach its
+// sender too.
 // Payload layouts are those of the client's iw/Client.cs (little endian).
 using System;
 using System.Collections.Generic;
@@ -16,7 +18,7 @@ namespace GameServer
 
         sealed class Entity
         {
-            public ulong Id, Uuid, HolderId;
+            public ulong Id, Uuid, HolderId, World;
             public int Type;
             public byte[] Data = new byte[0];
             public Member Owner;
@@ -79,7 +81,7 @@ namespace GameServer
                     return;
                 }
                 me = new Member { Peer = peer, World = world, UserId = user };
-                var player = new Entity { Id = ++lastEntityId, Uuid = user, Type = EntityAvatar, Data = new byte[maxLen], Owner = me };
+                var player = new Entity { Id = ++lastEntityId, Uuid = user, Type = EntityAvatar, Data = new byte[maxLen], Owner = me, World = world };
                 player.HolderId = player.Id;
                 me.Player = player;
                 entities[player.Id] = player;
@@ -120,8 +122,10 @@ namespace GameServer
                     if (!entities.TryGetValue(id, out var e)) break;
                     if (e.Data.Length < offset + data.Length) Array.Resize(ref e.Data, offset + data.Length);
                     Buffer.BlockCopy(data, 0, e.Data, offset, data.Length);
-                    if (type == 8) ToRoom(me, false, 4, new FieldWriter().U64(id).I32(x).I32(y).I32(z).ToArray(), RecordServer.Unreliable);
-                    ToRoom(me, false, 3, new FieldWriter().U64(id).U16(offset).Bytes(data).ToArray());
+                    // a gimmick's state goes to its sender too, which applies it only when it comes back
+                    bool gimmick = e.Type == EntityGimmick;
+                    if (type == 8) ToRoom(me, gimmick, 4, new FieldWriter().U64(id).I32(x).I32(y).I32(z).ToArray(), RecordServer.Unreliable);
+                    ToRoom(me, gimmick, 3, new FieldWriter().U64(id).U16(offset).Bytes(data).ToArray());
                     log("rt " + peer + " nearcast entity " + id + " " + data.Length + " bytes");
                     break;
                 }
@@ -145,7 +149,7 @@ namespace GameServer
                     r.I32();
                     byte[] data = r.Bytes();
                     ushort maxLen = r.U16();
-                    var e = new Entity { Id = ++lastEntityId, Uuid = ++lastSerial, Type = EntityGimmick, Data = data, Owner = me };
+                    var e = new Entity { Id = ++lastEntityId, Uuid = ++lastSerial, Type = EntityGimmick, Data = data, Owner = me, World = me.World };
                     if (e.Data.Length < maxLen) Array.Resize(ref e.Data, maxLen);
                     entities[e.Id] = e;
                     peer.Send(14, new FieldWriter().U64(e.Id).F64(Now()).U16(maxLen).ToArray());
@@ -177,7 +181,13 @@ namespace GameServer
                 case 24:
                 {
                     ulong key = r.U64();
-                    var e = type == 23 ? (entities.TryGetValue(key, out var q) ? q : null) : entities.Values.FirstOrDefault(x => x.Uuid == key);
+                    var e = type == 23 ? (entities.TryGetValue(key, out var q) ? q : null) : entities.Values.FirstOrDefault(x => x.Type == EntityGimmick && x.Uuid == key && x.World == me.World);
+                    if (e == null && type == 24 && key != 0)
+                    {
+                        // a gimmick of the world itself (its UUID is fixed in the world): its entity is made on first asking
+                        e = new Entity { Id = ++lastEntityId, Uuid = key, Type = EntityGimmick, World = me.World };
+                        entities[e.Id] = e;
+                    }
                     if (e != null) peer.Send(25, new FieldWriter().U64(e.Id).U64(e.Uuid).U64(e.HolderId).I32(e.Type).Bytes(e.Data).ToArray());
                     log("rt " + peer + (type == 23 ? " entity query " : " uuid query ") + key + (e == null ? ": unknown" : ""));
                     break;

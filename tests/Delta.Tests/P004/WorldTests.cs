@@ -97,6 +97,7 @@ namespace Delta.Tests.P004
             };
             // as AppStarter sets them up
             Delta.Network.WebRequest.WebRequestManager.SSLEnabled = false;
+            Delta.SaveData.SaveDataManager.Initialize();
             Delta.Network.Thumbnail.ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
             var users = UserInfoManager.Instance;
             EngineLoop.Tick();
@@ -227,6 +228,44 @@ namespace Delta.Tests.P004
             var query = peer.Of(25).First();
             query.U64(); query.U64(); query.U64(); query.I32();
             Assert.Equal(3, MrsGen.get_i32(query.Bytes(), (uint)MunObjSync.NearcastType.EMOTE_MOTION));
+        }
+
+        [Fact]
+        public void GimmickTriggeredByOne_ChangesStateForBoth()
+        {
+            var (a, b, world, peer) = JoinBoth();
+            NetworkPlayerManager.Instance.CreateVcObj();
+            StandInLayers.SetLayerName(8, "Delta_Player");
+            // the world's lamp as its bundle has it: a synchronised gimmick (UUID 1) that colours itself red on entering
+            var lamp = new GameObject("Lamp A");
+            lamp.SetActive(false);   // made whole before it wakes, as a scene's objects are
+            var gimmick = lamp.AddComponent<IwSdk.Component.Gimmick.IW_GimmickBase>();
+            var sync = lamp.AddComponent<IwSdk.Component.Gimmick.IW_GimmickSynchronize>();
+            sync.UUID = 1;
+            var renderer = lamp.AddComponent<MeshRenderer>();
+            renderer.sharedMaterial = new Material(Shader.Find("Standard")) { color = Color.white };
+            var trigger = new GameObject("enter").AddComponent<IwSdk.Component.Gimmick.IW_GimmickTriggerCluster>();
+            trigger.transform.SetParent(lamp.transform, false);
+            trigger.trigger_ = IwSdk.Common.Constant.IW_GimmickTriggerType.COLLISION_ENTER;
+            var colour = new GameObject("colour").AddComponent<IwSdk.Component.Gimmick.Action.IW_GimmickAction_SetColor>();
+            colour.transform.SetParent(trigger.transform, false);
+            colour.color = Color.red;
+            lamp.SetActive(true);
+
+            // A's network player manager finds the lamp's entity by its UUID
+            Assert.True(EngineLoop.TickUntil(() => sync.EntityID != 0, 600), string.Join("\n", ServerLog));
+
+            // A walks into it: the colour goes out for the room and comes back to A too; B gets it
+            lamp.SendMessage("OnTriggerEnter", new GameObject("player") { layer = 8 }.AddComponent<BoxCollider>());
+            Assert.True(EngineLoop.TickUntil(() => renderer.sharedMaterial.color == Color.red, 600), string.Join("\n", ServerLog));
+            Assert.True(EngineLoop.TickUntil(() => peer.Of(3).Any(r => r.U64() == sync.EntityID), 600));
+
+            // B's client colours it blue the same way: A's lamp turns blue
+            var blue = new byte[13];
+            MrsGen.set_bool(blue, 0, true);
+            MrsGen.set_f32(blue, 9, 1f);
+            Client.send_entity_nearcast_pos(peer.Conn, sync.EntityID, 0, 0, 0, sync.GetOffset(IwSdk.Common.Constant.IW_GimmickActionType.CommonColor), 0, 0, blue);
+            Assert.True(EngineLoop.TickUntil(() => renderer.sharedMaterial.color == Color.blue, 600));
         }
     }
 }
