@@ -1,8 +1,9 @@
 // Part of the plain engine stand-in: ScriptableObject assets for Resources.Load. The engine's asset files are not
 // read: such an asset is a text file <path>.asset.json in a Resources folder holding the script's type name and its
 // serialized fields, {"m_Script": "Namespace.TypeName", "field": value, ...}. The type is made with
-// ScriptableObject.CreateInstance and its fields set with JsonUtility.FromJsonOverwrite. As in the engine, loading
-// the same asset again gives the same object while it lives.
+// ScriptableObject.CreateInstance and its fields set with JsonUtility.FromJsonOverwrite. An engine asset type with a
+// public parameterless constructor (an AnimatorOverrideController, say) is made the same way, with that constructor.
+// As in the engine, loading the same asset again gives the same object while it lives.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,7 +19,7 @@ namespace UnityEngine
             public string m_Script;
         }
 
-        static readonly Dictionary<string, ScriptableObject> s_loaded = new Dictionary<string, ScriptableObject>();
+        static readonly Dictionary<string, Object> s_loaded = new Dictionary<string, Object>();
 
         /// <summary>The asset at path in the first root that has one, when it is a systemType; else null.</summary>
         internal static Object Load(IEnumerable<string> roots, string path, Type systemType)
@@ -31,10 +32,10 @@ namespace UnityEngine
                 {
                     string json = File.ReadAllText(file);
                     string typeName = JsonUtility.FromJson<Header>(json)?.m_Script;
-                    asset = string.IsNullOrEmpty(typeName) ? null : ScriptableObject.CreateInstance(typeName);
+                    asset = string.IsNullOrEmpty(typeName) ? null : (Object)ScriptableObject.CreateInstance(typeName) ?? EngineAsset(typeName);
                     if (asset == null)
                     {
-                        Debug.LogWarning("Resources: " + file + " names no ScriptableObject type (\"" + typeName + "\")");
+                        Debug.LogWarning("Resources: " + file + " names no ScriptableObject or engine asset type (\"" + typeName + "\")");
                         return null;
                     }
                     JsonUtility.FromJsonOverwrite(json, asset);
@@ -44,6 +45,13 @@ namespace UnityEngine
                 return systemType.IsInstanceOfType(asset) ? asset : null;
             }
             return null;
+        }
+
+        /// <summary>An engine asset of the type named, made with its public parameterless constructor; null when there is none.</summary>
+        static Object EngineAsset(string typeName)
+        {
+            var t = typeof(Object).Assembly.GetType(typeName);
+            return t != null && typeof(Object).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null ? (Object)Activator.CreateInstance(t) : null;
         }
 
         /// <summary>The ScriptableObject made from its JSON text (as in an .asset.json file) and named name; null, with a

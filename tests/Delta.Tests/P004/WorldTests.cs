@@ -166,6 +166,7 @@ namespace Delta.Tests.P004
             // B's avatar: its bundle downloaded, decrypted with its key and made under B's object
             Assert.True(EngineLoop.TickUntil(() => other.avatarObj != null, 600), string.Join("\n", ServerLog));
             Assert.NotNull(other.avatarObj.GetComponent<IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter>());
+            Assert.True(EngineLoop.TickUntil(() => other.avatarObj.GetComponent<Animator>().runtimeAnimatorController is AnimatorOverrideController, 60));   // the client's base motions
 
             // B asks for A's entity and reads who it is from its block, as a client's query result is read
             Client.send_entity_query(peer.Conn, IWClient.Instance.PlayerEntityID);
