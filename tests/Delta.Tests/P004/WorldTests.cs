@@ -112,6 +112,8 @@ namespace Delta.Tests.P004
             others.OtherList.transform.SetParent(others.transform);
             EngineLoop.Tick();
             Delta.Device.MoveManager.Instance.MoveSimulateObjInstance();
+            // the device initialises a second after it is made
+            Assert.True(EngineLoop.TickUntil(() => Delta.Device.CameraModeManager.Instance.CurrentCameraModeInstance != null, 600));
             var bridge = IW_Bridge.Instance;
             bridge.Initialize();
             var players = NetworkPlayerManager.Instance;
@@ -168,7 +170,14 @@ namespace Delta.Tests.P004
             Assert.NotNull(other.avatarObj.GetComponent<IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter>());
             Assert.True(EngineLoop.TickUntil(() => other.avatarObj.GetComponent<Animator>().runtimeAnimatorController is AnimatorOverrideController, 60));   // the client's base motions
 
-            // B asks for A's entity and reads who it is from its block, as a client's query result is read
+            // A's own avatar, the one its login names, loads under its avatar position and is announced
+            var own = JsonUtility.FromJson<Delta.Network.Container.AvatarInfo>(a["originalAvatar"].ToString());
+            UserInfoManager.Instance.UserInfo.SetOriginalAvatarInfo(own);
+            _ = IW_Bridge.Instance.RequestAvatarAsync(IWClient.Instance.PlayerEntityID, own.binaryCode, own.binaryVersion, IW_Bridge.CONFIG.PLAYER);
+            Assert.True(EngineLoop.TickUntil(() => Delta.Device.MoveManager.Instance.Avatar != null, 600), string.Join("\n", ServerLog));
+            Assert.Equal(Delta.Device.MoveManager.Instance.AvatarPosTransform, Delta.Device.MoveManager.Instance.Avatar.transform.parent);
+
+            // B asks for A's entity and reads who it is and its avatar from its block, as a client's query result is read
             Client.send_entity_query(peer.Conn, IWClient.Instance.PlayerEntityID);
             Assert.True(EngineLoop.TickUntil(() => peer.Of(25).Any(), 600));
             var query = peer.Of(25).First();
@@ -176,9 +185,12 @@ namespace Delta.Tests.P004
             query.U64();
             query.U64();
             Assert.Equal(1, query.I32());
-            string uuid = "";
-            MrsGen.get_str(query.Bytes(), (uint)MunObjSync.NearcastType.CHARACTER_INFO, ref uuid, 64);
+            string uuid = "", code = "";
+            var block = query.Bytes();
+            MrsGen.get_str(block, (uint)MunObjSync.NearcastType.CHARACTER_INFO, ref uuid, 64);
             Assert.Equal((string)a["characterUuid"], uuid);
+            MrsGen.get_str(block, (uint)MunObjSync.NearcastType.AVATAR_BINCODE + 4, ref code, 50);
+            Assert.Equal(own.binaryCode, code);
         }
 
         [Fact]
@@ -188,8 +200,8 @@ namespace Delta.Tests.P004
             var move = Delta.Device.MoveManager.Instance;
             var controller = (Delta.Device.MoveControllerPc)Delta.Device.MoveController.Instance;
             var cameras = Delta.Device.CameraModeManager.Instance;
-            // the device initialises a second after it is made, in the normal mode's first-person view
-            Assert.True(EngineLoop.TickUntil(() => cameras.CurrentCameraModeInstance != null && !cameras.isCameraChanging, 600));
+            // the device starts in the normal mode's first-person view
+            Assert.True(EngineLoop.TickUntil(() => !cameras.isCameraChanging, 600));
             Assert.Equal(Delta.Device.CameraMode.Normal, Delta.Device.CameraModeManager.CurrentCameraMode);
             Assert.Equal(Delta.Device.MoveControllerNonVR.ControllType.Fps, controller.GetControllType());
 
