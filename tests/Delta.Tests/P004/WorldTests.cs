@@ -194,9 +194,18 @@ namespace Delta.Tests.P004
         }
 
         [Fact]
-        public void KeysMoveTheOwnAvatarsTarget_AndTheCameraModeAndViewChange()
+        public void KeysMoveTheOwnAvatar_AndTheCameraModeAndViewChange()
         {
-            JoinBoth();
+            var (a, b, world, peer) = JoinBoth();
+            NetworkPlayerManager.Instance.CreateVcObj();
+            var room = JsonUtility.FromJson<Delta.Network.Container.RoomInfo>(a["defaultRoom"].ToString());
+            UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(room, "");
+            RoomInfoManager.Instance.Initialize();   // as the room join does
+            var own = JsonUtility.FromJson<Delta.Network.Container.AvatarInfo>(a["originalAvatar"].ToString());
+            UserInfoManager.Instance.UserInfo.SetOriginalAvatarInfo(own);
+            _ = IW_Bridge.Instance.RequestAvatarAsync(IWClient.Instance.PlayerEntityID, own.binaryCode, own.binaryVersion, IW_Bridge.CONFIG.PLAYER);
+            Assert.True(EngineLoop.TickUntil(() => RoomInfoManager.Instance.IsEnteredRoom && Delta.Device.MoveManager.Instance.Avatar != null, 600), string.Join("\n", ServerLog));
+
             var move = Delta.Device.MoveManager.Instance;
             var controller = (Delta.Device.MoveControllerPc)Delta.Device.MoveController.Instance;
             var cameras = Delta.Device.CameraModeManager.Instance;
@@ -205,12 +214,13 @@ namespace Delta.Tests.P004
             Assert.Equal(Delta.Device.CameraMode.Normal, Delta.Device.CameraModeManager.CurrentCameraMode);
             Assert.Equal(Delta.Device.MoveControllerNonVR.ControllType.Fps, controller.GetControllType());
 
-            // W held: the controller walks the avatar's target forward, as far as a step at the move speed
+            // W held: the avatar walks forward, and B is told where A now stands
             var start = move.AvatarPosTransform.position;
             StandInInput.SetKey(KeyCode.W, true);
-            Assert.True(EngineLoop.TickUntil(() => (move.MovePos.position - start).magnitude > 0.01f, 60));
+            Assert.True(EngineLoop.TickUntil(() => Vector3.Dot(move.AvatarPosTransform.position - start, controller.transform.forward) > 0.5f, 300));
             StandInInput.SetKey(KeyCode.W, false);
-            Assert.True(Vector3.Dot(move.MovePos.position - start, controller.transform.forward) > 0);
+            var there = move.AvatarPosTransform.position;
+            Assert.True(EngineLoop.TickUntil(() => peer.Of(4).Any(r => r.U64() == IWClient.Instance.PlayerEntityID && r.I32() == Mathf.RoundToInt(there.x * 10f) && r.I32() != int.MinValue && r.I32() == Mathf.RoundToInt(there.z * 10f)), 300));
 
             // the third-person view and then the fixed-view mode
             cameras.ChangeCameraViewType(Delta.Device.CameraViewType.Tps);

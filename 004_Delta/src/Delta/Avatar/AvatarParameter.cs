@@ -31,6 +31,12 @@ namespace Delta.Avatar
 		{
 			AnimationManager = GetComponent<AnimationManager>() ?? gameObject.AddComponent<AnimationManager>();
 			EmoteManager = GetComponent<EmoteManager>() ?? gameObject.AddComponent<EmoteManager>();
+			// 感情表現はこのアニメーション管理で再生する(一度だけ結び付けて初期化する)
+			if (EmoteManager.animationManager == null)
+			{
+				EmoteManager.animationManager = AnimationManager;
+				EmoteManager.Init();
+			}
 			IKController = GetComponent<IKController>() ?? gameObject.AddComponent<IKController>();
 		}
 
