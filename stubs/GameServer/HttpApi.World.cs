@@ -180,27 +180,27 @@ namespace GameServer
 
         /// <summary>
         /// The world: a scene named by the code whose root holds the world and its parameter, a spawn point and two
-        /// lamps, synchronised gimmicks (UUIDs 1 and 2) whose collision-enter trigger colours them (red and blue), no art.
+        /// lifts, synchronised gimmicks (UUIDs 1 and 2) whose collision-enter trigger raises them (to 1 and 2), no art.
         /// </summary>
         static JObject WorldBundle(string code)
         {
-            JObject Lamp(string name, int uuid, string colour)
+            JObject Lift(string name, int uuid, float height)
             {
                 return Node(name, new JArray(
                         Component("IwSdk.Component.Gimmick.IW_GimmickBase"),
                         Component("IwSdk.Component.Gimmick.IW_GimmickSynchronize", new JObject { ["uuid_"] = uuid }),
-                        Component("UnityEngine.BoxCollider"),
-                        Component("UnityEngine.MeshRenderer")),
+                        Component("UnityEngine.BoxCollider")),
                     Node("enter", new JArray(Component("IwSdk.Component.Gimmick.IW_GimmickTriggerCluster", new JObject { ["trigger_"] = 9 })),   // COLLISION_ENTER
-                        Node("colour", new JArray(Component("IwSdk.Component.Gimmick.Action.IW_GimmickAction_SetColor", JObject.Parse("{\"color\":" + colour + "}"))))));
+                        Node("lift", new JArray(Component("IwSdk.Component.Gimmick.Action.IW_GimmickAction_Pos",
+                            new JObject { ["isWorldPos_"] = true, ["setPos_"] = new JObject { ["x"] = 0, ["y"] = height, ["z"] = 0 } })))));
             }
 
             var world = Node("World", new JArray(
                     Component("IwSdk.Component.Gimmick.World.IW_World", null, new JObject { ["spawnPoints_"] = new JArray("SpawnPoint") }),
                     Component("IwSdk.Component.Gimmick.Gadget.IW_WorldParameter")),
                 Node("SpawnPoint", new JArray()),
-                Lamp("Lamp A", 1, "{\"r\":1,\"g\":0,\"b\":0,\"a\":1}"),
-                Lamp("Lamp B", 2, "{\"r\":0,\"g\":0,\"b\":1,\"a\":1}"));
+                Lift("Lift A", 1, 1),
+                Lift("Lift B", 2, 2));
             return new JObject
             {
                 ["name"] = code,

@@ -330,7 +330,7 @@ namespace GameServer
                 ["roomUuid"] = uuid, ["roomId"] = id, ["roomName"] = "room " + id,
                 ["binaryCode"] = WorldBinaryCode, ["binarySize"] = 0, ["binaryVersion"] = WorldBinaryVersion, ["characterId"] = 0, ["eventId"] = 0,
                 ["nearDistance"] = NearDistance, ["farDistance"] = FarDistance, ["roomJoinRealNum"] = usersIn((ulong)id).Count,
-                ["roomJoinMaxNum"] = RoomCapacity, ["roomProfile"] = "",
+                ["roomJoinMaxNum"] = RoomCapacity, ["roomProfile"] = "", ["staffCharacters"] = new JArray(),
             };
         }
 

@@ -86,7 +86,7 @@ namespace Delta.Tests.P004
         }
 
         /// <summary>A logs in and is this process's user; B logs in; both join the default room's world.</summary>
-        (JObject a, JObject b, ulong world, Peer peer) JoinBoth()
+        (JObject a, JObject b, ulong world, Peer peer) JoinBoth(bool connect = true)
         {
             var a = Post("login", "device_password", "user-a");
             var b = Post("login", "device_password", "user-b");
@@ -119,6 +119,7 @@ namespace Delta.Tests.P004
             var players = NetworkPlayerManager.Instance;
             var client = IWClient.Instance;
             EngineLoop.Tick();
+            if (!connect) return (a, b, world, null);
             bool joined = false;
             IWClient.OnJoinRoom += () => joined = true;
             client.ConnectServer(new[] { new PortData { port = (ushort)Server.RealtimePort, type = Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP } }, "127.0.0.1", 3000);
@@ -126,6 +127,13 @@ namespace Delta.Tests.P004
             client.Join(world, (ulong)login.characterId, login.accessKey);
             Assert.True(EngineLoop.TickUntil(() => joined, 600));
 
+            var peer = JoinB(world, b);
+            return (a, b, world, peer);
+        }
+
+        /// <summary>B joins the world on its own realtime connection.</summary>
+        Peer JoinB(ulong world, JObject b)
+        {
             var peer = peerB = new Peer();
             peer.Open(Server.RealtimePort);
             Assert.True(EngineLoop.TickUntil(() => Mrs.mrs_connection_is_connected(peer.Conn), 600));
@@ -134,7 +142,7 @@ namespace Delta.Tests.P004
             var result = peer.Of(2).First();
             Assert.Equal(0, result.I32());
             peer.EntityId = result.U64();
-            return (a, b, world, peer);
+            return peer;
         }
 
         [Fact]
@@ -220,7 +228,12 @@ namespace Delta.Tests.P004
             Assert.True(EngineLoop.TickUntil(() => Vector3.Dot(move.AvatarPosTransform.position - start, controller.transform.forward) > 0.5f, 300));
             StandInInput.SetKey(KeyCode.W, false);
             var there = move.AvatarPosTransform.position;
-            Assert.True(EngineLoop.TickUntil(() => peer.Of(4).Any(r => r.U64() == IWClient.Instance.PlayerEntityID && r.I32() == Mathf.RoundToInt(there.x * 10f) && r.I32() != int.MinValue && r.I32() == Mathf.RoundToInt(there.z * 10f)), 300));
+            Assert.True(EngineLoop.TickUntil(() => peer.Of(4).Any(r =>
+            {
+                ulong id = r.U64();
+                int x = r.I32(), y = r.I32(), z = r.I32();
+                return id == IWClient.Instance.PlayerEntityID && x == Mathf.RoundToInt(there.x * 10f) && z == Mathf.RoundToInt(there.z * 10f);
+            }), 300));
 
             // the third-person view and then the fixed-view mode
             cameras.ChangeCameraViewType(Delta.Device.CameraViewType.Tps);
@@ -254,41 +267,50 @@ namespace Delta.Tests.P004
         }
 
         [Fact]
-        public void GimmickTriggeredByOne_ChangesStateForBoth()
+        public void WorldLoads_AndItsLiftRaisedByOneMovesForBoth()
         {
-            var (a, b, world, peer) = JoinBoth();
-            NetworkPlayerManager.Instance.CreateVcObj();
+            var (a, b, world, _) = JoinBoth(connect: false);
+            // the main scene's realtime network object; the room join's answer names the realtime server
+            var frontier = new GameObject("FrontierNetworkManager");
+            frontier.SetActive(false);
+            JsonUtility.FromJsonOverwrite("{\"networkJoin\":true}", frontier.AddComponent<FrontierNetworkManager>());
+            frontier.SetActive(true);
+            var room = JsonUtility.FromJson<Delta.Network.Container.RoomInfo>(a["defaultRoom"].ToString());
+            var allow = Post("room/allow", "character_uuid", (string)a["characterUuid"], "room_uuid", room.roomUuid);
+            var login = UserInfoManager.Instance.UserInfo.LoginInfo;
+            login.accessHost = (string)allow["host"];
+            login.accessPort = (string)allow["port"];
+            UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(room, "");
+            RoomInfoManager.Instance.Initialize();
+            Assert.True(EngineLoop.TickUntil(() => RoomInfoManager.Instance.IsEnteredRoom, 600));
+
+            GameObject[] loaded = null;
+            _ = IW_Bridge.Instance.RequestWorldAsync(room.binaryCode, room.binaryVersion, roots => loaded = roots);
+            Assert.True(EngineLoop.TickUntil(() => loaded != null, 600), string.Join("\n", ServerLog));
+            Assert.NotNull(IwSdk.Component.Gimmick.World.IW_World.GetWorld().GetSpawnPoint().Single());
+            // the loaded world has A join its realtime room, on the server its room join named
+            Assert.True(EngineLoop.TickUntil(() => IWClient.Instance.inRoom, 600), string.Join("\n", ServerLog));
+            if (NetworkPlayerManager.Instance.SelfAvatar == null) NetworkPlayerManager.Instance.CreateVcObj();   // as the joined room's callback does
+            var peer = JoinB(world, b);
+
+            // the world's lift A: A's network player manager finds its entity by its UUID
+            var lift = GameObject.Find("Lift A").GetComponent<IwSdk.Component.Gimmick.IW_GimmickSynchronize>();
+            Assert.True(EngineLoop.TickUntil(() => lift.EntityID != 0, 600), string.Join("\n", ServerLog));
+
+            // A walks into it: it rises to 1 for A, and its position goes out to the room; B gets it
             StandInLayers.SetLayerName(8, "Delta_Player");
-            // the world's lamp as its bundle has it: a synchronised gimmick (UUID 1) that colours itself red on entering
-            var lamp = new GameObject("Lamp A");
-            lamp.SetActive(false);   // made whole before it wakes, as a scene's objects are
-            var gimmick = lamp.AddComponent<IwSdk.Component.Gimmick.IW_GimmickBase>();
-            var sync = lamp.AddComponent<IwSdk.Component.Gimmick.IW_GimmickSynchronize>();
-            sync.UUID = 1;
-            var renderer = lamp.AddComponent<MeshRenderer>();
-            renderer.sharedMaterial = new Material(Shader.Find("Standard")) { color = Color.white };
-            var trigger = new GameObject("enter").AddComponent<IwSdk.Component.Gimmick.IW_GimmickTriggerCluster>();
-            trigger.transform.SetParent(lamp.transform, false);
-            trigger.trigger_ = IwSdk.Common.Constant.IW_GimmickTriggerType.COLLISION_ENTER;
-            var colour = new GameObject("colour").AddComponent<IwSdk.Component.Gimmick.Action.IW_GimmickAction_SetColor>();
-            colour.transform.SetParent(trigger.transform, false);
-            colour.color = Color.red;
-            lamp.SetActive(true);
+            lift.SendMessage("OnTriggerEnter", new GameObject("player") { layer = 8 }.AddComponent<BoxCollider>());
+            Assert.Equal(new Vector3(0, 1, 0), lift.transform.position);
+            Assert.True(EngineLoop.TickUntil(() => peer.Of(3).Any(r => r.U64() == lift.EntityID), 600));
+            var sent = peer.Of(3).Select(r => new { id = r.U64(), offset = r.U16(), data = r.Bytes() }).First(u => u.id == lift.EntityID).data;
+            Assert.Equal(1f, MrsGen.get_f32(sent, 5));
 
-            // A's network player manager finds the lamp's entity by its UUID
-            Assert.True(EngineLoop.TickUntil(() => sync.EntityID != 0, 600), string.Join("\n", ServerLog));
-
-            // A walks into it: the colour goes out for the room and comes back to A too; B gets it
-            lamp.SendMessage("OnTriggerEnter", new GameObject("player") { layer = 8 }.AddComponent<BoxCollider>());
-            Assert.True(EngineLoop.TickUntil(() => renderer.sharedMaterial.color == Color.red, 600), string.Join("\n", ServerLog));
-            Assert.True(EngineLoop.TickUntil(() => peer.Of(3).Any(r => r.U64() == sync.EntityID), 600));
-
-            // B's client colours it blue the same way: A's lamp turns blue
-            var blue = new byte[13];
-            MrsGen.set_bool(blue, 0, true);
-            MrsGen.set_f32(blue, 9, 1f);
-            Client.send_entity_nearcast_pos(peer.Conn, sync.EntityID, 0, 0, 0, sync.GetOffset(IwSdk.Common.Constant.IW_GimmickActionType.CommonColor), 0, 0, blue);
-            Assert.True(EngineLoop.TickUntil(() => renderer.sharedMaterial.color == Color.blue, 600));
+            // B's client raises it to 3 the same way: A's lift follows
+            var up = new byte[sent.Length];
+            MrsGen.set_bool(up, 0, true);
+            MrsGen.set_f32(up, 5, 3f);
+            Client.send_entity_nearcast_pos(peer.Conn, lift.EntityID, 0, 30, 0, lift.GetOffset(IwSdk.Common.Constant.IW_GimmickActionType.SetPosition), 0, 0, up);
+            Assert.True(EngineLoop.TickUntil(() => lift.transform.position == new Vector3(0, 3, 0), 600));
         }
     }
 }
