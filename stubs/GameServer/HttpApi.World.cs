@@ -33,7 +33,7 @@ namespace GameServer
             json["binary/info/avatar"] = AvatarInfo;
             json["emote/list"] = f => WithAccount(f, a => new JObject
             {
-                // every emote of the master is usable: none is sold here
+                // an account owns the emotes given to it, and nothing here gives one: the list is empty
                 ["userEmoteList"] = new JArray(),
                 ["shortcut"] = new JObject { ["shortcut1Id"] = 0, ["shortcut2Id"] = 0, ["shortcut3Id"] = 0 },
             });
