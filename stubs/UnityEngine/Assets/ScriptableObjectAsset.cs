@@ -1,10 +1,11 @@
 // Part of the plain engine stand-in: ScriptableObject assets for Resources.Load. The engine's asset files are not
 // read: such an asset is a text file <path>.asset.json in a Resources folder holding the script's type name and its
 // serialized fields, {"m_Script": "Namespace.TypeName", "field": value, ...}. The type is made with
-// ScriptableObject.CreateInstance and its fields set with JsonUtility.FromJsonOverwrite. Two engine assets are read
-// the same way: an audio clip, {"m_Script": "UnityEngine.AudioClip", "samples": n, "channels": c, "frequency": hz}
-// (blank samples), and an audio mixer, {"m_Script": "UnityEngine.Audio.AudioMixer", "groups": ["Name", ...]}. As in
-// the engine, loading the same asset again gives the same object while it lives.
+// ScriptableObject.CreateInstance and its fields set with JsonUtility.FromJsonOverwrite. An engine asset type with a
+// public parameterless constructor (an AnimatorOverrideController, say) is made the same way, with that constructor.
+// Two engine assets are read otherwise: an audio clip, {"m_Script": "UnityEngine.AudioClip", "samples": n, "channels": c,
+// "frequency": hz} (blank samples), and an audio mixer, {"m_Script": "UnityEngine.Audio.AudioMixer", "groups": ["Name", ...]}.
+// As in the engine, loading the same asset again gives the same object while it lives.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -38,19 +39,26 @@ namespace UnityEngine
                     string typeName = header?.m_Script;
                     asset = typeName == typeof(AudioClip).FullName ? AudioClip.Create(Path.GetFileName(path), header.samples, header.channels, header.frequency, false)
                         : typeName == typeof(Audio.AudioMixer).FullName ? new Audio.AudioMixer(header.groups)
-                        : string.IsNullOrEmpty(typeName) ? null : ScriptableObject.CreateInstance(typeName);
+                        : string.IsNullOrEmpty(typeName) ? null : (Object)ScriptableObject.CreateInstance(typeName) ?? EngineAsset(typeName);
                     if (asset == null)
                     {
-                        Debug.LogWarning("Resources: " + file + " names no ScriptableObject type (\"" + typeName + "\")");
+                        Debug.LogWarning("Resources: " + file + " names no ScriptableObject or engine asset type (\"" + typeName + "\")");
                         return null;
                     }
-                    if (asset is ScriptableObject) JsonUtility.FromJsonOverwrite(json, asset);
+                    if (!(asset is AudioClip) && !(asset is Audio.AudioMixer)) JsonUtility.FromJsonOverwrite(json, asset);
                     asset.name = Path.GetFileName(path);
                     s_loaded[file] = asset;
                 }
                 return systemType.IsInstanceOfType(asset) ? asset : null;
             }
             return null;
+        }
+
+        /// <summary>An engine asset of the type named, made with its public parameterless constructor; null when there is none.</summary>
+        static Object EngineAsset(string typeName)
+        {
+            var t = typeof(Object).Assembly.GetType(typeName);
+            return t != null && typeof(Object).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null ? (Object)Activator.CreateInstance(t) : null;
         }
 
         /// <summary>The ScriptableObject made from its JSON text (as in an .asset.json file) and named name; null, with a

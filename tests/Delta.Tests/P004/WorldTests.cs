@@ -86,7 +86,7 @@ namespace Delta.Tests.P004
         }
 
         /// <summary>A logs in and is this process's user; B logs in; both join the default room's world.</summary>
-        (JObject a, JObject b, ulong world, Peer peer) JoinBoth()
+        (JObject a, JObject b, ulong world, Peer peer) JoinBoth(bool connect = true)
         {
             var a = Post("login", "device_password", "user-a");
             var b = Post("login", "device_password", "user-b");
@@ -97,6 +97,7 @@ namespace Delta.Tests.P004
             };
             // as AppStarter sets them up
             Delta.Network.WebRequest.WebRequestManager.SSLEnabled = false;
+            Delta.SaveData.SaveDataManager.Initialize();
             Delta.Network.Thumbnail.ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
             var users = UserInfoManager.Instance;
             EngineLoop.Tick();
@@ -111,11 +112,14 @@ namespace Delta.Tests.P004
             others.OtherList.transform.SetParent(others.transform);
             EngineLoop.Tick();
             Delta.Device.MoveManager.Instance.MoveSimulateObjInstance();
+            // the device initialises a second after it is made
+            Assert.True(EngineLoop.TickUntil(() => Delta.Device.CameraModeManager.Instance.CurrentCameraModeInstance != null, 600));
             var bridge = IW_Bridge.Instance;
             bridge.Initialize();
             var players = NetworkPlayerManager.Instance;
             var client = IWClient.Instance;
             EngineLoop.Tick();
+            if (!connect) return (a, b, world, null);
             bool joined = false;
             IWClient.OnJoinRoom += () => joined = true;
             client.ConnectServer(new[] { new PortData { port = (ushort)Server.RealtimePort, type = Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP } }, "127.0.0.1", 3000);
@@ -123,6 +127,13 @@ namespace Delta.Tests.P004
             client.Join(world, (ulong)login.characterId, login.accessKey);
             Assert.True(EngineLoop.TickUntil(() => joined, 600));
 
+            var peer = JoinB(world, b);
+            return (a, b, world, peer);
+        }
+
+        /// <summary>B joins the world on its own realtime connection.</summary>
+        Peer JoinB(ulong world, JObject b)
+        {
             var peer = peerB = new Peer();
             peer.Open(Server.RealtimePort);
             Assert.True(EngineLoop.TickUntil(() => Mrs.mrs_connection_is_connected(peer.Conn), 600));
@@ -131,7 +142,7 @@ namespace Delta.Tests.P004
             var result = peer.Of(2).First();
             Assert.Equal(0, result.I32());
             peer.EntityId = result.U64();
-            return (a, b, world, peer);
+            return peer;
         }
 
         [Fact]
@@ -165,8 +176,16 @@ namespace Delta.Tests.P004
             // B's avatar: its bundle downloaded, decrypted with its key and made under B's object
             Assert.True(EngineLoop.TickUntil(() => other.avatarObj != null, 600), string.Join("\n", ServerLog));
             Assert.NotNull(other.avatarObj.GetComponent<IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter>());
+            Assert.True(EngineLoop.TickUntil(() => other.avatarObj.GetComponent<Animator>().runtimeAnimatorController is AnimatorOverrideController, 60));   // the client's base motions
 
-            // B asks for A's entity and reads who it is from its block, as a client's query result is read
+            // A's own avatar, the one its login names, loads under its avatar position and is announced
+            var own = JsonUtility.FromJson<Delta.Network.Container.AvatarInfo>(a["originalAvatar"].ToString());
+            UserInfoManager.Instance.UserInfo.SetOriginalAvatarInfo(own);
+            _ = IW_Bridge.Instance.RequestAvatarAsync(IWClient.Instance.PlayerEntityID, own.binaryCode, own.binaryVersion, IW_Bridge.CONFIG.PLAYER);
+            Assert.True(EngineLoop.TickUntil(() => Delta.Device.MoveManager.Instance.Avatar != null, 600), string.Join("\n", ServerLog));
+            Assert.Equal(Delta.Device.MoveManager.Instance.AvatarPosTransform, Delta.Device.MoveManager.Instance.Avatar.transform.parent);
+
+            // B asks for A's entity and reads who it is and its avatar from its block, as a client's query result is read
             Client.send_entity_query(peer.Conn, IWClient.Instance.PlayerEntityID);
             Assert.True(EngineLoop.TickUntil(() => peer.Of(25).Any(), 600));
             var query = peer.Of(25).First();
@@ -174,29 +193,47 @@ namespace Delta.Tests.P004
             query.U64();
             query.U64();
             Assert.Equal(1, query.I32());
-            string uuid = "";
-            MrsGen.get_str(query.Bytes(), (uint)MunObjSync.NearcastType.CHARACTER_INFO, ref uuid, 64);
+            string uuid = "", code = "";
+            var block = query.Bytes();
+            MrsGen.get_str(block, (uint)MunObjSync.NearcastType.CHARACTER_INFO, ref uuid, 64);
             Assert.Equal((string)a["characterUuid"], uuid);
+            MrsGen.get_str(block, (uint)MunObjSync.NearcastType.AVATAR_BINCODE + 4, ref code, 50);
+            Assert.Equal(own.binaryCode, code);
         }
 
         [Fact]
-        public void KeysMoveTheOwnAvatarsTarget_AndTheCameraModeAndViewChange()
+        public void KeysMoveTheOwnAvatar_AndTheCameraModeAndViewChange()
         {
-            JoinBoth();
+            var (a, b, world, peer) = JoinBoth();
+            NetworkPlayerManager.Instance.CreateVcObj();
+            var room = JsonUtility.FromJson<Delta.Network.Container.RoomInfo>(a["defaultRoom"].ToString());
+            UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(room, "");
+            RoomInfoManager.Instance.Initialize();   // as the room join does
+            var own = JsonUtility.FromJson<Delta.Network.Container.AvatarInfo>(a["originalAvatar"].ToString());
+            UserInfoManager.Instance.UserInfo.SetOriginalAvatarInfo(own);
+            _ = IW_Bridge.Instance.RequestAvatarAsync(IWClient.Instance.PlayerEntityID, own.binaryCode, own.binaryVersion, IW_Bridge.CONFIG.PLAYER);
+            Assert.True(EngineLoop.TickUntil(() => RoomInfoManager.Instance.IsEnteredRoom && Delta.Device.MoveManager.Instance.Avatar != null, 600), string.Join("\n", ServerLog));
+
             var move = Delta.Device.MoveManager.Instance;
             var controller = (Delta.Device.MoveControllerPc)Delta.Device.MoveController.Instance;
             var cameras = Delta.Device.CameraModeManager.Instance;
-            // the device initialises a second after it is made, in the normal mode's first-person view
-            Assert.True(EngineLoop.TickUntil(() => cameras.CurrentCameraModeInstance != null && !cameras.isCameraChanging, 600));
+            // the device starts in the normal mode's first-person view
+            Assert.True(EngineLoop.TickUntil(() => !cameras.isCameraChanging, 600));
             Assert.Equal(Delta.Device.CameraMode.Normal, Delta.Device.CameraModeManager.CurrentCameraMode);
             Assert.Equal(Delta.Device.MoveControllerNonVR.ControllType.Fps, controller.GetControllType());
 
-            // W held: the controller walks the avatar's target forward, as far as a step at the move speed
+            // W held: the avatar walks forward, and B is told where A now stands
             var start = move.AvatarPosTransform.position;
             StandInInput.SetKey(KeyCode.W, true);
-            Assert.True(EngineLoop.TickUntil(() => (move.MovePos.position - start).magnitude > 0.01f, 60));
+            Assert.True(EngineLoop.TickUntil(() => Vector3.Dot(move.AvatarPosTransform.position - start, controller.transform.forward) > 0.5f, 300));
             StandInInput.SetKey(KeyCode.W, false);
-            Assert.True(Vector3.Dot(move.MovePos.position - start, controller.transform.forward) > 0);
+            var there = move.AvatarPosTransform.position;
+            Assert.True(EngineLoop.TickUntil(() => peer.Of(4).Any(r =>
+            {
+                ulong id = r.U64();
+                int x = r.I32(), y = r.I32(), z = r.I32();
+                return id == IWClient.Instance.PlayerEntityID && x == Mathf.RoundToInt(there.x * 10f) && z == Mathf.RoundToInt(there.z * 10f);
+            }), 300));
 
             // the third-person view and then the fixed-view mode
             cameras.ChangeCameraViewType(Delta.Device.CameraViewType.Tps);
@@ -205,6 +242,75 @@ namespace Delta.Tests.P004
             Assert.True(EngineLoop.TickUntil(() => !cameras.isCameraChanging, 60));
             Assert.Equal(Delta.Device.CameraMode.NoMove, Delta.Device.CameraModeManager.CurrentCameraMode);
             Assert.IsType<Delta.Device.NoMoveCameraMode>(cameras.CurrentCameraModeInstance);
+        }
+
+        [Fact]
+        public void EmotePlayed_ReachesTheOtherAndStaysInTheAvatarsBlock()
+        {
+            var (a, b, world, peer) = JoinBoth();
+            NetworkPlayerManager.Instance.CreateVcObj();
+            ulong self = IWClient.Instance.PlayerEntityID;
+
+            // A plays emote 3 as the emote menu does; B gets it under the emote offset
+            NetworkPlayerManager.Instance.SetEmoteMotion(3);
+            Assert.True(EngineLoop.TickUntil(() => peer.Of(3).Any(r => r.U64() == self && r.U16() == (ushort)MunObjSync.NearcastType.EMOTE_MOTION), 600));
+            var emote = peer.Of(3).Select(r => { r.U64(); return new { offset = r.U16(), data = r.Bytes() }; })
+                .Last(u => u.offset == (ushort)MunObjSync.NearcastType.EMOTE_MOTION);
+            Assert.Equal(3, MrsGen.get_i32(emote.data, 0));
+
+            // one who comes later reads it from A's block
+            Client.send_entity_query(peer.Conn, self);
+            Assert.True(EngineLoop.TickUntil(() => peer.Of(25).Any(), 600));
+            var query = peer.Of(25).First();
+            query.U64(); query.U64(); query.U64(); query.I32();
+            Assert.Equal(3, MrsGen.get_i32(query.Bytes(), (uint)MunObjSync.NearcastType.EMOTE_MOTION));
+        }
+
+        [Fact]
+        public void WorldLoads_AndItsLiftRaisedByOneMovesForBoth()
+        {
+            var (a, b, world, _) = JoinBoth(connect: false);
+            // the main scene's realtime network object; the room join's answer names the realtime server
+            var frontier = new GameObject("FrontierNetworkManager");
+            frontier.SetActive(false);
+            JsonUtility.FromJsonOverwrite("{\"networkJoin\":true}", frontier.AddComponent<FrontierNetworkManager>());
+            frontier.SetActive(true);
+            var room = JsonUtility.FromJson<Delta.Network.Container.RoomInfo>(a["defaultRoom"].ToString());
+            var allow = Post("room/allow", "character_uuid", (string)a["characterUuid"], "room_uuid", room.roomUuid);
+            var login = UserInfoManager.Instance.UserInfo.LoginInfo;
+            login.accessHost = (string)allow["host"];
+            login.accessPort = (string)allow["port"];
+            UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(room, "");
+            RoomInfoManager.Instance.Initialize();
+            Assert.True(EngineLoop.TickUntil(() => RoomInfoManager.Instance.IsEnteredRoom, 600));
+
+            GameObject[] loaded = null;
+            _ = IW_Bridge.Instance.RequestWorldAsync(room.binaryCode, room.binaryVersion, roots => loaded = roots);
+            Assert.True(EngineLoop.TickUntil(() => loaded != null, 600), string.Join("\n", ServerLog));
+            Assert.NotNull(IwSdk.Component.Gimmick.World.IW_World.GetWorld().GetSpawnPoint().Single());
+            // the loaded world has A join its realtime room, on the server its room join named
+            Assert.True(EngineLoop.TickUntil(() => IWClient.Instance.inRoom, 600), string.Join("\n", ServerLog));
+            if (NetworkPlayerManager.Instance.SelfAvatar == null) NetworkPlayerManager.Instance.CreateVcObj();   // as the joined room's callback does
+            var peer = JoinB(world, b);
+
+            // the world's lift A: A's network player manager finds its entity by its UUID
+            var lift = GameObject.Find("Lift A").GetComponent<IwSdk.Component.Gimmick.IW_GimmickSynchronize>();
+            Assert.True(EngineLoop.TickUntil(() => lift.EntityID != 0, 600), string.Join("\n", ServerLog));
+
+            // A walks into it: it rises to 1 for A, and its position goes out to the room; B gets it
+            StandInLayers.SetLayerName(8, "Delta_Player");
+            lift.SendMessage("OnTriggerEnter", new GameObject("player") { layer = 8 }.AddComponent<BoxCollider>());
+            Assert.Equal(new Vector3(0, 1, 0), lift.transform.position);
+            Assert.True(EngineLoop.TickUntil(() => peer.Of(3).Any(r => r.U64() == lift.EntityID), 600));
+            var sent = peer.Of(3).Select(r => new { id = r.U64(), offset = r.U16(), data = r.Bytes() }).First(u => u.id == lift.EntityID).data;
+            Assert.Equal(1f, MrsGen.get_f32(sent, 5));
+
+            // B's client raises it to 3 the same way: A's lift follows
+            var up = new byte[sent.Length];
+            MrsGen.set_bool(up, 0, true);
+            MrsGen.set_f32(up, 5, 3f);
+            Client.send_entity_nearcast_pos(peer.Conn, lift.EntityID, 0, 30, 0, lift.GetOffset(IwSdk.Common.Constant.IW_GimmickActionType.SetPosition), 0, 0, up);
+            Assert.True(EngineLoop.TickUntil(() => lift.transform.position == new Vector3(0, 3, 0), 600));
         }
     }
 }
