@@ -212,7 +212,7 @@ namespace GameServer
             return form;
         }
 
-        /// <summary>Text parts of a multipart form; file parts are kept as their length.</summary>
+        /// <summary>Text parts of a multipart form; file parts are kept as their length, their bytes as Latin-1 text under "name.file".</summary>
         static void ReadMultipart(byte[] body, string boundary, Dictionary<string, string> form)
         {
             // Latin-1 keeps one char per byte, so offsets in the text are offsets in the body.
@@ -229,6 +229,7 @@ namespace GameServer
                 if (value.EndsWith("\r\n")) value = value.Substring(0, value.Length - 2);
                 var raw = Encoding.GetEncoding(28591).GetBytes(value);
                 form[name] = head.Contains("filename=") ? raw.Length.ToString() : Encoding.UTF8.GetString(raw);
+                if (head.Contains("filename=")) form[name + ".file"] = value;
             }
         }
 

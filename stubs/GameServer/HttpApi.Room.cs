@@ -1,0 +1,288 @@
+// Stand-in for the game's web API, the room menus' part: tickets linked by code and the events and areas
+// they open, tips given in a room, emote shortcuts, thumbnails, business-card exchange answers, the
+// PDF/image share state and uploads of a room's gimmicks, intercoms and mission rankings. Everything is kept
+// in memory per account (the form's character_uuid, else the latest login) and computed from the requests.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+    public sealed partial class HttpApi
+    {
+        readonly object roomGate = new object();
+        // ticket code -> event id; account uuid -> events it linked
+        readonly Dictionary<string, int> linkedCodes = new Dictionary<string, int>();
+        readonly Dictionary<string, List<int>> ticketsOf = new Dictionary<string, List<int>>();
+        // room uuid + target uuid -> tips received there
+        readonly Dictionary<string, int> tips = new Dictionary<string, int>();
+        readonly Dictionary<string, int[]> shortcuts = new Dictionary<string, int[]>();
+        readonly Dictionary<string, byte[]> thumbnails = new Dictionary<string, byte[]>();
+        readonly Dictionary<string, string> exchangeInfo = new Dictionary<string, string>();
+        // room id + gimmick name -> who shares (uuid) and how; uploaded files by path
+        readonly Dictionary<string, JObject> shares = new Dictionary<string, JObject>();
+        readonly Dictionary<string, byte[]> uploads = new Dictionary<string, byte[]>();
+        // event/room + ranking key -> character uuid -> points
+        readonly Dictionary<string, Dictionary<string, int>> missionPoints = new Dictionary<string, Dictionary<string, int>>();
+
+        partial void AddRoomAnswers()
+        {
+            json["ticket/code/link"] = LinkTicketCode;
+            json["ticket/bought_list"] = f => WithAccount(f, a => new JObject
+            {
+                ["eventTicketOfficialInfos"] = new JArray(), ["eventTicketOrganizationInfos"] = new JArray(),
+                ["eventTicketExamInfos"] = new JArray(), ["eventTicketBoughtInfos"] = new JArray(TicketsOf(a).Select(EventTicket)),
+            });
+            // Organizations this stand-in keeps have no tickets of their own.
+            json["ticket/organization_list"] = f => new JObject
+            {
+                ["eventTicketOfficialInfos"] = new JArray(), ["eventTicketOrganizationInfos"] = new JArray(),
+                ["eventTicketExamInfos"] = new JArray(), ["eventTicketBoughtInfos"] = new JArray(),
+            };
+            json["ticket/check"] = f => WithAccount(f, a => new JObject { ["haveTicket"] = TicketsOf(a).Contains(Int(f, "event_id")) });
+            json["ticket/event_info"] = f => new JObject();
+            json["tip/use"] = UseTip;
+            json["emote/shortcut/update"] = f => WithAccount(f, a =>
+            {
+                lock (roomGate) shortcuts[a.Uuid] = new[] { Int(f, "shortcut1_id"), Int(f, "shortcut2_id"), Int(f, "shortcut3_id") };
+                return new JObject();
+            });
+            // A character's thumbnail (its face image) is served as thumbnail/user/<character uuid>.
+            json["thumbnail/upload"] = f => WithAccount(f, a => { lock (roomGate) thumbnails["user/" + a.Uuid] = Latin1(Get(f, "image.file")); return new JObject(); });
+            json["thumbnail/delete"] = f => WithAccount(f, a => { lock (roomGate) thumbnails.Remove("user/" + a.Uuid); return new JObject(); });
+            files["thumbnail/"] = (rest, f) => { lock (roomGate) return thumbnails.TryGetValue(Uri.UnescapeDataString(rest), out var b) ? b : null; };
+            json["profile/exchange/detail"] = f => WithAccount(f, a =>
+            {
+                lock (roomGate)
+                {
+                    // A form that carries answers saves them; the answers kept are given back.
+                    if (f.TryGetValue("exchange_info", out var info)) exchangeInfo[a.Uuid] = info;
+                    exchangeInfo.TryGetValue(Get(f, "target_character_uuid") is string t && t != "" ? t : a.Uuid, out var kept);
+                    return new JObject { ["exchangeInfo"] = kept ?? "" };
+                }
+            });
+            json["profile/exchange"] = f => WithAccount(f, a => new JObject());
+            json["gimmick_content/permission"] = f => new JObject { ["isPermission"] = true };
+            json["gimmick_content/share_pdf/play"] = f => WithAccount(f, a => SharePlay(f, a, "pdf"));
+            json["gimmick_content/share_pdf/status"] = f => ShareStatus(f, "pdf");
+            json["gimmick_content/share_pdf/stop"] = f => WithAccount(f, a => ShareStop(f, a, "pdf"));
+            json["gimmick_content/reset"] = f => { lock (roomGate) foreach (var k in shares.Keys.Where(k => k.EndsWith(ShareKey(f, ""))).ToList()) shares.Remove(k); return new JObject(); };
+            json["gimmick_content/upload/pdf"] = f => Upload(f, "pdf_file", "pdf");
+            json["gimmick_content/upload/pdf/thumbnail"] = f =>
+            {
+                var up = Upload(f, "binary_file", "thumbnail/" + Int(f, "thumbnail_number"));
+                return new JObject { ["path"] = up["path"], ["serverTime"] = Now(), ["result"] = "OK" };
+            };
+            json["gimmick_content/upload"] = f => Upload(f, "binary_file", "image");
+            files["gimmick_content/download/"] = (rest, f) => { lock (roomGate) return uploads.TryGetValue(rest, out var b) ? b : null; };
+            json["intercom/info"] = f => new JObject
+            {
+                ["intercomList"] = new JArray(new JObject
+                {
+                    ["intercomName"] = "intercom " + Get(f, "room_id"), ["startTime"] = "", ["endTime"] = "",
+                    ["characterUuidList"] = new JArray(UuidsIn(Int(f, "room_id"))),
+                }),
+            };
+            json["intercom/my_info"] = f => WithAccount(f, a => new JObject
+            {
+                ["intercomName"] = UuidsIn(Int(f, "room_id")).Contains(a.Uuid) ? "intercom " + Get(f, "room_id") : "",
+            });
+            json["mission/update"] = MissionUpdate;
+            json["mission/ranking/get"] = f => WithAccount(f, a => new JObject { ["ranking"] = Ranking(f, Get(f, "ranking_key"), a) });
+            json["mission/ranking/list"] = f => WithAccount(f, a =>
+            {
+                string prefix = Get(f, "event_id") + "/" + Get(f, "room_id") + "/";
+                List<string> keys;
+                lock (roomGate) keys = missionPoints.Keys.Where(k => k.StartsWith(prefix)).Select(k => k.Substring(prefix.Length)).ToList();
+                return new JObject { ["rankings"] = new JArray(keys.Select(k => Ranking(f, k, a))) };
+            });
+            json["mission/ranking/create"] = f =>
+            {
+                // The points of the listed keys, summed per character, ranked.
+                var keys = Get(f, "keys").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                var sum = new Dictionary<string, int>();
+                lock (roomGate)
+                    foreach (var k in keys)
+                        if (missionPoints.TryGetValue(Get(f, "event_id") + "/" + Get(f, "room_id") + "/" + k, out var p))
+                            foreach (var kv in p) sum[kv.Key] = (sum.TryGetValue(kv.Key, out var s) ? s : 0) + kv.Value;
+                var list = Ranked(sum).Select(e => new JObject { ["name"] = e["name"], ["point"] = e["point"], ["rank"] = e["rank"] });
+                return new JObject { ["ranking"] = new JObject { ["key"] = Get(f, "ranking_key"), ["list"] = new JArray(list) } };
+            };
+        }
+
+        static int Int(Dictionary<string, string> f, string key) { return int.TryParse(Get(f, key), out var v) ? v : 0; }
+
+        static byte[] Latin1(string text) { return Encoding.GetEncoding(28591).GetBytes(text); }
+
+        static long Now() { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); }
+
+        List<int> TicketsOf(Account a)
+        {
+            lock (roomGate)
+            {
+                if (!ticketsOf.TryGetValue(a.Uuid, out var list)) ticketsOf[a.Uuid] = list = new List<int>();
+                return list.ToList();
+            }
+        }
+
+        /// <summary>The event a ticket code opens: its number follows from the code.</summary>
+        static int EventOf(string code) { return 1 + (int)((uint)code.Aggregate(7, (h, ch) => h * 31 + char.ToUpperInvariant(ch)) % 100000); }
+
+        /// <summary>An event and its one area, a room whose UUID follows from the event's number.</summary>
+        JObject EventTicket(int eventId)
+        {
+            string uuid = "00000000-0000-5000-8000-" + eventId.ToString("D12");
+            var room = Room(uuid);
+            var area = new JObject
+            {
+                ["binaryCode"] = "", ["binaryVersion"] = 0, ["id"] = eventId, ["name"] = "area " + eventId, ["description"] = "",
+                ["thumbnailBinaryCode"] = "", ["roomUuid"] = uuid, ["isOfficialWorld"] = true, ["isParallel"] = false,
+                ["needPassword"] = false, ["roomPassword"] = "", ["joinNum"] = room["roomJoinRealNum"], ["joinRealNum"] = room["roomJoinRealNum"],
+                ["joinMax"] = RoomCapacity, ["parallelInfos"] = new JArray(), ["isUseDefaultAvatar"] = true, ["eventAvatarInfos"] = new JArray(),
+                ["nearCastRanges"] = new JArray(), ["roomId"] = room["roomId"], ["nearDistance"] = NearDistance, ["farDistance"] = FarDistance,
+            };
+            return new JObject
+            {
+                ["eventId"] = eventId, ["name"] = "event " + eventId, ["description"] = "", ["thumbnailBinaryCode"] = "",
+                ["isUseCamera"] = true, ["isProfileExchange"] = true, ["eventStatus"] = 0, ["startDate"] = "", ["endDate"] = "",
+                ["enabledDevicePC"] = true, ["enabledDeviceSmartPhone"] = true, ["joinTotal"] = room["roomJoinRealNum"],
+                ["eventAreaInfos"] = new JArray(area),
+            };
+        }
+
+        JObject LinkTicketCode(Dictionary<string, string> f)
+        {
+            var a = accounts.Of(f);
+            string code = Get(f, "ticket_code");
+            if (a == null) return null;
+            // A code of letters and digits links once, to the account that entered it first; else an error.
+            if (code.Length < 4 || !code.All(char.IsLetterOrDigit)) return null;
+            int eventId;
+            lock (roomGate)
+            {
+                if (linkedCodes.ContainsKey(code.ToUpperInvariant())) return null;
+                eventId = EventOf(code);
+                linkedCodes[code.ToUpperInvariant()] = eventId;
+                if (!ticketsOf.TryGetValue(a.Uuid, out var list)) ticketsOf[a.Uuid] = list = new List<int>();
+                if (!list.Contains(eventId)) list.Add(eventId);
+            }
+            var ticket = EventTicket(eventId);
+            var area = (JObject)ticket["eventAreaInfos"][0];
+            return new JObject
+            {
+                ["eventTicketInfo"] = ticket, ["loginRoomId"] = area["roomId"].ToString(), ["loginRoomUuid"] = area["roomUuid"],
+                ["loginAvatarId"] = "", ["loginAvatarBinaryCode"] = "",
+            };
+        }
+
+        JObject UseTip(Dictionary<string, string> f)
+        {
+            var a = accounts.Of(f);
+            string target = Get(f, "target_character_uuid");
+            if (a == null || accounts.ByUuid(target) == null) return null;
+            lock (roomGate)
+            {
+                string key = Get(f, "room_uuid") + "/" + target;
+                tips[key] = (tips.TryGetValue(key, out var n) ? n : 0) + 1;
+                return new JObject { ["tipValue"] = tips[key] };
+            }
+        }
+
+        /// <summary>UUIDs of the characters joined to the room of this number now.</summary>
+        List<string> UuidsIn(int roomId)
+        {
+            return usersIn((ulong)roomId).Select(id => accounts.ByCharacterId(id)?.Uuid).Where(u => u != null).ToList();
+        }
+
+        static string ShareKey(Dictionary<string, string> f, string kind) { return kind + "/" + Get(f, "room_id") + "/" + Get(f, "gimmick_name"); }
+
+        JObject SharePlay(Dictionary<string, string> f, Account a, string kind)
+        {
+            lock (roomGate) shares[ShareKey(f, kind)] = new JObject { ["status"] = 1, ["shareCharacterUuid"] = a.Uuid, ["shareType"] = Int(f, "share_type") };
+            return new JObject();
+        }
+
+        JObject ShareStatus(Dictionary<string, string> f, string kind)
+        {
+            lock (roomGate)
+            {
+                shares.TryGetValue(ShareKey(f, kind), out var s);
+                return new JObject
+                {
+                    ["status"] = s == null ? 0 : 1, ["shareCharacterUuid"] = s?["shareCharacterUuid"] ?? "",
+                    ["resolutionWidth"] = 0, ["resolutionHeight"] = 0, ["cameraFlip"] = 0,
+                };
+            }
+        }
+
+        JObject ShareStop(Dictionary<string, string> f, Account a, string kind)
+        {
+            // Only the one sharing stops the share.
+            string result;
+            lock (roomGate)
+            {
+                var key = ShareKey(f, kind);
+                bool own = shares.TryGetValue(key, out var s) && (string)s["shareCharacterUuid"] == a.Uuid;
+                if (own) shares.Remove(key);
+                result = own ? "OK" : "NG";
+            }
+            return new JObject { ["result"] = result, ["serverTime"] = Now() };
+        }
+
+        JObject Upload(Dictionary<string, string> f, string field, string kind)
+        {
+            string path = Get(f, "room_id") + "/" + Get(f, "gimmick_name") + "/" + Get(f, "content_number") + "/" + kind;
+            lock (roomGate) uploads[path] = Latin1(Get(f, field + ".file"));
+            return new JObject { ["roomId"] = Int(f, "room_id"), ["contentNumber"] = Int(f, "content_number"), ["gimmickName"] = Get(f, "gimmick_name"), ["path"] = path };
+        }
+
+        JObject MissionUpdate(Dictionary<string, string> f)
+        {
+            var a = accounts.Of(f);
+            if (a == null) return null;
+            // point_type 0 adds the points, any other sets them; the result is kept within the limits given.
+            string key = Get(f, "event_id") + "/" + Get(f, "room_id") + "/" + Get(f, "key");
+            int point;
+            lock (roomGate)
+            {
+                if (!missionPoints.TryGetValue(key, out var p)) missionPoints[key] = p = new Dictionary<string, int>();
+                p.TryGetValue(a.Uuid, out point);
+                point = Int(f, "point_type") == 0 ? point + Int(f, "point") : Int(f, "point");
+                if (f.ContainsKey("point_limit") && Int(f, "point_limit") > 0) point = Math.Min(point, Int(f, "point_limit"));
+                if (f.ContainsKey("point_min_limit")) point = Math.Max(point, Int(f, "point_min_limit"));
+                p[a.Uuid] = point;
+            }
+            return new JObject { ["info"] = new JObject { ["subKey"] = Get(f, "sub_key"), ["point"] = point, ["count"] = 1 } };
+        }
+
+        /// <summary>Entries by points, highest first, rank 1 up (equal points share a rank).</summary>
+        List<JObject> Ranked(Dictionary<string, int> points)
+        {
+            var list = new List<JObject>();
+            int rank = 0, last = int.MinValue, i = 0;
+            foreach (var kv in points.OrderByDescending(kv => kv.Value))
+            {
+                i++;
+                if (kv.Value != last) { rank = i; last = kv.Value; }
+                list.Add(new JObject { ["characterUuid"] = kv.Key, ["name"] = accounts.ByUuid(kv.Key)?.Name ?? "", ["point"] = kv.Value, ["rank"] = rank });
+            }
+            return list;
+        }
+
+        JObject Ranking(Dictionary<string, string> f, string rankingKey, Account a)
+        {
+            Dictionary<string, int> points;
+            lock (roomGate)
+                points = missionPoints.TryGetValue(Get(f, "event_id") + "/" + Get(f, "room_id") + "/" + rankingKey, out var p)
+                    ? new Dictionary<string, int>(p) : new Dictionary<string, int>();
+            var list = Ranked(points);
+            return new JObject
+            {
+                ["key"] = rankingKey, ["list"] = new JArray(list),
+                ["self"] = list.FirstOrDefault(e => (string)e["characterUuid"] == a.Uuid),
+            };
+        }
+    }
+}
