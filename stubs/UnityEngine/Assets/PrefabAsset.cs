@@ -1,7 +1,7 @@
 // Part of the plain engine stand-in: prefab assets for Resources.Load. The engine's prefab files are not read: such a
 // prefab is a text file <path>.prefab.json in a Resources folder describing a GameObject tree:
 //   {"name": "Root", "active": true, "rect": false,
-//    "components": [{"m_Script": "Namespace.TypeName", "field": value, ..., "m_Refs": {"refField": "Child/Path", "listField": ["A", "B"]}}],
+//    "components": [{"m_Script": "Namespace.TypeName", "field": value, ..., "m_Refs": {"refField": "Child/Path", "listField": ["A", "B"], "classField.refField": "C"}}],
 //    "children": [ {...same form...} ]}
 // A component's plain serialized values are set with JsonUtility.FromJsonOverwrite; "m_Refs" names object-reference
 // fields and the objects (paths inside the prefab, "" the root) they point at: a GameObject, its Transform or its
@@ -99,17 +99,26 @@ namespace UnityEngine
         {
             foreach (var kv in Members(refs))
             {
-                FieldInfoOrNull(comp.GetType(), kv.Key, out var field);
+                // "outer.inner": a field of a [Serializable] class held in the component's field outer
+                object target = comp;
+                string name = kv.Key;
+                System.Reflection.FieldInfo field = null;
+                for (int dot; target != null && (dot = name.IndexOf('.')) > 0; name = name.Substring(dot + 1))
+                {
+                    FieldInfoOrNull(target.GetType(), name.Substring(0, dot), out var outer);
+                    target = outer?.GetValue(target);
+                }
+                if (target != null) FieldInfoOrNull(target.GetType(), name, out field);
                 if (field == null) { Debug.LogWarning("Resources: " + file + ": " + comp.GetType().Name + " has no field " + kv.Key); continue; }
                 var ft = field.FieldType;
                 var et = ft.IsArray ? ft.GetElementType() : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
-                if (et == null) { field.SetValue(comp, Resolve(root, Text(kv.Value), ft, file)); continue; }
+                if (et == null) { field.SetValue(target, Resolve(root, Text(kv.Value), ft, file)); continue; }
                 var items = new List<object>();
                 foreach (var item in Items(kv.Value)) items.Add(Resolve(root, Text(item), et, file));
                 IList value = ft.IsArray ? (IList)Array.CreateInstance(et, items.Count) : (IList)Activator.CreateInstance(ft);
                 for (int i = 0; i < items.Count; i++)
                     if (ft.IsArray) value[i] = items[i]; else value.Add(items[i]);
-                field.SetValue(comp, value);
+                field.SetValue(target, value);
             }
         }
 
