@@ -16,6 +16,9 @@ namespace GameServer
         // ticket code -> event id; account uuid -> events it linked
         readonly Dictionary<string, int> linkedCodes = new Dictionary<string, int>();
         readonly Dictionary<string, List<int>> ticketsOf = new Dictionary<string, List<int>>();
+        // event id -> its first day (Japan time, as the client reads event dates): the day its first code was linked
+        readonly Dictionary<int, DateTime> eventStart = new Dictionary<int, DateTime>();
+        const int EventDays = 30;
         // room uuid + target uuid -> tips received there
         readonly Dictionary<string, int> tips = new Dictionary<string, int>();
         readonly Dictionary<string, int[]> shortcuts = new Dictionary<string, int[]>();
@@ -130,9 +133,11 @@ namespace GameServer
         /// <summary>The event a ticket code opens: its number follows from the code.</summary>
         static int EventOf(string code) { return 1 + (int)((uint)code.Aggregate(7, (h, ch) => h * 31 + char.ToUpperInvariant(ch)) % 100000); }
 
-        /// <summary>An event and its one area, a room whose UUID follows from the event's number.</summary>
+        /// <summary>An event and its one area, a room whose UUID follows from the event's number; it runs for EventDays from its first day.</summary>
         JObject EventTicket(int eventId)
         {
+            DateTime start;
+            lock (roomGate) if (!eventStart.TryGetValue(eventId, out start)) eventStart[eventId] = start = DateTime.UtcNow.AddHours(9).Date;
             string uuid = "00000000-0000-5000-8000-" + eventId.ToString("D12");
             var room = Room(uuid);
             var area = new JObject
@@ -146,7 +151,8 @@ namespace GameServer
             return new JObject
             {
                 ["eventId"] = eventId, ["name"] = "event " + eventId, ["description"] = "", ["thumbnailBinaryCode"] = "",
-                ["isUseCamera"] = true, ["isProfileExchange"] = true, ["eventStatus"] = 0, ["startDate"] = "", ["endDate"] = "",
+                ["isUseCamera"] = true, ["isProfileExchange"] = true, ["eventStatus"] = 0, ["periodSetting"] = 0,
+                ["startDate"] = start.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), ["endDate"] = start.AddDays(EventDays).ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture),
                 ["enabledDevicePC"] = true, ["enabledDeviceSmartPhone"] = true, ["joinTotal"] = room["roomJoinRealNum"],
                 ["eventAreaInfos"] = new JArray(area),
             };

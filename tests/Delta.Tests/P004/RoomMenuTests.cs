@@ -1,0 +1,135 @@
+using System;
+using System.IO;
+using System.Linq;
+using Delta.Avatar;
+using Delta.Network.Container;
+using Delta.Network.WebRequest;
+using Delta.Ui.Common;
+using Delta.Ui.GameMenu;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Delta.Tests.P004
+{
+    /// <summary>
+    /// The room menus (camera and photos, emotes and poses, content share, tickets and areas, room people, intercom,
+    /// booth move, tips and ranking) as their shipped prefabs hold them, against the GameServer stand-in.
+    /// </summary>
+    [Collection("Engine")]
+    public class RoomMenuTests : ClientTest
+    {
+        readonly System.Collections.Generic.List<string> errors = new System.Collections.Generic.List<string>();
+
+        public RoomMenuTests()
+        {
+            // as AppStarter sets it for the plain-HTTP stand-in
+            WebRequestManager.SSLEnabled = false;
+            Delta.Network.Thumbnail.ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
+            Application.logMessageReceived += OnLog;
+        }
+
+        void OnLog(string message, string stack, LogType type)
+        {
+            if (type == LogType.Exception || type == LogType.Error) errors.Add(message + " " + stack);
+        }
+
+        public override void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            base.Dispose();
+        }
+
+        string Seen => string.Join("\n", ServerLog.Concat(errors));
+
+        /// <summary>Logs a device in as the main scene does and keeps the login in UserInfoManager.</summary>
+        LoginData LogIn(string password)
+        {
+            LoginData data = null;
+            UserInfoManager.Instance.enabled = true;
+            EngineLoop.TickUntil(() => UserInfoManager.Instance.UserInfo != null, 5);
+            WebRequestManager.Instance.StartRequest(LoginContainer.URL, WebRequestManager.ReceiveType.Json, LoginContainer.GetRequestData(password, "room-test"), () =>
+            {
+                data = LoginContainer.GetResponse(WebRequestManager.Instance.JsonText).__dat;
+                UserInfoManager.Instance.UserInfo.SetLoginData(new LoginInfomation
+                {
+                    characterUuid = data.characterUuid, accountToken = data.accountToken, characterId = data.characterId, accessKey = data.accessKey,
+                });
+            });
+            Assert.True(EngineLoop.TickUntil(() => data != null, 500), "login: " + Seen);
+            return data;
+        }
+
+        static T Open<T>(string path) where T : PopupBase
+        {
+            var popup = PopupManager.Instance.OpenPopup<T>(path, false, false);
+            Assert.NotNull(popup);
+            EngineLoop.TickUntil(() => false, 2);
+            return popup;
+        }
+
+        static Text TextAt(Component root, string path) => root.transform.Find(path).GetComponent<Text>();
+
+        [Fact]
+        public void Photo_SaveButtonOfThePhotoSavePopup_WritesThePhotoAsPng()
+        {
+            string pictures = Path.Combine(Data, "Pictures");
+            string before = Environment.GetEnvironmentVariable("XDG_PICTURES_DIR");
+            Environment.SetEnvironmentVariable("XDG_PICTURES_DIR", pictures);
+            try
+            {
+                new GameObject("PhotoSave").AddComponent<Delta.Utility.PhotoSave>();
+                var popup = Open<PopupPhotoSave>("Prefab/Menu/PopUp/PhotoSave_Popup");
+                var photo = new Texture2D(8, 6);
+                photo.SetPixel(1, 1, Color.red);
+                photo.Apply();
+                popup.SetImage(photo);
+
+                popup.transform.Find("SaveButton").GetComponent<Button>().onClick.Invoke();
+
+                string[] Saved() => Directory.Exists(pictures) ? Directory.GetFiles(pictures, "*.png", SearchOption.AllDirectories) : new string[0];
+                Assert.True(EngineLoop.TickUntil(() => Saved().Length == 1 && new FileInfo(Saved()[0]).Length > 0, 500), "no photo in " + pictures);
+                var back = new Texture2D(1, 1);
+                Assert.True(back.LoadImage(File.ReadAllBytes(Saved()[0])));
+                Assert.Equal((8, 6), (back.width, back.height));
+                Assert.Contains(Enumerable.Range(0, 8 * 6), i => back.GetPixel(i % 8, i / 8) == Color.red);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_PICTURES_DIR", before);
+            }
+        }
+
+        [Fact]
+        public void TicketCode_Linked_IsListedAsBought_AndItsAreaOpensInTheAreaDetail()
+        {
+            LogIn("ticket-device");
+            var input = Open<PopupInputTicketCode>("Prefab/Menu/PopUp/InputTicketCodePopup");
+            input.input.text = "AB12-CD34";
+            LinkTicketCodeContainer.LinkTicketCodeResponse linked = null;
+            WebRequestManager.Instance.StartRequest(LinkTicketCodeContainer.URL, WebRequestManager.ReceiveType.Json, LinkTicketCodeContainer.GetRequestData(input.input.text),
+                () => linked = LinkTicketCodeContainer.GetResponse(WebRequestManager.Instance.JsonText));
+            Assert.True(EngineLoop.TickUntil(() => linked != null, 500), "link: " + Seen);
+
+            var menu = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/MenuObj/Ticket")).GetComponent<MenuTicket>();
+            menu.Initialize(false);
+            Assert.True(EngineLoop.TickUntil(() => menu.isEndInitTicketList_, 500), "bought: " + Seen);
+
+            var tickets = menu.ticketContentInfo.gridScroll.GetComponentsInChildren<NodeTicket>().Where(n => n.data != null).ToArray();
+            var ticket = Assert.Single(tickets);
+            Assert.Equal(EventTicketType.Bought, ticket.data.eventTicketType);
+            Assert.Equal(linked.__dat.eventTicketInfo.name, ticket.data.eventTicketInfo.name);
+            Assert.Equal(linked.__dat.eventTicketInfo.name, TextAt(ticket, "roomName").text);
+
+            menu.OnClickNodeTicket(0, ticket.data);
+            Assert.True(menu.isEndInitAreaList_);
+            var area = Assert.Single(menu.areaContentInfo.gridScroll.GetComponentsInChildren<NodeArea>().Where(n => n.data != null));
+            Assert.Equal(linked.__dat.loginRoomUuid, area.data.eventAreaInfo.roomUuid);
+
+            menu.OnClickNodeArea(0, area.data);
+            EngineLoop.TickUntil(() => false, 2);
+            Assert.Equal(area.data.eventAreaInfo.name, TextAt(menu.areaDetailIns, "roomName").text);
+        }
+    }
+}
