@@ -315,9 +315,9 @@ namespace GameServer
         {
             var a = accounts.Of(f);
             if (a == null) return null;
-            if (f.TryGetValue("account_name", out var name)) a.Name = name;
-            if (f.TryGetValue("account_comment", out var comment)) a.Comment = comment;
-            if (f.TryGetValue("account_profile", out var profile)) a.Profile = profile;
+            if (f.TryGetValue("name", out var name)) a.Name = name;
+            if (f.TryGetValue("comment", out var comment)) a.Comment = comment;
+            if (f.TryGetValue("profile", out var profile)) a.Profile = profile;
             return MyProfile(f);
         }
 
@@ -329,7 +329,7 @@ namespace GameServer
             return new JObject
             {
                 ["roomUuid"] = uuid, ["roomId"] = id, ["roomName"] = "room " + id,
-                ["binaryCode"] = "", ["binarySize"] = 0, ["binaryVersion"] = 0, ["characterId"] = 0, ["eventId"] = 0,
+                ["binaryCode"] = WorldBinaryCode, ["binarySize"] = 0, ["binaryVersion"] = WorldBinaryVersion, ["characterId"] = 0, ["eventId"] = 0,
                 ["nearDistance"] = NearDistance, ["farDistance"] = FarDistance, ["roomJoinRealNum"] = usersIn((ulong)id).Count,
                 ["roomJoinMaxNum"] = RoomCapacity, ["roomProfile"] = "",
             };
