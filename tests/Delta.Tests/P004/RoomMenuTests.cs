@@ -37,6 +37,8 @@ namespace Delta.Tests.P004
 
         public override void Dispose()
         {
+            foreach (var conn in joined) Mrs.mrs_close(conn);
+            iw.Client.write_func = writeBefore;
             Application.logMessageReceived -= OnLog;
             base.Dispose();
         }
@@ -60,6 +62,21 @@ namespace Delta.Tests.P004
             Assert.True(EngineLoop.TickUntil(() => data != null, 500), "login: " + Seen);
             return data;
         }
+
+        /// <summary>A realtime connection of the user's own that joins the world as the client's iw Client does.</summary>
+        IntPtr JoinWorld(ulong world, LoginData user)
+        {
+            var conn = Mrs.mrs_connect(Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP, "127.0.0.1", (ushort)Server.RealtimePort, 3000);
+            Assert.True(EngineLoop.TickUntil(() => { Mrs.mrs_update(); return Mrs.mrs_connection_is_connected(conn); }, 600));
+            iw.Client.write_func = Mrs.mrs_write_record; // as the load-test client's iw Client sends
+            iw.Client.send_join(conn, world, (ulong)user.characterId, user.accessKey, (ushort)Delta.Network.RealTime.MunObjSync.NearcastType.FULL_SYNC_SIZE,
+                (ushort)Delta.Network.RealTime.MunObjSync.NearcastType.MAX_);
+            joined.Add(conn);
+            return conn;
+        }
+
+        readonly System.Collections.Generic.List<IntPtr> joined = new System.Collections.Generic.List<IntPtr>();
+        readonly MrsGen.WriteRecordDelegate writeBefore = iw.Client.write_func;
 
         static T Open<T>(string path) where T : PopupBase
         {
@@ -130,6 +147,29 @@ namespace Delta.Tests.P004
             menu.OnClickNodeArea(0, area.data);
             EngineLoop.TickUntil(() => false, 2);
             Assert.Equal(area.data.eventAreaInfo.name, TextAt(menu.areaDetailIns, "roomName").text);
+        }
+    
+        [Fact]
+        public void RoomPeople_TheAreaMemberListShowsBothUsersJoinedToTheRoom()
+        {
+            var a = LogIn("people-a");
+            var b = new LoginData();
+            WebRequestManager.Instance.StartRequest(LoginContainer.URL, WebRequestManager.ReceiveType.Json, LoginContainer.GetRequestData("people-b", "room-test"),
+                () => b = LoginContainer.GetResponse(WebRequestManager.Instance.JsonText).__dat);
+            Assert.True(EngineLoop.TickUntil(() => b.characterUuid != "", 500));
+            UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(a.defaultRoom, "");
+            JoinWorld(a.defaultRoom.roomId, a);
+            JoinWorld(a.defaultRoom.roomId, b);
+            EngineLoop.TickUntil(() => { Mrs.mrs_update(); return false; }, 30);
+
+            var members = Open<PopupAreaMember>("Prefab/Menu/_Main/AreaMember");
+            members.Initialize(ProfilePopup.Mode.Normal);
+            var list = members.GetComponentInChildren<RoomUserList>();
+            list.UpdateList();
+
+            string[] Shown() => list.GetComponentsInChildren<ProfileSmallGridScrollCell>().Where(c => c.data != null).Select(c => c.data.uiInfo.uuId).OrderBy(u => u).ToArray();
+            Assert.True(EngineLoop.TickUntil(() => Shown().Length == 2, 500), Seen);
+            Assert.Equal(new[] { a.characterUuid, b.characterUuid }.OrderBy(u => u), Shown());
         }
     }
 }
