@@ -53,6 +53,17 @@ namespace GameServer
                 return new JObject();
             });
             // A character's thumbnail (its face image) is served as thumbnail/user/<character uuid>.
+            // The emote list (the world's answer) carries the shortcuts kept here.
+            if (json.TryGetValue("emote/list", out var emoteList))
+                json["emote/list"] = f =>
+                {
+                    var list = emoteList(f);
+                    var a = accounts.Of(f);
+                    lock (roomGate)
+                        if (list != null && a != null && shortcuts.TryGetValue(a.Uuid, out var s))
+                            list["shortcut"] = new JObject { ["shortcut1Id"] = s[0], ["shortcut2Id"] = s[1], ["shortcut3Id"] = s[2] };
+                    return list;
+                };
             json["thumbnail/upload"] = f => WithAccount(f, a => { lock (roomGate) thumbnails["user/" + a.Uuid] = Latin1(Get(f, "image.file")); return new JObject(); });
             json["thumbnail/delete"] = f => WithAccount(f, a => { lock (roomGate) thumbnails.Remove("user/" + a.Uuid); return new JObject(); });
             files["thumbnail/"] = (rest, f) => { lock (roomGate) return thumbnails.TryGetValue(Uri.UnescapeDataString(rest), out var b) ? b : null; };

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Delta.Avatar;
+using Delta.Avatar.Emote;
 using Delta.Network.Container;
 using Delta.Network.WebRequest;
 using Delta.Ui.Common;
@@ -26,6 +27,7 @@ namespace Delta.Tests.P004
         {
             // as AppStarter sets it for the plain-HTTP stand-in
             WebRequestManager.SSLEnabled = false;
+            Delta.SaveData.SaveDataManager.Initialize();
             Delta.Network.Thumbnail.ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
             Application.logMessageReceived += OnLog;
         }
@@ -77,6 +79,32 @@ namespace Delta.Tests.P004
 
         readonly System.Collections.Generic.List<IntPtr> joined = new System.Collections.Generic.List<IntPtr>();
         readonly MrsGen.WriteRecordDelegate writeBefore = iw.Client.write_func;
+
+        /// <summary>The master tables the server lists, downloaded and loaded as the main scene does.</summary>
+        void DownloadMasters()
+        {
+            var versions = new System.Collections.Generic.List<Delta.Network.Master.MasterVersionRecord>();
+            bool listed = false;
+            WebRequestManager.Instance.StartRequest("check_download", WebRequestManager.ReceiveType.Json, CheckDownloadContainer.GetRequestData("eng"), () =>
+            {
+                foreach (var m in CheckDownloadContainer.GetResponse(WebRequestManager.Instance.JsonText).__dat.masterVersionList)
+                    versions.Add(new Delta.Network.Master.MasterVersionRecord { name = m.name, size = m.size, version = m.modified });
+                listed = true;
+            });
+            Assert.True(EngineLoop.TickUntil(() => listed, 500), Seen);
+            var masters = Delta.Network.Master.MasterDataManager.Instance;
+            bool done = false;
+            masters.StartCoroutine(Run());
+            System.Collections.IEnumerator Run()
+            {
+                yield return masters.StartCoroutine(masters.DownloadCheck(versions.ToArray()));
+                masters.Init(Delta.Core.Language.ApplicationLanguage.Instance.Language);
+                yield return masters.StartCoroutine(masters.DownloadMasters());
+                done = true;
+            }
+            Assert.True(EngineLoop.TickUntil(() => done, 1500), Seen);
+            Assert.False(masters.IsFailed, Seen);
+        }
 
         static T Open<T>(string path) where T : PopupBase
         {
@@ -170,6 +198,37 @@ namespace Delta.Tests.P004
             string[] Shown() => list.GetComponentsInChildren<ProfileSmallGridScrollCell>().Where(c => c.data != null).Select(c => c.data.uiInfo.uuId).OrderBy(u => u).ToArray();
             Assert.True(EngineLoop.TickUntil(() => Shown().Length == 2, 500), Seen);
             Assert.Equal(new[] { a.characterUuid, b.characterUuid }.OrderBy(u => u), Shown());
+        }
+    
+        [Fact]
+        public void EmotesAndPoses_ComeFromTheDownloadedEmoteMaster_SplitByTheirIdRanges()
+        {
+            LogIn("emote-device");
+            DownloadMasters();
+            EmoteMasterData.Initialize();
+
+            var emotes = EmoteMasterData.Load(EmoteMasterData.DataType.Emote);
+            var poses = EmoteMasterData.Load(EmoteMasterData.DataType.Pose);
+            Assert.Equal(new[] { 1900001, 1900002, 1900006, 1900007, 1900009 }, emotes.Select(e => e.ID));
+            Assert.Equal(new[] { "pose_01", "pose_02" }, poses.Select(p => p.AssetBundleName));
+            EmoteMasterData.Get(1940002, out var pose);
+            Assert.Same(poses[1].AssetBundleName, pose.AssetBundleName);
+            Assert.True(emotes[1].isOnChair);
+            Assert.True(EmoteMasterData.IsContainBundleName("emote_09"));
+            Assert.False(EmoteMasterData.IsContainBundleName("pose_01"));
+        }
+
+        [Theory]
+        [InlineData(1900000, EmoteMasterData.DataType.Emote, false)]
+        [InlineData(1900001, EmoteMasterData.DataType.Emote, true)]
+        [InlineData(1909999, EmoteMasterData.DataType.Emote, true)]
+        [InlineData(1940001, EmoteMasterData.DataType.Emote, false)]
+        [InlineData(1940001, EmoteMasterData.DataType.Pose, true)]
+        [InlineData(1950000, EmoteMasterData.DataType.Pose, false)]
+        [InlineData(42, EmoteMasterData.DataType.All, true)]
+        public void EmoteIds_BelongToTheirTypeByInclusiveRanges(int id, EmoteMasterData.DataType type, bool belongs)
+        {
+            Assert.Equal(belongs, EmoteMasterData.DataCheck(id, type));
         }
     }
 }
