@@ -27,6 +27,7 @@ namespace GameServer
         // room id + gimmick name -> who shares (uuid) and how; uploaded files by path
         readonly Dictionary<string, JObject> shares = new Dictionary<string, JObject>();
         readonly Dictionary<string, byte[]> uploads = new Dictionary<string, byte[]>();
+        readonly Dictionary<string, List<Dictionary<string, JToken>>> contents = new Dictionary<string, List<Dictionary<string, JToken>>>();
         // event/room + ranking key -> character uuid -> points
         readonly Dictionary<string, Dictionary<string, int>> missionPoints = new Dictionary<string, Dictionary<string, int>>();
 
@@ -83,14 +84,42 @@ namespace GameServer
             json["gimmick_content/share_pdf/status"] = f => ShareStatus(f, "pdf");
             json["gimmick_content/share_pdf/stop"] = f => WithAccount(f, a => ShareStop(f, a, "pdf"));
             json["gimmick_content/reset"] = f => { lock (roomGate) foreach (var k in shares.Keys.Where(k => k.EndsWith(ShareKey(f, ""))).ToList()) shares.Remove(k); return new JObject(); };
-            json["gimmick_content/upload/pdf"] = f => Upload(f, "pdf_file", "pdf");
+            // Files are downloaded from gimmick_content/download/: PDFs under pdf/<path>, images at <path>,
+            // thumbnails under thumbnail/<number>/<path>.
+            json["gimmick_content/upload/pdf"] = f =>
+            {
+                string path = ContentPath(f, Int(f, "content_number"), "pdf");
+                Store("pdf/" + path, f, "pdf_file");
+                return new JObject { ["roomId"] = Int(f, "room_id"), ["contentNumber"] = Int(f, "content_number"), ["gimmickName"] = Get(f, "gimmick_name"), ["path"] = path };
+            };
             json["gimmick_content/upload/pdf/thumbnail"] = f =>
             {
-                var up = Upload(f, "binary_file", "thumbnail/" + Int(f, "thumbnail_number"));
-                return new JObject { ["path"] = up["path"], ["serverTime"] = Now(), ["result"] = "OK" };
+                string path = ContentPath(f, Int(f, "content_number"), "pdf");
+                Store("thumbnail/" + Int(f, "thumbnail_number") + "/" + path, f, "binary_file");
+                return new JObject { ["path"] = path, ["serverTime"] = Now(), ["result"] = "OK" };
             };
-            json["gimmick_content/upload"] = f => Upload(f, "binary_file", "image");
-            files["gimmick_content/download/"] = (rest, f) => { lock (roomGate) return uploads.TryGetValue(rest, out var b) ? b : null; };
+            json["gimmick_content/upload"] = UploadContent;
+            files["gimmick_content/download/"] = (rest, f) => { lock (roomGate) return uploads.TryGetValue(Uri.UnescapeDataString(rest), out var b) ? b : null; };
+            // The room's gimmick list (the world's answer) carries the PDFs and images uploaded here.
+            if (json.TryGetValue("gimmick_content/list", out var gimmickList))
+                json["gimmick_content/list"] = f =>
+                {
+                    var list = gimmickList(f);
+                    lock (roomGate)
+                        if (list != null && contents.TryGetValue(Get(f, "room_id"), out var mine))
+                            foreach (var c in mine)
+                            {
+                                string kind = (bool)c["pdf"] ? "Pdf" : "Image";
+                                var to = list["gimmick" + kind] as JArray;
+                                if (to == null) list["gimmick" + kind] = to = new JArray();
+                                var g = to.Children<JObject>().FirstOrDefault(x => (string)x["gimmickName"] == (string)c["gimmickName"]);
+                                if (g == null) to.Add(g = new JObject { ["gimmickName"] = c["gimmickName"] });
+                                var items = g["gimmick" + kind + "ContentList"] as JArray;
+                                if (items == null) g["gimmick" + kind + "ContentList"] = items = new JArray();
+                                items.Add(c["info"]);
+                            }
+                    return list;
+                };
             json["intercom/info"] = f => new JObject
             {
                 ["intercomList"] = new JArray(new JObject
@@ -248,11 +277,43 @@ namespace GameServer
             return new JObject { ["result"] = result, ["serverTime"] = Now() };
         }
 
-        JObject Upload(Dictionary<string, string> f, string field, string kind)
+        static string ContentPath(Dictionary<string, string> f, int content, string kind)
         {
-            string path = Get(f, "room_id") + "/" + Get(f, "gimmick_name") + "/" + Get(f, "content_number") + "/" + kind;
-            lock (roomGate) uploads[path] = Latin1(Get(f, field + ".file"));
-            return new JObject { ["roomId"] = Int(f, "room_id"), ["contentNumber"] = Int(f, "content_number"), ["gimmickName"] = Get(f, "gimmick_name"), ["path"] = path };
+            return Get(f, "room_id") + "/" + Uri.EscapeDataString(Get(f, "gimmick_name")) + "/" + content + "/" + kind;
+        }
+
+        void Store(string key, Dictionary<string, string> f, string field)
+        {
+            lock (roomGate) uploads[key] = Latin1(Get(f, field + ".file"));
+        }
+
+        /// <summary>A gimmick's new content (a PDF or an image, with its thumbnail): the next number of the gimmick.</summary>
+        JObject UploadContent(Dictionary<string, string> f)
+        {
+            bool pdf = f.ContainsKey("pdf_byte_file");
+            if (!pdf && !f.ContainsKey("image_byte_file")) return null;
+            int number;
+            lock (roomGate)
+            {
+                if (!contents.TryGetValue(Get(f, "room_id"), out var list)) contents[Get(f, "room_id")] = list = new List<Dictionary<string, JToken>>();
+                number = 1 + list.Count(c => (string)c["gimmickName"] == Get(f, "gimmick_name"));
+                string path = ContentPath(f, number, pdf ? "pdf" : "image");
+                Store(pdf ? "pdf/" + path : path, f, pdf ? "pdf_byte_file" : "image_byte_file");
+                if (f.ContainsKey("thumbnail_byte_file")) Store("thumbnail/1/" + path, f, "thumbnail_byte_file");
+                var info = new JObject
+                {
+                    ["contentNumber"] = number, ["path"] = path, ["fileName"] = Uri.EscapeDataString(Get(f, "gimmick_name")) + "-" + number + (pdf ? ".pdf" : ".png"),
+                    ["thumbnailPath"] = f.ContainsKey("thumbnail_byte_file") ? path : "", ["thumbnailFileName"] = "", ["thumbnailNumber"] = 1,
+                };
+                if (pdf) { info["isPdfDownload"] = Int(f, "is_pdf_download") == 1; info["isPdfSync"] = true; info["isPdfSyncAvailableToAllUsers"] = true; }
+                else { info["isImageFullScreen"] = Int(f, "is_image_full_screen") == 1; info["dispImageRange"] = float.TryParse(Get(f, "disp_image_range"), out var r) ? r : 0f; }
+                list.Add(new Dictionary<string, JToken> { ["gimmickName"] = Get(f, "gimmick_name"), ["pdf"] = pdf, ["info"] = info });
+                return new JObject
+                {
+                    ["roomId"] = Int(f, "room_id"), ["contentNumber"] = number, ["gimmickName"] = Get(f, "gimmick_name"), ["path"] = path,
+                    ["thumbnailPath"] = info["thumbnailPath"],
+                };
+            }
         }
 
         JObject MissionUpdate(Dictionary<string, string> f)

@@ -7,6 +7,7 @@ using Delta.Network.Container;
 using Delta.Network.WebRequest;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
+using Delta.Ui.GameMenu.ShareContent;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
@@ -40,6 +41,19 @@ namespace Delta.Tests.P004
         public override void Dispose()
         {
             foreach (var conn in joined) Mrs.mrs_close(conn);
+            if (IWClient.InstanceExist) UnityEngine.Object.DestroyImmediate(IWClient.Instance.gameObject);
+            IWClient.OnJoinRoom = null;
+            Delta.Network.RealTime.MunObjSync.OnNearcast = null;
+            // the bridge's Start hooks the gimmick statics: the other tests get them back unhooked
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetOnCollisionDelegate(null);
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetServerTimeDelegate(null);
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetOnTimerDelegate(null);
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetExternalExecuteDelegate(null);
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetExternalExecuteActionDelegate(null);
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetUISupport_DropDownDelegate(null);
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetOnEnableDelegate(null);
+            IwSdk.Component.IW_EntryAuthorityArea.GlobalAuthoritySelfCheck = null;
+            IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme = scheme;
             iw.Client.write_func = writeBefore;
             Application.logMessageReceived -= OnLog;
             base.Dispose();
@@ -73,12 +87,61 @@ namespace Delta.Tests.P004
             iw.Client.write_func = Mrs.mrs_write_record; // as the load-test client's iw Client sends
             iw.Client.send_join(conn, world, (ulong)user.characterId, user.accessKey, (ushort)Delta.Network.RealTime.MunObjSync.NearcastType.FULL_SYNC_SIZE,
                 (ushort)Delta.Network.RealTime.MunObjSync.NearcastType.MAX_);
+            Mrs.MrsReadRecordCallback read = (c, d, seq, options, type, payload, len) =>
+            {
+                var bytes = new byte[len];
+                if (len > 0) System.Runtime.InteropServices.Marshal.Copy(payload, bytes, 0, (int)len);
+                lock (records) records.Add(new Tuple<IntPtr, byte[]>(c, bytes));
+            };
+            readers.Add(read);
+            Mrs.mrs_set_read_record_callback(conn, read);
             joined.Add(conn);
             return conn;
         }
 
         readonly System.Collections.Generic.List<IntPtr> joined = new System.Collections.Generic.List<IntPtr>();
+        readonly System.Collections.Generic.List<Tuple<IntPtr, byte[]>> records = new System.Collections.Generic.List<Tuple<IntPtr, byte[]>>();
+        readonly System.Collections.Generic.List<Mrs.MrsReadRecordCallback> readers = new System.Collections.Generic.List<Mrs.MrsReadRecordCallback>();
+
+        /// <summary>Whether a record the connection read holds the text (as the client writes strings: UTF-8).</summary>
+        bool Received(IntPtr conn, string text)
+        {
+            var needle = System.Text.Encoding.UTF8.GetBytes(text);
+            lock (records)
+                return records.Any(r => r.Item1 == conn && Enumerable.Range(0, Math.Max(0, r.Item2.Length - needle.Length + 1))
+                    .Any(i => needle.Select((b, j) => r.Item2[i + j] == b).All(x => x)));
+        }
+
+        /// <summary>
+        /// This process's user made as the main scene has it (device, main menu, list of other players, bridge, network
+        /// players, realtime client) and joined to its room's world, with its own avatar object.
+        /// </summary>
+        void JoinAsClient(LoginData a)
+        {
+            UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(a.defaultRoom, "");
+            RoomInfoManager.Instance.roomInfo = a.defaultRoom;
+            UnityEngine.Object.Instantiate(Resources.Load("Prefab/Device/PlayerDevice"));
+            UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/_Main/MainMenu"));
+            var others = new GameObject("OtherAvatarManager").AddComponent<OtherAvatarManager>();
+            others.OtherList = new GameObject("OtherPlayerList").AddComponent<OtherPlayerList>();
+            others.OtherList.transform.SetParent(others.transform);
+            EngineLoop.Tick();
+            Delta.Device.MoveManager.Instance.MoveSimulateObjInstance();
+            Delta.VtClient.IW_Bridge.Instance.Initialize();
+            var players = Delta.Network.RealTime.NetworkPlayerManager.Instance;
+            var client = IWClient.Instance;
+            EngineLoop.Tick();
+            bool inRoom = false;
+            IWClient.OnJoinRoom += () => inRoom = true;
+            client.ConnectServer(new[] { new Delta.Network.RealTime.PortData { port = (ushort)Server.RealtimePort, type = Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP } }, "127.0.0.1", 3000);
+            Assert.True(EngineLoop.TickUntil(() => client.isConnect, 600), Seen);
+            client.Join(a.defaultRoom.roomId, (ulong)a.characterId, a.accessKey);
+            Assert.True(EngineLoop.TickUntil(() => inRoom, 600), Seen);
+            players.CreateVcObj();
+            EngineLoop.Tick();
+        }
         readonly MrsGen.WriteRecordDelegate writeBefore = iw.Client.write_func;
+        readonly IwSdk.Component.Gimmick.IW_WorldBuffer.FileSystemSchemeDelegate scheme = IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme;
 
         /// <summary>The master tables the server lists, downloaded and loaded as the main scene does.</summary>
         void DownloadMasters()
@@ -180,11 +243,8 @@ namespace Delta.Tests.P004
         [Fact]
         public void RoomPeople_TheAreaMemberListShowsBothUsersJoinedToTheRoom()
         {
+            var b = LogIn("people-b");
             var a = LogIn("people-a");
-            var b = new LoginData();
-            WebRequestManager.Instance.StartRequest(LoginContainer.URL, WebRequestManager.ReceiveType.Json, LoginContainer.GetRequestData("people-b", "room-test"),
-                () => b = LoginContainer.GetResponse(WebRequestManager.Instance.JsonText).__dat);
-            Assert.True(EngineLoop.TickUntil(() => b.characterUuid != "", 500));
             UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(a.defaultRoom, "");
             JoinWorld(a.defaultRoom.roomId, a);
             JoinWorld(a.defaultRoom.roomId, b);
@@ -229,6 +289,52 @@ namespace Delta.Tests.P004
         public void EmoteIds_BelongToTheirTypeByInclusiveRanges(int id, EmoteMasterData.DataType type, bool belongs)
         {
             Assert.Equal(belongs, EmoteMasterData.DataCheck(id, type));
+        }
+    
+        [Fact]
+        public void ContentShare_APdfShareReachesTheOtherUser_AndAnUploadedImageOpensInTheSharePopup()
+        {
+            var b = LogIn("share-b");
+            var a = LogIn("share-a");
+            JoinAsClient(a);
+            var peer = JoinWorld(a.defaultRoom.roomId, b);
+            var share = Delta.Ui.GameMenu.ShareContent.ShareContentManager.Instance;
+            EngineLoop.Tick();
+            share.curWatchGimmickName = "board";
+
+            bool started = false;
+            share.SendStartSharePDFContent(a.characterUuid, new PdfContentViewer.PdfParam(null, 0, 2), new PdfContentViewer.ScreenParam(Vector2.zero, 1f),
+                new PdfContentViewer.RayPointerParam(Vector2.zero), () => started = true);
+            Assert.True(EngineLoop.TickUntil(() => started, 500), Seen);
+            Assert.True(EngineLoop.TickUntil(() => { Mrs.mrs_update(); return Received(peer, a.characterUuid); }, 500), "the share's record did not reach B");
+            GimmickContentShareStatusData status = null;
+            WebRequestManager.Instance.StartRequest(GimmickContentSharePdfStatusContainer.URL, WebRequestManager.ReceiveType.Json,
+                GimmickContentSharePdfStatusContainer.GetRequestData((int)a.defaultRoom.roomId, "board"),
+                () => status = GimmickContentSharePdfStatusContainer.GetResponse(WebRequestManager.Instance.JsonText).__dat);
+            Assert.True(EngineLoop.TickUntil(() => status != null, 500), Seen);
+            Assert.Equal((1, a.characterUuid), (status.status, status.shareCharacterUuid));
+
+            // an image uploaded to a gimmick, downloaded from its path and shown full in the share popup
+            var image = new Texture2D(12, 7);
+            GimmickContentUpdateContainer.GimmickContentData uploaded = null;
+            WebRequestManager.Instance.StartRequest(GimmickContentUpdateContainer.URL, WebRequestManager.ReceiveType.Json,
+                GimmickContentUpdateContainer.GetRequestData("pw", "loc", (int)a.defaultRoom.roomId, 0, "wall", "", null, "", null, 0, "", 0, 0, "", "", "", 1,
+                    "wall.png", image.EncodeToPNG(), "10", "", 0, 0, 0),
+                () => uploaded = GimmickContentUpdateContainer.GetResponse(WebRequestManager.Instance.JsonText).__dat);
+            Assert.True(EngineLoop.TickUntil(() => uploaded != null, 500), Seen);
+            byte[] png = null;
+            WebRequestManager.Instance.StartRequest("gimmick_content/download/" + uploaded.path, WebRequestManager.ReceiveType.Byte, new WWWForm(),
+                () => png = WebRequestManager.Instance.Bytes);
+            Assert.True(EngineLoop.TickUntil(() => png != null, 500), Seen);
+            var shown = new Texture2D(1, 1);
+            Assert.True(shown.LoadImage(png));
+            share.CreateShareContentPopup(new Delta.Ui.GameMenu.ShareContent.ShareContentManager.ContentParam(
+                Delta.Ui.GameMenu.ShareContent.ShareContentManager.ContentType.Image, new ImageContentViewer.ImageParam(shown)));
+            EngineLoop.TickUntil(() => false, 2);
+            var viewer = PopupManager.Instance.GetPopup().GetComponentInChildren<ImageContentViewer>();
+            Assert.True(viewer.gameObject.activeInHierarchy);
+            var sprite = viewer.transform.Find("screen_").GetComponent<Image>().sprite;
+            Assert.Equal((12, 7), (sprite.texture.width, sprite.texture.height));
         }
     }
 }
