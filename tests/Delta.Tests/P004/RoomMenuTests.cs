@@ -138,7 +138,10 @@ namespace Delta.Tests.P004
             client.Join(a.defaultRoom.roomId, (ulong)a.characterId, a.accessKey);
             Assert.True(EngineLoop.TickUntil(() => inRoom, 600), Seen);
             players.CreateVcObj();
-            EngineLoop.Tick();
+            // the room's members, as the join asks for them
+            bool listed = false;
+            RoomInfoManager.Instance.GetUserInfoFromAPI(() => listed = true, null, true);
+            Assert.True(EngineLoop.TickUntil(() => listed, 500), Seen);
         }
         readonly MrsGen.WriteRecordDelegate writeBefore = iw.Client.write_func;
         readonly IwSdk.Component.Gimmick.IW_WorldBuffer.FileSystemSchemeDelegate scheme = IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme;
@@ -335,6 +338,41 @@ namespace Delta.Tests.P004
             Assert.True(viewer.gameObject.activeInHierarchy);
             var sprite = viewer.transform.Find("screen_").GetComponent<Image>().sprite;
             Assert.Equal((12, 7), (sprite.texture.width, sprite.texture.height));
+        }
+    
+        [Fact]
+        public void IntercomCall_ReachesTheRoomsStaff_AndTheBoothWindowMovesTheUserToTheBooth()
+        {
+            var b = LogIn("host-b");
+            var a = LogIn("guest-a");
+            var peer = JoinWorld(a.defaultRoom.roomId, b); // the room's first member: its intercom's staff
+            EngineLoop.TickUntil(() => { Mrs.mrs_update(); return false; }, 10);
+            JoinAsClient(a);
+
+            // A, a guest, calls the room's intercom: the calling popup shows and B gets the call
+            var intercom = CallIntercomManager.Instance;
+            intercom.Initialize();
+            Assert.True(EngineLoop.TickUntil(() => intercom.normalUserController != null && intercom.intercomData?.Count == 1, 500), Seen);
+            Assert.Equal(USER_TYPE.Guest, intercom.userType);
+            intercom.PushCallIntercom(0);
+            Assert.True(intercom.normalUserController.isPushCallButton);
+            Assert.Equal("呼出中です。今しばらくお待ちください。", TextAt(intercom.intercomPopup.popupObj.transform, "BG/Frame/TitleBar/title").text);
+            string name = intercom.intercomData[0].intecomName;
+            Assert.True(EngineLoop.TickUntil(() => { Mrs.mrs_update(); return Received(peer, name); }, 500), "the call did not reach B");
+
+            // A moves to a booth of the world from the booth window (A's position reaches B with A's own avatar's sync)
+            var booth = new GameObject("Booths").AddComponent<IwSdk.Component.Mark.IW_BoothTeleport>();
+            var spot = new GameObject("BoothSpot");
+            spot.transform.position = new Vector3(6, 0, 8);
+            booth.targetList_.Add(new IwSdk.Component.Mark.IW_BoothTeleport.TargetData { boothName_ = "booth one", transform_ = spot.transform });
+            UserBoothMoveManager.Instance.WorldJoinSetUp();
+            MainMenu.Instance.Top.MoveBooth();
+            EngineLoop.TickUntil(() => false, 2);
+            var icon = PopupManager.Instance.GetPopup<MoveBoothWindow>().GetComponentsInChildren<MoveBoothIcon>().Single(i => i.boothText.text == "booth one");
+            icon.bottonCool.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.TickUntil(() => false, 2);
+            PopupManager.Instance.GetPopup<Common2ButtonPopup>().Event1();
+            Assert.Equal(new Vector3(6, 0, 8), Delta.Device.MoveManager.Instance.AvatarPosTransform.position);
         }
     }
 }
