@@ -374,5 +374,45 @@ namespace Delta.Tests.P004
             PopupManager.Instance.GetPopup<Common2ButtonPopup>().Event1();
             Assert.Equal(new Vector3(6, 0, 8), Delta.Device.MoveManager.Instance.AvatarPosTransform.position);
         }
+    
+        [Fact]
+        public void RankingBoard_ReadsTheRoomsEntries_AndShowsTheUsersOwnPlace()
+        {
+            var b = LogIn("rank-b");
+            var a = LogIn("rank-a");
+            JoinAsClient(a);
+            UserInfoManager.Instance.eventTicketInfo = new EventTicketInfo(); // a room outside any event
+            int room = (int)a.defaultRoom.roomId;
+            void Score(LoginData user, int point)
+            {
+                var form = MissionUpdateContainer.GetRequestData(0, room, "score", "play", 0, point, 0, 0, 0);
+                if (user != a) form.AddField("character_uuid", user.characterUuid); // B's own client
+                bool sent = false;
+                WebRequestManager.Instance.StartRequest("mission/update", WebRequestManager.ReceiveType.Json, form, () => sent = true);
+                Assert.True(EngineLoop.TickUntil(() => sent, 500), Seen);
+            }
+            Score(b, 70);
+            Score(a, 20);
+            Score(a, 30);
+
+            // the world's ranking, registered as the world's load registers its gimmicks
+            var world = new GameObject("World");
+            var ranking = world.AddComponent<IwSdk.Component.SaveData.IW_SaveRanking>();
+            JsonUtility.FromJsonOverwrite("{\"rankingKey_\":\"score\",\"menuTitle_\":\"High scores\"}", ranking);
+            var bridge = Delta.VtClient.IW_Bridge.Instance.BridgeGimmick;
+            bridge.OnSetupExec(world);
+            RankingWindow window = null;
+            bridge.RequestRankingGet(ranking, read =>
+            {
+                window = (RankingWindow)PopupManager.Instance.OpenPopup("Prefab/Menu/Ranking/RankingWindow", false, false);
+                RankingUIManager.Instance.Initialize(window, read);
+            });
+            Assert.True(EngineLoop.TickUntil(() => window != null, 500), Seen);
+            Assert.Equal((2, 50), (ranking.SelfRanking.rank_, ranking.SelfRanking.point_));
+            Assert.Equal("High scores", window.titleText.text);
+            Assert.Equal("2  50", window.myselfText.text);
+            window.closeButton.GetComponent<Button>().onClick.Invoke();
+            Assert.True(EngineLoop.TickUntil(() => window == null, 100));
+        }
     }
 }
