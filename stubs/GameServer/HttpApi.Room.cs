@@ -1,6 +1,6 @@
 // Stand-in for the game's web API, the room menus' part: tickets linked by code and the events and areas
 // they open, tips given in a room, emote shortcuts, thumbnails, business-card exchange answers, the
-// PDF/image share state and uploads of a room's gimmicks, intercoms and mission rankings. Everything is kept
+// PDF/image share state and uploads of a room's gimmicks, intercoms, booth items and mission rankings. Everything is kept
 // in memory per account (the form's character_uuid, else the latest login) and computed from the requests.
 using System;
 using System.Collections.Generic;
@@ -29,6 +29,7 @@ namespace GameServer
         readonly Dictionary<string, byte[]> uploads = new Dictionary<string, byte[]>();
         readonly Dictionary<string, List<Dictionary<string, JToken>>> contents = new Dictionary<string, List<Dictionary<string, JToken>>>();
         // event/room + ranking key -> character uuid -> points
+        readonly Dictionary<string, List<JObject>> boothItems = new Dictionary<string, List<JObject>>();
         readonly Dictionary<string, Dictionary<string, int>> missionPoints = new Dictionary<string, Dictionary<string, int>>();
 
         partial void AddRoomAnswers()
@@ -132,6 +133,28 @@ namespace GameServer
             json["intercom/my_info"] = f => WithAccount(f, a => new JObject
             {
                 ["intercomName"] = UuidsIn(Int(f, "room_id")).FirstOrDefault() == a.Uuid ? "intercom " + Get(f, "room_id") : "",
+            });
+            // Booth items a user picked up at an event (the purchase history): each gets an image id of its own.
+            json["booth/item/add"] = f => WithAccount(f, a =>
+            {
+                var item = new JObject
+                {
+                    ["item_id"] = Int(f, "item_id"), ["sort_no"] = Int(f, "sort_no"), ["is_adult"] = Int(f, "is_adult"),
+                    ["item_image_id"] = Get(f, "room_id") + "/" + Uri.EscapeDataString(Get(f, "gimmick_name")) + "/" + Int(f, "item_id"),
+                };
+                lock (roomGate)
+                {
+                    string key = a.Uuid + "/" + Get(f, "event_id");
+                    if (!boothItems.TryGetValue(key, out var list)) boothItems[key] = list = new List<JObject>();
+                    list.RemoveAll(x => (int)x["item_id"] == (int)item["item_id"]);
+                    list.Add(item);
+                }
+                return item;
+            });
+            json["booth/item/list"] = f => WithAccount(f, a =>
+            {
+                lock (roomGate)
+                    return new JObject { ["items"] = new JArray(boothItems.TryGetValue(a.Uuid + "/" + Get(f, "event_id"), out var list) ? list.OrderBy(x => (int)x["sort_no"]) : Enumerable.Empty<JObject>()) };
             });
             json["mission/update"] = MissionUpdate;
             json["mission/ranking/get"] = f => WithAccount(f, a => new JObject { ["ranking"] = Ranking(f, Get(f, "ranking_key"), a) });
