@@ -1,7 +1,7 @@
 // Stand-in for the game's web API, the room menus' part: tickets linked by code and the events and areas
-// they open, tips given in a room, emote shortcuts, thumbnails, business-card exchange answers, the
-// PDF/image share state and uploads of a room's gimmicks, intercoms, booth items and mission rankings. Everything is kept
-// in memory per account (the form's character_uuid, else the latest login) and computed from the requests.
+// they open, tips given in a room, emote shortcuts, thumbnails, the PDF/image share state and uploads of a
+// room's gimmicks, intercoms, booth items and mission rankings. Everything is kept in memory per account
+// (the form's character_uuid, else the latest login) and computed from the requests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,7 +23,6 @@ namespace GameServer
         readonly Dictionary<string, int> tips = new Dictionary<string, int>();
         readonly Dictionary<string, int[]> shortcuts = new Dictionary<string, int[]>();
         readonly Dictionary<string, byte[]> thumbnails = new Dictionary<string, byte[]>();
-        readonly Dictionary<string, string> exchangeInfo = new Dictionary<string, string>();
         // room id + gimmick name -> who shares (uuid) and how; uploaded files by path
         readonly Dictionary<string, JObject> shares = new Dictionary<string, JObject>();
         readonly Dictionary<string, byte[]> uploads = new Dictionary<string, byte[]>();
@@ -69,22 +68,9 @@ namespace GameServer
             json["thumbnail/upload"] = f => WithAccount(f, a => { lock (roomGate) thumbnails["user/" + a.Uuid] = Latin1(Get(f, "image.file")); return new JObject(); });
             json["thumbnail/delete"] = f => WithAccount(f, a => { lock (roomGate) thumbnails.Remove("user/" + a.Uuid); return new JObject(); });
             files["thumbnail/"] = (rest, f) => { lock (roomGate) return thumbnails.TryGetValue(Uri.UnescapeDataString(rest), out var b) ? b : null; };
-            json["profile/exchange/detail"] = f => WithAccount(f, a =>
-            {
-                lock (roomGate)
-                {
-                    // A form that carries answers saves them; the answers kept are given back.
-                    if (f.TryGetValue("exchange_info", out var info)) exchangeInfo[a.Uuid] = info;
-                    exchangeInfo.TryGetValue(Get(f, "target_character_uuid") is string t && t != "" ? t : a.Uuid, out var kept);
-                    return new JObject { ["exchangeInfo"] = kept ?? "" };
-                }
-            });
-            json["profile/exchange"] = f => WithAccount(f, a => new JObject());
-            json["gimmick_content/permission"] = f => new JObject { ["isPermission"] = true };
             json["gimmick_content/share_pdf/play"] = f => WithAccount(f, a => SharePlay(f, a, "pdf"));
             json["gimmick_content/share_pdf/status"] = f => ShareStatus(f, "pdf");
             json["gimmick_content/share_pdf/stop"] = f => WithAccount(f, a => ShareStop(f, a, "pdf"));
-            json["gimmick_content/reset"] = f => { lock (roomGate) foreach (var k in shares.Keys.Where(k => k.EndsWith(ShareKey(f, ""))).ToList()) shares.Remove(k); return new JObject(); };
             // Files are downloaded from gimmick_content/download/: PDFs under pdf/<path>, images at <path>,
             // thumbnails under thumbnail/<number>/<path>.
             json["gimmick_content/upload/pdf"] = f =>
