@@ -56,7 +56,9 @@ namespace Delta.Tests.P004
         public override void Dispose()
         {
             if (peerB != null) Mrs.mrs_close(peerB.Conn);
-            if (IWClient.InstanceExist) UnityEngine.Object.DestroyImmediate(IWClient.Instance.gameObject);
+            // every object goes with its OnDestroy, which lets go of the client's static events and singletons
+            foreach (var go in UnityEngine.Object.FindObjectsOfType<GameObject>())
+                if (go != null && go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
             IWClient.OnJoinRoom = null;
             MunObjSync.OnNearcast = null;
             // the bridge's Start hooks the gimmick statics: the other tests get them back unhooked
@@ -95,6 +97,7 @@ namespace Delta.Tests.P004
             };
             // as AppStarter sets them up
             Delta.Network.WebRequest.WebRequestManager.SSLEnabled = false;
+            Delta.SaveData.SaveDataManager.Initialize();
             Delta.Network.Thumbnail.ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
             var users = UserInfoManager.Instance;
             EngineLoop.Tick();
@@ -163,6 +166,7 @@ namespace Delta.Tests.P004
             // B's avatar: its bundle downloaded, decrypted with its key and made under B's object
             Assert.True(EngineLoop.TickUntil(() => other.avatarObj != null, 600), string.Join("\n", ServerLog));
             Assert.NotNull(other.avatarObj.GetComponent<IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter>());
+            Assert.True(EngineLoop.TickUntil(() => other.avatarObj.GetComponent<Animator>().runtimeAnimatorController is AnimatorOverrideController, 60));   // the client's base motions
 
             // B asks for A's entity and reads who it is from its block, as a client's query result is read
             Client.send_entity_query(peer.Conn, IWClient.Instance.PlayerEntityID);
@@ -175,6 +179,94 @@ namespace Delta.Tests.P004
             string uuid = "";
             MrsGen.get_str(query.Bytes(), (uint)MunObjSync.NearcastType.CHARACTER_INFO, ref uuid, 64);
             Assert.Equal((string)a["characterUuid"], uuid);
+        }
+
+        [Fact]
+        public void KeysMoveTheOwnAvatarsTarget_AndTheCameraModeAndViewChange()
+        {
+            JoinBoth();
+            var move = Delta.Device.MoveManager.Instance;
+            var controller = (Delta.Device.MoveControllerPc)Delta.Device.MoveController.Instance;
+            var cameras = Delta.Device.CameraModeManager.Instance;
+            // the device initialises a second after it is made, in the normal mode's first-person view
+            Assert.True(EngineLoop.TickUntil(() => cameras.CurrentCameraModeInstance != null && !cameras.isCameraChanging, 600));
+            Assert.Equal(Delta.Device.CameraMode.Normal, Delta.Device.CameraModeManager.CurrentCameraMode);
+            Assert.Equal(Delta.Device.MoveControllerNonVR.ControllType.Fps, controller.GetControllType());
+
+            // W held: the controller walks the avatar's target forward, as far as a step at the move speed
+            var start = move.AvatarPosTransform.position;
+            StandInInput.SetKey(KeyCode.W, true);
+            Assert.True(EngineLoop.TickUntil(() => (move.MovePos.position - start).magnitude > 0.01f, 60));
+            StandInInput.SetKey(KeyCode.W, false);
+            Assert.True(Vector3.Dot(move.MovePos.position - start, controller.transform.forward) > 0);
+
+            // the third-person view and then the fixed-view mode
+            cameras.ChangeCameraViewType(Delta.Device.CameraViewType.Tps);
+            Assert.Equal(Delta.Device.MoveControllerNonVR.ControllType.Tps, controller.GetControllType());
+            cameras.ChangeCameraMode(Delta.Device.CameraMode.NoMove);
+            Assert.True(EngineLoop.TickUntil(() => !cameras.isCameraChanging, 60));
+            Assert.Equal(Delta.Device.CameraMode.NoMove, Delta.Device.CameraModeManager.CurrentCameraMode);
+            Assert.IsType<Delta.Device.NoMoveCameraMode>(cameras.CurrentCameraModeInstance);
+        }
+
+        [Fact]
+        public void EmotePlayed_ReachesTheOtherAndStaysInTheAvatarsBlock()
+        {
+            var (a, b, world, peer) = JoinBoth();
+            NetworkPlayerManager.Instance.CreateVcObj();
+            ulong self = IWClient.Instance.PlayerEntityID;
+
+            // A plays emote 3 as the emote menu does; B gets it under the emote offset
+            NetworkPlayerManager.Instance.SetEmoteMotion(3);
+            Assert.True(EngineLoop.TickUntil(() => peer.Of(3).Any(r => r.U64() == self && r.U16() == (ushort)MunObjSync.NearcastType.EMOTE_MOTION), 600));
+            var emote = peer.Of(3).Select(r => { r.U64(); return new { offset = r.U16(), data = r.Bytes() }; })
+                .Last(u => u.offset == (ushort)MunObjSync.NearcastType.EMOTE_MOTION);
+            Assert.Equal(3, MrsGen.get_i32(emote.data, 0));
+
+            // one who comes later reads it from A's block
+            Client.send_entity_query(peer.Conn, self);
+            Assert.True(EngineLoop.TickUntil(() => peer.Of(25).Any(), 600));
+            var query = peer.Of(25).First();
+            query.U64(); query.U64(); query.U64(); query.I32();
+            Assert.Equal(3, MrsGen.get_i32(query.Bytes(), (uint)MunObjSync.NearcastType.EMOTE_MOTION));
+        }
+
+        [Fact]
+        public void GimmickTriggeredByOne_ChangesStateForBoth()
+        {
+            var (a, b, world, peer) = JoinBoth();
+            NetworkPlayerManager.Instance.CreateVcObj();
+            StandInLayers.SetLayerName(8, "Delta_Player");
+            // the world's lamp as its bundle has it: a synchronised gimmick (UUID 1) that colours itself red on entering
+            var lamp = new GameObject("Lamp A");
+            lamp.SetActive(false);   // made whole before it wakes, as a scene's objects are
+            var gimmick = lamp.AddComponent<IwSdk.Component.Gimmick.IW_GimmickBase>();
+            var sync = lamp.AddComponent<IwSdk.Component.Gimmick.IW_GimmickSynchronize>();
+            sync.UUID = 1;
+            var renderer = lamp.AddComponent<MeshRenderer>();
+            renderer.sharedMaterial = new Material(Shader.Find("Standard")) { color = Color.white };
+            var trigger = new GameObject("enter").AddComponent<IwSdk.Component.Gimmick.IW_GimmickTriggerCluster>();
+            trigger.transform.SetParent(lamp.transform, false);
+            trigger.trigger_ = IwSdk.Common.Constant.IW_GimmickTriggerType.COLLISION_ENTER;
+            var colour = new GameObject("colour").AddComponent<IwSdk.Component.Gimmick.Action.IW_GimmickAction_SetColor>();
+            colour.transform.SetParent(trigger.transform, false);
+            colour.color = Color.red;
+            lamp.SetActive(true);
+
+            // A's network player manager finds the lamp's entity by its UUID
+            Assert.True(EngineLoop.TickUntil(() => sync.EntityID != 0, 600), string.Join("\n", ServerLog));
+
+            // A walks into it: the colour goes out for the room and comes back to A too; B gets it
+            lamp.SendMessage("OnTriggerEnter", new GameObject("player") { layer = 8 }.AddComponent<BoxCollider>());
+            Assert.True(EngineLoop.TickUntil(() => renderer.sharedMaterial.color == Color.red, 600), string.Join("\n", ServerLog));
+            Assert.True(EngineLoop.TickUntil(() => peer.Of(3).Any(r => r.U64() == sync.EntityID), 600));
+
+            // B's client colours it blue the same way: A's lamp turns blue
+            var blue = new byte[13];
+            MrsGen.set_bool(blue, 0, true);
+            MrsGen.set_f32(blue, 9, 1f);
+            Client.send_entity_nearcast_pos(peer.Conn, sync.EntityID, 0, 0, 0, sync.GetOffset(IwSdk.Common.Constant.IW_GimmickActionType.CommonColor), 0, 0, blue);
+            Assert.True(EngineLoop.TickUntil(() => renderer.sharedMaterial.color == Color.blue, 600));
         }
     }
 }
