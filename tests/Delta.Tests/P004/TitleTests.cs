@@ -28,6 +28,8 @@ namespace Delta.Tests.P004
     {
         readonly List<string> loaded = new List<string>();
         readonly Action<Scene, LoadSceneMode> onLoaded;
+        // The main scene's world bridge sets the world buffer's file scheme for the process: put back as found.
+        readonly IwSdk.Component.Gimmick.IW_WorldBuffer.FileSystemSchemeDelegate scheme = IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme;
 
         public TitleTests()
         {
@@ -48,6 +50,7 @@ namespace Delta.Tests.P004
         {
             UnityEngine.SceneManagement.SceneManager.sceneLoaded -= onLoaded;
             BootAfresh();
+            IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme = scheme;
             base.Dispose();
         }
 
@@ -74,6 +77,15 @@ namespace Delta.Tests.P004
             Popup<PopupCheckTermsOfService>().Agree();
             Assert.True(EngineLoop.TickUntil(() => title.startLoginButton.activeSelf, 100));
             return title;
+        }
+
+        /// <summary>Auto-login saved by an earlier run, under the boot's project and connection.</summary>
+        static void SaveAutoLogin()
+        {
+            AppConfig.projectId = AppConfig.ProjectId.Delta;
+            WebRequestManager.URLtype = WebRequestManager.ConnectURLtype.Release;
+            SaveDataManager.Initialize();
+            SaveDataManager.SetBool_Environment(SaveDataManager.AUTO_LOGIN_ENABLED, true);
         }
 
         static T Popup<T>() where T : PopupBase => PopupManager.HasInstance ? PopupManager.Instance.GetPopup<T>() : null;
@@ -122,10 +134,7 @@ namespace Delta.Tests.P004
         [Fact]
         public void Title_WithAutoLoginSaved_StartGoesOnToTheMainSceneAndItsLogin()
         {
-            AppConfig.projectId = AppConfig.ProjectId.Delta;
-            WebRequestManager.URLtype = WebRequestManager.ConnectURLtype.Release;
-            SaveDataManager.Initialize();
-            SaveDataManager.SetBool_Environment(SaveDataManager.AUTO_LOGIN_ENABLED, true);
+            SaveAutoLogin();
 
             PressStart(OpenTitle());
 
@@ -137,10 +146,7 @@ namespace Delta.Tests.P004
         [Fact]
         public void AccountLinking_OfTheDeviceAccount_LinksAMailThatThenLogsIn()
         {
-            AppConfig.projectId = AppConfig.ProjectId.Delta;
-            WebRequestManager.URLtype = WebRequestManager.ConnectURLtype.Release;
-            SaveDataManager.Initialize();
-            SaveDataManager.SetBool_Environment(SaveDataManager.AUTO_LOGIN_ENABLED, true);
+            SaveAutoLogin();
             PressStart(OpenTitle());
             Assert.True(EngineLoop.TickUntil(() => ServerSaw("http login -> OK"), 1200));
 
@@ -198,7 +204,7 @@ namespace Delta.Tests.P004
         }
 
         [Fact]
-        public void SignUp_WithARegisteredAddress_IsRefusedAndTheFormComesBackWithoutIt()
+        public void SignUp_WithARegisteredAddress_IsRefusedAndTheFormComesBackForAnother()
         {
             var title = OpenTitle();
             SignUp(title, "taken@mail.example", "secret1");
@@ -217,7 +223,32 @@ namespace Delta.Tests.P004
             Assert.True(EngineLoop.TickUntil(() => ServerSaw("account/create_link -> error -15013"), 600));
             Wait<PopupCommonOk>().Decision();
             Assert.True(EngineLoop.TickUntil(() => Popup<PopupEntryIW>() != null && Popup<PopupEntryIW>() != entry, 600));
-            Assert.Equal("", Popup<PopupEntryIW>().transform.Find("MailAddress").GetComponent<InputField>().text);
+            entry = Popup<PopupEntryIW>();
+            Assert.Equal("", entry.transform.Find("MailAddress").GetComponent<InputField>().text);
+
+            // Another address goes through.
+            Type(entry, "MailAddress", "second@mail.example");
+            Type(entry, "Password", "other22");
+            Type(entry, "PassConfirmation", "other22");
+            entry.TryEntry();
+            Wait<PopupEntryIWMailCheck>();
+        }
+
+        [Fact]
+        public void VersionCheck_WithTheServerDown_ShowsTheErrorWhoseButtonEndsTheApp()
+        {
+            Server.Stop();
+            var go = new GameObject("AppStarter");
+            go.SetActive(false);
+            go.AddComponent<AppStarter>().SSLEnabled = false;
+            go.SetActive(true);
+
+            Assert.True(EngineLoop.TickUntil(() => Popup<ErrorPopup>() != null, 3000));
+            var error = Popup<ErrorPopup>();
+            Assert.Equal(ApplicationLanguage.Instance.Localiz.GetSystemText("text_system_error_webrequestmanager_1_1"), error.transform.Find("Body").GetComponent<Text>().text);
+            error.transform.Find("Button1").GetComponent<Delta.Ui.Login.UiColliderErrorPopup>().ButtonAction_play();
+            Assert.True(EngineLoop.TickUntil(() => EngineLoop.QuitRequested, 100));
+            Assert.DoesNotContain(SceneName.Normerel_Title.ToString(), loaded);
         }
 
         [Fact]
