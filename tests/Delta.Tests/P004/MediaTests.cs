@@ -21,7 +21,9 @@ namespace Delta.Tests.P004
     [Collection("Engine")]
     public class MediaTests : ClientTest
     {
-        readonly bool savedVoice = AppConfig.VoiceChatEnabled;
+        readonly bool savedVoice = AppConfig.VoiceChatEnabled, savedSsl = WebRequestManager.SSLEnabled;
+        // the world's bridge sets the scheme of local files for the whole process
+        readonly IwSdk.Component.Gimmick.IW_WorldBuffer.FileSystemSchemeDelegate savedScheme = IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme;
 
         public MediaTests()
         {
@@ -35,6 +37,8 @@ namespace Delta.Tests.P004
             if (ImageDistributionManager.getInstance != null) ImageDistributionManager.Instance.Destroy();
             MMVVEngineManager.Instance.Destroy();
             AppConfig.VoiceChatEnabled = savedVoice;
+            WebRequestManager.SSLEnabled = savedSsl;
+            IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme = savedScheme;
             Environment.SetEnvironmentVariable("DELTA_VOICE_SERVER", null);
             base.Dispose();
         }
@@ -81,12 +85,12 @@ namespace Delta.Tests.P004
             return service;
         }
 
-        static VoiceChatInfo VoiceChatUser(string uuid, bool self)
+        // A voice chat user as the room's sync reports one (a loudspeaker's camera shows in the wipe list).
+        static void VoiceChatUser(string uuid, bool self)
         {
             var info = new VoiceChatInfo { isSelfPlayer = self, voiceChatMode = UserInfoManager.VoiceChatMode.Loudspeaker, camResolutionWidth = 32, camResolutionHeight = 24 };
             info.userBaseInfoDisplayController.uuid = uuid;
             VoiceChatInfoManager.Instance.AddVoiceChatInfo(uuid, info);
-            return info;
         }
 
         // What a camera device sees: a colour per column.
@@ -224,6 +228,93 @@ namespace Delta.Tests.P004
                 AppConfig.MonitorScreenShareEnabled = false;
                 SL.Screen_Capture.StandInDesktop.SetMonitors(new SL.Screen_Capture.CaptureRect(0, 0, 1920, 1080));
             }
+        }
+
+        [Fact]
+        public void ShareCamera_BStartsFromTheSetupPopupAndASeesTheShareAndItsFrames()
+        {
+            // B logs in, is in the room's world and picks its camera in the set-up popup.
+            Delta.SaveData.SaveDataManager.Initialize();   // as the boot does: the chosen camera is saved per user
+            var login = Request(LoginContainer.URL, LoginContainer.GetRequestData("device-B", "room"), j => LoginContainer.GetResponse(j).__dat);
+            UserInfoManager.Instance.enabled = true;
+            EngineLoop.TickUntil(() => UserInfoManager.Instance.UserInfo != null, 5);
+            UserInfoManager.Instance.UserInfo.SetLoginData(new LoginInfomation { characterUuid = login.characterUuid, accountToken = login.accountToken, characterId = login.characterId, accessKey = login.accessKey });
+            Boot(login.characterUuid);
+            var b = BootImageDistribution();
+            Delta.VtClient.IW_Bridge.Instance.Initialize();
+            new GameObject("IW_Bridge").AddComponent<Delta.VtClient.Gimmick.IW_BridgeGimmick>();
+            RoomInfoManager.Instance.roomInfo = new RoomInfo { roomId = 7 };
+            WebCamTexture.StandInFeed(null, 32, 24, Picture(32, 24));
+            var monitor = new GameObject("ShareMonitor", typeof(RectTransform));
+            monitor.AddComponent<UnityEngine.UI.Image>();
+
+            b.PlayShareWebCamSender(monitor, 0);
+            var popup = Delta.Ui.Common.PopupManager.Instance.GetPopup() as Delta.Ui.Common.SetupShareCameraPopup;
+            Assert.NotNull(popup);
+            var ok = popup.eventbtn.GetComponent<UnityEngine.UI.Button>();
+            Assert.True(EngineLoop.TickUntil(() => ok.interactable, 500), "the camera never started");
+            popup.eventbtn.ButtonAction_play();
+            Assert.True(EngineLoop.TickUntil(() => b.IsShareWebCamSenderEnabled(monitor), 500), string.Join("\n", ServerLog));
+
+            // A sees the share on the monitor (the server's status) and B's frames on B's camera channel.
+            // (B's own request queue stops at the sync message to the world, which this test has no realtime room for.)
+            string answer;
+            using (var web = new System.Net.WebClient())
+                answer = System.Text.Encoding.UTF8.GetString(web.UploadValues("http://127.0.0.1:" + Server.HttpPort + "/" + GimmickContentShareCameraStatusContainer.URL,
+                    new System.Collections.Specialized.NameValueCollection { { "room_id", "7" }, { "gimmick_name", "ShareMonitor" } }));
+            var status = GimmickContentShareCameraStatusContainer.GetResponse(answer).__dat;
+            Assert.Equal(1, status.status);
+            Assert.Equal(login.characterUuid, status.shareCharacterUuid);
+            Assert.Equal(32, status.resolutionWidth);
+            MMVVEngine bEngine = null;
+            Assert.True(EngineLoop.TickUntil(() => (bEngine = MMVVEngineManager.Instance.mmvvEngines.Where(e => e.Key.StartsWith("WebCameraForShare/")).Select(e => e.Value).FirstOrDefault()) != null
+                && bEngine.CompareState(MMVVEngine.State.JOIN_SUCCESS), 600));
+            var a = Other("character-A", "WebCameraForShare", bEngine.appRoomId, MMVVEngine.CastMode.OTHERCAST, false, MMVVEngine.UseMode.Video);
+            byte[] received = null;
+            a.RecvDataCallback = (engine, data, seqnum, seqnumSub, sender, senderAppId) => received = data;
+            Assert.True(EngineLoop.TickUntil(() => received != null, 600), "nothing cast");
+            Assert.Equal(32, BitConverter.ToInt32(received, 0));   // the codec stand-in's frame: width, height, pixels
+            Assert.Equal(24, BitConverter.ToInt32(received, 4));
+        }
+
+        [Fact]
+        public void ShareCamera_AStoppedShareIsNotJoined()
+        {
+            Request(LoginContainer.URL, LoginContainer.GetRequestData("device-B", "room"), j => LoginContainer.GetResponse(j).__dat);
+            Request(GimmickContentShareCameraPlayContainer.URL, GimmickContentShareCameraPlayContainer.GetRequestData(7, "ShareMonitor", 32, 24, 0), GimmickContentShareCameraPlayContainer.GetResponse);
+            Request(GimmickContentShareCameraStopContainer.URL, GimmickContentShareCameraStopContainer.GetRequestData(7, "ShareMonitor"), GimmickContentShareCameraStopContainer.GetResponse);
+
+            Boot("character-A");
+            var a = BootImageDistribution();
+            RoomInfoManager.Instance.roomInfo = new RoomInfo { roomId = 7 };
+            var monitor = new GameObject("ShareMonitor", typeof(RectTransform));
+            a.PlayShareWebCamReceiver(monitor);
+            Assert.True(EngineLoop.TickUntil(() => ServerLog.Count(l => l.Contains("share_camera/status")) > 0, 500));
+            EngineLoop.TickUntil(() => false, 10);
+            Assert.False(a.IsShareWebCamReceiverEnabled(monitor));
+            Assert.DoesNotContain(MMVVEngineManager.Instance.mmvvEngines.Keys, key => key.StartsWith("WebCameraForShare/"));
+        }
+
+        [Fact]
+        public void OpusDecoder_ConcealsDtxFramesAndEmptyPackets()
+        {
+            var encoder = new POpusCodec.OpusEncoder(POpusCodec.Enums.SamplingRate.Sampling24000, POpusCodec.Enums.Channels.Mono, 20000, POpusCodec.Enums.OpusApplicationType.Voip, POpusCodec.Enums.Delay.Delay40ms) { DtxEnabled = true };
+            var decoder = new POpusCodec.OpusDecoder(POpusCodec.Enums.SamplingRate.Sampling24000, POpusCodec.Enums.Channels.Mono);
+            Assert.Empty(decoder.DecodePacketFloat(new byte[0], 0));   // nothing to conceal before the first frame
+
+            ushort seqnum = 1;
+            int dtxPackets = 0;
+            for (int frame = 0; frame < 40; frame++, seqnum++)
+            {
+                var pcm = new short[960];
+                if (frame < 10)
+                    for (int i = 0; i < pcm.Length; i++) pcm[i] = (short)(8000 * Math.Sin(2 * Math.PI * 440 * (frame * 960 + i) / 24000.0));
+                byte[] packet = encoder.Encode(pcm);
+                if (packet.Length <= 2) dtxPackets++;
+                Assert.Equal(960, decoder.DecodePacketFloat(packet, seqnum).Length);
+            }
+            Assert.True(dtxPackets > 0);
+            Assert.Equal(960, decoder.DecodePacketFloat(new byte[0], seqnum).Length);   // a lost frame of the last frame's length
         }
 
         [Fact]
