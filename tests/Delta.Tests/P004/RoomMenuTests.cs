@@ -23,6 +23,7 @@ namespace Delta.Tests.P004
     public class RoomMenuTests : ClientTest
     {
         readonly System.Collections.Generic.List<string> errors = new System.Collections.Generic.List<string>();
+        readonly bool sslBefore = WebRequestManager.SSLEnabled;
 
         public RoomMenuTests()
         {
@@ -55,6 +56,7 @@ namespace Delta.Tests.P004
             IwSdk.Component.IW_EntryAuthorityArea.GlobalAuthoritySelfCheck = null;
             IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme = scheme;
             iw.Client.write_func = writeBefore;
+            WebRequestManager.SSLEnabled = sslBefore;
             Application.logMessageReceived -= OnLog;
             base.Dispose();
         }
@@ -65,7 +67,6 @@ namespace Delta.Tests.P004
         LoginData LogIn(string password)
         {
             LoginData data = null;
-            UserInfoManager.Instance.enabled = true;
             EngineLoop.TickUntil(() => UserInfoManager.Instance.UserInfo != null, 5);
             WebRequestManager.Instance.StartRequest(LoginContainer.URL, WebRequestManager.ReceiveType.Json, LoginContainer.GetRequestData(password, "room-test"), () =>
             {
