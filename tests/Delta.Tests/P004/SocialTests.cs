@@ -108,6 +108,13 @@ namespace Delta.Tests.P004
                 Assert.True(EngineLoop.TickUntil(() => MainMenu.Instance.GameMenu.GetMenuObj(page).gameObject.activeSelf, 300), page.ToString());
                 Assert.False(profile.gameObject.activeSelf);
             }
+
+            // the HUD's support: a report written and sent
+            MainMenu.Instance.Top.OnSupport();
+            var report = PopupManager.Instance.GetPopup<ReportTextEdit>();
+            Find<UnityEngine.UI.InputField>(report, "Input").text = "the door does not open";
+            report.Send();
+            Assert.True(EngineLoop.TickUntil(() => ServerSaw("kick_report/send") && PopupManager.Instance.GetPopup<ReportTextEdit>() == null, 600));
         }
 
         static T Find<T>(Component root, string path) where T : Component { return root.transform.Find(path).GetComponent<T>(); }
@@ -202,8 +209,15 @@ namespace Delta.Tests.P004
             Assert.True(EngineLoop.TickUntil(() => ServerSaw("user_friend/request"), 600));
             Assert.True(EngineLoop.TickUntil(() => Find<Transform>(ofB, "FriendButton/FriendButton2").gameObject.activeSelf, 60));
 
+            // B: its own page's requests list shows A
             LogIn("device-b");
-            Assert.Equal(new[] { "Aiko" }, Listed(SocialType.Requested, b.characterUuid));
+            MainMenu.Instance.GameMenu.OpenMenu(UiColliderMenu.MenuObjectType.Profile);
+            Assert.True(EngineLoop.TickUntil(() => Find<UnityEngine.UI.Button>(own, "Buttons/ReportButton").interactable, 600));
+            own.Friend();
+            var requests = PopupManager.Instance.GetPopup<PopupProfileSocialList>();
+            Assert.True(EngineLoop.TickUntil(() => requests.transform.Find("Grid/Content").GetComponentsInChildren<NodeProfileSmall>().Length == 1, 600));
+            Assert.Equal("Aiko", Find<UnityEngine.UI.Text>(requests.transform.Find("Grid/Content").GetComponentInChildren<NodeProfileSmall>(), "Name").text);
+            requests.Close();
             var ofA = OpenProfile(a.characterUuid);
             Assert.Equal("Aiko", Find<UnityEngine.UI.Text>(ofA, "UserBaseInfo/Name").text);
             Assert.Equal("likes rooms with a view", Find<UnityEngine.UI.Text>(ofA, "ProfileSentence").text);
@@ -356,6 +370,10 @@ namespace Delta.Tests.P004
             EngineLoop.Tick();
             Delta.Device.MoveManager.Instance.MoveSimulateObjInstance();
             IW_Bridge.Instance.Initialize();
+            // the realtime client's static events start with no listener an earlier engine left behind
+            IWClient.OnDisConnect = null; IWClient.OnHolder = null; IWClient.OnEntityUpdate = null; IWClient.OnEntityPosition = null;
+            IWClient.OnEntityQuery = null; IWClient.OnUnicastResult = null; IWClient.OnEntityCreate = null; IWClient.OnEntityRemove = null;
+            IWClient.OnSysMsg = null; IWClient.OnChat = null; MunObjSync.OnNearcast = null; MunObjSync.OnUserUnicast = null;
             var players = NetworkPlayerManager.Instance;
             var client = IWClient.Instance;
             EngineLoop.Tick();
