@@ -3,7 +3,9 @@
 // serialized fields, {"m_Script": "Namespace.TypeName", "field": value, ...}. The type is made with
 // ScriptableObject.CreateInstance and its fields set with JsonUtility.FromJsonOverwrite. An engine asset type with a
 // public parameterless constructor (an AnimatorOverrideController, say) is made the same way, with that constructor.
-// As in the engine, loading the same asset again gives the same object while it lives.
+// Two engine assets are read from their own fields: an audio clip, {"m_Script": "UnityEngine.AudioClip", "samples": n,
+// "channels": c, "frequency": hz} (blank samples), and an audio mixer, {"m_Script": "UnityEngine.Audio.AudioMixer",
+// "groups": ["Name", ...]}. As in the engine, loading the same asset again gives the same object while it lives.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,6 +19,8 @@ namespace UnityEngine
         class Header
         {
             public string m_Script;
+            public int samples, channels = 1, frequency = 44100;
+            public string[] groups = new string[0];
         }
 
         static readonly Dictionary<string, Object> s_loaded = new Dictionary<string, Object>();
@@ -31,14 +35,17 @@ namespace UnityEngine
                 if (!s_loaded.TryGetValue(file, out var asset) || asset == null)
                 {
                     string json = File.ReadAllText(file);
-                    string typeName = JsonUtility.FromJson<Header>(json)?.m_Script;
-                    asset = string.IsNullOrEmpty(typeName) ? null : (Object)ScriptableObject.CreateInstance(typeName) ?? EngineAsset(typeName);
+                    var header = JsonUtility.FromJson<Header>(json);
+                    string typeName = header?.m_Script;
+                    asset = typeName == typeof(AudioClip).FullName ? AudioClip.Create(Path.GetFileName(path), header.samples, header.channels, header.frequency, false)
+                        : typeName == typeof(Audio.AudioMixer).FullName ? new Audio.AudioMixer(header.groups)
+                        : string.IsNullOrEmpty(typeName) ? null : (Object)ScriptableObject.CreateInstance(typeName) ?? EngineAsset(typeName);
                     if (asset == null)
                     {
                         Debug.LogWarning("Resources: " + file + " names no ScriptableObject or engine asset type (\"" + typeName + "\")");
                         return null;
                     }
-                    JsonUtility.FromJsonOverwrite(json, asset);
+                    if (!(asset is AudioClip) && !(asset is Audio.AudioMixer)) JsonUtility.FromJsonOverwrite(json, asset);
                     asset.name = Path.GetFileName(path);
                     s_loaded[file] = asset;
                 }
