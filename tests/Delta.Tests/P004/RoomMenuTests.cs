@@ -415,5 +415,26 @@ namespace Delta.Tests.P004
             window.closeButton.GetComponent<Button>().onClick.Invoke();
             Assert.True(EngineLoop.TickUntil(() => window == null, 100));
         }
+    
+        [Fact]
+        public void Tip_GivenFromTheConfirmPopup_IsCountedForItsTarget_AndItsEffectReachesTheOtherUser()
+        {
+            var b = LogIn("tip-b");
+            var a = LogIn("tip-a");
+            DownloadMasters();
+            JoinAsClient(a);
+            var peer = JoinWorld(a.defaultRoom.roomId, b);
+            EngineLoop.TickUntil(() => { Mrs.mrs_update(); return false; }, 10);
+            lock (records) records.Clear();
+
+            var tip = new GameObject("UseTip").AddComponent<UseTipController>();
+            tip.Open(b.characterUuid);
+            tip.OnSelectUseTip(1001);
+            EngineLoop.TickUntil(() => false, 2);
+            PopupManager.Instance.GetPopup<Common2ButtonPopup>().Event1();
+            Assert.True(EngineLoop.TickUntil(() => ServerLog.Any(l => l.StartsWith("http tip/use -> OK")), 500), Seen);
+            Assert.True(EngineLoop.TickUntil(() => { Mrs.mrs_update(); return Received(peer, b.characterUuid) && Received(peer, a.characterUuid); }, 500),
+                "the tip's effect did not reach B: " + Seen);
+        }
     }
 }
