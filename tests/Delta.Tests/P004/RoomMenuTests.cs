@@ -139,6 +139,11 @@ namespace Delta.Tests.P004
             client.Join(a.defaultRoom.roomId, (ulong)a.characterId, a.accessKey);
             Assert.True(EngineLoop.TickUntil(() => inRoom, 600), Seen);
             players.CreateVcObj();
+            // the device initialises a second after it is made; A's own avatar, the one its login names, loads under its position
+            Assert.True(EngineLoop.TickUntil(() => Delta.Device.CameraModeManager.Instance.CurrentCameraModeInstance != null, 600));
+            UserInfoManager.Instance.UserInfo.SetOriginalAvatarInfo(a.originalAvatar);
+            _ = Delta.VtClient.IW_Bridge.Instance.RequestAvatarAsync(client.PlayerEntityID, a.originalAvatar.binaryCode, a.originalAvatar.binaryVersion, Delta.VtClient.IW_Bridge.CONFIG.PLAYER);
+            Assert.True(EngineLoop.TickUntil(() => Delta.Device.MoveManager.Instance.Avatar != null, 600), Seen);
             // the room's members, as the join asks for them
             bool listed = false;
             RoomInfoManager.Instance.GetUserInfoFromAPI(() => listed = true, null, true);
@@ -342,7 +347,7 @@ namespace Delta.Tests.P004
         }
     
         [Fact]
-        public void IntercomCall_ReachesTheRoomsStaff_AndTheBoothWindowMovesTheUserToTheBooth()
+        public void IntercomCall_ReachesTheRoomsStaff_AndABoothMoveReachesTheOtherUser()
         {
             var b = LogIn("host-b");
             var a = LogIn("guest-a");
@@ -361,7 +366,7 @@ namespace Delta.Tests.P004
             string name = intercom.intercomData[0].intecomName;
             Assert.True(EngineLoop.TickUntil(() => { Mrs.mrs_update(); return Received(peer, name); }, 500), "the call did not reach B");
 
-            // A moves to a booth of the world from the booth window (A's position reaches B with A's own avatar's sync)
+            // A moves to a booth of the world from the booth window: B sees A arrive there
             var booth = new GameObject("Booths").AddComponent<IwSdk.Component.Mark.IW_BoothTeleport>();
             var spot = new GameObject("BoothSpot");
             spot.transform.position = new Vector3(6, 0, 8);
@@ -374,6 +379,9 @@ namespace Delta.Tests.P004
             EngineLoop.TickUntil(() => false, 2);
             PopupManager.Instance.GetPopup<Common2ButtonPopup>().Event1();
             Assert.Equal(new Vector3(6, 0, 8), Delta.Device.MoveManager.Instance.AvatarPosTransform.position);
+            bool Arrived(byte[] r) => r.Length >= 20 && BitConverter.ToInt32(r, 8) == 60 && BitConverter.ToInt32(r, 16) == 80;
+            Assert.True(EngineLoop.TickUntil(() => { Mrs.mrs_update(); lock (records) return records.Any(r => r.Item1 == peer && Arrived(r.Item2)); }, 600),
+                "B saw A at no booth");
         }
     
         [Fact]
