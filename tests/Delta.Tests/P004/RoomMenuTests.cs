@@ -219,6 +219,37 @@ namespace Delta.Tests.P004
         }
 
         [Fact]
+        public void Photo_ShutterInPhotoMode_ShowsThePreviewAndSavesTheShot()
+        {
+            string pictures = Path.Combine(Data, "Pictures");
+            string before = Environment.GetEnvironmentVariable("XDG_PICTURES_DIR");
+            Environment.SetEnvironmentVariable("XDG_PICTURES_DIR", pictures);
+            try
+            {
+                UnityEngine.Object.Instantiate(Resources.Load("Prefab/Device/PlayerDevice"));
+                UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/_Main/MainMenu"));
+                Assert.True(EngineLoop.TickUntil(() => Delta.Device.CameraModeManager.Instance.CurrentCameraModeInstance != null, 600));
+                // as the footer's camera button enters photo mode on a PC
+                ((Delta.Device.MoveControllerNonVR)Delta.Device.MoveController.Instance).ChangeCameraMode(Delta.Device.CameraMode.Photo);
+                CameraUIManager.Instance.ShowCurrentCameraUI();
+                EngineLoop.TickUntil(() => false, 2);
+
+                CameraUIManager.Instance.transform.Find("Shutter").GetComponent<Button>().onClick.Invoke();
+
+                string[] Saved() => Directory.Exists(pictures) ? Directory.GetFiles(pictures, "*.png", SearchOption.AllDirectories) : new string[0];
+                Assert.True(EngineLoop.TickUntil(() => Saved().Length == 1 && new FileInfo(Saved()[0]).Length > 0, 500), "no photo in " + pictures + Seen);
+                Assert.True(CameraUIManager.Instance.transform.Find("Preview/UI").gameObject.activeSelf);
+                var back = new Texture2D(1, 1);
+                Assert.True(back.LoadImage(File.ReadAllBytes(Saved()[0])));
+                Assert.Equal((1280, 720), (back.width, back.height));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_PICTURES_DIR", before);
+            }
+        }
+
+        [Fact]
         public void TicketCode_Linked_IsListedAsBought_AndItsAreaOpensInTheAreaDetail()
         {
             LogIn("ticket-device");
