@@ -1,5 +1,5 @@
 // Part of the plain engine stand-in: Animator and its clips, controllers and avatars as plain state (parameters are kept,
-// the current state is the last one played; no pose is computed).
+// the current state is the last one played, from the controller's default state on; no pose is computed).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -117,6 +117,8 @@ namespace UnityEngine
     public class RuntimeAnimatorController : Object
     {
         internal AnimationClip[] m_Clips = new AnimationClip[0];
+        // the state an animator given this controller starts in (the controller's default state), if any
+        [SerializeField] internal string m_DefaultState;
         protected RuntimeAnimatorController() { }
         public AnimationClip[] animationClips { get { return (AnimationClip[])m_Clips.Clone(); } }
     }
@@ -249,7 +251,11 @@ namespace UnityEngine
         readonly Dictionary<AvatarIKGoal, Vector3> m_IKPos = new Dictionary<AvatarIKGoal, Vector3>();
         RuntimeAnimatorController m_Controller;
 
-        public RuntimeAnimatorController runtimeAnimatorController { get { return m_Controller; } set { m_Controller = value; } }
+        public RuntimeAnimatorController runtimeAnimatorController
+        {
+            get { return m_Controller; }
+            set { m_Controller = value; if (!string.IsNullOrEmpty(value?.m_DefaultState) && !m_StateNames.ContainsKey(0)) Play(value.m_DefaultState, 0, 0f); }
+        }
         public Avatar avatar { get; set; }
         public bool applyRootMotion { get; set; }
         public AnimatorUpdateMode updateMode { get; set; }

@@ -61,12 +61,12 @@ namespace UnityEngine
             return t != null && typeof(Object).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null ? (Object)Activator.CreateInstance(t) : null;
         }
 
-        /// <summary>The ScriptableObject made from its JSON text (as in an .asset.json file) and named name; null, with a
-        /// warning naming where, when its type is unknown.</summary>
-        internal static ScriptableObject FromJson(string json, string name, string where)
+        /// <summary>The ScriptableObject (or engine asset) made from its JSON text (as in an .asset.json file) and named name;
+        /// null, with a warning naming where, when its type is unknown.</summary>
+        internal static Object FromJson(string json, string name, string where)
         {
             string typeName = JsonUtility.FromJson<Header>(json)?.m_Script;
-            var asset = string.IsNullOrEmpty(typeName) ? null : ScriptableObject.CreateInstance(typeName);
+            var asset = string.IsNullOrEmpty(typeName) ? null : (Object)ScriptableObject.CreateInstance(typeName) ?? EngineAsset(typeName);
             if (asset == null)
             {
                 Debug.LogWarning("Resources: " + where + " names no ScriptableObject type (\"" + typeName + "\")");
