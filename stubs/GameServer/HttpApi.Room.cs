@@ -1,7 +1,8 @@
-// Stand-in for the game's web API, the room menus' part: tickets linked by code and the events and areas
-// they open, tips given in a room, emote shortcuts, thumbnails, the PDF/image share state and uploads of a
-// room's gimmicks, intercoms, booth items and mission rankings. Everything is kept in memory per account
-// (the form's character_uuid, else the latest login) and computed from the requests.
+// Stand-in for the game's web API, the room menus' part: tickets linked by code and the events and areas they open,
+// tips given in a room, the emotes every account is given (their motions served as bundles), emote shortcuts,
+// thumbnails, the PDF/image share state and uploads of a room's gimmicks, intercoms, booth items and mission
+// rankings. Everything is kept in memory per account (the form's character_uuid, else the latest login) and
+// computed from the requests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,8 +32,18 @@ namespace GameServer
         readonly Dictionary<string, List<JObject>> boothItems = new Dictionary<string, List<JObject>>();
         readonly Dictionary<string, Dictionary<string, int>> missionPoints = new Dictionary<string, Dictionary<string, int>>();
 
+        // The emotes and poses every account is given (the emote master's ids and bundle names); each one's motion is
+        // served as the bundle emote/<bundle name> holding one clip of that name, no curves.
+        static readonly Dictionary<int, string> GivenEmotes = new Dictionary<int, string>
+        {
+            [1900001] = "emote_01", [1900002] = "emote_02", [1900006] = "emote_06", [1900007] = "emote_07", [1900009] = "emote_09",
+            [1940001] = "pose_01", [1940002] = "pose_02",
+        };
+
         partial void AddRoomAnswers()
         {
+            foreach (var bundle in GivenEmotes.Values)
+                Bundles.Add("emote/" + bundle, new JObject { ["Assets/Emote/" + bundle + ".anim"] = AssetBundles.Asset(new JObject { ["m_Script"] = "UnityEngine.AnimationClip" }) });
             json["ticket/code/link"] = LinkTicketCode;
             json["ticket/bought_list"] = f => WithAccount(f, a => new JObject
             {

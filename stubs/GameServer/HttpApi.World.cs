@@ -33,8 +33,8 @@ namespace GameServer
             json["binary/info/avatar"] = AvatarInfo;
             json["emote/list"] = f => WithAccount(f, a => new JObject
             {
-                // an account owns the emotes given to it, and nothing here gives one: the list is empty
-                ["userEmoteList"] = new JArray(),
+                // an account owns the emotes given to it: every account is given the same ones (HttpApi.Room.cs)
+                ["userEmoteList"] = new JArray(GivenEmotes.Keys.Select(id => new JObject { ["emoteId"] = id, ["isUsable"] = true })),
                 ["shortcut"] = new JObject { ["shortcut1Id"] = 0, ["shortcut2Id"] = 0, ["shortcut3Id"] = 0 },
             });
             json["default_avatar/list"] = f => WithAccount(f, a => new JObject

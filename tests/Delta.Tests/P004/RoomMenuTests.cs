@@ -5,6 +5,7 @@ using Delta.Avatar;
 using Delta.Avatar.Emote;
 using Delta.Network.Container;
 using Delta.Network.WebRequest;
+using Delta.Ui;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
 using Delta.Ui.GameMenu.ShareContent;
@@ -316,6 +317,45 @@ namespace Delta.Tests.P004
             Assert.True(emotes[1].isOnChair);
             Assert.True(EmoteMasterData.IsContainBundleName("emote_09"));
             Assert.False(EmoteMasterData.IsContainBundleName("pose_01"));
+        }
+
+        [Fact]
+        public void EmoteAndPose_PlayedFromTheirMenus_ReachTheOtherUser()
+        {
+            var b = LogIn("pose-b");
+            var a = LogIn("pose-a");
+            DownloadMasters();
+            EmoteMasterData.Initialize();
+            JoinAsClient(a);
+            var peer = JoinWorld(a.defaultRoom.roomId, b);
+            // the bundle manager as the main scene starts it, on the server check_version names
+            var bundles = Delta.Core.Asset_Bundle.AssetBundleManager.Instance;
+            bundles.URL = "http://127.0.0.1:" + Server.HttpPort + "/";
+            bool ready = false;
+            bundles.StartCoroutine(bundles.Initialize(ok => ready = ok));
+            Assert.True(EngineLoop.TickUntil(() => ready, 600), Seen);
+            var menu = MainMenu.Instance;
+            menu.Emote.Initialize();
+            menu.Pose.Initialize();
+            bool Got(int id)
+            {
+                var bytes = new byte[4];
+                MrsGen.set_i32(bytes, 0, id);
+                lock (records)
+                    return records.Any(r => r.Item1 == peer && Enumerable.Range(0, Math.Max(0, r.Item2.Length - 3)).Any(i => bytes.Select((x, j) => r.Item2[i + j] == x).All(y => y)));
+            }
+
+            Assert.True(EngineLoop.TickUntil(() => !menu.Emote.gameObject.activeSelf, 600), Seen);
+            menu.Emote.Open();
+            var emote = menu.Emote.GetComponentsInChildren<EmoteScrollCell>().Single(c => c.data?.mMaster.AssetBundleName == "emote_01");
+            emote.GetComponent<Button>().onClick.Invoke();
+            Assert.True(EngineLoop.TickUntil(() => { Mrs.mrs_update(); return Got(1900001); }, 600), "the emote did not reach B: " + Seen);
+
+            menu.Pose.Open();
+            Assert.True(EngineLoop.TickUntil(() => menu.Pose.GetComponentsInChildren<PoseScrollCell>().Any(c => c.data != null), 600), Seen);
+            var pose = menu.Pose.GetComponentsInChildren<PoseScrollCell>().Single(c => c.data.mMaster.AssetBundleName == "pose_01");
+            pose.GetComponent<Button>().onClick.Invoke();
+            Assert.True(EngineLoop.TickUntil(() => { Mrs.mrs_update(); return Got(1940001); }, 600), "the pose did not reach B: " + Seen);
         }
 
         [Theory]
