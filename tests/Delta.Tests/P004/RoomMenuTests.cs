@@ -230,10 +230,10 @@ namespace Delta.Tests.P004
                 UnityEngine.Object.Instantiate(Resources.Load("Prefab/Device/PlayerDevice"));
                 UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/_Main/MainMenu"));
                 Assert.True(EngineLoop.TickUntil(() => Delta.Device.CameraModeManager.Instance.CurrentCameraModeInstance != null, 600));
-                // as the footer's camera button enters photo mode on a PC
-                ((Delta.Device.MoveControllerNonVR)Delta.Device.MoveController.Instance).ChangeCameraMode(Delta.Device.CameraMode.Photo);
-                CameraUIManager.Instance.ShowCurrentCameraUI();
+                MainMenu.Instance.Bottom.Initialize();
+                MainMenu.Instance.Bottom.transform.Find("Camera").GetComponent<Button>().onClick.Invoke();
                 EngineLoop.TickUntil(() => false, 2);
+                Assert.Equal(Delta.Device.CameraMode.Photo, Delta.Device.CameraModeManager.CurrentCameraMode);
 
                 CameraUIManager.Instance.transform.Find("Shutter").GetComponent<Button>().onClick.Invoke();
 
