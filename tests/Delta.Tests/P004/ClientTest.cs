@@ -16,6 +16,8 @@ namespace Delta.Tests.P004
         protected readonly string Data = Path.Combine(Path.GetTempPath(), "delta-" + Guid.NewGuid().ToString("N"));
         protected readonly GameServer.Server Server;
         readonly List<string> serverLog = new List<string>();
+        // The world bridge sets the world buffer's file scheme for the whole process: put back as found.
+        readonly IwSdk.Component.Gimmick.IW_WorldBuffer.FileSystemSchemeDelegate scheme = IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme;
 
         protected ClientTest()
         {
@@ -44,6 +46,16 @@ namespace Delta.Tests.P004
 
         public virtual void Dispose()
         {
+            // the bridge's Start hooks the gimmick statics: the other tests get them back unhooked
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetOnCollisionDelegate(null);
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetServerTimeDelegate(null);
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetOnTimerDelegate(null);
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetExternalExecuteDelegate(null);
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetExternalExecuteActionDelegate(null);
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetUISupport_DropDownDelegate(null);
+            IwSdk.Component.Gimmick.IW_GimmickBase.SetOnEnableDelegate(null);
+            IwSdk.Component.IW_EntryAuthorityArea.GlobalAuthoritySelfCheck = null;
+            IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme = scheme;
             Server.Stop();
             EngineLoop.Reset();
             try { Directory.Delete(Data, true); } catch (IOException) { }

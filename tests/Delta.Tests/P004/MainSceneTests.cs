@@ -59,11 +59,8 @@ namespace Delta.Tests.P004
             EndRun();
             // the process-wide state the runs set, as the other tests expect to find it
             ResetProcessState();
-            IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme = scheme;
             base.Dispose();
         }
-
-        readonly IwSdk.Component.Gimmick.IW_WorldBuffer.FileSystemSchemeDelegate scheme = IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme;
 
         /// <summary>What a new process starts with: AppStarter's once-per-process flag cleared, AppConfig's settings unread,
         /// no inventory fetched.</summary>

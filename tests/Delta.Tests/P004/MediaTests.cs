@@ -22,8 +22,6 @@ namespace Delta.Tests.P004
     public class MediaTests : ClientTest
     {
         readonly bool savedVoice = AppConfig.VoiceChatEnabled, savedSsl = WebRequestManager.SSLEnabled;
-        // the world's bridge sets the scheme of local files for the whole process
-        readonly IwSdk.Component.Gimmick.IW_WorldBuffer.FileSystemSchemeDelegate savedScheme = IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme;
 
         public MediaTests()
         {
@@ -38,7 +36,6 @@ namespace Delta.Tests.P004
             MMVVEngineManager.Instance.Destroy();
             AppConfig.VoiceChatEnabled = savedVoice;
             WebRequestManager.SSLEnabled = savedSsl;
-            IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme = savedScheme;
             Environment.SetEnvironmentVariable("DELTA_VOICE_SERVER", null);
             base.Dispose();
         }

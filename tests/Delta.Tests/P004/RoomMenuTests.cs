@@ -46,16 +46,6 @@ namespace Delta.Tests.P004
             if (IWClient.InstanceExist) UnityEngine.Object.DestroyImmediate(IWClient.Instance.gameObject);
             IWClient.OnJoinRoom = null;
             Delta.Network.RealTime.MunObjSync.OnNearcast = null;
-            // the bridge's Start hooks the gimmick statics: the other tests get them back unhooked
-            IwSdk.Component.Gimmick.IW_GimmickBase.SetOnCollisionDelegate(null);
-            IwSdk.Component.Gimmick.IW_GimmickBase.SetServerTimeDelegate(null);
-            IwSdk.Component.Gimmick.IW_GimmickBase.SetOnTimerDelegate(null);
-            IwSdk.Component.Gimmick.IW_GimmickBase.SetExternalExecuteDelegate(null);
-            IwSdk.Component.Gimmick.IW_GimmickBase.SetExternalExecuteActionDelegate(null);
-            IwSdk.Component.Gimmick.IW_GimmickBase.SetUISupport_DropDownDelegate(null);
-            IwSdk.Component.Gimmick.IW_GimmickBase.SetOnEnableDelegate(null);
-            IwSdk.Component.IW_EntryAuthorityArea.GlobalAuthoritySelfCheck = null;
-            IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme = scheme;
             iw.Client.write_func = writeBefore;
             WebRequestManager.SSLEnabled = sslBefore;
             Application.logMessageReceived -= OnLog;
@@ -151,7 +141,6 @@ namespace Delta.Tests.P004
             Assert.True(EngineLoop.TickUntil(() => listed, 500), Seen);
         }
         readonly MrsGen.WriteRecordDelegate writeBefore = iw.Client.write_func;
-        readonly IwSdk.Component.Gimmick.IW_WorldBuffer.FileSystemSchemeDelegate scheme = IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme;
 
         /// <summary>The master tables the server lists, downloaded and loaded as the main scene does.</summary>
         void DownloadMasters()

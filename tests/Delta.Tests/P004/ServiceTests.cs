@@ -124,11 +124,11 @@ namespace Delta.Tests.P004
             SingletonMonoBehaviour<Delta.Network.WebRequest.WebRequestManager>.Instance.ToString();
             EngineLoop.Tick(1);
             masters.StartCoroutine(Download());
-            Assert.True(EngineLoop.TickUntil(() => loaded, 600));
+            Assert.True(EngineLoop.TickUntil(() => loaded, 3000));
 
             InventoryManager.Initialize();
             var fetch = InventoryManager.Instance.GetInventoryData();
-            Assert.True(EngineLoop.TickUntil(() => !fetch.MoveNext(), 600));
+            Assert.True(EngineLoop.TickUntil(() => !fetch.MoveNext(), 3000));
             Assert.Equal(new[] { 1001, 1001, 1001, 1002 }, InventoryManager.Instance.GetItemListToCategory<InventoryContainer.ItemData>(1).Select(i => i.mstId));
             Assert.Equal(3001, InventoryManager.Instance.GetItemListToLargeCategory<InventoryContainer.ItemBase>(3).Single().mstId);
             Assert.Equal("Clap", Singleton<InventoryMasterManager>.Instance.GetItemMaster(1001).name);

@@ -334,7 +334,6 @@ namespace Delta.Tests.P004
         }
 
         Peer peer;
-        readonly IwSdk.Component.Gimmick.IW_WorldBuffer.FileSystemSchemeDelegate scheme = IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme;
 
         public override void Dispose()
         {
@@ -346,15 +345,6 @@ namespace Delta.Tests.P004
                 if (go != null && go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
             IWClient.OnJoinRoom = null;
             MunObjSync.OnNearcast = null;
-            IwSdk.Component.Gimmick.IW_GimmickBase.SetOnCollisionDelegate(null);
-            IwSdk.Component.Gimmick.IW_GimmickBase.SetServerTimeDelegate(null);
-            IwSdk.Component.Gimmick.IW_GimmickBase.SetOnTimerDelegate(null);
-            IwSdk.Component.Gimmick.IW_GimmickBase.SetExternalExecuteDelegate(null);
-            IwSdk.Component.Gimmick.IW_GimmickBase.SetExternalExecuteActionDelegate(null);
-            IwSdk.Component.Gimmick.IW_GimmickBase.SetUISupport_DropDownDelegate(null);
-            IwSdk.Component.Gimmick.IW_GimmickBase.SetOnEnableDelegate(null);
-            IwSdk.Component.IW_EntryAuthorityArea.GlobalAuthoritySelfCheck = null;
-            IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme = scheme;
             base.Dispose();
         }
 

@@ -28,8 +28,6 @@ namespace Delta.Tests.P004
     {
         readonly List<string> loaded = new List<string>();
         readonly Action<Scene, LoadSceneMode> onLoaded;
-        // The main scene's world bridge sets the world buffer's file scheme for the process: put back as found.
-        readonly IwSdk.Component.Gimmick.IW_WorldBuffer.FileSystemSchemeDelegate scheme = IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme;
 
         public TitleTests()
         {
@@ -50,7 +48,6 @@ namespace Delta.Tests.P004
         {
             UnityEngine.SceneManagement.SceneManager.sceneLoaded -= onLoaded;
             BootAfresh();
-            IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme = scheme;
             base.Dispose();
         }
 
