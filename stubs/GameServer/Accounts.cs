@@ -163,11 +163,12 @@ namespace GameServer
             lock (gate) return byUuid.Values.FirstOrDefault(x => (ulong)x.CharacterId == id);
         }
 
-        /// <summary>The account named by character_uuid in the form, else the latest login's.</summary>
+        /// <summary>The account named by character_uuid in the form, else the session cookie's, else the latest login's.</summary>
         public Account Of(IDictionary<string, string> form)
         {
             form.TryGetValue("character_uuid", out var uuid);
-            return ByUuid(uuid) ?? Last;
+            form.TryGetValue(HttpApi.SessionKey, out var session);
+            return ByUuid(uuid) ?? ByToken(session) ?? Last;
         }
 
         /// <summary>A user id this stand-in gave out must come with the access key of its last login.</summary>

@@ -1,7 +1,8 @@
 // Stand-in for the game's web API on 127.0.0.1: POSTed forms in (url-encoded or multipart), JSON
 // answers out in the client's form {"__bas":{"result":"OK",...},"__dat":{...}}, or raw bytes for
 // downloads. Each answer is built from the request; a path without its own answer gets a plain "OK"
-// with an empty __dat. Master tables are served from a data folder when one is given.
+// with an empty __dat. Master tables are served from a data folder when one is given. A login answer sets a
+// session cookie (the account's token); requests carrying it name their account by it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,6 +17,9 @@ namespace GameServer
     public sealed partial class HttpApi
     {
         const int NearDistance = 20, FarDistance = 50, RoomCapacity = 100;
+        /// <summary>The form key the request's session cookie is read into.</summary>
+        public const string SessionKey = "@session";
+        static readonly string[] LoginPaths = { "login", "login_pc", "login_social", "login_web_token", "login_account_token" };
 
         readonly HttpListener listener = new HttpListener();
         readonly Accounts accounts;
@@ -119,6 +123,7 @@ namespace GameServer
             try
             {
                 var form = ReadForm(c.Request);
+                if (c.Request.Cookies["session"] != null) form[SessionKey] = c.Request.Cookies["session"].Value;
                 // The client's base URL may carry a path of its own: leading segments are dropped
                 // until a known path is left.
                 string known = path;
@@ -147,6 +152,7 @@ namespace GameServer
                     log("http " + path + " -> error");
                     return;
                 }
+                if (LoginPaths.Contains(known) && dat["accountToken"] != null) c.Response.AppendCookie(new Cookie("session", (string)dat["accountToken"], "/"));
                 Reply(c, 200, new JObject { ["__bas"] = Bas(), ["__dat"] = dat }.ToString(Newtonsoft.Json.Formatting.None));
                 log("http " + path + (own ? " -> OK" : " -> OK (plain, nothing to answer)"));
             }

@@ -1,5 +1,5 @@
 // Part of the plain engine stand-in: UnityWebRequest doing real HTTP (HttpWebRequest on a worker thread; the result is
-// handed back on the frame loop, as the engine does on its main thread).
+// handed back on the frame loop, as the engine does on its main thread). Cookies are kept per app, as the engine does.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -225,6 +225,7 @@ namespace UnityEngine.Networking
                 http.Timeout = timeout > 0 ? timeout * 1000 : Timeout.Infinite;
                 http.ReadWriteTimeout = timeout > 0 ? timeout * 1000 : Timeout.Infinite;
                 http.ServicePoint.Expect100Continue = false;
+                http.CookieContainer = s_cookies;
                 if (certificateHandler != null)
                     http.ServerCertificateValidationCallback = (s, cert, chain, errors) => cert != null && certificateHandler.ValidateCertificate(cert.GetRawCertData());
                 var up = uploadHandler?.data;
@@ -393,8 +394,15 @@ namespace UnityEngine.Networking
             return form.data;
         }
 
-        public static void ClearCookieCache() { }
-        public static void ClearCookieCache(Uri uri) { }
+        static CookieContainer s_cookies = new CookieContainer();
+
+        public static void ClearCookieCache() { s_cookies = new CookieContainer(); }
+
+        public static void ClearCookieCache(Uri uri)
+        {
+            if (uri == null) ClearCookieCache();
+            else foreach (Cookie c in s_cookies.GetCookies(uri)) c.Expired = true;
+        }
     }
 
     public class CertificateHandler : IDisposable

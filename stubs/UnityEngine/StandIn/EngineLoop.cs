@@ -116,6 +116,7 @@ namespace UnityEngine.StandIn
             SceneManager.Reset();
             PlayerPrefs.Unload();
             AssetBundle.Reset();
+            Networking.UnityWebRequest.ClearCookieCache();
             QuitRequested = false;
             ExitCode = 0;
             s_quitHandled = false;
