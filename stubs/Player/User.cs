@@ -4,6 +4,7 @@
 // presses a button whose click the scene wires to that method of the object (the plain prefabs leave such buttons
 // out). --type NAME[/path]=TEXT types TEXT into that InputField. NAME is an object's name, with or without the
 // "(Clone)" an instantiated prefab gets. --wait SECONDS: the user is away (reading mail) for that long.
+// --hold KEY=SECONDS: the user holds that key (a KeyCode name, e.g. W) for that long, then releases it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,7 +15,7 @@ namespace Player
 {
     public sealed class User : MonoBehaviour
     {
-        /// <summary>"press", "type" or "wait"; the object's path (or the seconds); the text typed.</summary>
+        /// <summary>"press", "type", "wait" or "hold"; the object's path (or the seconds, or the key); the text typed (or the seconds held).</summary>
         public readonly Queue<string[]> Steps = new Queue<string[]>();
         GameObject seen;
         float away = -1;
@@ -23,13 +24,20 @@ namespace Player
         {
             if (Steps.Count == 0) return;
             var step = Steps.Peek();
-            if (step[0] == "wait")
+            if (step[0] == "wait" || step[0] == "hold")
             {
-                if (away < 0) away = Time.time + float.Parse(step[1], System.Globalization.CultureInfo.InvariantCulture);
+                bool hold = step[0] == "hold";
+                var key = hold ? (KeyCode)Enum.Parse(typeof(KeyCode), step[1], true) : KeyCode.None;
+                if (away < 0)
+                {
+                    away = Time.time + float.Parse(step[hold ? 2 : 1], System.Globalization.CultureInfo.InvariantCulture);
+                    if (hold) { StandInInput.SetKey(key, true); Debug.Log("Player: the user holds " + step[1]); }
+                }
                 if (Time.time < away) return;
                 Steps.Dequeue();
                 away = -1;
-                Debug.Log("Player: the user is back after " + step[1] + " s");
+                if (hold) StandInInput.SetKey(key, false);
+                Debug.Log(hold ? "Player: the user releases " + step[1] + " after " + step[2] + " s" : "Player: the user is back after " + step[1] + " s");
                 return;
             }
             string path = step[1], method = null;
