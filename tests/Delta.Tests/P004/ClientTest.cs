@@ -22,6 +22,8 @@ namespace Delta.Tests.P004
         protected ClientTest()
         {
             EngineLoop.Reset();
+            // no inventory fetched yet, as in a new process (the main scene's runs of other tests fill it)
+            typeof(Delta.Network.Inventory.InventoryManager).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             EngineLoop.DataFolder = Data;
             EngineLoop.ResourceRoots.Add(Path.Combine(Root, "004_Delta", "Resources"));
             Environment.SetEnvironmentVariable("DELTA_MASTER_KEY", "delta-master-key");
