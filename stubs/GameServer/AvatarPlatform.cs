@@ -102,15 +102,7 @@ namespace GameServer
                 reply = Json(new JObject { ["Error"] = e.Message });
             }
             log("avatar platform " + req.HttpMethod + " " + path + " -> " + status);
-            try
-            {
-                c.Response.StatusCode = status;
-                c.Response.ContentType = type;
-                c.Response.ContentLength64 = reply.Length;
-                c.Response.OutputStream.Write(reply, 0, reply.Length);
-                c.Response.Close();
-            }
-            catch (Exception) { }
+            HttpApi.Reply(c, status, type, reply);
         }
 
         static Dictionary<string, string> Form(string text)

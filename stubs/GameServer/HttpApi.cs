@@ -187,7 +187,7 @@ namespace GameServer
             Reply(c, status, "application/json; charset=utf-8", Encoding.UTF8.GetBytes(body));
         }
 
-        static void Reply(HttpListenerContext c, int status, string type, byte[] body)
+        internal static void Reply(HttpListenerContext c, int status, string type, byte[] body)
         {
             try
             {

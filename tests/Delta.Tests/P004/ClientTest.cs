@@ -46,9 +46,10 @@ namespace Delta.Tests.P004
 
         protected bool ServerSaw(string path) => ServerLog.Any(l => l.StartsWith("http ") && l.Contains(path));
 
-        public virtual void Dispose()
+        /// <summary>The bridge's Start hooks the gimmick statics and sets the world buffer's file scheme for the whole
+        /// process: the other tests get them back unhooked and as found.</summary>
+        internal static void PutBackWorldStatics(IwSdk.Component.Gimmick.IW_WorldBuffer.FileSystemSchemeDelegate scheme)
         {
-            // the bridge's Start hooks the gimmick statics: the other tests get them back unhooked
             IwSdk.Component.Gimmick.IW_GimmickBase.SetOnCollisionDelegate(null);
             IwSdk.Component.Gimmick.IW_GimmickBase.SetServerTimeDelegate(null);
             IwSdk.Component.Gimmick.IW_GimmickBase.SetOnTimerDelegate(null);
@@ -58,6 +59,11 @@ namespace Delta.Tests.P004
             IwSdk.Component.Gimmick.IW_GimmickBase.SetOnEnableDelegate(null);
             IwSdk.Component.IW_EntryAuthorityArea.GlobalAuthoritySelfCheck = null;
             IwSdk.Component.Gimmick.IW_WorldBuffer.localFileSystemScheme = scheme;
+        }
+
+        public virtual void Dispose()
+        {
+            PutBackWorldStatics(scheme);
             Server.Stop();
             EngineLoop.Reset();
             try { Directory.Delete(Data, true); } catch (IOException) { }

@@ -28,15 +28,7 @@ namespace Delta.Tests.P004
         public void Dispose()
         {
             EngineLoop.Reset();
-            IW_GimmickBase.SetOnCollisionDelegate(null);
-            IW_GimmickBase.SetServerTimeDelegate(null);
-            IW_GimmickBase.SetOnTimerDelegate(null);
-            IW_GimmickBase.SetExternalExecuteDelegate(null);
-            IW_GimmickBase.SetExternalExecuteActionDelegate(null);
-            IW_GimmickBase.SetUISupport_DropDownDelegate(null);
-            IW_GimmickBase.SetOnEnableDelegate(null);
-            IW_EntryAuthorityArea.GlobalAuthoritySelfCheck = null;
-            IW_WorldBuffer.localFileSystemScheme = scheme;
+            ClientTest.PutBackWorldStatics(scheme);
         }
 
         [Fact]
