@@ -180,17 +180,18 @@ namespace GameServer
 
         /// <summary>
         /// The world: a scene named by the code whose root holds the world and its parameter, a spawn point and two
-        /// lifts, synchronised gimmicks (UUIDs 1 and 2) whose collision-enter trigger raises them (to 1 and 2), no art.
+        /// lifts, synchronised gimmicks (UUIDs 1 and 2) that rise (to 1 and 2) when the user enters lift A's collider
+        /// or presses E (lift B's key-down trigger), no art.
         /// </summary>
         static JObject WorldBundle(string code)
         {
-            JObject Lift(string name, int uuid, float height)
+            JObject Lift(string name, int uuid, float height, JObject trigger)
             {
                 return Node(name, new JArray(
                         Component("IwSdk.Component.Gimmick.IW_GimmickBase"),
                         Component("IwSdk.Component.Gimmick.IW_GimmickSynchronize", new JObject { ["uuid_"] = uuid }),
                         Component("UnityEngine.BoxCollider")),
-                    Node("enter", new JArray(Component("IwSdk.Component.Gimmick.IW_GimmickTriggerCluster", new JObject { ["trigger_"] = 9 })),   // COLLISION_ENTER
+                    Node("trigger", new JArray(trigger),
                         Node("lift", new JArray(Component("IwSdk.Component.Gimmick.Action.IW_GimmickAction_Pos",
                             new JObject { ["isWorldPos_"] = true, ["setPos_"] = new JObject { ["x"] = 0, ["y"] = height, ["z"] = 0 } })))));
             }
@@ -199,8 +200,8 @@ namespace GameServer
                     Component("IwSdk.Component.Gimmick.World.IW_World", null, new JObject { ["spawnPoints_"] = new JArray("SpawnPoint") }),
                     Component("IwSdk.Component.Gimmick.Gadget.IW_WorldParameter")),
                 Node("SpawnPoint", new JArray()),
-                Lift("Lift A", 1, 1),
-                Lift("Lift B", 2, 2));
+                Lift("Lift A", 1, 1, Component("IwSdk.Component.Gimmick.IW_GimmickTriggerCluster", new JObject { ["trigger_"] = 9 })),   // COLLISION_ENTER
+                Lift("Lift B", 2, 2, Component("IwSdk.Component.Gimmick.Trigger.IW_GimmickTrigger_OnKeyDown", new JObject { ["trigger_"] = 7, ["key_"] = 101 })));   // KEY_DOWN, E
             return new JObject
             {
                 ["name"] = code,

@@ -300,6 +300,13 @@ namespace Delta.Tests.P004
             MrsGen.set_f32(up, 5, 3f);
             Client.send_entity_nearcast_pos(peer.Conn, lift.EntityID, 0, 30, 0, lift.GetOffset(IwSdk.Common.Constant.IW_GimmickActionType.SetPosition), 0, 0, up);
             Assert.True(EngineLoop.TickUntil(() => lift.transform.position == new Vector3(0, 3, 0), 600));
+
+            // A presses lift B's key (E): the bridge's key check raises it to 2, and B gets its position
+            var liftB = GameObject.Find("Lift B").GetComponent<IwSdk.Component.Gimmick.IW_GimmickSynchronize>();
+            StandInInput.SetKey(KeyCode.E, true);
+            Assert.True(EngineLoop.TickUntil(() => liftB.EntityID != 0 && peer.Of(3).Any(r => r.U64() == liftB.EntityID), 600));
+            StandInInput.SetKey(KeyCode.E, false);
+            Assert.Equal(new Vector3(0, 2, 0), liftB.transform.position);
         }
     }
 }
