@@ -4,7 +4,9 @@
 // presses a button whose click the scene wires to that method of the object (the plain prefabs leave such buttons
 // out). --type NAME[/path]=TEXT types TEXT into that InputField. NAME is an object's name, with or without the
 // "(Clone)" an instantiated prefab gets. --wait SECONDS: the user is away (reading mail) for that long.
-// --hold KEY=SECONDS: the user holds that key (a KeyCode name, e.g. W) for that long, then releases it.
+// --hold KEY=SECONDS: the user holds that key (a KeyCode name, e.g. W) for that long, then releases it; a press or release
+// is put down after the frame's updates, so every script sees it once, in the next frame, as the engine would.
+// What the user sees of the world: a synchronised gimmick that moves (a lift rising) is logged with where it now is.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,6 +21,19 @@ namespace Player
         public readonly Queue<string[]> Steps = new Queue<string[]>();
         GameObject seen;
         float away = -1;
+        Action keys;
+        readonly Dictionary<IwSdk.Component.Gimmick.IW_GimmickSynchronize, Vector3> gimmicks = new Dictionary<IwSdk.Component.Gimmick.IW_GimmickSynchronize, Vector3>();
+
+        void LateUpdate()
+        {
+            keys?.Invoke();
+            keys = null;
+            foreach (var g in IwSdk.Component.Gimmick.IW_GimmickSynchronize.SyncList.Where(g => g != null))
+            {
+                if (gimmicks.TryGetValue(g, out var was) && was != g.transform.position) Debug.Log("Player: the user sees " + g.name + " at " + g.transform.position);
+                gimmicks[g] = g.transform.position;
+            }
+        }
 
         void Update()
         {
@@ -31,12 +46,12 @@ namespace Player
                 if (away < 0)
                 {
                     away = Time.time + float.Parse(step[hold ? 2 : 1], System.Globalization.CultureInfo.InvariantCulture);
-                    if (hold) { StandInInput.SetKey(key, true); Debug.Log("Player: the user holds " + step[1]); }
+                    if (hold) { keys = () => StandInInput.SetKey(key, true); Debug.Log("Player: the user holds " + step[1]); }
                 }
                 if (Time.time < away) return;
                 Steps.Dequeue();
                 away = -1;
-                if (hold) StandInInput.SetKey(key, false);
+                if (hold) keys = () => StandInInput.SetKey(key, false);
                 Debug.Log(hold ? "Player: the user releases " + step[1] + " after " + step[2] + " s" : "Player: the user is back after " + step[1] + " s");
                 return;
             }
