@@ -189,7 +189,7 @@ namespace GameServer
                         entities[e.Id] = e;
                     }
                     if (e != null) peer.Send(25, new FieldWriter().U64(e.Id).U64(e.Uuid).U64(e.HolderId).I32(e.Type).Bytes(e.Data).ToArray());
-                    log("rt " + peer + (type == 23 ? " entity query " : " uuid query ") + key + (e == null ? ": unknown" : ""));
+                    log("rt " + peer + (type == 23 ? " entity query " : " uuid query ") + key + (e == null ? ": unknown" : type == 24 ? " -> entity " + e.Id : ""));
                     break;
                 }
                 case 34:
