@@ -3,7 +3,7 @@
 //   hub/oauth/authorize, hub/oauth/token  the sign-in service (002): authorization code with PKCE; the browser on
 //                                        this machine is signed in as the platform's user, whose consent is given
 //   hub/api/...                          the platform's API (002): the user's character models, hearts, presets,
-//                                        download licenses and model downloads (VRM files built from the model)
+//                                        their properties, download licenses and model downloads (VRM files built from the model)
 //   vrc/<category>/<service>/<ver>/<action>  the avatar-generation platform (003): accounts (VrcId), avatars made
 //                                        from an uploaded face image, .vrc files (flat buffers, parts AES-encrypted
 //                                        with the avatar's seed key) and seed keys; every call needs an x-api-key
@@ -258,15 +258,30 @@ namespace GameServer
                     reply = Data(LicenseJson(issued));
                     return 200;
             }
-            model = parts[0] == "character_models" && parts.Length == 2
+            if (path == "character_models/optimized_properties/batch")
+            {
+                var ids = f.Where(kv => kv.Key.StartsWith("character_model_ids[")).Select(kv => kv.Value).ToList();
+                reply = Data(new JArray(browserUser.Models.Concat(presets).Where(m => ids.Contains(m.Id)).Select(PropertyJson)));
+                return 200;
+            }
+            model = parts[0] == "character_models" && (parts.Length == 2 || parts.Length == 3 && parts[2] == "optimized_property")
                 ? browserUser.Models.Concat(presets).FirstOrDefault(m => m.Id == parts[1]) : null;
             if (model == null)
             {
                 reply = ApiError("not_found", "not found");
                 return 404;
             }
-            reply = Data(new JObject { ["character_model"] = ModelJson(model) });
+            reply = Data(parts.Length == 3 ? PropertyJson(model) : new JObject { ["character_model"] = ModelJson(model) });
             return 200;
+        }
+
+        /// <summary>The counts and bounds of the model's VRM (Vrm below): nodes only, so no mesh and empty bounds.</summary>
+        static JObject PropertyJson(HubModel m)
+        {
+            var p = new JObject { ["id"] = m.Id };
+            foreach (var count in new[] { "triangle", "mesh", "mesh_primitive", "mesh_primitive_morph", "joint", "material", "texture" }) p[count + "_count"] = 0;
+            p["character_model_version_bounding_box"] = new JObject { ["size"] = new JObject { ["x"] = 0, ["y"] = 0, ["z"] = 0 } };
+            return p;
         }
 
         /// <summary>A VRM (GLB with the VRM extension): a node tree and the meta the model's record names.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for the game's web API, media area: the camera settings of the event (ticket/guest) and the
+// Stand-in for the game's web API, media area: the event of a guest's link with its camera settings (ticket/guest) and the
 // camera shares on the room's gimmicks (gimmick_content/share_camera/play, status, stop), kept per room
 // and gimmick name.
 using System.Collections.Generic;
@@ -22,16 +22,14 @@ namespace GameServer
 
         partial void AddMediaAnswers()
         {
-            // No events are held here: the event asked for has no areas.
-            json["ticket/guest"] = f => new JObject
+            // The event of the guest's link (GuestTicket); an event this stand-in does not hold has no areas.
+            json["ticket/guest"] = f =>
             {
-                ["eventTicketInfo"] = new JObject
-                {
-                    ["eventAreaInfos"] = new JArray(),
-                    ["isUseCamera"] = EventUsesCamera,
-                    ["cameraBitrate"] = EventCameraBitrate,
-                    ["panelBitrate"] = EventPanelBitrate,
-                },
+                var ticket = GuestTicket(f) ?? new JObject { ["eventAreaInfos"] = new JArray() };
+                ticket["isUseCamera"] = EventUsesCamera;
+                ticket["cameraBitrate"] = EventCameraBitrate;
+                ticket["panelBitrate"] = EventPanelBitrate;
+                return new JObject { ["eventTicketInfo"] = ticket };
             };
             json["gimmick_content/share_camera/play"] = f => WithAccount(f, a =>
             {

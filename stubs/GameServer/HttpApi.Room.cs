@@ -199,7 +199,8 @@ namespace GameServer
         {
             DateTime start;
             lock (roomGate) if (!eventStart.TryGetValue(eventId, out start)) eventStart[eventId] = start = DateTime.UtcNow.AddHours(9).Date;
-            string uuid = "00000000-0000-5000-8000-" + eventId.ToString("D12");
+            // A link's event (ServiceSeed.json) has the room its link names.
+            string uuid = (string)SeedEvent("eventId", eventId)?["roomUuid"] ?? "00000000-0000-5000-8000-" + eventId.ToString("D12");
             var room = Room(uuid);
             var area = new JObject
             {
@@ -217,6 +218,22 @@ namespace GameServer
                 ["enabledDevicePC"] = true, ["enabledDeviceSmartPhone"] = true, ["joinTotal"] = room["roomJoinRealNum"],
                 ["eventAreaInfos"] = new JArray(area),
             };
+        }
+
+        JToken SeedEvent(string key, JToken value) { return (serviceSeed["events"] as JArray ?? new JArray()).FirstOrDefault(e => JToken.DeepEquals(e[key], value)); }
+
+        /// <summary>The event the guest's link names (event_code), whose ticket the guest holds from now on; null for none.</summary>
+        JObject GuestTicket(Dictionary<string, string> f)
+        {
+            var a = accounts.Of(f);
+            var ev = SeedEvent("eventCode", Get(f, "event_code"));
+            if (a == null || ev == null) return null;
+            lock (roomGate)
+            {
+                if (!ticketsOf.TryGetValue(a.Uuid, out var list)) ticketsOf[a.Uuid] = list = new List<int>();
+                if (!list.Contains((int)ev["eventId"])) list.Add((int)ev["eventId"]);
+            }
+            return EventTicket((int)ev["eventId"]);
         }
 
         JObject LinkTicketCode(Dictionary<string, string> f)

@@ -138,9 +138,9 @@ namespace Delta.Avatar
 		public DefaultInfomation DefaultInfo { get; private set; } = new DefaultInfomation();
 
 		/// <summary>
-		/// 参加中のルーム
+		/// 参加中のルーム (before the first join an empty one: AreaDetail joins when its roomName is null)
 		/// </summary>
-		public RoomInfo JoinRoomInfo { get; private set; }
+		public RoomInfo JoinRoomInfo { get; private set; } = new RoomInfo();
 
 		/// <summary>
 		/// 参加中のルームのパスワード

@@ -42,6 +42,8 @@ namespace Delta.Ui.Common
             manager?.BeginAnimation();
             yield return EnterAction();
             manager?.EndAnimation();
+            // Callers set the callback after OpenPopup returns (in their Initialize): an open takes a frame at least.
+            yield return null;
             afterOpenAnimationCallback?.Invoke();
         }
 
