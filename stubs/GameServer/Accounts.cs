@@ -21,6 +21,8 @@ namespace GameServer
         public string Password = "", ValidateKey = "";
         public bool Verified;
         public int CharacterId;
+        /// <summary>The character's VRC avatar as the client reported it: vrcId, relationId, fileName.</summary>
+        public string[] Vrc = { "", "", "" };
         public ulong AccessKey;
     }
 
@@ -31,7 +33,7 @@ namespace GameServer
         readonly RandomNumberGenerator rng = RandomNumberGenerator.Create();
 
         /// <summary>The file the accounts are kept in between runs (null: memory only).</summary>
-        readonly string storeFile;
+        public readonly string storeFile;
 
         public Accounts(string storeFile = null)
         {
@@ -156,6 +158,11 @@ namespace GameServer
         public Account ByUuid(string uuid)
         {
             lock (gate) return uuid != null && byUuid.TryGetValue(uuid, out var a) ? a : null;
+        }
+
+        public Account Find(Func<Account, bool> match)
+        {
+            lock (gate) return byUuid.Values.FirstOrDefault(match);
         }
 
         public Account ByCharacterId(ulong id)

@@ -9,7 +9,8 @@
 //                                        with the avatar's seed key) and seed keys; every call needs an x-api-key
 //                                        the platform has issued (its setting AVATAR_PLATFORM_ISSUED_KEYS, comma-separated)
 //   files/upload/<id>, files/vrc/<id>    where images are PUT and .vrc files fetched
-// State is kept in memory for the life of the server.
+// State is kept in memory for the life of the server; the avatar-generation platform's accounts and avatars also in
+// a file between runs, when one is named.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,6 +19,7 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace GameServer
@@ -47,11 +49,21 @@ namespace GameServer
         readonly Dictionary<string, License> licenses = new Dictionary<string, License>();
         readonly List<VrcUser> vrcUsers = new List<VrcUser>();
         readonly List<VrcAvatar> avatars = new List<VrcAvatar>();
+        readonly string storeFile;
+        sealed class Store { public List<VrcUser> Users; public List<VrcAvatar> Avatars; public int Next; }
 
-        public AvatarPlatform(int port, Action<string> log)
+        public AvatarPlatform(int port, Action<string> log, string storeFile = null)
         {
             this.log = log;
             browserUser.Models.Add(new HubModel { Id = NewId("model"), Name = "avatar of " + browserUser.Name, VersionId = NewId("version"), Author = browserUser.Name });
+            this.storeFile = storeFile;
+            if (storeFile != null && File.Exists(storeFile))
+            {
+                var store = JsonConvert.DeserializeObject<Store>(File.ReadAllText(storeFile));
+                vrcUsers.AddRange(store.Users);
+                avatars.AddRange(store.Avatars);
+                next = store.Next;
+            }
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/" + PathRoot);
         }
 
@@ -94,6 +106,8 @@ namespace GameServer
                     else if (path.StartsWith("hub/api/")) status = Hub(req, path.Substring(8), Form(req.Url.Query.TrimStart('?') + "&" + Encoding.UTF8.GetString(body)), out reply, ref type);
                     else if (path.StartsWith("vrc/")) status = Vrc(req, path.Split('/').Last(), body, out reply);
                     else status = Files(req, path, body, out reply, ref type);
+                    if (storeFile != null && !path.StartsWith("hub/"))
+                        File.WriteAllText(storeFile, JsonConvert.SerializeObject(new Store { Users = vrcUsers, Avatars = avatars, Next = next }));
                 }
             }
             catch (Exception e)
