@@ -3,8 +3,9 @@
 // serialized fields, {"m_Script": "Namespace.TypeName", "field": value, ...}. The type is made with
 // ScriptableObject.CreateInstance and its fields set with JsonUtility.FromJsonOverwrite. An engine asset type with a
 // public parameterless constructor (an AnimatorOverrideController, say) is made the same way, with that constructor.
-// Two engine assets are read otherwise: an audio clip, {"m_Script": "UnityEngine.AudioClip", "samples": n, "channels": c,
-// "frequency": hz} (blank samples), and an audio mixer, {"m_Script": "UnityEngine.Audio.AudioMixer", "groups": ["Name", ...]}.
+// Three engine assets are read otherwise: an audio clip, {"m_Script": "UnityEngine.AudioClip", "samples": n, "channels": c,
+// "frequency": hz} (blank samples), an audio mixer, {"m_Script": "UnityEngine.Audio.AudioMixer", "groups": ["Name", ...]},
+// and a render texture, {"m_Script": "UnityEngine.RenderTexture", "width": w, "height": h} (what a camera draws into).
 // As in the engine, loading the same asset again gives the same object while it lives.
 using System;
 using System.Collections.Generic;
@@ -19,7 +20,7 @@ namespace UnityEngine
         class Header
         {
             public string m_Script;
-            public int samples, channels = 1, frequency = 44100;
+            public int samples, channels = 1, frequency = 44100, width, height;
             public string[] groups = new string[0];
         }
 
@@ -39,6 +40,7 @@ namespace UnityEngine
                     string typeName = header?.m_Script;
                     asset = typeName == typeof(AudioClip).FullName ? AudioClip.Create(Path.GetFileName(path), header.samples, header.channels, header.frequency, false)
                         : typeName == typeof(Audio.AudioMixer).FullName ? new Audio.AudioMixer(header.groups)
+                        : typeName == typeof(RenderTexture).FullName ? new RenderTexture(header.width, header.height, 24)
                         : string.IsNullOrEmpty(typeName) ? null : (Object)ScriptableObject.CreateInstance(typeName) ?? EngineAsset(typeName);
                     if (asset == null)
                     {
