@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Delta.Core.Utility;
 using Delta.Network;
+using Delta.Ui.GameMenu;
 using Delta.Vrc.VrcSdk;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -23,7 +24,7 @@ namespace Delta.Tests.P004
         string PlatformRoot => "http://127.0.0.1:" + Server.HttpPort + "/avatar-platform/";
 
         /// <summary>The boot scene's AppStarter as the Player makes it; the title scene is reached.</summary>
-        void Boot(bool vrc, bool vroid, string apiKey)
+        void Boot(bool vrc, bool vroid, string apiKey, AppConfig.ProjectId project = AppConfig.ProjectId.Delta)
         {
             Environment.SetEnvironmentVariable("AVATAR_PLATFORM_ISSUED_KEYS", IssuedKey);
             Environment.SetEnvironmentVariable("VRC_PLATFORM_API_KEY", apiKey);
@@ -38,7 +39,7 @@ namespace Delta.Tests.P004
             var go = new GameObject("AppStarter");
             go.SetActive(false);
             var starter = go.AddComponent<AppStarter>();
-            starter.projectId = AppConfig.ProjectId.Delta;
+            starter.projectId = project;
             starter.flowType = AppConfig.FlowType.Basic;
             starter.ConnectURLtype = Delta.Network.WebRequest.WebRequestManager.ConnectURLtype.Release;
             starter.SSLEnabled = false;
@@ -115,6 +116,24 @@ namespace Delta.Tests.P004
             Assert.Same(loader.transform, model.transform.parent);
             Assert.NotNull(model.transform.Find("Root/Hips/Head"));
             Assert.Contains(ServerLog, l => l.Contains("avatar platform GET hub/api/download_licenses/" + loader.downloadLicenseID + "/optimized_download -> 200"));
+        }
+
+        [Fact]
+        public void VRoid_PikeAvatarList_OffersTheAccountsModel_AndHandsItOnWhenDecided()
+        {
+            Boot(vrc: false, vroid: true, apiKey: null, project: AppConfig.ProjectId.Pike);
+            var popup = (PopupAvatarListView)Delta.Ui.Common.PopupManager.Instance.OpenPopup("Prefab/Menu/PopUp/AvatarListViewPopup");
+            NodeAvatarGridScrollData decided = null;
+            popup.Initialize2(new Delta.Network.Container.EventAreaInfo(), data => decided = data);
+            Assert.True(EngineLoop.TickUntil(() => ServerLog.Any(l => l.Contains("optimized_properties/batch -> 200")), 3000));
+            EngineLoop.Tick(2);
+            popup.VRoidList();
+            EngineLoop.Tick(2);
+            popup.GetComponentsInChildren<NodeAvatar>().Single(c => c.name == "avatar of platform user").OnSelectCell();
+            popup.Decision();
+
+            Assert.Equal(PopupAvatarListView.AvatarType.VRoid, decided.avatarType);
+            Assert.Equal("avatar of platform user", decided.characterModel.character.name);
         }
     }
 }
