@@ -194,7 +194,7 @@ namespace GameServer
         /// <summary>The event a ticket code opens: its number follows from the code.</summary>
         static int EventOf(string code) { return 1 + (int)((uint)code.Aggregate(7, (h, ch) => h * 31 + char.ToUpperInvariant(ch)) % 100000); }
 
-        /// <summary>An event and its one area, a room whose UUID follows from the event's number; it runs for EventDays from its first day.</summary>
+        /// <summary>An event and its one area, a room (and its world) whose UUID follows from the event's number; it runs for EventDays from its first day.</summary>
         JObject EventTicket(int eventId)
         {
             DateTime start;
@@ -204,7 +204,7 @@ namespace GameServer
             var room = Room(uuid);
             var area = new JObject
             {
-                ["binaryCode"] = "", ["binaryVersion"] = 0, ["id"] = eventId, ["name"] = "area " + eventId, ["description"] = "",
+                ["binaryCode"] = room["binaryCode"], ["binaryVersion"] = room["binaryVersion"], ["id"] = eventId, ["name"] = "area " + eventId, ["description"] = "",
                 ["thumbnailBinaryCode"] = "", ["roomUuid"] = uuid, ["isOfficialWorld"] = true, ["isParallel"] = false,
                 ["needPassword"] = false, ["roomPassword"] = "", ["joinNum"] = room["roomJoinRealNum"], ["joinRealNum"] = room["roomJoinRealNum"],
                 ["joinMax"] = RoomCapacity, ["parallelInfos"] = new JArray(), ["isUseDefaultAvatar"] = true, ["eventAvatarInfos"] = new JArray(),
