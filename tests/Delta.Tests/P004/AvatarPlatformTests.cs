@@ -53,6 +53,7 @@ namespace Delta.Tests.P004
         {
             Environment.SetEnvironmentVariable("VRC_PLATFORM_API_KEY", null);
             Environment.SetEnvironmentVariable("AVATAR_PLATFORM_ISSUED_KEYS", null);
+            AppConfig.projectId = AppConfig.ProjectId.Delta;
             base.Dispose();
         }
 
