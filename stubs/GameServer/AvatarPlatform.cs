@@ -9,8 +9,8 @@
 //                                        with the avatar's seed key) and seed keys; every call needs an x-api-key
 //                                        the platform has issued (its setting AVATAR_PLATFORM_ISSUED_KEYS, comma-separated)
 //   files/upload/<id>, files/vrc/<id>    where images are PUT and .vrc files fetched
-// State is kept in memory for the life of the server; the avatar-generation platform's accounts and avatars also in
-// a file between runs, when one is named.
+// State is kept in memory for the life of the server; the avatar-generation platform's accounts and avatars and the
+// sign-in's tokens also in a file between runs, when one is named.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -50,7 +50,8 @@ namespace GameServer
         readonly List<VrcUser> vrcUsers = new List<VrcUser>();
         readonly List<VrcAvatar> avatars = new List<VrcAvatar>();
         readonly string storeFile;
-        sealed class Store { public List<VrcUser> Users; public List<VrcAvatar> Avatars; public int Next; }
+        // What is kept between runs: the VRC accounts and avatars, and the browser user's sign-in tokens (access token -> expiry).
+        sealed class Store { public List<VrcUser> Users; public List<VrcAvatar> Avatars; public int Next; public Dictionary<string, DateTime> Access; public List<string> Refresh; }
 
         public AvatarPlatform(int port, Action<string> log, string storeFile = null)
         {
@@ -63,6 +64,8 @@ namespace GameServer
                 vrcUsers.AddRange(store.Users);
                 avatars.AddRange(store.Avatars);
                 next = store.Next;
+                foreach (var t in store.Access) accessTokens[t.Key] = new Token { Account = browserUser, Expires = t.Value };
+                foreach (var t in store.Refresh) refreshTokens[t] = browserUser;
             }
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/" + PathRoot);
         }
@@ -106,8 +109,12 @@ namespace GameServer
                     else if (path.StartsWith("hub/api/")) status = Hub(req, path.Substring(8), Form(req.Url.Query.TrimStart('?') + "&" + Encoding.UTF8.GetString(body)), out reply, ref type);
                     else if (path.StartsWith("vrc/")) status = Vrc(req, path.Split('/').Last(), body, out reply);
                     else status = Files(req, path, body, out reply, ref type);
-                    if (storeFile != null && !path.StartsWith("hub/"))
-                        File.WriteAllText(storeFile, JsonConvert.SerializeObject(new Store { Users = vrcUsers, Avatars = avatars, Next = next }));
+                    if (storeFile != null)
+                        File.WriteAllText(storeFile, JsonConvert.SerializeObject(new Store
+                        {
+                            Users = vrcUsers, Avatars = avatars, Next = next,
+                            Access = accessTokens.ToDictionary(t => t.Key, t => t.Value.Expires), Refresh = refreshTokens.Keys.ToList(),
+                        }));
                 }
             }
             catch (Exception e)
