@@ -3,13 +3,14 @@
 //   hub/oauth/authorize, hub/oauth/token  the sign-in service (002): authorization code with PKCE; the browser on
 //                                        this machine is signed in as the platform's user, whose consent is given
 //   hub/api/...                          the platform's API (002): the user's character models, hearts, presets,
-//                                        download licenses and model downloads (VRM files built from the model)
+//                                        their properties, download licenses and model downloads (VRM files built from the model)
 //   vrc/<category>/<service>/<ver>/<action>  the avatar-generation platform (003): accounts (VrcId), avatars made
 //                                        from an uploaded face image, .vrc files (flat buffers, parts AES-encrypted
 //                                        with the avatar's seed key) and seed keys; every call needs an x-api-key
 //                                        the platform has issued (its setting AVATAR_PLATFORM_ISSUED_KEYS, comma-separated)
 //   files/upload/<id>, files/vrc/<id>    where images are PUT and .vrc files fetched
-// State is kept in memory for the life of the server.
+// State is kept in memory for the life of the server; the avatar-generation platform's accounts and avatars and the
+// sign-in's tokens also in a file between runs, when one is named.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,6 +19,7 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace GameServer
@@ -47,11 +49,24 @@ namespace GameServer
         readonly Dictionary<string, License> licenses = new Dictionary<string, License>();
         readonly List<VrcUser> vrcUsers = new List<VrcUser>();
         readonly List<VrcAvatar> avatars = new List<VrcAvatar>();
+        readonly string storeFile;
+        // What is kept between runs: the VRC accounts and avatars, and the browser user's sign-in tokens (access token -> expiry).
+        sealed class Store { public List<VrcUser> Users; public List<VrcAvatar> Avatars; public int Next; public Dictionary<string, DateTime> Access; public List<string> Refresh; }
 
-        public AvatarPlatform(int port, Action<string> log)
+        public AvatarPlatform(int port, Action<string> log, string storeFile = null)
         {
             this.log = log;
             browserUser.Models.Add(new HubModel { Id = NewId("model"), Name = "avatar of " + browserUser.Name, VersionId = NewId("version"), Author = browserUser.Name });
+            this.storeFile = storeFile;
+            if (storeFile != null && File.Exists(storeFile))
+            {
+                var store = JsonConvert.DeserializeObject<Store>(File.ReadAllText(storeFile));
+                vrcUsers.AddRange(store.Users);
+                avatars.AddRange(store.Avatars);
+                next = store.Next;
+                foreach (var t in store.Access) accessTokens[t.Key] = new Token { Account = browserUser, Expires = t.Value };
+                foreach (var t in store.Refresh) refreshTokens[t] = browserUser;
+            }
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/" + PathRoot);
         }
 
@@ -94,6 +109,12 @@ namespace GameServer
                     else if (path.StartsWith("hub/api/")) status = Hub(req, path.Substring(8), Form(req.Url.Query.TrimStart('?') + "&" + Encoding.UTF8.GetString(body)), out reply, ref type);
                     else if (path.StartsWith("vrc/")) status = Vrc(req, path.Split('/').Last(), body, out reply);
                     else status = Files(req, path, body, out reply, ref type);
+                    if (storeFile != null)
+                        File.WriteAllText(storeFile, JsonConvert.SerializeObject(new Store
+                        {
+                            Users = vrcUsers, Avatars = avatars, Next = next,
+                            Access = accessTokens.ToDictionary(t => t.Key, t => t.Value.Expires), Refresh = refreshTokens.Keys.ToList(),
+                        }));
                 }
             }
             catch (Exception e)
@@ -258,15 +279,30 @@ namespace GameServer
                     reply = Data(LicenseJson(issued));
                     return 200;
             }
-            model = parts[0] == "character_models" && parts.Length == 2
+            if (path == "character_models/optimized_properties/batch")
+            {
+                var ids = f.Where(kv => kv.Key.StartsWith("character_model_ids[")).Select(kv => kv.Value).ToList();
+                reply = Data(new JArray(browserUser.Models.Concat(presets).Where(m => ids.Contains(m.Id)).Select(PropertyJson)));
+                return 200;
+            }
+            model = parts[0] == "character_models" && (parts.Length == 2 || parts.Length == 3 && parts[2] == "optimized_property")
                 ? browserUser.Models.Concat(presets).FirstOrDefault(m => m.Id == parts[1]) : null;
             if (model == null)
             {
                 reply = ApiError("not_found", "not found");
                 return 404;
             }
-            reply = Data(new JObject { ["character_model"] = ModelJson(model) });
+            reply = Data(parts.Length == 3 ? PropertyJson(model) : new JObject { ["character_model"] = ModelJson(model) });
             return 200;
+        }
+
+        /// <summary>The counts and bounds of the model's VRM (Vrm below): nodes only, so no mesh and empty bounds.</summary>
+        static JObject PropertyJson(HubModel m)
+        {
+            var p = new JObject { ["id"] = m.Id };
+            foreach (var count in new[] { "triangle", "mesh", "mesh_primitive", "mesh_primitive_morph", "joint", "material", "texture" }) p[count + "_count"] = 0;
+            p["character_model_version_bounding_box"] = new JObject { ["size"] = new JObject { ["x"] = 0, ["y"] = 0, ["z"] = 0 } };
+            return p;
         }
 
         /// <summary>A VRM (GLB with the VRM extension): a node tree and the meta the model's record names.</summary>
