@@ -38,7 +38,7 @@ namespace UnityEngine
 
         public void Play()
         {
-            if (m_Clip == null) return;
+            // A source without a clip plays too: it outputs what its object's OnAudioFilterRead filters make.
             Advance();
             m_Playing = true;
             m_StartTime = Time.time;
