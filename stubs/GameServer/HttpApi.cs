@@ -17,6 +17,8 @@ namespace GameServer
     public sealed partial class HttpApi
     {
         const int NearDistance = 20, FarDistance = 50, RoomCapacity = 100;
+        // The room's voice distances in metres (talk at full volume within the first, heard up to the second).
+        const int ConversationalDistance = 4, AudibleDistance = 6;
         /// <summary>The form key the request's session cookie is read into.</summary>
         public const string SessionKey = "@session";
         static readonly string[] LoginPaths = { "login", "login_pc", "login_social", "login_web_token", "login_account_token" };
@@ -341,7 +343,8 @@ namespace GameServer
             {
                 ["roomUuid"] = uuid, ["roomId"] = id, ["roomName"] = "room " + id,
                 ["binaryCode"] = WorldBinaryCode, ["binarySize"] = 0, ["binaryVersion"] = WorldBinaryVersion, ["characterId"] = 0, ["eventId"] = 0,
-                ["nearDistance"] = NearDistance, ["farDistance"] = FarDistance, ["roomJoinRealNum"] = usersIn((ulong)id).Count,
+                ["nearDistance"] = NearDistance, ["farDistance"] = FarDistance,
+                ["conversationalDistance"] = ConversationalDistance, ["audibleDistance"] = AudibleDistance, ["roomJoinRealNum"] = usersIn((ulong)id).Count,
                 ["roomJoinMaxNum"] = RoomCapacity, ["roomProfile"] = "", ["staffCharacters"] = new JArray(),
             };
         }
