@@ -16,7 +16,9 @@ namespace GameServer
 {
     public sealed partial class HttpApi
     {
-        const int NearDistance = 20, FarDistance = 50, RoomCapacity = 100;
+        // The nearcast ranges in tenths of a unit, as the client reads them: 30 and 60 units, so users who walk a few
+        // seconds apart (6 units a second) stay near, where a third-person view keeps showing the other's avatar.
+        const int NearDistance = 300, FarDistance = 600, RoomCapacity = 100;
         // The room's voice distances in metres (talk at full volume within the first, heard up to the second).
         const int ConversationalDistance = 4, AudibleDistance = 6;
         /// <summary>The form key the request's session cookie is read into.</summary>
