@@ -1,5 +1,6 @@
 // Part of the plain engine stand-in: Animator and its clips, controllers and avatars as plain state (parameters are kept,
-// the current state is the last one played, from the controller's default state on; no pose is computed).
+// those the controller declares from the start; the current state is the last one played, from the controller's default
+// state on; no pose is computed).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -29,11 +30,14 @@ namespace UnityEngine
         RightLittleIntermediate = 52, RightLittleDistal = 53, LastBone = 55
     }
 
+    [Serializable]
     public class AnimatorControllerParameter
     {
-        public string name { get; set; } = "";
+        [SerializeField] internal string m_Name = "";
+        [SerializeField] internal AnimatorControllerParameterType m_Type;
+        public string name { get { return m_Name; } set { m_Name = value; } }
         public int nameHash { get { return Animator.StringToHash(name); } }
-        public AnimatorControllerParameterType type { get; set; }
+        public AnimatorControllerParameterType type { get { return m_Type; } set { m_Type = value; } }
         public float defaultFloat { get; set; }
         public int defaultInt { get; set; }
         public bool defaultBool { get; set; }
@@ -119,6 +123,8 @@ namespace UnityEngine
         internal AnimationClip[] m_Clips = new AnimationClip[0];
         // the state an animator given this controller starts in (the controller's default state), if any
         [SerializeField] internal string m_DefaultState;
+        // the parameters the controller declares, which an animator given it has from the start
+        [SerializeField] internal AnimatorControllerParameter[] m_Parameters = new AnimatorControllerParameter[0];
         protected RuntimeAnimatorController() { }
         public AnimationClip[] animationClips { get { return (AnimationClip[])m_Clips.Clone(); } }
     }
@@ -140,7 +146,7 @@ namespace UnityEngine
         public RuntimeAnimatorController runtimeAnimatorController
         {
             get { return m_Controller; }
-            set { m_Controller = value; m_Overrides.Clear(); m_Clips = value != null ? value.animationClips : new AnimationClip[0]; }
+            set { m_Controller = value; m_Overrides.Clear(); m_Clips = value != null ? value.animationClips : new AnimationClip[0]; m_Parameters = value != null ? value.m_Parameters : new AnimatorControllerParameter[0]; }
         }
 
         public int overridesCount { get { return m_Clips.Length; } }
@@ -254,7 +260,12 @@ namespace UnityEngine
         public RuntimeAnimatorController runtimeAnimatorController
         {
             get { return m_Controller; }
-            set { m_Controller = value; if (!string.IsNullOrEmpty(value?.m_DefaultState) && !m_StateNames.ContainsKey(0)) Play(value.m_DefaultState, 0, 0f); }
+            set
+            {
+                m_Controller = value;
+                if (value != null) foreach (var p in value.m_Parameters) if (!m_Params.ContainsKey(p.nameHash)) m_Params[p.nameHash] = p;
+                if (!string.IsNullOrEmpty(value?.m_DefaultState) && !m_StateNames.ContainsKey(0)) Play(value.m_DefaultState, 0, 0f);
+            }
         }
         public Avatar avatar { get; set; }
         public bool applyRootMotion { get; set; }
