@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Specialized;
+using System.Net;
+using System.Runtime.InteropServices;
+using Delta.Avatar;
+using Delta.Network.Master;
+using Delta.Network.RealTime;
+using Delta.VtClient;
+using iw;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Delta.Tests.P004
+{
+    /// <summary>
+    /// An emote the other user plays, seen on its avatar: A is this process's client as the main scene joins it, B a
+    /// second realtime connection that sends what a client sends.
+    /// </summary>
+    [Collection("Engine")]
+    public class EmoteTests : ClientTest
+    {
+        IntPtr peer;
+
+        public override void Dispose()
+        {
+            if (peer != IntPtr.Zero) Mrs.mrs_close(peer);
+            foreach (var go in UnityEngine.Object.FindObjectsOfType<GameObject>())
+                if (go != null && go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
+            IWClient.OnJoinRoom = null;
+            MunObjSync.OnNearcast = null;
+            base.Dispose();
+        }
+
+        JObject Login(string password)
+        {
+            using (var web = new WebClient())
+                return (JObject)JObject.Parse(System.Text.Encoding.UTF8.GetString(web.UploadValues("http://127.0.0.1:" + Server.HttpPort + "/login",
+                    new NameValueCollection { { "device_password", password } })))["__dat"];
+        }
+
+        [Fact]
+        public void OthersEmote_PlaysOnItsAvatar()
+        {
+            var a = Login("user-a");
+            var b = Login("user-b");
+            Delta.Network.WebRequest.WebRequestManager.SSLEnabled = false;
+            Delta.SaveData.SaveDataManager.Initialize();
+            Delta.Network.Thumbnail.ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
+            var users = UserInfoManager.Instance;
+            EngineLoop.Tick();
+            users.UserInfo.SetLoginData(new LoginInfomation { accountToken = (string)a["accountToken"], characterUuid = (string)a["characterUuid"],
+                characterId = (int)a["characterId"], accessKey = (ulong)a["accessKey"] });
+            ulong world = (ulong)(int)a["defaultRoom"]["roomId"];
+            // the masters and bundle manager the main scene starts, the device, menus and other players' list the main scene makes
+            var versions = new System.Collections.Generic.List<MasterVersionRecord>();
+            var web = Delta.Network.WebRequest.WebRequestManager.Instance;
+            web.StartRequest("check_download", Delta.Network.WebRequest.WebRequestManager.ReceiveType.Json, Delta.Network.Container.CheckDownloadContainer.GetRequestData("eng"), () =>
+            {
+                foreach (var m in Delta.Network.Container.CheckDownloadContainer.GetResponse(web.JsonText).__dat.masterVersionList)
+                    versions.Add(new MasterVersionRecord { name = m.name, size = m.size, version = m.modified });
+            });
+            Assert.True(EngineLoop.TickUntil(() => versions.Count > 0, 500));
+            var masters = MasterDataManager.Instance;
+            bool loaded = false;
+            users.StartCoroutine(Load());
+            System.Collections.IEnumerator Load()
+            {
+                yield return masters.StartCoroutine(masters.DownloadCheck(versions.ToArray()));
+                masters.Init(Delta.Core.Language.ApplicationLanguage.Instance.Language);
+                yield return masters.StartCoroutine(masters.DownloadMasters());
+                loaded = true;
+            }
+            Assert.True(EngineLoop.TickUntil(() => loaded, 1500));
+            Delta.Avatar.Emote.EmoteMasterData.Initialize();
+            var bundles = Delta.Core.Asset_Bundle.AssetBundleManager.Instance;
+            bundles.URL = "http://127.0.0.1:" + Server.HttpPort + "/";
+            bool ready = false;
+            bundles.StartCoroutine(bundles.Initialize(ok => ready = ok));
+            Assert.True(EngineLoop.TickUntil(() => ready, 600));
+            UnityEngine.Object.Instantiate(Resources.Load("Prefab/Device/PlayerDevice"));
+            UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/_Main/MainMenu"));
+            var others = new GameObject("OtherAvatarManager").AddComponent<OtherAvatarManager>();
+            others.OtherList = new GameObject("OtherPlayerList").AddComponent<OtherPlayerList>();
+            others.OtherList.transform.SetParent(others.transform);
+            EngineLoop.Tick();
+            Delta.Device.MoveManager.Instance.MoveSimulateObjInstance();
+            Assert.True(EngineLoop.TickUntil(() => Delta.Device.CameraModeManager.Instance.CurrentCameraModeInstance != null, 600));
+            IW_Bridge.Instance.Initialize();
+            var client = IWClient.Instance;
+            EngineLoop.Tick();
+            bool joined = false;
+            IWClient.OnJoinRoom += () => joined = true;
+            client.ConnectServer(new[] { new PortData { port = (ushort)Server.RealtimePort, type = Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP } }, "127.0.0.1", 3000);
+            Assert.True(EngineLoop.TickUntil(() => client.isConnect, 600));
+            client.Join(world, (ulong)(int)a["characterId"], (ulong)a["accessKey"]);
+            Assert.True(EngineLoop.TickUntil(() => joined, 600));
+            NetworkPlayerManager.Instance.CreateVcObj();
+
+            // B joins and announces itself and its avatar as a client's own avatar object does
+            ulong eid = 0;
+            Mrs.MrsReadRecordCallback read = (c, d, seq, options, type, payload, len) =>
+            {
+                var bytes = new byte[len];
+                Marshal.Copy(payload, bytes, 0, (int)len);
+                if (type == 2) { var r = new GameServer.FieldReader(bytes); r.I32(); eid = r.U64(); }
+            };
+            peer = Mrs.mrs_connect(Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP, "127.0.0.1", (ushort)Server.RealtimePort, 3000);
+            Mrs.mrs_set_read_record_callback(peer, read);
+            Assert.True(EngineLoop.TickUntil(() => Mrs.mrs_connection_is_connected(peer), 600));
+            Client.send_join(peer, world, (ulong)(int)b["characterId"], (ulong)b["accessKey"], (ushort)MunObjSync.NearcastType.FULL_SYNC_SIZE, (ushort)MunObjSync.NearcastType.MAX_);
+            Assert.True(EngineLoop.TickUntil(() => eid != 0, 600));
+            var info = new byte[258];
+            MrsGen.set_str(info, 0, (string)b["characterUuid"], 64);
+            MrsGen.set_i64(info, 192, (int)b["characterId"]);
+            var avatar = new byte[124];
+            MrsGen.set_i32(avatar, 0, (int)b["originalAvatar"]["binaryVersion"]);
+            MrsGen.set_str(avatar, 4, (string)b["originalAvatar"]["binaryCode"], 50);
+            Client.send_entity_nearcast(peer, eid, (ushort)MunObjSync.NearcastType.AVATAR_BINCODE, 0, 0, avatar);
+            Client.send_entity_nearcast(peer, eid, (ushort)MunObjSync.NearcastType.CHARACTER_INFO, 0, 0, info);
+            MunObjSync other = null;
+            Assert.True(EngineLoop.TickUntil(() =>
+            {
+                Client.send_entity_nearcast_pos(peer, eid, 0, 0, 30, (ushort)MunObjSync.NearcastType.MIC, 0, 0, new byte[1]);
+                return (other = NetworkPlayerManager.Instance.GetSyncObject(eid)) != null && other.avatarObj != null;
+            }, 900), string.Join("\n", ServerLog));
+
+            // B bows (emote_09); A plays its motion, loaded from the emote's bundle, on B's avatar
+            var emote = new byte[5];
+            MrsGen.set_i32(emote, 0, 1900009);
+            Client.send_entity_nearcast(peer, eid, (ushort)MunObjSync.NearcastType.EMOTE_MOTION, 0, 0, emote);
+            Assert.True(EngineLoop.TickUntil(() => other.avatarObj.GetComponent<AnimationManager>().currentEmoteClipName == "emote_09", 600), string.Join("\n", ServerLog));
+        }
+    }
+}
