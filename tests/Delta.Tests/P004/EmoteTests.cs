@@ -22,6 +22,7 @@ namespace Delta.Tests.P004
     public class EmoteTests : ClientTest
     {
         IntPtr peer;
+        readonly float near = IWClient.NearDistance, far = IWClient.FarDistance;
 
         public override void Dispose()
         {
@@ -30,6 +31,8 @@ namespace Delta.Tests.P004
                 if (go != null && go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
             IWClient.OnJoinRoom = null;
             MunObjSync.OnNearcast = null;
+            IWClient.NearDistance = near;
+            IWClient.FarDistance = far;
             base.Dispose();
         }
 
@@ -43,6 +46,10 @@ namespace Delta.Tests.P004
         [Fact]
         public void OthersEmote_PlaysOnItsAvatar()
         {
+            // as in a new process, no realtime handlers are left from managers an earlier test made
+            IWClient.OnHolder = null; IWClient.OnEntityUpdate = null; IWClient.OnEntityPosition = null; IWClient.OnEntityQuery = null;
+            IWClient.OnUnicastResult = null; IWClient.OnEntityCreate = null; IWClient.OnEntityRemove = null; IWClient.OnDisConnect = null;
+            IWClient.OnSysMsg = null; IWClient.OnChat = null; MunObjSync.OnNearcast = null; MunObjSync.OnUserUnicast = null;
             var a = Login("user-a");
             var b = Login("user-b");
             Delta.Network.WebRequest.WebRequestManager.SSLEnabled = false;
@@ -53,6 +60,9 @@ namespace Delta.Tests.P004
             users.UserInfo.SetLoginData(new LoginInfomation { accountToken = (string)a["accountToken"], characterUuid = (string)a["characterUuid"],
                 characterId = (int)a["characterId"], accessKey = (ulong)a["accessKey"] });
             ulong world = (ulong)(int)a["defaultRoom"]["roomId"];
+            // the nearcast ranges, in tenths, the main scene takes from the login
+            IWClient.NearDistance = (int)a["nearDistance"] / 10f;
+            IWClient.FarDistance = (int)a["farDistance"] / 10f;
             // the masters and bundle manager the main scene starts, the device, menus and other players' list the main scene makes
             var versions = new System.Collections.Generic.List<MasterVersionRecord>();
             var web = Delta.Network.WebRequest.WebRequestManager.Instance;
