@@ -3,7 +3,7 @@
 // room's gimmicks (gimmick_content/list, permission, reset). Worlds and avatars are art: each binary is a blank
 // placeholder, a bundle in the engine stand-in's plain format (see stubs/UnityEngine/Assets/AssetBundle.cs) holding
 // the components the client reads and no mesh, served encrypted as the client's encrypted bundle ("IWBD", body
-// length big-endian, the 16-byte IV, the AES-CBC body) with a key made for each binary when it is first asked for.
+// length big-endian, the 16-byte IV, the AES-CBC body) with a key fixed for each binary.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,7 +21,6 @@ namespace GameServer
         public const string WorldBinaryCode = "wld_00000000-0000-4000-8000-000000000001";
         const int WorldBinaryVersion = 1, AvatarBinaryVersion = 1;
 
-        readonly Dictionary<string, byte[]> binaryKeys = new Dictionary<string, byte[]>();
         // per account uuid: its saved default-avatar slots; per room id and gimmick name: its contents were reset
         readonly Dictionary<string, JArray> defaultAvatarSlots = new Dictionary<string, JArray>();
         readonly Dictionary<string, int> gimmickResets = new Dictionary<string, int>();
@@ -114,18 +113,11 @@ namespace GameServer
             };
         }
 
-        byte[] KeyOf(string code)
+        /// <summary>A binary's key, fixed for the binary (its code's SHA-256), so files a client cached in an earlier run
+        /// still decrypt with the key it asks for now.</summary>
+        static byte[] KeyOf(string code)
         {
-            lock (binaryKeys)
-            {
-                if (!binaryKeys.TryGetValue(code, out var key))
-                {
-                    key = new byte[32];
-                    using (var rng = RandomNumberGenerator.Create()) rng.GetBytes(key);
-                    binaryKeys[code] = key;
-                }
-                return key;
-            }
+            using (var sha = SHA256.Create()) return sha.ComputeHash(Encoding.UTF8.GetBytes(code));
         }
 
         /// <summary>The encrypted bundle of a known world or avatar binary; null (not found) for any other.</summary>

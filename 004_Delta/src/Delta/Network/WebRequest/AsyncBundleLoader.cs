@@ -408,6 +408,7 @@ namespace Delta.Network.WebRequest
                     {
                       context.FileName = file.fileName_;
                       context.FileType = (Constant.FileType)file.fileType_;
+                      await cryptKeyRequest(binaryId, category, context);
                       loadManager_.GetComponent<ThreadFileLoaderManager>().StartLoad(file.fileName_, ThreadFileLoaderManager.GetBinaryFilePath(), BundleFileLoadDelegate, context);
                     }
                 }               
