@@ -32,7 +32,7 @@ namespace GameServer
         readonly VoiceChannels voiceChannels = new VoiceChannels();
         readonly Dictionary<string, Dictionary<string, string>> options = new Dictionary<string, Dictionary<string, string>>();
         public readonly int Port;
-        public int RealtimePort;
+        public int RealtimePort, VoicePort;
 
         public HttpApi(int port, Accounts accounts, Func<ulong, List<ulong>> usersIn, string dataDir, Action<string> log)
         {
@@ -374,6 +374,8 @@ namespace GameServer
             room["parallelOffsetX"] = 0;
             room["parallelOffsetZ"] = 0;
             room["is3dVoiceDisabled"] = false;
+            // The share camera's image distribution runs on this stand-in's voice (mmvv) server.
+            room["shareCameraServerInfo"] = new JObject { ["host"] = "127.0.0.1", ["port"] = VoicePort.ToString(), ["wsHost"] = "127.0.0.1" };
             return room;
         }
 

@@ -3,6 +3,7 @@
 // console program and tests).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 
@@ -45,7 +46,7 @@ namespace GameServer
                     VoicePorts.Add(v.Port);
                 }
                 translation = new Translation(translationPort, log);
-                http = new HttpApi(httpPort == 0 ? FreePort() : httpPort, accounts, realtime.UsersIn, dataDir, log) { RealtimePort = RealtimePort };
+                http = new HttpApi(httpPort == 0 ? FreePort() : httpPort, accounts, realtime.UsersIn, dataDir, log) { RealtimePort = RealtimePort, VoicePort = VoicePorts.FirstOrDefault() };
                 http.Start();
             }
             catch (Exception)
