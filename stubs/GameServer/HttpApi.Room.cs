@@ -214,7 +214,7 @@ namespace GameServer
             {
                 ["eventId"] = eventId, ["name"] = "event " + eventId, ["description"] = "", ["thumbnailBinaryCode"] = "",
                 ["isUseCamera"] = true, ["isProfileExchange"] = true, ["eventStatus"] = 0, ["periodSetting"] = 0,
-                ["startDate"] = start.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), ["endDate"] = start.AddDays(EventDays).ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture),
+                ["startDate"] = start.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), ["endDate"] = start.AddDays(EventDays).ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture),
                 ["enabledDevicePC"] = true, ["enabledDeviceSmartPhone"] = true, ["joinTotal"] = room["roomJoinRealNum"],
                 ["eventAreaInfos"] = new JArray(area),
             };
