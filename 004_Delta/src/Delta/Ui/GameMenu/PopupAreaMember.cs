@@ -14,6 +14,13 @@ namespace Delta.Ui.GameMenu
 
         private ProfilePopup.Mode mode_ = ProfilePopup.Mode.Normal;
 
+        // The list fetches the room's users when the popup opens (its PopupOpen, which MenuBase does not call).
+        protected override System.Collections.IEnumerator Init()
+        {
+            roomUserList?.PopupOpen();
+            yield break;
+        }
+
         public void Initialize(ProfilePopup.Mode mode)
         {
             mode_ = mode;
