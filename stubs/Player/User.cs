@@ -6,7 +6,8 @@
 // "(Clone)" an instantiated prefab gets. --wait SECONDS: the user is away (reading mail) for that long.
 // --hold KEY=SECONDS: the user holds that key (a KeyCode name, e.g. W) for that long, then releases it; a press or release
 // is put down after the frame's updates, so every script sees it once, in the next frame, as the engine would.
-// What the user sees of the world: a synchronised gimmick that moves (a lift rising) is logged with where it now is.
+// What the user sees of the world: a synchronised gimmick that moves (a lift rising) is logged with where it now is, and
+// another user's chat camera picture (voice chat) with its size and the colour at its centre whenever that colour changes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,6 +23,7 @@ namespace Player
         GameObject seen;
         float away = -1;
         Action keys;
+        readonly Dictionary<ImageDistribution.WebCamImage, Color32> cameras = new Dictionary<ImageDistribution.WebCamImage, Color32>();
         readonly Dictionary<IwSdk.Component.Gimmick.IW_GimmickSynchronize, Vector3> gimmicks = new Dictionary<IwSdk.Component.Gimmick.IW_GimmickSynchronize, Vector3>();
 
         void LateUpdate()
@@ -32,6 +34,14 @@ namespace Player
             {
                 if (gimmicks.TryGetValue(g, out var was) && was != g.transform.position) Debug.Log("Player: the user sees " + g.name + " at " + g.transform.position);
                 gimmicks[g] = g.transform.position;
+            }
+            foreach (var cam in (ImageDistribution.ImageDistributionServiceManager.getInstance?.webCamImages.Values ?? Enumerable.Empty<ImageDistribution.WebCamImage>()).Where(c => c != null && c.voiceChatInfo != null && !c.voiceChatInfo.isSelfPlayer && c.image?.sprite != null))
+            {
+                var texture = cam.image.sprite.texture;
+                var colour = (Color32)texture.GetPixel(texture.width / 2, texture.height / 2);
+                if (cameras.TryGetValue(cam, out var was) && was.Equals(colour)) continue;
+                cameras[cam] = colour;
+                Debug.Log("Player: the user sees the chat camera of " + cam.voiceChatInfo.userBaseInfoDisplayController.uuid + ": " + texture.width + "x" + texture.height + ", colour " + colour.r + "," + colour.g + "," + colour.b);
             }
         }
 
