@@ -35,6 +35,7 @@ namespace GameServer
         readonly Dictionary<string, Dictionary<string, string>> options = new Dictionary<string, Dictionary<string, string>>();
         public readonly int Port;
         public int RealtimePort;
+        public List<int> VoicePorts = new List<int>();
 
         public HttpApi(int port, Accounts accounts, Func<ulong, List<ulong>> usersIn, string dataDir, Action<string> log)
         {
@@ -377,6 +378,14 @@ namespace GameServer
             room["parallelOffsetX"] = 0;
             room["parallelOffsetZ"] = 0;
             room["is3dVoiceDisabled"] = false;
+            // The voice servers are this stand-in's voice ports, spread as the client's own table spreads them: 3D voice
+            // on the second and third, the share camera, loudspeaker and private chat on the first.
+            JObject Voice(int i) => new JObject { ["host"] = "127.0.0.1", ["port"] = VoicePorts[i % VoicePorts.Count].ToString(), ["wsHost"] = "127.0.0.1" };
+            if (VoicePorts.Count == 0) return room;
+            room["shareCameraServerInfo"] = Voice(0);
+            room["loudspeakerVoiceChatServerInfos"] = new JArray(Voice(0));
+            room["pvcVoiceChatServerInfos"] = new JArray(Voice(0));
+            room["threeDVoiceChatServerInfos"] = new JArray(Voice(1), Voice(2));
             return room;
         }
 
