@@ -16,9 +16,9 @@ public class ShareCameraPlayerMenu : MonoBehaviour
     #region プロパティ
     public string monitorName { get { return monitorName_; } }
     /// <summary>
-    /// The local notify of the gimmick the menu belongs to (it says who may use the camera).
+    /// The local notify of the gimmick the menu belongs to (it says who may use the camera), under the thumbnail's trigger.
     /// </summary>
-    public IW_GimmickAction_LocalNotify GetParentLocalNotify { get { return GetComponentInParent<IW_GimmickAction_LocalNotify>(); } }
+    public IW_GimmickAction_LocalNotify GetParentLocalNotify { get { return transform.parent.GetComponentInChildren<IW_GimmickAction_LocalNotify>(); } }
     #endregion
 
     #region メソッド
@@ -44,6 +44,14 @@ public class ShareCameraPlayerMenu : MonoBehaviour
     public void Initialize(string monitorName)
     {
         monitorName_ = monitorName;
+    }
+
+    /// <summary>
+    /// The menu's play button: the user shares a camera on the monitor (picked in the set-up popup) at the gimmick's bitrate.
+    /// </summary>
+    public void OnClickPlay()
+    {
+        ImageDistribution.ImageDistributionServiceManager.Instance.PlayShareWebCamSender(transform.parent.gameObject, GetParentLocalNotify.GetShareCameraBitrate());
     }
 
     public void Destroy()

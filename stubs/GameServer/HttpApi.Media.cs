@@ -50,7 +50,9 @@ namespace GameServer
             {
                 lock (cameraShares)
                 {
-                    if (!cameraShares.TryGetValue(ShareKey(f), out var s)) return new JObject { ["status"] = 0 };
+                    cameraShares.TryGetValue(ShareKey(f), out var s);
+                    log("share camera " + ShareKey(f) + (s == null ? ": not shared" : ": shared by " + s.Uuid + ", " + s.Width + "x" + s.Height));
+                    if (s == null) return new JObject { ["status"] = 0 };
                     return new JObject
                     {
                         ["status"] = 1, ["shareCharacterUuid"] = s.Uuid,

@@ -20,6 +20,8 @@ namespace GameServer
         /// <summary>The one world every room shows: its binary code and version.</summary>
         public const string WorldBinaryCode = "wld_00000000-0000-4000-8000-000000000001";
         const int WorldBinaryVersion = 1, AvatarBinaryVersion = 1;
+        /// <summary>The gimmick name of the world's share monitor.</summary>
+        const string ShareMonitor = "ShareMonitor";
 
         readonly Dictionary<string, byte[]> binaryKeys = new Dictionary<string, byte[]>();
         // per account uuid: its saved default-avatar slots; per room id and gimmick name: its contents were reset
@@ -65,7 +67,16 @@ namespace GameServer
                 // no content is registered for a gimmick here: each kind's list is empty
                 ["gimmickPdf"] = new JArray(), ["gimmickMovieOnDemand"] = new JArray(), ["gimmickMovieLive"] = new JArray(),
                 ["gimmickWebview"] = new JArray(), ["gimmickBrowser"] = new JArray(), ["gimmickImage"] = new JArray(),
-                ["gimmickShareCamera"] = new JArray(), ["gimmickPikeViewer"] = new JArray(), ["gimmickVoiceChatArea"] = new JArray(),
+                ["gimmickPikeViewer"] = new JArray(), ["gimmickVoiceChatArea"] = new JArray(),
+                // but the world's share monitor, set up as a share camera anyone may use, shown within 10 m
+                ["gimmickShareCamera"] = new JArray(new JObject
+                {
+                    ["gimmickName"] = ShareMonitor, ["gimmickShareCameraContentList"] = new JArray(new JObject
+                    {
+                        ["contentNumber"] = 1, ["path"] = "", ["thumbnailPath"] = "", ["thumbnailFileName"] = "",
+                        ["playShareCameraRange"] = 10, ["isAvailableToAllUsers"] = true, ["shareCameraBitrate"] = EventCameraBitrate,
+                    }),
+                }),
             };
             // A gimmick of a room may be worked by the users joined to that room on the realtime port.
             json["gimmick_content/permission"] = f => WithAccount(f, a => new JObject
@@ -201,7 +212,14 @@ namespace GameServer
                     Component("IwSdk.Component.Gimmick.Gadget.IW_WorldParameter")),
                 Node("SpawnPoint", new JArray()),
                 Lift("Lift A", 1, 1, Component("IwSdk.Component.Gimmick.IW_GimmickTriggerCluster", new JObject { ["trigger_"] = 9 })),   // COLLISION_ENTER
-                Lift("Lift B", 2, 2, Component("IwSdk.Component.Gimmick.Trigger.IW_GimmickTrigger_OnKeyDown", new JObject { ["trigger_"] = 7, ["key_"] = 101 })));   // KEY_DOWN, E
+                Lift("Lift B", 2, 2, Component("IwSdk.Component.Gimmick.Trigger.IW_GimmickTrigger_OnKeyDown", new JObject { ["trigger_"] = 7, ["key_"] = 101 })),   // KEY_DOWN, E
+                // The share monitor: a wild-card panel (a local notify under its trigger) that the room's gimmick list makes a
+                // share camera; the camera's frames show on its image.
+                Node(ShareMonitor, new JArray(
+                        Component("IwSdk.Component.Gimmick.Gadget.IW_Thumbnail", new JObject { ["gimmickName_"] = ShareMonitor, ["thumbnailFileName_"] = ShareMonitor + ".png" }),
+                        Component("UnityEngine.UI.Image")),
+                    Node("trigger", new JArray(Component("IwSdk.Component.Gimmick.IW_GimmickTriggerCluster", new JObject { ["trigger_"] = 2 })),   // INTERACT
+                        Node("notify", new JArray(Component("IwSdk.Component.Gimmick.Action.IW_GimmickAction_LocalNotify", new JObject { ["NotifyType"] = 8 }))))));   // Advocacy_WildCard
             return new JObject
             {
                 ["name"] = code,

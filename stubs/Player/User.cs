@@ -6,7 +6,8 @@
 // "(Clone)" an instantiated prefab gets. --wait SECONDS: the user is away (reading mail) for that long.
 // --hold KEY=SECONDS: the user holds that key (a KeyCode name, e.g. W) for that long, then releases it; a press or release
 // is put down after the frame's updates, so every script sees it once, in the next frame, as the engine would.
-// What the user sees of the world: a synchronised gimmick that moves (a lift rising) is logged with where it now is.
+// What the user sees of the world: a synchronised gimmick that moves (a lift rising) is logged with where it now is, and a
+// panel's picture (a shared camera on its image) with its size and centre colour when that colour changes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,6 +24,7 @@ namespace Player
         float away = -1;
         Action keys;
         readonly Dictionary<IwSdk.Component.Gimmick.IW_GimmickSynchronize, Vector3> gimmicks = new Dictionary<IwSdk.Component.Gimmick.IW_GimmickSynchronize, Vector3>();
+        readonly Dictionary<IwSdk.Component.Gimmick.Gadget.IW_Thumbnail, Color> panels = new Dictionary<IwSdk.Component.Gimmick.Gadget.IW_Thumbnail, Color>();
 
         void LateUpdate()
         {
@@ -32,6 +34,15 @@ namespace Player
             {
                 if (gimmicks.TryGetValue(g, out var was) && was != g.transform.position) Debug.Log("Player: the user sees " + g.name + " at " + g.transform.position);
                 gimmicks[g] = g.transform.position;
+            }
+            foreach (var panel in FindObjectsOfType<IwSdk.Component.Gimmick.Gadget.IW_Thumbnail>())
+            {
+                var picture = panel.GetComponent<Image>()?.sprite?.texture;
+                if (picture == null) continue;
+                var centre = picture.GetPixel(picture.width / 2, picture.height / 2);
+                if (panels.TryGetValue(panel, out var was) && was == centre) continue;
+                panels[panel] = centre;
+                Debug.Log("Player: the user sees " + panel.name + " show a " + picture.width + "x" + picture.height + " picture, " + centre + " at its centre");
             }
         }
 

@@ -148,6 +148,7 @@ namespace Delta.VtClient.Gimmick
 			CheckPickup();
 			CheckPDFFullScreen();
 			CheckPlayVideoArea();
+			CheckPlayShareCameraArea();
 			CheckSaveDataUpdate();
 			if (SingletonMonoBehaviour<Delta.VtClient.IW_Bridge>.Instance.EndGimmickSetting)
 			{

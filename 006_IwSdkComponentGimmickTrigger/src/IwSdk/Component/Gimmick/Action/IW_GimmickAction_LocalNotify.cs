@@ -164,6 +164,12 @@ namespace IwSdk.Component.Gimmick.Action
             return FindParameter(SHARE_CAMERA, out var p) && 0 < p.IntParams.Count ? p.IntParams[0] : 0;
         }
 
+        // 共有カメラのビットレート（0はイベントの設定）
+        public int GetShareCameraBitrate()
+        {
+            return FindParameter(SHARE_CAMERA, out var p) && 1 < p.IntParams.Count ? p.IntParams[1] : 0;
+        }
+
         //--------------------------------------------------------------
         public GameObject[] GetView3DObjectList()
         {
