@@ -6,8 +6,9 @@
 // "(Clone)" an instantiated prefab gets. --wait SECONDS: the user is away (reading mail) for that long.
 // --hold KEY=SECONDS: the user holds that key (a KeyCode name, e.g. W) for that long, then releases it; a press or release
 // is put down after the frame's updates, so every script sees it once, in the next frame, as the engine would.
-// What the user sees of the world: a synchronised gimmick that moves (a lift rising) is logged with where it now is, and
-// another user's chat camera picture (voice chat) with its size and the colour at its centre whenever that colour changes.
+// What the user sees of the world: a synchronised gimmick that moves (a lift rising) is logged with where it now is,
+// another user's chat camera picture (voice chat) and a panel's picture (a shared camera on its image) with their size
+// and the colour at their centre whenever that colour changes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,6 +26,7 @@ namespace Player
         Action keys;
         readonly Dictionary<ImageDistribution.WebCamImage, Color32> cameras = new Dictionary<ImageDistribution.WebCamImage, Color32>();
         readonly Dictionary<IwSdk.Component.Gimmick.IW_GimmickSynchronize, Vector3> gimmicks = new Dictionary<IwSdk.Component.Gimmick.IW_GimmickSynchronize, Vector3>();
+        readonly Dictionary<IwSdk.Component.Gimmick.Gadget.IW_Thumbnail, Color> panels = new Dictionary<IwSdk.Component.Gimmick.Gadget.IW_Thumbnail, Color>();
 
         void LateUpdate()
         {
@@ -42,6 +44,15 @@ namespace Player
                 if (cameras.TryGetValue(cam, out var was) && was.Equals(colour)) continue;
                 cameras[cam] = colour;
                 Debug.Log("Player: the user sees the chat camera of " + cam.voiceChatInfo.userBaseInfoDisplayController.uuid + ": " + texture.width + "x" + texture.height + ", colour " + colour.r + "," + colour.g + "," + colour.b);
+            }
+            foreach (var panel in FindObjectsOfType<IwSdk.Component.Gimmick.Gadget.IW_Thumbnail>())
+            {
+                var picture = panel.GetComponent<Image>()?.sprite?.texture;
+                if (picture == null) continue;
+                var centre = picture.GetPixel(picture.width / 2, picture.height / 2);
+                if (panels.TryGetValue(panel, out var was) && was == centre) continue;
+                panels[panel] = centre;
+                Debug.Log("Player: the user sees " + panel.name + " show a " + picture.width + "x" + picture.height + " picture, " + centre + " at its centre");
             }
         }
 
