@@ -184,7 +184,7 @@ namespace GameServer
         /// <summary>
         /// The world: a scene named by the code whose root holds the world and its parameter, a spawn point and two
         /// lifts, synchronised gimmicks (UUIDs 1 and 2) that rise (to 1 and 2) when the user enters lift A's collider
-        /// or presses E (lift B's key-down trigger), no art.
+        /// or presses E (lift B's key-down trigger), and a share-camera panel; no art.
         /// </summary>
         static JObject WorldBundle(string code)
         {
