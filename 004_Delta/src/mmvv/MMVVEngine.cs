@@ -535,7 +535,6 @@ namespace mmvv
             useMode_ = useMode;
             mmvvEngineManager_ = mmvvEngineManager;
             EncodeAppData();
-            RegisterEngine(this);
             Debug.Log("MMVVENgine cons called");
 
             enableOpus = true;
@@ -810,6 +809,7 @@ namespace mmvv
                 appRoomId = app_room_id;
                 appUserId = app_user_id;
                 appUserIntId = app_user_int_id;
+                RegisterEngine(this);
 
                 Debug.LogFormat("ConnectToRoom()\nappRoomId={0}\nappUserId={1}\nappUserIntId={2}", appRoomId, appUserId, appUserIntId);
 
