@@ -186,6 +186,16 @@ namespace Delta.Tests.P004
         }
 
         [Fact]
+        public void VideoEngine_MadeAWhileBeforeItsRoomIsSet_LeavesTheNetworkThreadJoiningOthers()
+        {
+            // A slow main thread between making an engine and ConnectToRoom: the network thread must not join it with no room.
+            Boot("character-B");
+            MMVVEngineManager.Instance.CreateMMVVEngine("ImageDistribution", null, MMVVEngine.UseMode.Video, VoiceServer);
+            System.Threading.Thread.Sleep(100);
+            Assert.NotNull(Other("character-A", "ImageDistribution", "room-video", MMVVEngine.CastMode.OTHERCAST, false, MMVVEngine.UseMode.Video));
+        }
+
+        [Fact]
         public void DesktopShare_BsMonitorReachesA()
         {
             AppConfig.MonitorScreenShareEnabled = true;
