@@ -24,6 +24,10 @@ namespace Delta.Tests.P004
             EngineLoop.Reset();
             // no inventory fetched yet, as in a new process (the main scene's runs of other tests fill it)
             typeof(Delta.Network.Inventory.InventoryManager).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            // nor realtime handlers from managers an earlier test made
+            IWClient.OnHolder = null; IWClient.OnEntityUpdate = null; IWClient.OnEntityPosition = null; IWClient.OnEntityQuery = null;
+            IWClient.OnUnicastResult = null; IWClient.OnEntityCreate = null; IWClient.OnEntityRemove = null; IWClient.OnDisConnect = null;
+            IWClient.OnSysMsg = null; IWClient.OnChat = null; Delta.Network.RealTime.MunObjSync.OnNearcast = null; Delta.Network.RealTime.MunObjSync.OnUserUnicast = null;
             EngineLoop.DataFolder = Data;
             EngineLoop.ResourceRoots.Add(Path.Combine(Root, "004_Delta", "Resources"));
             Environment.SetEnvironmentVariable("DELTA_MASTER_KEY", "delta-master-key");
@@ -39,6 +43,35 @@ namespace Delta.Tests.P004
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "Delta.sln"))) root = Path.GetDirectoryName(root);
             return root;
+        }
+
+        /// <summary>What a failed wait shows: the server's log.</summary>
+        protected virtual string Seen => string.Join("\n", ServerLog);
+
+        /// <summary>The master tables the server lists, downloaded and loaded as the main scene does.</summary>
+        protected void DownloadMasters()
+        {
+            var versions = new System.Collections.Generic.List<Delta.Network.Master.MasterVersionRecord>();
+            bool listed = false;
+            Delta.Network.WebRequest.WebRequestManager.Instance.StartRequest("check_download", Delta.Network.WebRequest.WebRequestManager.ReceiveType.Json, Delta.Network.Container.CheckDownloadContainer.GetRequestData("eng"), () =>
+            {
+                foreach (var m in Delta.Network.Container.CheckDownloadContainer.GetResponse(Delta.Network.WebRequest.WebRequestManager.Instance.JsonText).__dat.masterVersionList)
+                    versions.Add(new Delta.Network.Master.MasterVersionRecord { name = m.name, size = m.size, version = m.modified });
+                listed = true;
+            });
+            Xunit.Assert.True(EngineLoop.TickUntil(() => listed, 500), Seen);
+            var masters = Delta.Network.Master.MasterDataManager.Instance;
+            bool done = false;
+            masters.StartCoroutine(Run());
+            System.Collections.IEnumerator Run()
+            {
+                yield return masters.StartCoroutine(masters.DownloadCheck(versions.ToArray()));
+                masters.Init(Delta.Core.Language.ApplicationLanguage.Instance.Language);
+                yield return masters.StartCoroutine(masters.DownloadMasters());
+                done = true;
+            }
+            Xunit.Assert.True(EngineLoop.TickUntil(() => done, 1500), Seen);
+            Xunit.Assert.False(masters.IsFailed, Seen);
         }
 
         /// <summary>The server's log lines so far.</summary>

@@ -3,7 +3,6 @@ using System.Collections.Specialized;
 using System.Net;
 using System.Runtime.InteropServices;
 using Delta.Avatar;
-using Delta.Network.Master;
 using Delta.Network.RealTime;
 using Delta.VtClient;
 using iw;
@@ -46,10 +45,6 @@ namespace Delta.Tests.P004
         [Fact]
         public void OthersEmote_PlaysOnItsAvatar()
         {
-            // as in a new process, no realtime handlers are left from managers an earlier test made
-            IWClient.OnHolder = null; IWClient.OnEntityUpdate = null; IWClient.OnEntityPosition = null; IWClient.OnEntityQuery = null;
-            IWClient.OnUnicastResult = null; IWClient.OnEntityCreate = null; IWClient.OnEntityRemove = null; IWClient.OnDisConnect = null;
-            IWClient.OnSysMsg = null; IWClient.OnChat = null; MunObjSync.OnNearcast = null; MunObjSync.OnUserUnicast = null;
             var a = Login("user-a");
             var b = Login("user-b");
             Delta.Network.WebRequest.WebRequestManager.SSLEnabled = false;
@@ -64,25 +59,7 @@ namespace Delta.Tests.P004
             IWClient.NearDistance = (int)a["nearDistance"] / 10f;
             IWClient.FarDistance = (int)a["farDistance"] / 10f;
             // the masters and bundle manager the main scene starts, the device, menus and other players' list the main scene makes
-            var versions = new System.Collections.Generic.List<MasterVersionRecord>();
-            var web = Delta.Network.WebRequest.WebRequestManager.Instance;
-            web.StartRequest("check_download", Delta.Network.WebRequest.WebRequestManager.ReceiveType.Json, Delta.Network.Container.CheckDownloadContainer.GetRequestData("eng"), () =>
-            {
-                foreach (var m in Delta.Network.Container.CheckDownloadContainer.GetResponse(web.JsonText).__dat.masterVersionList)
-                    versions.Add(new MasterVersionRecord { name = m.name, size = m.size, version = m.modified });
-            });
-            Assert.True(EngineLoop.TickUntil(() => versions.Count > 0, 500));
-            var masters = MasterDataManager.Instance;
-            bool loaded = false;
-            users.StartCoroutine(Load());
-            System.Collections.IEnumerator Load()
-            {
-                yield return masters.StartCoroutine(masters.DownloadCheck(versions.ToArray()));
-                masters.Init(Delta.Core.Language.ApplicationLanguage.Instance.Language);
-                yield return masters.StartCoroutine(masters.DownloadMasters());
-                loaded = true;
-            }
-            Assert.True(EngineLoop.TickUntil(() => loaded, 1500));
+            DownloadMasters();
             Delta.Avatar.Emote.EmoteMasterData.Initialize();
             var bundles = Delta.Core.Asset_Bundle.AssetBundleManager.Instance;
             bundles.URL = "http://127.0.0.1:" + Server.HttpPort + "/";

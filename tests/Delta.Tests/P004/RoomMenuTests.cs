@@ -52,7 +52,7 @@ namespace Delta.Tests.P004
             base.Dispose();
         }
 
-        string Seen => string.Join("\n", ServerLog.Concat(errors));
+        protected override string Seen => string.Join("\n", ServerLog.Concat(errors));
 
         /// <summary>Logs a device in as the main scene does and keeps the login in UserInfoManager.</summary>
         LoginData LogIn(string password)
@@ -141,32 +141,6 @@ namespace Delta.Tests.P004
             Assert.True(EngineLoop.TickUntil(() => listed, 500), Seen);
         }
         readonly MrsGen.WriteRecordDelegate writeBefore = iw.Client.write_func;
-
-        /// <summary>The master tables the server lists, downloaded and loaded as the main scene does.</summary>
-        void DownloadMasters()
-        {
-            var versions = new System.Collections.Generic.List<Delta.Network.Master.MasterVersionRecord>();
-            bool listed = false;
-            WebRequestManager.Instance.StartRequest("check_download", WebRequestManager.ReceiveType.Json, CheckDownloadContainer.GetRequestData("eng"), () =>
-            {
-                foreach (var m in CheckDownloadContainer.GetResponse(WebRequestManager.Instance.JsonText).__dat.masterVersionList)
-                    versions.Add(new Delta.Network.Master.MasterVersionRecord { name = m.name, size = m.size, version = m.modified });
-                listed = true;
-            });
-            Assert.True(EngineLoop.TickUntil(() => listed, 500), Seen);
-            var masters = Delta.Network.Master.MasterDataManager.Instance;
-            bool done = false;
-            masters.StartCoroutine(Run());
-            System.Collections.IEnumerator Run()
-            {
-                yield return masters.StartCoroutine(masters.DownloadCheck(versions.ToArray()));
-                masters.Init(Delta.Core.Language.ApplicationLanguage.Instance.Language);
-                yield return masters.StartCoroutine(masters.DownloadMasters());
-                done = true;
-            }
-            Assert.True(EngineLoop.TickUntil(() => done, 1500), Seen);
-            Assert.False(masters.IsFailed, Seen);
-        }
 
         static T Open<T>(string path) where T : PopupBase
         {
