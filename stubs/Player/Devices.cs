@@ -56,21 +56,22 @@ namespace Player
             int rate = AudioSettings.outputSampleRate;
             if (played < 0) { played = now * rate; heardSince = now; }
             played = Math.Max(played, now * rate - rate / 2);
+            // the playing sources' filters, found once for the blocks this frame pulls
+            var filters = FindObjectsOfType<AudioSource>().Where(s => s.isPlaying).SelectMany(s => s.GetComponents<MonoBehaviour>())
+                .Select(f => (filter: f, read: f.GetType().GetMethod("OnAudioFilterRead", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)))
+                .Where(f => f.read != null).ToList();
             for (; played + 1024 <= now * rate; played += 1024, heard += 1024)
-                foreach (var source in FindObjectsOfType<AudioSource>().Where(s => s.isPlaying))
-                    foreach (var filter in source.GetComponents<MonoBehaviour>())
+                foreach (var (filter, read) in filters)
+                {
+                    var buffer = new float[2 * 1024];
+                    read.Invoke(filter, new object[] { buffer, 2 });
+                    for (int i = 0; i < buffer.Length; i += 2)
                     {
-                        var read = filter.GetType().GetMethod("OnAudioFilterRead", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-                        if (read == null) continue;
-                        var buffer = new float[2 * 1024];
-                        read.Invoke(filter, new object[] { buffer, 2 });
-                        for (int i = 0; i < buffer.Length; i += 2)
-                        {
-                            if (Math.Abs(buffer[i]) < 0.01f) continue;
-                            voiced++;
-                            peak = Math.Max(peak, Math.Abs(buffer[i]));
-                        }
+                        if (Math.Abs(buffer[i]) < 0.01f) continue;
+                        voiced++;
+                        peak = Math.Max(peak, Math.Abs(buffer[i]));
                     }
+                }
             if (now < heardSince + 2) return;
             Debug.Log("Player: the speaker played " + (heard / (float)rate).ToString("0.0") + " s, " + (voiced / (float)rate).ToString("0.00")
                 + " s of it sound, peak " + peak.ToString("0.000"));
