@@ -362,10 +362,6 @@ namespace Delta.Tests.P004
             EngineLoop.Tick();
             Delta.Device.MoveManager.Instance.MoveSimulateObjInstance();
             IW_Bridge.Instance.Initialize();
-            // the realtime client's static events start with no listener an earlier engine left behind
-            IWClient.OnDisConnect = null; IWClient.OnHolder = null; IWClient.OnEntityUpdate = null; IWClient.OnEntityPosition = null;
-            IWClient.OnEntityQuery = null; IWClient.OnUnicastResult = null; IWClient.OnEntityCreate = null; IWClient.OnEntityRemove = null;
-            IWClient.OnSysMsg = null; IWClient.OnChat = null; MunObjSync.OnNearcast = null; MunObjSync.OnUserUnicast = null;
             var players = NetworkPlayerManager.Instance;
             var client = IWClient.Instance;
             EngineLoop.Tick();

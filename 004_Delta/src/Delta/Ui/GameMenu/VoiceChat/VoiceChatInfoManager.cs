@@ -524,7 +524,7 @@ namespace Delta.Ui.GameMenu.VoiceChat
         /// </summary>
         void Start()
         {
-
+            Initialize();
         }
 
         /// <summary>
