@@ -39,10 +39,12 @@ namespace GameServer
             [1900001] = "emote_01", [1900002] = "emote_02", [1900006] = "emote_06", [1900007] = "emote_07", [1900009] = "emote_09",
             [1940001] = "pose_01", [1940002] = "pose_02",
         };
+        // The voice emotes' motion, played while a user speaks (owned by none).
+        static readonly string[] VoiceEmotes = { "voice_01" };
 
         partial void AddRoomAnswers()
         {
-            foreach (var bundle in GivenEmotes.Values)
+            foreach (var bundle in GivenEmotes.Values.Concat(VoiceEmotes))
                 Bundles.Add("emote/" + bundle, new JObject { ["Assets/Emote/" + bundle + ".anim"] = AssetBundles.Asset(new JObject { ["m_Script"] = "UnityEngine.AnimationClip" }) });
             json["ticket/code/link"] = LinkTicketCode;
             json["ticket/bought_list"] = f => WithAccount(f, a => new JObject
