@@ -5,7 +5,6 @@ namespace Delta.Device
     /// </summary>
     public enum CameraMode
     {
-        None = -1,
         Normal,
         Photo,
         CaldatraPhoto,
@@ -14,5 +13,7 @@ namespace Delta.Device
         ViewProduct,
         StaticCamera,
         Max,
+        // 未設定。CameraModeManager.ChangeCameraMode はこの値 (8) から来た切替を前のカメラなしで行う
+        None = 8,
     }
 }
