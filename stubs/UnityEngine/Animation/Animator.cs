@@ -1,6 +1,9 @@
 // Part of the plain engine stand-in: Animator and its clips, controllers and avatars as plain state (parameters are kept,
 // those the controller declares from the start; the current state is the last one played, from the controller's default
-// state on; no pose is computed).
+// state on; no pose is computed). A controller's states that do more than keep a name are listed in its asset
+// ("m_States": name, the trigger that takes the base layer to it from any state, its clip by name with a length in
+// seconds and no curves, and the state it goes on to once its clip, or the clip overriding it, has played; with none it
+// stays); as a layer's state is read, a set trigger moves it there (used up) and a played state moves it on.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -118,14 +121,25 @@ namespace UnityEngine
         public AnimatorClipInfo animatorClipInfo { get { return default(AnimatorClipInfo); } }
     }
 
-    public class RuntimeAnimatorController : Object
+    [Serializable]
+    internal class ControllerState
+    {
+        [SerializeField] internal string m_Name, m_Trigger, m_Clip, m_Next;
+        [SerializeField] internal float m_Length = 1f;
+    }
+
+    public class RuntimeAnimatorController : Object, ISerializationCallbackReceiver
     {
         internal AnimationClip[] m_Clips = new AnimationClip[0];
         // the state an animator given this controller starts in (the controller's default state), if any
         [SerializeField] internal string m_DefaultState;
         // the parameters the controller declares, which an animator given it has from the start
         [SerializeField] internal AnimatorControllerParameter[] m_Parameters = new AnimatorControllerParameter[0];
+        [SerializeField] internal ControllerState[] m_States = new ControllerState[0];
         protected RuntimeAnimatorController() { }
+        void ISerializationCallbackReceiver.OnBeforeSerialize() { }
+        // the states' clips are the controller's
+        void ISerializationCallbackReceiver.OnAfterDeserialize() { m_Clips = Array.ConvertAll(m_States, s => new AnimationClip { name = s.m_Clip, length = s.m_Length, isLooping = string.IsNullOrEmpty(s.m_Next) }); }
         public AnimationClip[] animationClips { get { return (AnimationClip[])m_Clips.Clone(); } }
     }
 
@@ -138,7 +152,7 @@ namespace UnityEngine
     public class AnimatorOverrideController : RuntimeAnimatorController
     {
         RuntimeAnimatorController m_Controller;
-        readonly Dictionary<AnimationClip, AnimationClip> m_Overrides = new Dictionary<AnimationClip, AnimationClip>();
+        Dictionary<AnimationClip, AnimationClip> m_Overrides = new Dictionary<AnimationClip, AnimationClip>();
 
         public AnimatorOverrideController() { }
         public AnimatorOverrideController(RuntimeAnimatorController controller) { runtimeAnimatorController = controller; }
@@ -150,6 +164,9 @@ namespace UnityEngine
         }
 
         public int overridesCount { get { return m_Clips.Length; } }
+
+        // a copy overrides its clips apart from the original
+        internal override Object CloneAsset() { var c = (AnimatorOverrideController)base.CloneAsset(); c.m_Overrides = new Dictionary<AnimationClip, AnimationClip>(m_Overrides); return c; }
 
         public AnimationClip this[string name]
         {
@@ -363,9 +380,24 @@ namespace UnityEngine
             m_StateStart[layer] = Time.timeAsDouble - t * StateLength(layer) / Math.Max(1e-6f, speed);
         }
 
+        ControllerState State(int layer) { m_StateNames.TryGetValue(layer, out var n); return Array.Find(m_Controller?.m_States ?? new ControllerState[0], s => s.m_Name == n); }
+
+        void Step()
+        {
+            if (m_Controller == null) return;
+            foreach (var s in m_Controller.m_States)
+                if (!string.IsNullOrEmpty(s.m_Trigger) && Get<bool>(StringToHash(s.m_Trigger))) { m_Values[StringToHash(s.m_Trigger)] = false; Play(s.m_Name, 0, 0f); }
+            for (var s = State(0); !string.IsNullOrEmpty(s?.m_Next) && Time.timeAsDouble - m_StateStart[0] >= StateLength(0) / Math.Max(1e-6f, speed); s = State(0))
+            {
+                m_StateStart[0] += StateLength(0) / Math.Max(1e-6f, speed);
+                m_StateNames[0] = s.m_Next;
+            }
+        }
+
         AnimationClip StateClip(int layer)
         {
             if (m_Controller == null || !m_StateNames.TryGetValue(layer, out var n)) return null;
+            n = State(layer)?.m_Clip ?? n;
             foreach (var c in m_Controller.animationClips)
                 if (c != null && c.name == n)
                     return m_Controller is AnimatorOverrideController o && o[c] != null ? o[c] : c;
@@ -376,6 +408,7 @@ namespace UnityEngine
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
+            Step();
             m_StateNames.TryGetValue(layerIndex, out var n);
             var info = new AnimatorStateInfo { m_Length = StateLength(layerIndex), m_Speed = speed };
             if (n != null)
@@ -396,6 +429,7 @@ namespace UnityEngine
 
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
         {
+            Step();
             var c = StateClip(layerIndex);
             return c == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo { m_Clip = c, m_Weight = 1f } };
         }
@@ -410,7 +444,7 @@ namespace UnityEngine
         public float GetLayerWeight(int layerIndex) { return m_LayerWeights.TryGetValue(layerIndex, out var w) ? w : layerIndex == 0 ? 1f : 0f; }
         public void SetLayerWeight(int layerIndex, float weight) { m_LayerWeights[layerIndex] = weight; }
 
-        public void Update(float deltaTime) { }
+        public void Update(float deltaTime) { Step(); }
         public void Rebind() { m_Values.Clear(); m_StateNames.Clear(); m_StateStart.Clear(); }
         public void WriteDefaultValues() { }
         public void StartPlayback() { }
