@@ -8,7 +8,8 @@
 // is put down after the frame's updates, so every script sees it once, in the next frame, as the engine would.
 // What the user sees of the world: a synchronised gimmick that moves (a lift rising) is logged with where it now is,
 // another user's chat camera picture (voice chat) and a panel's picture (a shared camera on its image) with their size
-// and the colour at their centre whenever that colour changes.
+// and the colour at their centre whenever that colour changes, and an avatar's motion (its animation manager's state,
+// an emote or back to idle) whenever it changes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,6 +28,7 @@ namespace Player
         readonly Dictionary<ImageDistribution.WebCamImage, Color32> cameras = new Dictionary<ImageDistribution.WebCamImage, Color32>();
         readonly Dictionary<IwSdk.Component.Gimmick.IW_GimmickSynchronize, Vector3> gimmicks = new Dictionary<IwSdk.Component.Gimmick.IW_GimmickSynchronize, Vector3>();
         readonly Dictionary<IwSdk.Component.Gimmick.Gadget.IW_Thumbnail, Color> panels = new Dictionary<IwSdk.Component.Gimmick.Gadget.IW_Thumbnail, Color>();
+        readonly Dictionary<Delta.Avatar.AnimationManager, Delta.Avatar.AnimationManager.AnimationType> motions = new Dictionary<Delta.Avatar.AnimationManager, Delta.Avatar.AnimationManager.AnimationType>();
 
         void LateUpdate()
         {
@@ -53,6 +55,13 @@ namespace Player
                 if (panels.TryGetValue(panel, out var was) && was == centre) continue;
                 panels[panel] = centre;
                 Debug.Log("Player: the user sees " + panel.name + " show a " + picture.width + "x" + picture.height + " picture, " + centre + " at its centre");
+            }
+            foreach (var avatar in FindObjectsOfType<Delta.Avatar.AnimationManager>())
+            {
+                var motion = Enum.GetValues(typeof(Delta.Avatar.AnimationManager.AnimationType)).Cast<Delta.Avatar.AnimationManager.AnimationType>().FirstOrDefault(avatar.IsCurrentState);
+                if (motions.TryGetValue(avatar, out var was) && was != motion)
+                    Debug.Log("Player: the user sees " + (avatar.GetComponentInParent<Delta.Avatar.OtherPlayer>() != null ? "the avatar of " + avatar.GetComponentInParent<Delta.Network.RealTime.MunObjSync>()?.CharacterID : "its own avatar") + " in " + motion);
+                motions[avatar] = motion;
             }
         }
 
