@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Linq;
 using System.Net;
 using System.Runtime.InteropServices;
 using Delta.Avatar;
@@ -14,13 +16,15 @@ using Xunit;
 namespace Delta.Tests.P004
 {
     /// <summary>
-    /// An emote the other user plays, seen on its avatar: A is this process's client as the main scene joins it, B a
-    /// second realtime connection that sends what a client sends.
+    /// Emotes between two users: A is this process's client as the main scene joins it, B a second realtime connection
+    /// that sends what a client sends and keeps the emotes it is told of.
     /// </summary>
     [Collection("Engine")]
     public class EmoteTests : ClientTest
     {
         IntPtr peer;
+        Mrs.MrsReadRecordCallback read;
+        readonly List<int> emotes = new List<int>();
         readonly float near = IWClient.NearDistance, far = IWClient.FarDistance;
 
         public override void Dispose()
@@ -42,11 +46,11 @@ namespace Delta.Tests.P004
                     new NameValueCollection { { "device_password", password } })))["__dat"];
         }
 
-        [Fact]
-        public void OthersEmote_PlaysOnItsAvatar()
+        /// <summary>A and B log in and join the default room's world: B's entity.</summary>
+        ulong JoinBoth(out JObject a, out JObject b)
         {
-            var a = Login("user-a");
-            var b = Login("user-b");
+            a = Login("user-a");
+            b = Login("user-b");
             Delta.Network.WebRequest.WebRequestManager.SSLEnabled = false;
             Delta.SaveData.SaveDataManager.Initialize();
             Delta.Network.Thumbnail.ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
@@ -87,17 +91,26 @@ namespace Delta.Tests.P004
 
             // B joins and announces itself and its avatar as a client's own avatar object does
             ulong eid = 0;
-            Mrs.MrsReadRecordCallback read = (c, d, seq, options, type, payload, len) =>
+            read = (c, d, seq, options, type, payload, len) =>
             {
                 var bytes = new byte[len];
                 Marshal.Copy(payload, bytes, 0, (int)len);
-                if (type == 2) { var r = new GameServer.FieldReader(bytes); r.I32(); eid = r.U64(); }
+                var r = new GameServer.FieldReader(bytes);
+                if (type == 2) { r.I32(); eid = r.U64(); }
+                if (type == 3) { r.U64(); if (r.U16() == (ushort)MunObjSync.NearcastType.EMOTE_MOTION) emotes.Add(MrsGen.get_i32(r.Bytes(), 0)); }
             };
             peer = Mrs.mrs_connect(Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP, "127.0.0.1", (ushort)Server.RealtimePort, 3000);
             Mrs.mrs_set_read_record_callback(peer, read);
             Assert.True(EngineLoop.TickUntil(() => Mrs.mrs_connection_is_connected(peer), 600));
             Client.send_join(peer, world, (ulong)(int)b["characterId"], (ulong)b["accessKey"], (ushort)MunObjSync.NearcastType.FULL_SYNC_SIZE, (ushort)MunObjSync.NearcastType.MAX_);
             Assert.True(EngineLoop.TickUntil(() => eid != 0, 600));
+            return eid;
+        }
+
+        [Fact]
+        public void OthersEmote_PlaysOnItsAvatar()
+        {
+            ulong eid = JoinBoth(out var a, out var b);
             var info = new byte[258];
             MrsGen.set_str(info, 0, (string)b["characterUuid"], 64);
             MrsGen.set_i64(info, 192, (int)b["characterId"]);
@@ -118,6 +131,22 @@ namespace Delta.Tests.P004
             MrsGen.set_i32(emote, 0, 1900009);
             Client.send_entity_nearcast(peer, eid, (ushort)MunObjSync.NearcastType.EMOTE_MOTION, 0, 0, emote);
             Assert.True(EngineLoop.TickUntil(() => other.avatarObj.GetComponent<AnimationManager>().currentEmoteClipName == "emote_09", 600), string.Join("\n", ServerLog));
+        }
+
+        [Fact]
+        public void OwnEmote_EndsAndTheOtherIsTold()
+        {
+            JoinBoth(out var a, out _);
+            var own = JsonUtility.FromJson<Delta.Network.Container.AvatarInfo>(a["originalAvatar"].ToString());
+            UserInfoManager.Instance.UserInfo.SetOriginalAvatarInfo(own);
+            _ = IW_Bridge.Instance.RequestAvatarAsync(IWClient.Instance.PlayerEntityID, own.binaryCode, own.binaryVersion, IW_Bridge.CONFIG.PLAYER);
+            Assert.True(EngineLoop.TickUntil(() => Delta.Device.MoveManager.Instance.Avatar != null, 600), Seen);
+            EngineLoop.Tick();   // its animation manager starts
+
+            // A bows as the HUD's bow button does: B is told of the bow, and of its end (-1) once its motion has played
+            UserInfoManager.Instance.AvatarInfo.AvatarParameter.EmoteManager.PlayEmote(1900009, 2f);
+            Assert.True(EngineLoop.TickUntil(() => emotes.SkipWhile(e => e != 1900009).Contains(-1), 900), Seen);
+            Assert.False(Delta.Device.MoveManager.Instance.IsEmote);
         }
     }
 }
