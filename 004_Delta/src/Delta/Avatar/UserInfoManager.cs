@@ -80,7 +80,7 @@ namespace Delta.Avatar
 		private ErrorPopup errorPopup;
 
 		// チケット情報
-		private EventTicketInfo eventTicketInfo_ = null;
+		private EventTicketInfo eventTicketInfo_ = new EventTicketInfo();
 
 		public EventTicketInfo eventTicketInfo {
 			get {
