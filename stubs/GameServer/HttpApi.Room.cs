@@ -1,7 +1,7 @@
 // Stand-in for the game's web API, the room menus' part: tickets linked by code and the events and areas they open,
 // tips given in a room, the emotes every account is given (their motions served as bundles), emote shortcuts,
 // thumbnails, the PDF/image share state and uploads of a room's gimmicks, intercoms, booth items and mission
-// rankings. Everything is kept in memory per account (the form's character_uuid, else the latest login) and
+// points and rankings. Everything is kept in memory per account (the form's character_uuid, else the latest login) and
 // computed from the requests.
 using System;
 using System.Collections.Generic;
@@ -154,6 +154,13 @@ namespace GameServer
                     return new JObject { ["items"] = new JArray(boothItems.TryGetValue(a.Uuid + "/" + Get(f, "event_id"), out var list) ? list.OrderBy(x => (int)x["sort_no"]) : Enumerable.Empty<JObject>()) };
             });
             json["mission/update"] = MissionUpdate;
+            json["mission/list"] = f => WithAccount(f, a =>
+            {
+                string prefix = Get(f, "event_id") + "/" + Get(f, "room_id") + "/";
+                lock (roomGate)
+                    return new JObject { ["missionList"] = new JArray(missionPoints.Where(kv => kv.Key.StartsWith(prefix) && kv.Value.ContainsKey(a.Uuid))
+                        .Select(kv => new JObject { ["key"] = kv.Key.Substring(prefix.Length), ["subKey"] = "", ["point"] = kv.Value[a.Uuid], ["count"] = 1 })) };
+            });
             json["mission/ranking/get"] = f => WithAccount(f, a => new JObject { ["ranking"] = Ranking(f, Get(f, "ranking_key"), a) });
             json["mission/ranking/list"] = f => WithAccount(f, a =>
             {
