@@ -11,8 +11,11 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; }
-        public Vector3 size { get; set; } = Vector3.one;
+        // Serialized, so a prefab or bundle tree gives the box its shape.
+        [SerializeField] Vector3 m_Center;
+        [SerializeField] Vector3 m_Size = Vector3.one;
+        public Vector3 center { get { return m_Center; } set { m_Center = value; } }
+        public Vector3 size { get { return m_Size; } set { m_Size = value; } }
     }
 
     public class SphereCollider : Collider
