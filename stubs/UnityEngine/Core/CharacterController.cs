@@ -1,5 +1,7 @@
 // Part of the plain engine stand-in: CharacterController. No physics world: Move moves the transform by the whole
-// motion and the controller counts as grounded after a move that did not go up.
+// motion, except that a move down stops where its base (the capsule's bottom less the skin) meets a box collider: a
+// sphere of its radius, raised by stepOffset, is swept down with Physics' casts, passing the boxes it starts in. The
+// controller counts as grounded after a move that did not go up.
 using System;
 
 namespace UnityEngine
@@ -30,6 +32,12 @@ namespace UnityEngine
         public CollisionFlags Move(Vector3 motion)
         {
             if (!enabled) return CollisionFlags.None;
+            if (motion.y < 0f)
+            {
+                var foot = transform.position + center + Vector3.down * (height / 2f - skinWidth) + Vector3.up * (stepOffset + radius);
+                foreach (var hit in Physics.SphereCastAll(foot, radius, Vector3.down, stepOffset - motion.y, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore))
+                    if (hit.distance > 0f) motion.y = Mathf.Max(motion.y, Mathf.Min(0f, stepOffset - hit.distance));
+            }
             if (motion.sqrMagnitude >= minMoveDistance * minMoveDistance) transform.position += motion;
             float dt = Time.deltaTime;
             m_Velocity = dt > 0f ? motion / dt : Vector3.zero;
