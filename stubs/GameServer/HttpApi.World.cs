@@ -182,7 +182,8 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The world: a scene named by the code whose root holds the world and its parameter, a spawn point and two
+        /// The world: a scene named by the code whose root holds the world and its parameter, a spawn point, a plain ground
+        /// (a box collider whose top is at height 0) and two
         /// lifts, synchronised gimmicks (UUIDs 1 and 2) that rise (to 1 and 2) when the user enters lift A's collider
         /// or presses E (lift B's key-down trigger), and a share-camera panel; no art.
         /// </summary>
@@ -203,6 +204,7 @@ namespace GameServer
                     Component("IwSdk.Component.Gimmick.World.IW_World", null, new JObject { ["spawnPoints_"] = new JArray("SpawnPoint") }),
                     Component("IwSdk.Component.Gimmick.Gadget.IW_WorldParameter")),
                 Node("SpawnPoint", new JArray()),
+                Node("Ground", new JArray(Component("UnityEngine.BoxCollider", JObject.Parse("{\"m_Center\": {\"x\": 0, \"y\": -0.5, \"z\": 0}, \"m_Size\": {\"x\": 200, \"y\": 1, \"z\": 200}}")))),
                 Lift("Lift A", 1, 1, Component("IwSdk.Component.Gimmick.IW_GimmickTriggerCluster", new JObject { ["trigger_"] = 9 })),   // COLLISION_ENTER
                 Lift("Lift B", 2, 2, Component("IwSdk.Component.Gimmick.Trigger.IW_GimmickTrigger_OnKeyDown", new JObject { ["trigger_"] = 7, ["key_"] = 101 })),   // KEY_DOWN, E
                 // The share monitor: a wild-card panel (a local notify under its trigger) that the room's gimmick list makes a
