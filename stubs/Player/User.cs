@@ -8,7 +8,8 @@
 // is put down after the frame's updates, so every script sees it once, in the next frame, as the engine would.
 // What the user sees of the world: a synchronised gimmick that moves (a lift rising) is logged with where it now is,
 // another user's chat camera picture (voice chat) and a panel's picture (a shared camera on its image) with their size
-// and the colour at their centre whenever that colour changes.
+// and the colour at their centre whenever that colour changes, and an avatar (the own one and the others') once it
+// stands still at a new place (its model's feet).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,6 +28,7 @@ namespace Player
         readonly Dictionary<ImageDistribution.WebCamImage, Color32> cameras = new Dictionary<ImageDistribution.WebCamImage, Color32>();
         readonly Dictionary<IwSdk.Component.Gimmick.IW_GimmickSynchronize, Vector3> gimmicks = new Dictionary<IwSdk.Component.Gimmick.IW_GimmickSynchronize, Vector3>();
         readonly Dictionary<IwSdk.Component.Gimmick.Gadget.IW_Thumbnail, Color> panels = new Dictionary<IwSdk.Component.Gimmick.Gadget.IW_Thumbnail, Color>();
+        readonly Dictionary<object, Vector3[]> avatars = new Dictionary<object, Vector3[]>();
 
         void LateUpdate()
         {
@@ -53,6 +55,17 @@ namespace Player
                 if (panels.TryGetValue(panel, out var was) && was == centre) continue;
                 panels[panel] = centre;
                 Debug.Log("Player: the user sees " + panel.name + " show a " + picture.width + "x" + picture.height + " picture, " + centre + " at its centre");
+            }
+            var seenAvatars = FindObjectsOfType<Delta.Network.RealTime.MunObjSync>().Where(a => a.AvatarObjTransform != null)
+                .ToDictionary(a => (object)a, a => (a.GetPlayerName() + "'s avatar", a.AvatarObjTransform.position));
+            if (Delta.Device.MoveManager.HasInstance && Delta.Device.MoveManager.Instance.AvatarPosTransform != null)
+                seenAvatars[this] = ("own avatar", Delta.Device.MoveManager.Instance.AvatarPosTransform.position);
+            foreach (var a in seenAvatars)
+            {
+                var pos = a.Value.Item2;
+                if (!avatars.TryGetValue(a.Key, out var was)) avatars[a.Key] = was = new[] { pos, new Vector3(0, float.NaN, 0) };
+                if (pos == was[0] && pos != was[1]) Debug.Log("Player: the user sees " + a.Value.Item1 + " at " + (was[1] = pos));
+                was[0] = pos;
             }
         }
 
