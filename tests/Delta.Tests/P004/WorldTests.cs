@@ -22,7 +22,7 @@ namespace Delta.Tests.P004
     /// client's iw Client writes, with B's avatar as the client sends it.
     /// </summary>
     [Collection("Engine")]
-    public class WorldTests : ClientTest
+    public partial class WorldTests : ClientTest
     {
         /// <summary>User B: a logged-in account on a realtime connection of its own.</summary>
         sealed class Peer

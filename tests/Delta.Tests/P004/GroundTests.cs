@@ -1,0 +1,59 @@
+using System.Linq;
+using Delta.Avatar;
+using Delta.Network.RealTime;
+using Delta.VtClient;
+using iw;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Delta.Tests.P004
+{
+    /// <summary>Two users in the served world (WorldTests' users A and B, with its helpers).</summary>
+    public partial class WorldTests
+    {
+        /// <summary>
+        /// The fault: the engine stand-in's casts hit nothing, so A's ground cast under B's avatar missed and its gravity
+        /// pulled the avatar down for ever. On the world's ground it stands where B's nearcast puts it.
+        /// </summary>
+        [Fact]
+        public void OthersAvatar_StaysOnTheGroundWhereItsNearcastPutsIt()
+        {
+            var (a, b, world, _) = JoinBoth(connect: false);
+            // A enters the room and loads its world, as WorldLoads_AndItsLiftRaisedByOneMovesForBoth does
+            var frontier = new GameObject("FrontierNetworkManager");
+            frontier.SetActive(false);
+            JsonUtility.FromJsonOverwrite("{\"networkJoin\":true}", frontier.AddComponent<FrontierNetworkManager>());
+            frontier.SetActive(true);
+            var room = JsonUtility.FromJson<Delta.Network.Container.RoomInfo>(a["defaultRoom"].ToString());
+            var allow = Post("room/allow", "character_uuid", (string)a["characterUuid"], "room_uuid", room.roomUuid);
+            var login = UserInfoManager.Instance.UserInfo.LoginInfo;
+            login.accessHost = (string)allow["host"];
+            login.accessPort = (string)allow["port"];
+            UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(room, "");
+            RoomInfoManager.Instance.Initialize();
+            Assert.True(EngineLoop.TickUntil(() => RoomInfoManager.Instance.IsEnteredRoom, 600));
+            GameObject[] loaded = null;
+            _ = IW_Bridge.Instance.RequestWorldAsync(room.binaryCode, room.binaryVersion, roots => loaded = roots);
+            Assert.True(EngineLoop.TickUntil(() => loaded != null && IWClient.Instance.inRoom, 600), string.Join("\n", ServerLog));
+            if (NetworkPlayerManager.Instance.SelfAvatar == null) NetworkPlayerManager.Instance.CreateVcObj();
+            var peer = JoinB(world, b);
+
+            // B announces its avatar and stands at (3, 0, 4), on the ground
+            var avatar = new byte[124];
+            MrsGen.set_i32(avatar, 0, (int)b["originalAvatar"]["binaryVersion"]);
+            MrsGen.set_str(avatar, 4, (string)b["originalAvatar"]["binaryCode"], 50);
+            Client.send_entity_nearcast(peer.Conn, peer.EntityId, (ushort)MunObjSync.NearcastType.AVATAR_BINCODE, 0, 0, avatar);
+            MunObjSync other = null;
+            bool Stands()
+            {
+                Client.send_entity_nearcast_pos(peer.Conn, peer.EntityId, 30, 0, 40, (ushort)MunObjSync.NearcastType.MIC, 0, 0, new byte[1]);
+                other = NetworkPlayerManager.Instance.GetSyncObject(peer.EntityId);
+                return other != null && other.avatarObj != null;
+            }
+            Assert.True(EngineLoop.TickUntil(Stands, 600), string.Join("\n", ServerLog));
+            for (int i = 0; i < 60; i++) { Stands(); EngineLoop.Tick(); }
+            Assert.True(Vector3.Distance(new Vector3(3, 0, 4), other.AvatarObjTransform.position) < 0.01f, other.AvatarObjTransform.position.ToString());
+        }
+    }
+}
