@@ -28,6 +28,8 @@ namespace Delta.Tests.P004
             IWClient.OnHolder = null; IWClient.OnEntityUpdate = null; IWClient.OnEntityPosition = null; IWClient.OnEntityQuery = null;
             IWClient.OnUnicastResult = null; IWClient.OnEntityCreate = null; IWClient.OnEntityRemove = null; IWClient.OnDisConnect = null;
             IWClient.OnSysMsg = null; IWClient.OnChat = null; Delta.Network.RealTime.MunObjSync.OnNearcast = null; Delta.Network.RealTime.MunObjSync.OnUserUnicast = null;
+            // nor a room join an earlier test's main scene left waiting (its frames stop the own avatar's moves)
+            Delta.Ui.World.RoomManager.Reset();
             EngineLoop.DataFolder = Data;
             EngineLoop.ResourceRoots.Add(Path.Combine(Root, "004_Delta", "Resources"));
             Environment.SetEnvironmentVariable("DELTA_MASTER_KEY", "delta-master-key");
