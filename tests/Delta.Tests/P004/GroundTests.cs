@@ -14,7 +14,8 @@ namespace Delta.Tests.P004
     {
         /// <summary>
         /// The fault: the engine stand-in's casts hit nothing, so A's ground cast under B's avatar missed and its gravity
-        /// pulled the avatar down for ever. On the world's ground it stands where B's nearcast puts it.
+        /// pulled the avatar down for ever; then its profile collider, not on the players' layer, was ground to that cast.
+        /// On the world's ground it stands where B's nearcast puts it.
         /// </summary>
         [Fact]
         public void OthersAvatar_StaysOnTheGroundWhereItsNearcastPutsIt()
@@ -39,21 +40,24 @@ namespace Delta.Tests.P004
             if (NetworkPlayerManager.Instance.SelfAvatar == null) NetworkPlayerManager.Instance.CreateVcObj();
             var peer = JoinB(world, b);
 
-            // B announces its avatar and stands at (3, 0, 4), on the ground
+            // B announces its avatar and its height (1.5) and stands at (3, 0, 4), on the ground: its position is its head's
+            StandInLayers.SetLayerName(8, "Delta_Player");   // as the Player sets the project's layers
             var avatar = new byte[124];
             MrsGen.set_i32(avatar, 0, (int)b["originalAvatar"]["binaryVersion"]);
             MrsGen.set_str(avatar, 4, (string)b["originalAvatar"]["binaryCode"], 50);
             Client.send_entity_nearcast(peer.Conn, peer.EntityId, (ushort)MunObjSync.NearcastType.AVATAR_BINCODE, 0, 0, avatar);
+            Client.send_entity_nearcast(peer.Conn, peer.EntityId, (ushort)MunObjSync.NearcastType.AVATAR_HEIGHT, 0, 0, System.BitConverter.GetBytes(1.5f));
             MunObjSync other = null;
             bool Stands()
             {
-                Client.send_entity_nearcast_pos(peer.Conn, peer.EntityId, 30, 0, 40, (ushort)MunObjSync.NearcastType.MIC, 0, 0, new byte[1]);
+                Client.send_entity_nearcast_pos(peer.Conn, peer.EntityId, 30, 15, 40, (ushort)MunObjSync.NearcastType.MIC, 0, 0, new byte[1]);
                 other = NetworkPlayerManager.Instance.GetSyncObject(peer.EntityId);
                 return other != null && other.avatarObj != null;
             }
             Assert.True(EngineLoop.TickUntil(Stands, 600), string.Join("\n", ServerLog));
             for (int i = 0; i < 60; i++) { Stands(); EngineLoop.Tick(); }
-            Assert.True(Vector3.Distance(new Vector3(3, 0, 4), other.AvatarObjTransform.position) < 0.01f, other.AvatarObjTransform.position.ToString());
+            // its feet on the ground (within a skin width), not on its own profile collider
+            Assert.True(Vector3.Distance(new Vector3(3, 0, 4), other.AvatarObjTransform.position) < 0.1f, other.AvatarObjTransform.position.ToString());
         }
     }
 }
