@@ -184,7 +184,7 @@ namespace GameServer
         /// <summary>
         /// The world: a scene named by the code whose root holds the world and its parameter, a spawn point, a plain ground
         /// (a box collider whose top is at height 0) and two
-        /// lifts, synchronised gimmicks (UUIDs 1 and 2) that rise (to 1 and 2) when the user enters lift A's collider
+        /// lifts, synchronised gimmicks (UUIDs 1 and 2) that rise (to 1 and 2) when the user enters lift A's collider (a trigger)
         /// or presses E (lift B's key-down trigger), and a share-camera panel; no art.
         /// </summary>
         static JObject WorldBundle(string code)
@@ -194,7 +194,7 @@ namespace GameServer
                 return Node(name, new JArray(
                         Component("IwSdk.Component.Gimmick.IW_GimmickBase"),
                         Component("IwSdk.Component.Gimmick.IW_GimmickSynchronize", new JObject { ["uuid_"] = uuid }),
-                        Component("UnityEngine.BoxCollider")),
+                        Component("UnityEngine.BoxCollider", new JObject { ["m_IsTrigger"] = true })),
                     Node("trigger", new JArray(trigger),
                         Node("lift", new JArray(Component("IwSdk.Component.Gimmick.Action.IW_GimmickAction_Pos",
                             new JObject { ["isWorldPos_"] = true, ["setPos_"] = new JObject { ["x"] = 0, ["y"] = height, ["z"] = 0 } })))));

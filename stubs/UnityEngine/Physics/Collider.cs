@@ -1,11 +1,13 @@
 // Part of the plain engine stand-in (assembly UnityEngine): stands in for the engine's colliders.
-// No physics simulation: a collider keeps its settings and shape values only.
+// No physics simulation: a collider keeps its settings and shape values only (a CharacterController's moves raise
+// the trigger messages, CharacterController.cs).
 namespace UnityEngine
 {
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
+        [SerializeField] bool m_IsTrigger;   // serialized, so a prefab or bundle tree makes a trigger
+        public bool isTrigger { get { return m_IsTrigger; } set { m_IsTrigger = value; } }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
     }
 

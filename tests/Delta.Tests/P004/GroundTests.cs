@@ -12,16 +12,9 @@ namespace Delta.Tests.P004
     /// <summary>Two users in the served world (WorldTests' users A and B, with its helpers).</summary>
     public partial class WorldTests
     {
-        /// <summary>
-        /// The fault: the engine stand-in's casts hit nothing, so A's ground cast under B's avatar missed and its gravity
-        /// pulled the avatar down for ever; then its profile collider, not on the players' layer, was ground to that cast.
-        /// On the world's ground it stands where B's nearcast puts it.
-        /// </summary>
-        [Fact]
-        public void OthersAvatar_StaysOnTheGroundWhereItsNearcastPutsIt()
+        /// <summary>A enters the room and loads its world, as WorldLoads_AndItsLiftRaisedByOneMovesForBoth does.</summary>
+        void EnterWorld(Newtonsoft.Json.Linq.JObject a)
         {
-            var (a, b, world, _) = JoinBoth(connect: false);
-            // A enters the room and loads its world, as WorldLoads_AndItsLiftRaisedByOneMovesForBoth does
             var frontier = new GameObject("FrontierNetworkManager");
             frontier.SetActive(false);
             JsonUtility.FromJsonOverwrite("{\"networkJoin\":true}", frontier.AddComponent<FrontierNetworkManager>());
@@ -38,8 +31,19 @@ namespace Delta.Tests.P004
             _ = IW_Bridge.Instance.RequestWorldAsync(room.binaryCode, room.binaryVersion, roots => loaded = roots);
             Assert.True(EngineLoop.TickUntil(() => loaded != null && IWClient.Instance.inRoom, 600), string.Join("\n", ServerLog));
             if (NetworkPlayerManager.Instance.SelfAvatar == null) NetworkPlayerManager.Instance.CreateVcObj();
-            var peer = JoinB(world, b);
+        }
 
+        /// <summary>
+        /// The fault: the engine stand-in's casts hit nothing, so A's ground cast under B's avatar missed and its gravity
+        /// pulled the avatar down for ever; then its profile collider, not on the players' layer, was ground to that cast.
+        /// On the world's ground it stands where B's nearcast puts it.
+        /// </summary>
+        [Fact]
+        public void OthersAvatar_StaysOnTheGroundWhereItsNearcastPutsIt()
+        {
+            var (a, b, world, _) = JoinBoth(connect: false);
+            EnterWorld(a);
+            var peer = JoinB(world, b);
             // B announces its avatar and its height (1.5) and stands at (3, 0, 4), on the ground: its position is its head's
             StandInLayers.SetLayerName(8, "Delta_Player");   // as the Player sets the project's layers
             var avatar = new byte[124];
@@ -58,6 +62,21 @@ namespace Delta.Tests.P004
             for (int i = 0; i < 60; i++) { Stands(); EngineLoop.Tick(); }
             // its feet on the ground (within a skin width), not on its own profile collider
             Assert.True(Vector3.Distance(new Vector3(3, 0, 4), other.AvatarObjTransform.position) < 0.1f, other.AvatarObjTransform.position.ToString());
+        }
+
+        /// <summary>The fault: the engine stand-in's moves raised no trigger messages, so walking into lift A did nothing.</summary>
+        [Fact]
+        public void WalkingIntoLiftA_RaisesIt()
+        {
+            EnterWorld(JoinBoth(connect: false).Item1);
+            var lift = GameObject.Find("Lift A");
+            Assert.True(EngineLoop.TickUntil(() => lift.GetComponent<IwSdk.Component.Gimmick.IW_GimmickSynchronize>().EntityID != 0, 600));
+            // the own avatar's mover (MoveManager's AvatarPos, on the players' layer) walks from 3 m before it into it
+            StandInLayers.SetLayerName(8, "Delta_Player");
+            var mover = new GameObject("AvatarPos") { layer = 8 };
+            mover.transform.position = new Vector3(0, 0, -3);
+            mover.AddComponent<CharacterController>().Move(new Vector3(0, 0, 3));
+            Assert.Equal(new Vector3(0, 1, 0), lift.transform.position);
         }
     }
 }
