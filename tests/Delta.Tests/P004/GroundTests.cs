@@ -12,7 +12,7 @@ namespace Delta.Tests.P004
     /// <summary>Two users in the served world (WorldTests' users A and B, with its helpers).</summary>
     public partial class WorldTests
     {
-        /// <summary>A enters the room and loads its world, as WorldLoads_AndItsLiftRaisedByOneMovesForBoth does.</summary>
+        /// <summary>A enters the room and loads its world, as the main scene does; its realtime room is joined.</summary>
         void EnterWorld(Newtonsoft.Json.Linq.JObject a)
         {
             var frontier = new GameObject("FrontierNetworkManager");

@@ -259,27 +259,10 @@ namespace Delta.Tests.P004
         public void WorldLoads_AndItsLiftRaisedByOneMovesForBoth()
         {
             var (a, b, world, _) = JoinBoth(connect: false);
-            // the main scene's realtime network object; the room join's answer names the realtime server
-            var frontier = new GameObject("FrontierNetworkManager");
-            frontier.SetActive(false);
-            JsonUtility.FromJsonOverwrite("{\"networkJoin\":true}", frontier.AddComponent<FrontierNetworkManager>());
-            frontier.SetActive(true);
-            var room = JsonUtility.FromJson<Delta.Network.Container.RoomInfo>(a["defaultRoom"].ToString());
-            var allow = Post("room/allow", "character_uuid", (string)a["characterUuid"], "room_uuid", room.roomUuid);
-            var login = UserInfoManager.Instance.UserInfo.LoginInfo;
-            login.accessHost = (string)allow["host"];
-            login.accessPort = (string)allow["port"];
-            UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(room, "");
-            RoomInfoManager.Instance.Initialize();
-            Assert.True(EngineLoop.TickUntil(() => RoomInfoManager.Instance.IsEnteredRoom, 600));
-
-            GameObject[] loaded = null;
-            _ = IW_Bridge.Instance.RequestWorldAsync(room.binaryCode, room.binaryVersion, roots => loaded = roots);
-            Assert.True(EngineLoop.TickUntil(() => loaded != null, 600), string.Join("\n", ServerLog));
+            // the main scene's realtime network object; the room join's answer names the realtime server, and the
+            // loaded world has A join its realtime room
+            EnterWorld(a);
             Assert.NotNull(IwSdk.Component.Gimmick.World.IW_World.GetWorld().GetSpawnPoint().Single());
-            // the loaded world has A join its realtime room, on the server its room join named
-            Assert.True(EngineLoop.TickUntil(() => IWClient.Instance.inRoom, 600), string.Join("\n", ServerLog));
-            if (NetworkPlayerManager.Instance.SelfAvatar == null) NetworkPlayerManager.Instance.CreateVcObj();   // as the joined room's callback does
             var peer = JoinB(world, b);
 
             // the world's lift A: A's network player manager finds its entity by its UUID
