@@ -76,6 +76,37 @@ namespace Delta.Tests.P004
             Xunit.Assert.False(masters.IsFailed, Seen);
         }
 
+        /// <summary>
+        /// This process's user's part of the main scene: the device AppStarter makes, the main menu, the list of other players, the avatar position the room join makes, the bridge, the network
+        /// players and the realtime client.
+        /// </summary>
+        protected void MakeMainScene(bool mainMenu = true)
+        {
+            UnityEngine.Object.Instantiate(UnityEngine.Resources.Load("Prefab/Device/PlayerDevice"));
+            if (mainMenu) UnityEngine.Object.Instantiate(UnityEngine.Resources.Load("Prefab/Menu/_Main/MainMenu"));
+            var others = new UnityEngine.GameObject("OtherAvatarManager").AddComponent<Delta.Avatar.OtherAvatarManager>();
+            others.OtherList = new UnityEngine.GameObject("OtherPlayerList").AddComponent<Delta.Avatar.OtherPlayerList>();
+            others.OtherList.transform.SetParent(others.transform);
+            EngineLoop.Tick();
+            Delta.Device.MoveManager.Instance.MoveSimulateObjInstance();
+            Delta.VtClient.IW_Bridge.Instance.Initialize();
+            _ = Delta.Network.RealTime.NetworkPlayerManager.Instance;
+            _ = IWClient.Instance;
+            EngineLoop.Tick();
+        }
+
+        /// <summary>This process's realtime client connects to the server and joins the world as the given character.</summary>
+        protected void JoinRealtime(ulong world, ulong characterId, ulong accessKey)
+        {
+            var client = IWClient.Instance;
+            bool joined = false;
+            IWClient.OnJoinRoom += () => joined = true;
+            client.ConnectServer(new[] { new Delta.Network.RealTime.PortData { port = (ushort)Server.RealtimePort, type = Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP } }, "127.0.0.1", 3000);
+            Xunit.Assert.True(EngineLoop.TickUntil(() => client.isConnect, 600), Seen);
+            client.Join(world, characterId, accessKey);
+            Xunit.Assert.True(EngineLoop.TickUntil(() => joined, 600), Seen);
+        }
+
         /// <summary>The server's log lines so far.</summary>
         protected string[] ServerLog { get { lock (serverLog) return serverLog.ToArray(); } }
 

@@ -70,23 +70,10 @@ namespace Delta.Tests.P004
             bool ready = false;
             bundles.StartCoroutine(bundles.Initialize(ok => ready = ok));
             Assert.True(EngineLoop.TickUntil(() => ready, 600));
-            UnityEngine.Object.Instantiate(Resources.Load("Prefab/Device/PlayerDevice"));
-            UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/_Main/MainMenu"));
-            var others = new GameObject("OtherAvatarManager").AddComponent<OtherAvatarManager>();
-            others.OtherList = new GameObject("OtherPlayerList").AddComponent<OtherPlayerList>();
-            others.OtherList.transform.SetParent(others.transform);
-            EngineLoop.Tick();
-            Delta.Device.MoveManager.Instance.MoveSimulateObjInstance();
+            MakeMainScene();
+            // the device initialises a second after it is made
             Assert.True(EngineLoop.TickUntil(() => Delta.Device.CameraModeManager.Instance.CurrentCameraModeInstance != null, 600));
-            IW_Bridge.Instance.Initialize();
-            var client = IWClient.Instance;
-            EngineLoop.Tick();
-            bool joined = false;
-            IWClient.OnJoinRoom += () => joined = true;
-            client.ConnectServer(new[] { new PortData { port = (ushort)Server.RealtimePort, type = Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP } }, "127.0.0.1", 3000);
-            Assert.True(EngineLoop.TickUntil(() => client.isConnect, 600));
-            client.Join(world, (ulong)(int)a["characterId"], (ulong)a["accessKey"]);
-            Assert.True(EngineLoop.TickUntil(() => joined, 600));
+            JoinRealtime(world, (ulong)(int)a["characterId"], (ulong)a["accessKey"]);
             NetworkPlayerManager.Instance.CreateVcObj();
 
             // B joins and announces itself and its avatar as a client's own avatar object does

@@ -112,28 +112,13 @@ namespace Delta.Tests.P004
         {
             UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(a.defaultRoom, "");
             RoomInfoManager.Instance.roomInfo = a.defaultRoom;
-            UnityEngine.Object.Instantiate(Resources.Load("Prefab/Device/PlayerDevice"));
-            UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/_Main/MainMenu"));
-            var others = new GameObject("OtherAvatarManager").AddComponent<OtherAvatarManager>();
-            others.OtherList = new GameObject("OtherPlayerList").AddComponent<OtherPlayerList>();
-            others.OtherList.transform.SetParent(others.transform);
-            EngineLoop.Tick();
-            Delta.Device.MoveManager.Instance.MoveSimulateObjInstance();
-            Delta.VtClient.IW_Bridge.Instance.Initialize();
-            var players = Delta.Network.RealTime.NetworkPlayerManager.Instance;
-            var client = IWClient.Instance;
-            EngineLoop.Tick();
-            bool inRoom = false;
-            IWClient.OnJoinRoom += () => inRoom = true;
-            client.ConnectServer(new[] { new Delta.Network.RealTime.PortData { port = (ushort)Server.RealtimePort, type = Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP } }, "127.0.0.1", 3000);
-            Assert.True(EngineLoop.TickUntil(() => client.isConnect, 600), Seen);
-            client.Join(a.defaultRoom.roomId, (ulong)a.characterId, a.accessKey);
-            Assert.True(EngineLoop.TickUntil(() => inRoom, 600), Seen);
-            players.CreateVcObj();
+            MakeMainScene();
+            JoinRealtime(a.defaultRoom.roomId, (ulong)a.characterId, a.accessKey);
+            Delta.Network.RealTime.NetworkPlayerManager.Instance.CreateVcObj();
             // the device initialises a second after it is made; A's own avatar, the one its login names, loads under its position
             Assert.True(EngineLoop.TickUntil(() => Delta.Device.CameraModeManager.Instance.CurrentCameraModeInstance != null, 600));
             UserInfoManager.Instance.UserInfo.SetOriginalAvatarInfo(a.originalAvatar);
-            _ = Delta.VtClient.IW_Bridge.Instance.RequestAvatarAsync(client.PlayerEntityID, a.originalAvatar.binaryCode, a.originalAvatar.binaryVersion, Delta.VtClient.IW_Bridge.CONFIG.PLAYER);
+            _ = Delta.VtClient.IW_Bridge.Instance.RequestAvatarAsync(IWClient.Instance.PlayerEntityID, a.originalAvatar.binaryCode, a.originalAvatar.binaryVersion, Delta.VtClient.IW_Bridge.CONFIG.PLAYER);
             Assert.True(EngineLoop.TickUntil(() => Delta.Device.MoveManager.Instance.Avatar != null, 600), Seen);
             // the room's members, as the join asks for them
             bool listed = false;

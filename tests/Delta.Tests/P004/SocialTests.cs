@@ -355,23 +355,9 @@ namespace Delta.Tests.P004
             var login = UserInfoManager.Instance.UserInfo.LoginInfo;
             ulong world = UserInfoManager.Instance.UserInfo.DefaultInfo.DefaultRoomInfo.roomId;
             Delta.Network.Thumbnail.ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
-            UnityEngine.Object.Instantiate(Resources.Load("Prefab/Device/PlayerDevice"));
-            var others = new GameObject("OtherAvatarManager").AddComponent<OtherAvatarManager>();
-            others.OtherList = new GameObject("OtherPlayerList").AddComponent<OtherPlayerList>();
-            others.OtherList.transform.SetParent(others.transform);
-            EngineLoop.Tick();
-            Delta.Device.MoveManager.Instance.MoveSimulateObjInstance();
-            IW_Bridge.Instance.Initialize();
-            var players = NetworkPlayerManager.Instance;
-            var client = IWClient.Instance;
-            EngineLoop.Tick();
-            bool joined = false;
-            IWClient.OnJoinRoom += () => joined = true;
-            client.ConnectServer(new[] { new PortData { port = (ushort)Server.RealtimePort, type = Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP } }, "127.0.0.1", 3000);
-            Assert.True(EngineLoop.TickUntil(() => client.isConnect, 600));
-            client.Join(world, (ulong)login.characterId, login.accessKey);
-            Assert.True(EngineLoop.TickUntil(() => joined, 600));
-            players.CreateVcObj();
+            MakeMainScene(mainMenu: false);
+            JoinRealtime(world, (ulong)login.characterId, login.accessKey);
+            NetworkPlayerManager.Instance.CreateVcObj();
             peer = new Peer(Server.RealtimePort, world, other);
         }
 

@@ -93,28 +93,11 @@ namespace Delta.Tests.P004
             users.UserInfo.SetLoginData(login);
             ulong world = (ulong)(int)a["defaultRoom"]["roomId"];
 
-            // the device AppStarter makes, the avatar position the room join makes, the main scene's list of other players
-            UnityEngine.Object.Instantiate(Resources.Load("Prefab/Device/PlayerDevice"));
-            UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/_Main/MainMenu"));
-            var others = new GameObject("OtherAvatarManager").AddComponent<OtherAvatarManager>();
-            others.OtherList = new GameObject("OtherPlayerList").AddComponent<OtherPlayerList>();
-            others.OtherList.transform.SetParent(others.transform);
-            EngineLoop.Tick();
-            Delta.Device.MoveManager.Instance.MoveSimulateObjInstance();
+            MakeMainScene();
             // the device initialises a second after it is made
             Assert.True(EngineLoop.TickUntil(() => Delta.Device.CameraModeManager.Instance.CurrentCameraModeInstance != null, 600));
-            var bridge = IW_Bridge.Instance;
-            bridge.Initialize();
-            var players = NetworkPlayerManager.Instance;
-            var client = IWClient.Instance;
-            EngineLoop.Tick();
             if (!connect) return (a, b, world, null);
-            bool joined = false;
-            IWClient.OnJoinRoom += () => joined = true;
-            client.ConnectServer(new[] { new PortData { port = (ushort)Server.RealtimePort, type = Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP } }, "127.0.0.1", 3000);
-            Assert.True(EngineLoop.TickUntil(() => client.isConnect, 600));
-            client.Join(world, (ulong)login.characterId, login.accessKey);
-            Assert.True(EngineLoop.TickUntil(() => joined, 600));
+            JoinRealtime(world, (ulong)login.characterId, login.accessKey);
 
             var peer = JoinB(world, b);
             return (a, b, world, peer);
