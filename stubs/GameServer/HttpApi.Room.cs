@@ -158,7 +158,7 @@ namespace GameServer
             json["mission/update"] = MissionUpdate;
             json["mission/list"] = f => WithAccount(f, a =>
             {
-                string prefix = Get(f, "event_id") + "/" + Get(f, "room_id") + "/";
+                string prefix = MissionPrefix(f);
                 lock (roomGate)
                     return new JObject { ["missionList"] = new JArray(missionPoints.Where(kv => kv.Key.StartsWith(prefix) && kv.Value.ContainsKey(a.Uuid))
                         .Select(kv => new JObject { ["key"] = kv.Key.Substring(prefix.Length), ["subKey"] = "", ["point"] = kv.Value[a.Uuid], ["count"] = 1 })) };
@@ -166,7 +166,7 @@ namespace GameServer
             json["mission/ranking/get"] = f => WithAccount(f, a => new JObject { ["ranking"] = Ranking(f, Get(f, "ranking_key"), a) });
             json["mission/ranking/list"] = f => WithAccount(f, a =>
             {
-                string prefix = Get(f, "event_id") + "/" + Get(f, "room_id") + "/";
+                string prefix = MissionPrefix(f);
                 List<string> keys;
                 lock (roomGate) keys = missionPoints.Keys.Where(k => k.StartsWith(prefix)).Select(k => k.Substring(prefix.Length)).ToList();
                 return new JObject { ["rankings"] = new JArray(keys.Select(k => Ranking(f, k, a))) };
@@ -178,7 +178,7 @@ namespace GameServer
                 var sum = new Dictionary<string, int>();
                 lock (roomGate)
                     foreach (var k in keys)
-                        if (missionPoints.TryGetValue(Get(f, "event_id") + "/" + Get(f, "room_id") + "/" + k, out var p))
+                        if (missionPoints.TryGetValue(MissionPrefix(f) + k, out var p))
                             foreach (var kv in p) sum[kv.Key] = (sum.TryGetValue(kv.Key, out var s) ? s : 0) + kv.Value;
                 var list = Ranked(sum).Select(e => new JObject { ["name"] = e["name"], ["point"] = e["point"], ["rank"] = e["rank"] });
                 return new JObject { ["ranking"] = new JObject { ["key"] = Get(f, "ranking_key"), ["list"] = new JArray(list) } };
@@ -368,7 +368,7 @@ namespace GameServer
             var a = accounts.Of(f);
             if (a == null) return null;
             // point_type 0 adds the points, any other sets them; the result is kept within the limits given.
-            string key = Get(f, "event_id") + "/" + Get(f, "room_id") + "/" + Get(f, "key");
+            string key = MissionPrefix(f) + Get(f, "key");
             int point;
             lock (roomGate)
             {
@@ -396,11 +396,14 @@ namespace GameServer
             return list;
         }
 
+        /// <summary>Where the request's event and room keep their mission points: the start of each mission key.</summary>
+        static string MissionPrefix(Dictionary<string, string> f) { return Get(f, "event_id") + "/" + Get(f, "room_id") + "/"; }
+
         JObject Ranking(Dictionary<string, string> f, string rankingKey, Account a)
         {
             Dictionary<string, int> points;
             lock (roomGate)
-                points = missionPoints.TryGetValue(Get(f, "event_id") + "/" + Get(f, "room_id") + "/" + rankingKey, out var p)
+                points = missionPoints.TryGetValue(MissionPrefix(f) + rankingKey, out var p)
                     ? new Dictionary<string, int>(p) : new Dictionary<string, int>();
             var list = Ranked(points);
             return new JObject
