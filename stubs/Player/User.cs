@@ -1,6 +1,7 @@
 // Stand-in for the user at the player's screen: the Player's --press and --type arguments, done in order, each once
 // its object has been active for a frame. --press NAME[/child/path] presses that object's button as a click would:
-// a collider button (UiColliderBase) gets ButtonAction_play, a UI Button its onClick. --press NAME[/path].Method
+// a collider button (UiColliderBase) gets ButtonAction_play, a UI Button its onClick, a world gimmick a click (the
+// user points at it from the camera: Click). --press NAME[/path].Method
 // presses a button whose click the scene wires to that method of the object (the plain prefabs leave such buttons
 // out). --type NAME[/path]=TEXT types TEXT into that InputField. NAME is an object's name, with or without the
 // "(Clone)" an instantiated prefab gets. --wait SECONDS: the user is away (reading mail) for that long.
@@ -116,8 +117,24 @@ namespace Player
             }
             else if (go.GetComponent<Delta.Ui.Common.UiColliderBase>() is Delta.Ui.Common.UiColliderBase collider)
                 collider.ButtonAction_play();
+            else if (go.GetComponentInParent<IwSdk.Component.Gimmick.IW_GimmickBase>() != null)
+                Click(go);
             else
                 go.GetComponent<Button>().onClick.Invoke();
+        }
+
+        /// <summary>
+        /// A world object: the user points at it from the camera and clicks, as a hand's trigger does: the world bridge
+        /// selects the gimmick its ray hits first (within the gimmick's distance) and runs its INTERACT triggers.
+        /// </summary>
+        static void Click(GameObject go)
+        {
+            var bridge = Delta.VtClient.IW_Bridge.Instance.BridgeGimmick;
+            var eye = Delta.Device.DeviceTypeManager.Instance.Camera_.transform.position;
+            var box = go.GetComponent<BoxCollider>();
+            var at = box != null ? go.transform.position + Vector3.Scale(box.center, go.transform.lossyScale) : go.transform.position;
+            bridge.UpdateGimmickSelect(new Ray(eye, at - eye), false, out _, Delta.Device.HandControllerBase.HandType.R);
+            if (!bridge.UpdateGimmickExecute(Delta.Device.HandControllerBase.HandType.R)) Debug.Log("Player: nothing happens");
         }
 
         static GameObject Find(string path)
