@@ -22,6 +22,8 @@ namespace GameServer
         const int WorldBinaryVersion = 1, AvatarBinaryVersion = 1;
         /// <summary>The gimmick name of the world's share monitor.</summary>
         const string ShareMonitor = "ShareMonitor";
+        /// <summary>The name of the world's no-speaking area.</summary>
+        const string QuietArea = "Quiet area";
 
         // per account uuid: its saved default-avatar slots; per room id and gimmick name: its contents were reset
         readonly Dictionary<string, JArray> defaultAvatarSlots = new Dictionary<string, JArray>();
@@ -185,7 +187,7 @@ namespace GameServer
         /// The world: a scene named by the code whose root holds the world and its parameter, a spawn point, a plain ground
         /// (a box collider whose top is at height 0) and two
         /// lifts, synchronised gimmicks (UUIDs 1 and 2) that rise (to 1 and 2) when the user enters lift A's collider (a trigger)
-        /// or presses E (lift B's key-down trigger), and a share-camera panel; no art.
+        /// or presses E (lift B's key-down trigger), a share-camera panel and a no-speaking area; no art.
         /// </summary>
         static JObject WorldBundle(string code)
         {
@@ -207,6 +209,9 @@ namespace GameServer
                 Node("Ground", new JArray(Component("UnityEngine.BoxCollider", JObject.Parse("{\"m_Center\": {\"x\": 0, \"y\": -0.5, \"z\": 0}, \"m_Size\": {\"x\": 200, \"y\": 1, \"z\": 200}}")))),
                 Lift("Lift A", 1, 1, Component("IwSdk.Component.Gimmick.IW_GimmickTriggerCluster", new JObject { ["trigger_"] = 9 })),   // COLLISION_ENTER
                 Lift("Lift B", 2, 2, Component("IwSdk.Component.Gimmick.Trigger.IW_GimmickTrigger_OnKeyDown", new JObject { ["trigger_"] = 7, ["key_"] = 101 })),   // KEY_DOWN, E
+                // a no-speaking area 10 m ahead of the spawn point, which the room's staff switch on and off (HttpApi.Staff.cs)
+                Node(QuietArea, new JArray(Component("IwSdk.Component.Area.IW_NotSpeakerArea"),
+                    Component("UnityEngine.BoxCollider", JObject.Parse("{\"m_IsTrigger\": true, \"m_Center\": {\"x\": 0, \"y\": 1, \"z\": 10}, \"m_Size\": {\"x\": 4, \"y\": 2, \"z\": 4}}")))),
                 // The share monitor: a wild-card panel (a local notify under its trigger) that the room's gimmick list makes a
                 // share camera; the camera's frames show on its image.
                 Node(ShareMonitor, new JArray(

@@ -84,6 +84,7 @@ namespace GameServer
             AddRoomAnswers();
             AddServiceAnswers();
             AddAvatarPlatformAnswers();
+            AddStaffAnswers();
         }
 
         partial void AddTitleAnswers();
@@ -94,6 +95,7 @@ namespace GameServer
         partial void AddRoomAnswers();
         partial void AddServiceAnswers();
         partial void AddAvatarPlatformAnswers();
+        partial void AddStaffAnswers();
 
         public void Start()
         {

@@ -1,5 +1,6 @@
 // Stand-in for the game's realtime (iw) server: rooms by world id, one player entity per joined link,
-// entities created by clients, and relays of nearcasts, unicasts and chat to the room's members. Each entity keeps a
+// entities created by clients, and relays of nearcasts, unicasts and chat to the room's members (and the web API's
+// world messages). Each entity keeps a
 // data block (a player's as long as its join's max length, a created entity's as its creation's): a nearcast is
 // written into it at its offset (the block grows to hold it), and an entity query answers with the whole block.
 // A gimmick of a world (asked for by its UUID) gets its entity on first asking; a gimmick's nearcasts reach its
@@ -48,6 +49,13 @@ namespace GameServer
         public List<ulong> UsersIn(ulong world)
         {
             lock (gate) return Room(world).Select(m => m.UserId).ToList();
+        }
+
+        /// <summary>A world message (record 40: its type, then its data) to every member of the world.</summary>
+        public void WorldMessage(ulong world, ushort type, byte[] data)
+        {
+            lock (gate) foreach (var m in Room(world).ToList()) m.Peer.Send(40, new FieldWriter().U16(type).Bytes(data).ToArray());
+            log("rt world " + world + " message " + type + " to " + UsersIn(world).Count);
         }
 
         static double Now() { return (DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds; }

@@ -45,7 +45,7 @@ namespace GameServer
                     VoicePorts.Add(v.Port);
                 }
                 translation = new Translation(translationPort, log);
-                http = new HttpApi(httpPort == 0 ? FreePort() : httpPort, accounts, realtime.UsersIn, dataDir, log) { RealtimePort = RealtimePort, VoicePorts = VoicePorts };
+                http = new HttpApi(httpPort == 0 ? FreePort() : httpPort, accounts, realtime.UsersIn, dataDir, log) { RealtimePort = RealtimePort, VoicePorts = VoicePorts, WorldMessage = realtime.WorldMessage };
                 http.Start();
             }
             catch (Exception)
