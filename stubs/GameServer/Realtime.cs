@@ -1,8 +1,8 @@
 // Stand-in for the game's realtime (iw) server: rooms by world id, one player entity per joined link,
 // entities created by clients, and relays of nearcasts, unicasts and chat to the room's members (and the web API's
-// world messages). Each entity keeps a
-// data block (a player's as long as its join's max length, a created entity's as its creation's): a nearcast is
-// written into it at its offset (the block grows to hold it), and an entity query answers with the whole block.
+// world messages). Each entity keeps a data block (a player's as long as its join's max length, a created entity's
+// as its creation's): a nearcast is written into it at its offset (the block grows to hold it), and an entity query
+// answers with the whole block.
 // A gimmick of a world (asked for by its UUID) gets its entity on first asking; a gimmick's nearcasts reach its
 // sender too.
 // Payload layouts are those of the client's iw/Client.cs (little endian).
