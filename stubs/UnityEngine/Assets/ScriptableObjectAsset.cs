@@ -4,7 +4,8 @@
 // ScriptableObject.CreateInstance and its fields set with JsonUtility.FromJsonOverwrite. An engine asset type with a
 // public parameterless constructor (an AnimatorOverrideController, say) is made the same way, with that constructor.
 // Three engine assets are read otherwise: an audio clip, {"m_Script": "UnityEngine.AudioClip", "samples": n, "channels": c,
-// "frequency": hz} (blank samples), an audio mixer, {"m_Script": "UnityEngine.Audio.AudioMixer", "groups": ["Name", ...]},
+// "frequency": hz} (blank samples), an audio mixer, {"m_Script": "UnityEngine.Audio.AudioMixer", "groups": ["Name", ...],
+// "exposed": [{"name": "Parameter", "value": v}, ...]} (its exposed parameters at their snapshot values),
 // and a render texture, {"m_Script": "UnityEngine.RenderTexture", "width": w, "height": h} (what a camera draws into).
 // As in the engine, loading the same asset again gives the same object while it lives.
 using System;
@@ -22,6 +23,14 @@ namespace UnityEngine
             public string m_Script;
             public int samples, channels = 1, frequency = 44100, width, height;
             public string[] groups = new string[0];
+            public Exposed[] exposed = new Exposed[0];
+        }
+
+        [Serializable]
+        class Exposed
+        {
+            public string name;
+            public float value;
         }
 
         static readonly Dictionary<string, Object> s_loaded = new Dictionary<string, Object>();
@@ -48,6 +57,7 @@ namespace UnityEngine
                         return null;
                     }
                     if (!(asset is AudioClip) && !(asset is Audio.AudioMixer)) JsonUtility.FromJsonOverwrite(json, asset);
+                    foreach (var parameter in header.exposed) (asset as Audio.AudioMixer)?.Expose(parameter.name, parameter.value);
                     asset.name = Path.GetFileName(path);
                     s_loaded[file] = asset;
                 }

@@ -1,6 +1,6 @@
 // Part of the plain engine stand-in (assembly UnityEngine): the engine's AudioMixer and
 // AudioMixerGroup (UnityEngine.Audio). Nothing is mixed; a mixer keeps its groups and the values of
-// its exposed parameters.
+// its exposed parameters (as in the engine, a name the mixer does not expose is neither set nor read).
 using System.Collections.Generic;
 
 namespace UnityEngine.Audio
@@ -25,8 +25,15 @@ namespace UnityEngine.Audio
             return m_Groups.FindAll(g => g.name.Contains(subPath)).ToArray();
         }
 
+        /// <summary>Exposes a parameter at its value in the mixer's snapshot (an asset would bring it).</summary>
+        internal void Expose(string name, float value)
+        {
+            m_Parameters[name] = value;
+        }
+
         public bool SetFloat(string name, float value)
         {
+            if (!m_Parameters.ContainsKey(name)) return false;
             m_Parameters[name] = value;
             return true;
         }
