@@ -3,7 +3,10 @@
 // a collider button (UiColliderBase) gets ButtonAction_play, a UI Button its onClick. --press NAME[/path].Method
 // presses a button whose click the scene wires to that method of the object (the plain prefabs leave such buttons
 // out). --type NAME[/path]=TEXT types TEXT into that InputField. NAME is an object's name, with or without the
-// "(Clone)" an instantiated prefab gets. --wait SECONDS: the user is away (reading mail) for that long.
+// "(Clone)" an instantiated prefab gets. --type NAME[/path]=VALUE on a Slider drags it to VALUE; with .Method (NAME[/path].Method=VALUE)
+// its change also goes where the scene wires it: to that method of a component above the slider, given the component above
+// the slider that the method takes (the page's sound rows). A slider on screen is logged when it shows a new value.
+// --wait SECONDS: the user is away (reading mail) for that long.
 // --hold KEY=SECONDS: the user holds that key (a KeyCode name, e.g. W) for that long, then releases it; a press or release
 // is put down after the frame's updates, so every script sees it once, in the next frame, as the engine would.
 // What the user sees of the world: a synchronised gimmick that moves (a lift rising) is logged with where it now is,
@@ -31,6 +34,7 @@ namespace Player
         readonly Dictionary<IwSdk.Component.Gimmick.Gadget.IW_Thumbnail, Color> panels = new Dictionary<IwSdk.Component.Gimmick.Gadget.IW_Thumbnail, Color>();
         readonly Dictionary<Delta.Avatar.AnimationManager, Delta.Avatar.AnimationManager.AnimationType> motions = new Dictionary<Delta.Avatar.AnimationManager, Delta.Avatar.AnimationManager.AnimationType>();
         readonly Dictionary<object, Vector3[]> avatars = new Dictionary<object, Vector3[]>();
+        readonly Dictionary<Slider, float> sliders = new Dictionary<Slider, float>();
 
         void LateUpdate()
         {
@@ -76,6 +80,12 @@ namespace Player
                 if (pos == was[0] && pos != was[1]) Debug.Log("Player: the user sees " + a.Value.Item1 + " at " + (was[1] = pos));
                 was[0] = pos;
             }
+            foreach (var slider in FindObjectsOfType<Slider>())
+            {
+                if (sliders.TryGetValue(slider, out var was) && was != slider.value)
+                    Debug.Log("Player: the user sees " + slider.transform.parent?.name + "/" + slider.name + " at " + slider.value.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture));
+                sliders[slider] = slider.value;
+            }
         }
 
         void Update()
@@ -100,14 +110,21 @@ namespace Player
             }
             string path = step[1], method = null;
             int dot = path.LastIndexOf('.');
-            if (step[0] == "press" && dot > path.LastIndexOf('/')) { method = path.Substring(dot + 1); path = path.Substring(0, dot); }
+            if (dot > path.LastIndexOf('/')) { method = path.Substring(dot + 1); path = path.Substring(0, dot); }
             var go = Find(path);
             // A popup just opened gets its first frame before the user acts on it.
             if (go == null || go != seen) { seen = go; return; }
             Steps.Dequeue();
             seen = null;
             Debug.Log("Player: the user " + (step[0] == "type" ? "types \"" + step[2] + "\" into " : "presses ") + step[1]);
-            if (step[0] == "type")
+            if (step[0] == "type" && go.GetComponent<Slider>() is Slider slider)
+            {
+                slider.value = float.Parse(step[2], System.Globalization.CultureInfo.InvariantCulture);
+                var target = method == null ? null : go.GetComponentsInParent<MonoBehaviour>().First(c => c.GetType().GetMethod(method) != null);
+                var call = target?.GetType().GetMethod(method);
+                call?.Invoke(target, Array.ConvertAll(call.GetParameters(), p => (object)go.GetComponentInParent(p.ParameterType)));
+            }
+            else if (step[0] == "type")
                 go.GetComponent<InputField>().text = step[2];
             else if (method != null)
             {
