@@ -76,6 +76,16 @@ namespace Delta.Tests.P004
             Xunit.Assert.False(masters.IsFailed, Seen);
         }
 
+        /// <summary>The asset bundle manager as the main scene starts it, on the server check_version names.</summary>
+        protected void StartAssetBundles()
+        {
+            var bundles = Delta.Core.Asset_Bundle.AssetBundleManager.Instance;
+            bundles.URL = "http://127.0.0.1:" + Server.HttpPort + "/";
+            bool ready = false;
+            bundles.StartCoroutine(bundles.Initialize(ok => ready = ok));
+            Xunit.Assert.True(EngineLoop.TickUntil(() => ready, 600), Seen);
+        }
+
         /// <summary>
         /// This process's user's part of the main scene: the device AppStarter makes, the main menu, the list of other players, the avatar position the room join makes, the bridge, the network
         /// players and the realtime client.

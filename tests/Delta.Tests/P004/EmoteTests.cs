@@ -65,11 +65,7 @@ namespace Delta.Tests.P004
             // the masters and bundle manager the main scene starts, the device, menus and other players' list the main scene makes
             DownloadMasters();
             Delta.Avatar.Emote.EmoteMasterData.Initialize();
-            var bundles = Delta.Core.Asset_Bundle.AssetBundleManager.Instance;
-            bundles.URL = "http://127.0.0.1:" + Server.HttpPort + "/";
-            bool ready = false;
-            bundles.StartCoroutine(bundles.Initialize(ok => ready = ok));
-            Assert.True(EngineLoop.TickUntil(() => ready, 600));
+            StartAssetBundles();
             MakeMainScene();
             // the device initialises a second after it is made
             Assert.True(EngineLoop.TickUntil(() => Delta.Device.CameraModeManager.Instance.CurrentCameraModeInstance != null, 600));

@@ -276,12 +276,7 @@ namespace Delta.Tests.P004
             EmoteMasterData.Initialize();
             JoinAsClient(a);
             var peer = JoinWorld(a.defaultRoom.roomId, b);
-            // the bundle manager as the main scene starts it, on the server check_version names
-            var bundles = Delta.Core.Asset_Bundle.AssetBundleManager.Instance;
-            bundles.URL = "http://127.0.0.1:" + Server.HttpPort + "/";
-            bool ready = false;
-            bundles.StartCoroutine(bundles.Initialize(ok => ready = ok));
-            Assert.True(EngineLoop.TickUntil(() => ready, 600), Seen);
+            StartAssetBundles();
             var menu = MainMenu.Instance;
             menu.Emote.Initialize();
             menu.Pose.Initialize();

@@ -34,15 +34,11 @@ namespace Delta.Ui.Common
         }
 
         /// <summary>
-        /// 押せるかどうかを切り替える
+        /// 選択中の見た目を切り替える(SwitchButtonEnabled と同じ。押せるかどうかは変えない)
         /// </summary>
         public void SetButtonEnabled(bool enabled)
         {
-            Button button = GetComponent<Button>();
-            if (button)
-            {
-                button.interactable = enabled;
-            }
+            SwitchButtonEnabled(enabled);
         }
 
         /// <summary>

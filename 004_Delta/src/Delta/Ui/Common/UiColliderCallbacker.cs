@@ -91,11 +91,11 @@ namespace Delta.Ui.Common
         }
 
         /// <summary>
-        /// 押せるかどうかを切り替える
+        /// 選択中の見た目を切り替える(SwitchButtonEnabled と同じ。押せるかどうかは変えない)
         /// </summary>
         public void SetButtonEnabled(bool enabled)
         {
-            ColliderButton.interactable = enabled;
+            SwitchButtonEnabled(enabled);
         }
 
         /// <summary>
