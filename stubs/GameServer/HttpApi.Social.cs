@@ -122,7 +122,7 @@ namespace GameServer
             return new JObject
             {
                 ["characterId"] = a.CharacterId, ["characterUuid"] = a.Uuid, ["name"] = a.Name, ["profile"] = a.Profile,
-                ["comment"] = a.Comment, ["avatarBinaryCode"] = "", ["avatarDetail"] = "",
+                ["comment"] = a.Comment, ["avatarBinaryCode"] = "original-" + a.CharacterId, ["avatarDetail"] = "",
                 ["isBlocked"] = Set(blocks, me).Contains(a.Uuid), ["isMuted"] = false,
                 ["friendStatus"] = status, ["friendPublicStatus"] = 1,
             };

@@ -204,6 +204,8 @@ namespace Delta.Tests.P004
             Assert.True(EngineLoop.TickUntil(() => ServerSaw("profile/edit") && PopupManager.Instance.GetPopup<PopupProfileTextEdit>() == null, 600));
 
             var ofB = OpenProfile(b.characterUuid);
+            // its preview takes B's own avatar, the one B's login names (not A's default-avatar slots)
+            Assert.True(EngineLoop.TickUntil(() => ofB.previewAvatarControl.OriginalAvatarInfo?.binaryCode == "original-" + b.characterId, 600), Seen);
             Assert.True(Find<Transform>(ofB, "FriendButton/FriendButton0").gameObject.activeSelf);   // no friend yet: request
             ofB.Friend();
             Assert.True(EngineLoop.TickUntil(() => ServerSaw("user_friend/request"), 600));
