@@ -8,7 +8,7 @@
 // its change also goes where the scene wires it: to that method of a component above the slider, given the component above
 // the slider that the method takes (the page's sound rows). A slider on screen is logged when it shows a new value.
 // --wait SECONDS: the user is away (reading mail) for that long.
-// --hold KEY=SECONDS: the user holds that key (a KeyCode name, e.g. W) for that long, then releases it; a press or release
+// --hold KEY[+KEY...]=SECONDS: the user holds those keys (KeyCode names, e.g. W or LeftShift+C) for that long, then releases them; a press or release
 // is put down after the frame's updates, so every script sees it once, in the next frame, as the engine would.
 // What the user sees of the world: a synchronised gimmick that moves (a lift rising) is logged with where it now is,
 // another user's chat camera picture (voice chat) and a panel's picture (a shared camera on its image) with their size
@@ -35,12 +35,15 @@ namespace Player
         readonly Dictionary<IwSdk.Component.Gimmick.Gadget.IW_Thumbnail, Color> panels = new Dictionary<IwSdk.Component.Gimmick.Gadget.IW_Thumbnail, Color>();
         readonly Dictionary<Delta.Avatar.AnimationManager, Delta.Avatar.AnimationManager.AnimationType> motions = new Dictionary<Delta.Avatar.AnimationManager, Delta.Avatar.AnimationManager.AnimationType>();
         readonly Dictionary<object, Vector3[]> avatars = new Dictionary<object, Vector3[]>();
+        Delta.Device.CameraMode cameraMode = Delta.Device.CameraMode.None;
         readonly Dictionary<Slider, float> sliders = new Dictionary<Slider, float>();
 
         void LateUpdate()
         {
             keys?.Invoke();
             keys = null;
+            if (Delta.Device.CameraModeManager.CurrentCameraMode != cameraMode)
+                Debug.Log("Player: the user sees through the " + (cameraMode = Delta.Device.CameraModeManager.CurrentCameraMode) + " camera");
             foreach (var g in IwSdk.Component.Gimmick.IW_GimmickSynchronize.SyncList.Where(g => g != null))
             {
                 if (gimmicks.TryGetValue(g, out var was) && was != g.transform.position) Debug.Log("Player: the user sees " + g.name + " at " + g.transform.position);
@@ -96,16 +99,16 @@ namespace Player
             if (step[0] == "wait" || step[0] == "hold")
             {
                 bool hold = step[0] == "hold";
-                var key = hold ? (KeyCode)Enum.Parse(typeof(KeyCode), step[1], true) : KeyCode.None;
+                var held = hold ? step[1].Split('+').Select(k => (KeyCode)Enum.Parse(typeof(KeyCode), k, true)).ToArray() : new KeyCode[0];
                 if (away < 0)
                 {
                     away = Time.time + float.Parse(step[hold ? 2 : 1], System.Globalization.CultureInfo.InvariantCulture);
-                    if (hold) { keys = () => StandInInput.SetKey(key, true); Debug.Log("Player: the user holds " + step[1]); }
+                    if (hold) { keys = () => { foreach (var key in held) StandInInput.SetKey(key, true); }; Debug.Log("Player: the user holds " + step[1]); }
                 }
                 if (Time.time < away) return;
                 Steps.Dequeue();
                 away = -1;
-                if (hold) keys = () => StandInInput.SetKey(key, false);
+                if (hold) keys = () => { foreach (var key in held) StandInInput.SetKey(key, false); };
                 Debug.Log(hold ? "Player: the user releases " + step[1] + " after " + step[2] + " s" : "Player: the user is back after " + step[1] + " s");
                 return;
             }
