@@ -76,7 +76,21 @@ namespace Player
                 if (pos == was[0] && pos != was[1]) Debug.Log("Player: the user sees " + a.Value.Item1 + " at " + (was[1] = pos));
                 was[0] = pos;
             }
+            // Chat: another user's balloon over its avatar whenever its text changes, and each new row of the chat log.
+            foreach (var balloon in FindObjectsOfType<Delta.Ui.World.TextChatText>())
+            {
+                var said = balloon.GetComponentInChildren<Text>()?.text;
+                if (said != null && (!chats.TryGetValue(balloon, out var was) || was != said))
+                    Debug.Log("Player: the user sees " + balloon.GetComponentInParent<Delta.Network.RealTime.MunObjSync>()?.GetPlayerName() + " say \"" + said + "\"");
+                chats[balloon] = said;
+            }
+            foreach (var row in FindObjectsOfType<Delta.Ui.GameMenu.UiRTLogNode>().Where(r => !chats.ContainsKey(r)))
+            {
+                chats[row] = row.GetLogNodeData().text;
+                Debug.Log("Player: the user sees " + row.GetLogNodeData().account_name + " say \"" + chats[row] + "\" in the chat log");
+            }
         }
+        readonly Dictionary<Component, string> chats = new Dictionary<Component, string>();
 
         void Update()
         {

@@ -117,13 +117,9 @@ namespace Delta.Tests.P004
             return peer;
         }
 
-        [Fact]
-        public void TwoClients_SeeEachOthersPositionAndAvatar()
+        /// <summary>B announces itself (as "B") and its avatar as the client's own avatar object does, then stands at (3, 0, 4): A's object of B.</summary>
+        MunObjSync ShowB(JObject b, Peer peer)
         {
-            var (a, b, world, peer) = JoinBoth();
-            NetworkPlayerManager.Instance.CreateVcObj();
-
-            // B announces itself and its avatar as the client's own avatar object does, then stands at (3, 0, 4).
             var info = new byte[258];
             MrsGen.set_str(info, 0, (string)b["characterUuid"], 64);
             MrsGen.set_str(info, 64, "B", 64);
@@ -144,6 +140,15 @@ namespace Delta.Tests.P004
                 Client.send_entity_nearcast_pos(peer.Conn, peer.EntityId, 30, 0, 40, (ushort)MunObjSync.NearcastType.MIC, 0, 0, new byte[1]);
                 return (other = NetworkPlayerManager.Instance.GetSyncObject(peer.EntityId)) != null && other.transform.position == new Vector3(3, 0, 4);
             }, 600));
+            return other;
+        }
+
+        [Fact]
+        public void TwoClients_SeeEachOthersPositionAndAvatar()
+        {
+            var (a, b, world, peer) = JoinBoth();
+            NetworkPlayerManager.Instance.CreateVcObj();
+            var other = ShowB(b, peer);
             Assert.Equal((string)b["characterUuid"], other.CharacterID);
             // B's avatar: its bundle downloaded, decrypted with its key and made under B's object
             Assert.True(EngineLoop.TickUntil(() => other.avatarObj != null, 600), string.Join("\n", ServerLog));
