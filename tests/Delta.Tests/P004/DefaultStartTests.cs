@@ -67,6 +67,8 @@ namespace Delta.Tests.P004
             {
                 UnityEngine.SceneManagement.SceneManager.sceneLoaded -= onLoaded;
                 if (Delta.Avatar.OtherAvatarManager.HasInstance) Object.DestroyImmediate(Delta.Avatar.OtherAvatarManager.Instance);
+                // the realtime handlers its network manager set (a later test's room join would call them)
+                if (FrontierNetworkManager.Instance != null) Object.DestroyImmediate(FrontierNetworkManager.Instance.gameObject);
                 Reset();
             }
         }
