@@ -37,6 +37,7 @@ namespace Player
         readonly Dictionary<object, Vector3[]> avatars = new Dictionary<object, Vector3[]>();
         Delta.Device.CameraMode cameraMode = Delta.Device.CameraMode.None;
         readonly Dictionary<Slider, float> sliders = new Dictionary<Slider, float>();
+        readonly Dictionary<Component, string> chats = new Dictionary<Component, string>();
 
         void LateUpdate()
         {
@@ -89,6 +90,19 @@ namespace Player
                 if (sliders.TryGetValue(slider, out var was) && was != slider.value)
                     Debug.Log("Player: the user sees " + slider.transform.parent?.name + "/" + slider.name + " at " + slider.value.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture));
                 sliders[slider] = slider.value;
+            }
+            // Chat: another user's balloon over its avatar whenever its text changes, and each new row of the chat log.
+            foreach (var balloon in FindObjectsOfType<Delta.Ui.World.TextChatText>())
+            {
+                var said = balloon.GetComponentInChildren<Text>()?.text;
+                if (said != null && (!chats.TryGetValue(balloon, out var was) || was != said))
+                    Debug.Log("Player: the user sees " + balloon.GetComponentInParent<Delta.Network.RealTime.MunObjSync>()?.GetPlayerName() + " say \"" + said + "\"");
+                chats[balloon] = said;
+            }
+            foreach (var row in FindObjectsOfType<Delta.Ui.GameMenu.UiRTLogNode>().Where(r => !chats.ContainsKey(r)))
+            {
+                chats[row] = row.GetLogNodeData().text;
+                Debug.Log("Player: the user sees " + row.GetLogNodeData().account_name + " say \"" + chats[row] + "\" in the chat log");
             }
         }
 
