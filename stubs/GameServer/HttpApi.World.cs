@@ -185,7 +185,7 @@ namespace GameServer
         /// The world: a scene named by the code whose root holds the world and its parameter, a spawn point, a plain ground
         /// (a box collider whose top is at height 0) and two
         /// lifts, synchronised gimmicks (UUIDs 1 and 2) that rise (to 1 and 2) when the user enters lift A's collider (a trigger)
-        /// or presses E (lift B's key-down trigger), and a share-camera panel; no art.
+        /// or presses E (lift B's key-down trigger), a share-camera panel, a booth and a stage light with its timeline; no art.
         /// </summary>
         static JObject WorldBundle(string code)
         {
@@ -213,10 +213,13 @@ namespace GameServer
                         Component("IwSdk.Component.Gimmick.Gadget.IW_Thumbnail", new JObject { ["gimmickName_"] = ShareMonitor, ["thumbnailFileName_"] = ShareMonitor + ".png" }),
                         Component("UnityEngine.UI.Image")),
                     Node("trigger", new JArray(Component("IwSdk.Component.Gimmick.IW_GimmickTriggerCluster", new JObject { ["trigger_"] = 2 })),   // INTERACT
-                        Node("notify", new JArray(Component("IwSdk.Component.Gimmick.Action.IW_GimmickAction_LocalNotify", new JObject { ["NotifyType"] = 8 }))))));   // Advocacy_WildCard
+                        Node("notify", new JArray(Component("IwSdk.Component.Gimmick.Action.IW_GimmickAction_LocalNotify", new JObject { ["NotifyType"] = 8 }))))),   // Advocacy_WildCard
+                Booths(),
+                StageLight());
             return new JObject
             {
                 ["name"] = code,
+                ["assets"] = new JObject { ["Assets/Worlds/StageLightTimeline.playable"] = StageLightTimeline() },
                 ["scenes"] = new JObject { ["Assets/Worlds/" + code + ".unity"] = world },
             };
         }

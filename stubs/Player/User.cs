@@ -11,7 +11,7 @@
 // another user's chat camera picture (voice chat) and a panel's picture (a shared camera on its image) with their size
 // and the colour at their centre whenever that colour changes, an avatar's motion (its animation manager's state, an
 // emote or back to idle) whenever it changes, and an avatar (the own one and the others') once it stands still at a new
-// place (its model's feet).
+// place (its model's feet); a light whose intensity or colour changes (a timeline playing it) with its new values.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,6 +32,7 @@ namespace Player
         readonly Dictionary<IwSdk.Component.Gimmick.Gadget.IW_Thumbnail, Color> panels = new Dictionary<IwSdk.Component.Gimmick.Gadget.IW_Thumbnail, Color>();
         readonly Dictionary<Delta.Avatar.AnimationManager, Delta.Avatar.AnimationManager.AnimationType> motions = new Dictionary<Delta.Avatar.AnimationManager, Delta.Avatar.AnimationManager.AnimationType>();
         readonly Dictionary<object, Vector3[]> avatars = new Dictionary<object, Vector3[]>();
+        readonly Dictionary<Light, (float, Color)> lights = new Dictionary<Light, (float, Color)>();
 
         void LateUpdate()
         {
@@ -76,6 +77,12 @@ namespace Player
                 if (!avatars.TryGetValue(a.Key, out var was)) avatars[a.Key] = was = new[] { pos, new Vector3(0, float.NaN, 0) };
                 if (pos == was[0] && pos != was[1]) Debug.Log("Player: the user sees " + a.Value.Item1 + " at " + (was[1] = pos));
                 was[0] = pos;
+            }
+            foreach (var light in FindObjectsOfType<Light>())
+            {
+                var shine = (light.intensity, light.color);
+                if (lights.TryGetValue(light, out var was) && !was.Equals(shine)) Debug.Log("Player: the user sees " + light.name + " shine at intensity " + light.intensity.ToString("0.00") + ", " + light.color);
+                lights[light] = shine;
             }
         }
 

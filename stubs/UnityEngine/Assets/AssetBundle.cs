@@ -9,7 +9,8 @@
 // ignoring case; a prefab loads as its template GameObject (or the root's component of the type asked for), an asset
 // as its ScriptableObject, each built once per bundle. GetAllAssetNames and GetAllScenePaths give the names as
 // written. While the bundle is loaded, SceneManager.LoadScene(Async) of a scene path (or its file name without
-// extension) makes a scene of that name holding an instance of the scene's tree. A bundle with "manifest" is the
+// extension) makes a scene of that name holding an instance of the scene's tree (whose refs may name the bundle's
+// assets, "@Assets/Data/Setting.asset"). A bundle with "manifest" is the
 // manifest bundle: LoadAsset<AssetBundleManifest>("AssetBundleManifest") gives the bundles, their hashes and direct
 // dependencies. Anything that is not such JSON fails to load, as a damaged bundle does.
 using System;
@@ -298,6 +299,15 @@ namespace UnityEngine
         }
 
         public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() { lock (s_Loaded) return s_Loaded.ToArray(); }
+
+        /// <summary>The asset called name of the type asked for in the first loaded bundle that has one; else null.</summary>
+        internal static Object LoadedAsset(string name, Type type)
+        {
+            foreach (var b in GetAllLoadedAssetBundles())
+                if (b.LoadAsset(name, type) is Object o) return o;
+            return null;
+        }
+
         public static void UnloadAllAssetBundles(bool unloadAllObjects) { foreach (var b in GetAllLoadedAssetBundles()) b.Unload(unloadAllObjects); }
 
         /// <summary>The written name of the asset called name (full or last segment without extension); else null.</summary>

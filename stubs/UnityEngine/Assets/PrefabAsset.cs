@@ -6,9 +6,11 @@
 // Inside "m_Refs", {"field": {...}} or {"list": [{...}, ...]} gives the refs of a serializable value or of each item.
 // A component's plain serialized values are set with JsonUtility.FromJsonOverwrite; "m_Refs" names object-reference
 // fields and the objects (paths inside the prefab, "" the root) they point at: a GameObject, its Transform or its
-// component of the field's type; "@Path" names an asset in a Resources folder instead, "@Path:Group" a group of the
-// audio mixer asset at Path. Resources.Load gives the template: it is kept out of the scene (no Awake, no Update,
-// not found by Find/FindObjectOfType, not destroyed by a scene load); Instantiate copies it.
+// component of the field's type; "@Path" names an asset in a Resources folder instead (or else in a loaded asset bundle,
+// as a bundle's scene names the bundle's assets), "@Path:Group" a group of the audio mixer asset at Path. A node's
+// "UnityEngine.Transform" entry places it ("m_localPosition", "m_localRotation", "m_localScale"). Resources.Load gives
+// the template: it is kept out of the scene (no Awake, no Update, not found by Find/FindObjectOfType, not destroyed by
+// a scene load); Instantiate copies it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -145,6 +147,7 @@ namespace UnityEngine
             {
                 int colon = path.IndexOf(':');
                 var asset = Resources.Load(colon < 0 ? path.Substring(1) : path.Substring(1, colon - 1), colon < 0 ? type : typeof(Audio.AudioMixer));
+                if (asset == null && colon < 0) asset = AssetBundle.LoadedAsset(path.Substring(1), type);
                 if (colon >= 0) asset = asset == null ? null : Array.Find(((Audio.AudioMixer)asset).FindMatchingGroups(""), g => g.name == path.Substring(colon + 1));
                 if (asset == null) Debug.LogWarning("Resources: " + file + ": no " + type.Name + " at \"" + path + "\"");
                 return asset;

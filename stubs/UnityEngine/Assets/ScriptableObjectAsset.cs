@@ -6,6 +6,7 @@
 // Three engine assets are read otherwise: an audio clip, {"m_Script": "UnityEngine.AudioClip", "samples": n, "channels": c,
 // "frequency": hz} (blank samples), an audio mixer, {"m_Script": "UnityEngine.Audio.AudioMixer", "groups": ["Name", ...]},
 // and a render texture, {"m_Script": "UnityEngine.RenderTexture", "width": w, "height": h} (what a camera draws into).
+// A timeline also reads its tracks and clips (TimelineAsset.Read in Playables/Timeline.cs).
 // As in the engine, loading the same asset again gives the same object while it lives.
 using System;
 using System.Collections.Generic;
@@ -48,6 +49,7 @@ namespace UnityEngine
                         return null;
                     }
                     if (!(asset is AudioClip) && !(asset is Audio.AudioMixer)) JsonUtility.FromJsonOverwrite(json, asset);
+                    (asset as Timeline.TimelineAsset)?.Read(json, file);
                     asset.name = Path.GetFileName(path);
                     s_loaded[file] = asset;
                 }
@@ -75,6 +77,7 @@ namespace UnityEngine
                 return null;
             }
             JsonUtility.FromJsonOverwrite(json, asset);
+            (asset as Timeline.TimelineAsset)?.Read(json, where);
             asset.name = name;
             return asset;
         }

@@ -12,9 +12,10 @@ namespace UnityEngine
     {
         internal Transform m_parent;
         internal readonly List<Transform> m_children = new List<Transform>();
-        Vector3 m_localPosition = Vector3.zero;
-        Quaternion m_localRotation = Quaternion.identity;
-        Vector3 m_localScale = Vector3.one;
+        // serialized: a prefab's (or a bundle's scene's) node places its object with a "UnityEngine.Transform" entry
+        [SerializeField] Vector3 m_localPosition = Vector3.zero;
+        [SerializeField] Quaternion m_localRotation = Quaternion.identity;
+        [SerializeField] Vector3 m_localScale = Vector3.one;
 
         protected Transform() { }
 

@@ -1,6 +1,8 @@
 // Part of the plain engine stand-in: Playables (graphs of playable nodes with inputs, weights and behaviours) and the
 // PlayableDirector (play state and time; a timeline is played: each frame every clip gets its weight and local time from
-// the director's time and each track's mixer processes the frame with the object the track is bound to).
+// the director's time and each track's mixer processes the frame with the object the track is bound to). A scene's
+// director is serialized with its timeline and bindings: {"m_Script": "UnityEngine.Playables.PlayableDirector",
+// "m_SceneBindings": [{"key": "<track name>"}], "m_Refs": {"m_PlayableAsset": "@<asset>", "m_SceneBindings": [{"value": "<path>"}]}}.
 using System;
 using System.Collections.Generic;
 using UnityEngine.StandIn;
@@ -376,7 +378,19 @@ namespace UnityEngine.Playables
         public event Action<PlayableDirector> paused;
         public event Action<PlayableDirector> stopped;
 
-        public PlayableAsset playableAsset { get; set; }
+        // a scene's director names the timeline it plays and the object each of its tracks is bound to (the track by its
+        // name; a track bound to a component type is bound to that component of the object)
+        [Serializable]
+        internal class SceneBinding
+        {
+            public string key;
+            public GameObject value;
+        }
+
+        [SerializeField] PlayableAsset m_PlayableAsset;
+        [SerializeField] List<SceneBinding> m_SceneBindings = new List<SceneBinding>();
+
+        public PlayableAsset playableAsset { get { return m_PlayableAsset; } set { m_PlayableAsset = value; } }
         public DirectorWrapMode extrapolationMode { get; set; } = DirectorWrapMode.Hold;
         public DirectorUpdateMode timeUpdateMode { get; set; } = DirectorUpdateMode.GameTime;
         public bool playOnAwake { get; set; } = true;
@@ -469,7 +483,14 @@ namespace UnityEngine.Playables
         public void RebuildGraph() { if (m_Graph.IsValid()) m_Graph.Destroy(); m_Graph = default(PlayableGraph); EnsureGraph(); }
 
         public void SetGenericBinding(Object key, Object value) { if (key != null) m_Bindings[key] = value; }
-        public Object GetGenericBinding(Object key) { return key != null && m_Bindings.TryGetValue(key, out var v) ? v : null; }
+        public Object GetGenericBinding(Object key)
+        {
+            if (key == null) return null;
+            if (m_Bindings.TryGetValue(key, out var v)) return v;
+            var bound = m_SceneBindings.Find(b => b.key == key.name)?.value;
+            var type = (Attribute.GetCustomAttribute(key.GetType(), typeof(Timeline.TrackBindingTypeAttribute)) as Timeline.TrackBindingTypeAttribute)?.type;
+            return bound == null || type == null || !typeof(Component).IsAssignableFrom(type) ? bound : bound.GetComponent(type);
+        }
         public void ClearGenericBinding(Object key) { if (key != null) m_Bindings.Remove(key); }
         public void SetReferenceValue(PropertyName id, Object value) { m_References[id] = value; }
         public Object GetReferenceValue(PropertyName id, out bool idValid) { idValid = m_References.TryGetValue(id, out var v); return v; }

@@ -158,6 +158,42 @@ namespace UnityEngine.Timeline
 
         public bool DeleteTrack(TrackAsset track) { return m_Tracks.Remove(track); }
 
+        // A timeline asset file (or a bundle's asset) gives its length and tracks, each with its type, name and clips, a
+        // clip with its times and its asset in the asset file's form:
+        //   {"m_Script": "UnityEngine.Timeline.TimelineAsset", "durationMode": 1, "fixedDuration": 3, "tracks": [{"m_Script":
+        //    "TrackType", "name": "Light", "clips": [{"start": 0, "duration": 2, "asset": {"m_Script": "ClipType", ...}}]}]}
+        class Length { public DurationMode durationMode; public double fixedDuration; }
+        class TrackHeader { public string m_Script, name; }
+        class ClipTimes { public double start, duration = 5, easeInDuration, easeOutDuration; }
+
+        internal void Read(string json, string where)
+        {
+            var length = JsonUtility.FromJson<Length>(json);
+            durationMode = length.durationMode;
+            fixedDuration = length.fixedDuration;
+            if (!PrefabAsset.Members(json).TryGetValue("tracks", out var tracks)) return;
+            foreach (var t in PrefabAsset.Items(tracks))
+            {
+                var h = JsonUtility.FromJson<TrackHeader>(t);
+                if (!(CreateInstance(h.m_Script) is TrackAsset track)) { Debug.LogWarning("Resources: " + where + " names no track type (\"" + h.m_Script + "\")"); continue; }
+                track.name = h.name;
+                track.timelineAsset = this;
+                track.parent = this;
+                m_Tracks.Add(track);
+                if (!PrefabAsset.Members(t).TryGetValue("clips", out var clips)) continue;
+                foreach (var c in PrefabAsset.Items(clips))
+                {
+                    var times = JsonUtility.FromJson<ClipTimes>(c);
+                    var clip = track.CreateDefaultClip();
+                    clip.start = times.start;
+                    clip.duration = times.duration;
+                    clip.easeInDuration = times.easeInDuration;
+                    clip.easeOutDuration = times.easeOutDuration;
+                    if (PrefabAsset.Members(c).TryGetValue("asset", out var asset)) clip.asset = ScriptableObjectAsset.FromJson(asset, h.name, where);
+                }
+            }
+        }
+
         public override Playable CreatePlayable(PlayableGraph graph, GameObject go)
         {
             var root = Playable.Create(graph, m_Tracks.Count);
