@@ -14,7 +14,7 @@
 // another user's chat camera picture (voice chat) and a panel's picture (a shared camera on its image) with their size
 // and the colour at their centre whenever that colour changes, an avatar's motion (its animation manager's state, an
 // emote or back to idle) whenever it changes, and an avatar (the own one and the others') once it stands still at a new
-// place (its model's feet).
+// place (its model's feet); a light whose intensity or colour changes (a timeline playing it) with its new values.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,6 +38,7 @@ namespace Player
         Delta.Device.CameraMode cameraMode = Delta.Device.CameraMode.None;
         readonly Dictionary<Slider, float> sliders = new Dictionary<Slider, float>();
         readonly Dictionary<Component, string> chats = new Dictionary<Component, string>();
+        readonly Dictionary<Light, (float, Color)> lights = new Dictionary<Light, (float, Color)>();
 
         void LateUpdate()
         {
@@ -103,6 +104,12 @@ namespace Player
             {
                 chats[row] = row.GetLogNodeData().text;
                 Debug.Log("Player: the user sees " + row.GetLogNodeData().account_name + " say \"" + chats[row] + "\" in the chat log");
+            }
+            foreach (var light in FindObjectsOfType<Light>())
+            {
+                var shine = (light.intensity, light.color);
+                if (lights.TryGetValue(light, out var was) && !was.Equals(shine)) Debug.Log("Player: the user sees " + light.name + " shine at intensity " + light.intensity.ToString("0.00") + ", " + light.color);
+                lights[light] = shine;
             }
         }
 

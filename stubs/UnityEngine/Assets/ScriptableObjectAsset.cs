@@ -7,6 +7,7 @@
 // "frequency": hz} (blank samples), an audio mixer, {"m_Script": "UnityEngine.Audio.AudioMixer", "groups": ["Name", ...],
 // "exposed": [{"name": "Parameter", "value": v}, ...]} (its exposed parameters at their snapshot values),
 // and a render texture, {"m_Script": "UnityEngine.RenderTexture", "width": w, "height": h} (what a camera draws into).
+// A timeline also reads its tracks and clips (TimelineAsset.Read in Playables/Timeline.cs).
 // As in the engine, loading the same asset again gives the same object while it lives.
 using System;
 using System.Collections.Generic;
@@ -58,6 +59,7 @@ namespace UnityEngine
                     }
                     if (!(asset is AudioClip) && !(asset is Audio.AudioMixer)) JsonUtility.FromJsonOverwrite(json, asset);
                     foreach (var parameter in header.exposed) (asset as Audio.AudioMixer)?.Expose(parameter.name, parameter.value);
+                    (asset as Timeline.TimelineAsset)?.Read(json, file);
                     asset.name = Path.GetFileName(path);
                     s_loaded[file] = asset;
                 }
@@ -85,6 +87,7 @@ namespace UnityEngine
                 return null;
             }
             JsonUtility.FromJsonOverwrite(json, asset);
+            (asset as Timeline.TimelineAsset)?.Read(json, where);
             asset.name = name;
             return asset;
         }
