@@ -120,18 +120,18 @@ namespace GameServer
                             }
                     return list;
                 };
-            // A room has one intercom, open all day; its staff is the room's first member (the booth's host).
+            // A room has one intercom, the world's, open all day; its staff is the room's first member (the booth's host).
             json["intercom/info"] = f => new JObject
             {
                 ["intercomList"] = new JArray(new JObject
                 {
-                    ["intercomName"] = "intercom " + Get(f, "room_id"), ["startTime"] = "0:00", ["endTime"] = "0:00",
+                    ["intercomName"] = WorldIntercom, ["startTime"] = "0:00", ["endTime"] = "0:00",
                     ["characterUuidList"] = new JArray(UuidsIn(Int(f, "room_id")).Take(1)),
                 }),
             };
             json["intercom/my_info"] = f => WithAccount(f, a => new JObject
             {
-                ["intercomName"] = UuidsIn(Int(f, "room_id")).FirstOrDefault() == a.Uuid ? "intercom " + Get(f, "room_id") : "",
+                ["intercomName"] = UuidsIn(Int(f, "room_id")).FirstOrDefault() == a.Uuid ? WorldIntercom : "",
             });
             // Booth items a user picked up at an event (the purchase history): each gets an image id of its own.
             json["booth/item/add"] = f => WithAccount(f, a =>

@@ -213,7 +213,10 @@ namespace GameServer
                         Component("IwSdk.Component.Gimmick.Gadget.IW_Thumbnail", new JObject { ["gimmickName_"] = ShareMonitor, ["thumbnailFileName_"] = ShareMonitor + ".png" }),
                         Component("UnityEngine.UI.Image")),
                     Node("trigger", new JArray(Component("IwSdk.Component.Gimmick.IW_GimmickTriggerCluster", new JObject { ["trigger_"] = 2 })),   // INTERACT
-                        Node("notify", new JArray(Component("IwSdk.Component.Gimmick.Action.IW_GimmickAction_LocalNotify", new JObject { ["NotifyType"] = 8 }))))));   // Advocacy_WildCard
+                        Node("notify", new JArray(Component("IwSdk.Component.Gimmick.Action.IW_GimmickAction_LocalNotify", new JObject { ["NotifyType"] = 8 }))))),   // Advocacy_WildCard
+                IntercomBooth(),
+                ScoreButton(),
+                RankingBoard());
             return new JObject
             {
                 ["name"] = code,

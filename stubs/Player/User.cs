@@ -11,7 +11,8 @@
 // another user's chat camera picture (voice chat) and a panel's picture (a shared camera on its image) with their size
 // and the colour at their centre whenever that colour changes, an avatar's motion (its animation manager's state, an
 // emote or back to idle) whenever it changes, and an avatar (the own one and the others') once it stands still at a new
-// place (its model's feet).
+// place (its model's feet); the ranking window and the intercom's popups when they open and the toast's messages, with
+// their texts.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,6 +33,7 @@ namespace Player
         readonly Dictionary<IwSdk.Component.Gimmick.Gadget.IW_Thumbnail, Color> panels = new Dictionary<IwSdk.Component.Gimmick.Gadget.IW_Thumbnail, Color>();
         readonly Dictionary<Delta.Avatar.AnimationManager, Delta.Avatar.AnimationManager.AnimationType> motions = new Dictionary<Delta.Avatar.AnimationManager, Delta.Avatar.AnimationManager.AnimationType>();
         readonly Dictionary<object, Vector3[]> avatars = new Dictionary<object, Vector3[]>();
+        readonly Dictionary<Component, string> notices = new Dictionary<Component, string>();
 
         void LateUpdate()
         {
@@ -76,6 +78,16 @@ namespace Player
                 if (!avatars.TryGetValue(a.Key, out var was)) avatars[a.Key] = was = new[] { pos, new Vector3(0, float.NaN, 0) };
                 if (pos == was[0] && pos != was[1]) Debug.Log("Player: the user sees " + a.Value.Item1 + " at " + (was[1] = pos));
                 was[0] = pos;
+            }
+            // The ranking window and the intercom's popups when they open, and the toast whenever its message changes: their texts.
+            var notes = FindObjectsOfType<Delta.Ui.Common.RankingWindow>().Cast<Component>().Concat(FindObjectsOfType<Delta.Ui.Common.PopupBaseIntercom>())
+                .Concat(FindObjectsOfType<Delta.Ui.Common.ToastMessageManager>().Select(t => t.GetComponentInChildren<Text>()).Where(t => t != null));
+            foreach (var note in notes)
+            {
+                string texts = string.Join(" | ", note.GetComponentsInChildren<Text>().Select(t => (t.text ?? "").Replace("\n", " ")).Where(t => t != ""));
+                if (notices.TryGetValue(note, out var was) && (was == texts || !(note is Text))) continue;
+                notices[note] = texts;
+                Debug.Log("Player: the user sees " + (note is Text ? "the toast" : note.name.Replace("(Clone)", "")) + ": " + texts);
             }
         }
 
