@@ -221,7 +221,10 @@ namespace GameServer
                     Node("trigger", new JArray(Component("IwSdk.Component.Gimmick.IW_GimmickTriggerCluster", new JObject { ["trigger_"] = 2 })),   // INTERACT
                         Node("notify", new JArray(Component("IwSdk.Component.Gimmick.Action.IW_GimmickAction_LocalNotify", new JObject { ["NotifyType"] = 8 }))))),   // Advocacy_WildCard
                 Booths(),
-                StageLight());
+                StageLight(),
+                IntercomBooth(),
+                ScoreButton(),
+                RankingBoard());
             return new JObject
             {
                 ["name"] = code,

@@ -14,7 +14,9 @@
 // another user's chat camera picture (voice chat) and a panel's picture (a shared camera on its image) with their size
 // and the colour at their centre whenever that colour changes, an avatar's motion (its animation manager's state, an
 // emote or back to idle) whenever it changes, and an avatar (the own one and the others') once it stands still at a new
-// place (its model's feet); a light whose intensity or colour changes (a timeline playing it) with its new values.
+// place (its model's feet); a light whose intensity or colour changes (a timeline playing it) with its new values; the
+// ranking window and the intercom's popups when they open and the toast's messages, with their texts; another user's
+// chat balloon and each new row of the chat log; the camera mode when it changes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -39,6 +41,7 @@ namespace Player
         readonly Dictionary<Slider, float> sliders = new Dictionary<Slider, float>();
         readonly Dictionary<Component, string> chats = new Dictionary<Component, string>();
         readonly Dictionary<Light, (float, Color)> lights = new Dictionary<Light, (float, Color)>();
+        readonly Dictionary<Component, string> notices = new Dictionary<Component, string>();
 
         void LateUpdate()
         {
@@ -110,6 +113,16 @@ namespace Player
                 var shine = (light.intensity, light.color);
                 if (lights.TryGetValue(light, out var was) && !was.Equals(shine)) Debug.Log("Player: the user sees " + light.name + " shine at intensity " + light.intensity.ToString("0.00") + ", " + light.color);
                 lights[light] = shine;
+            }
+            // The ranking window and the intercom's popups when they open, and the toast whenever its message changes: their texts.
+            var notes = FindObjectsOfType<Delta.Ui.Common.RankingWindow>().Cast<Component>().Concat(FindObjectsOfType<Delta.Ui.Common.PopupBaseIntercom>())
+                .Concat(FindObjectsOfType<Delta.Ui.Common.ToastMessageManager>().Select(t => t.GetComponentInChildren<Text>()).Where(t => t != null));
+            foreach (var note in notes)
+            {
+                string texts = string.Join(" | ", note.GetComponentsInChildren<Text>().Select(t => (t.text ?? "").Replace("\n", " ")).Where(t => t != ""));
+                if (notices.TryGetValue(note, out var was) && (was == texts || !(note is Text))) continue;
+                notices[note] = texts;
+                Debug.Log("Player: the user sees " + (note is Text ? "the toast" : note.name.Replace("(Clone)", "")) + ": " + texts);
             }
         }
 
