@@ -63,8 +63,8 @@ namespace GameServer
             };
             json["gimmick_content/list"] = f => new JObject
             {
-                // no content is registered for a gimmick here: each kind's list is empty
-                ["gimmickPdf"] = new JArray(), ["gimmickMovieOnDemand"] = new JArray(), ["gimmickMovieLive"] = new JArray(),
+                // no content is registered for a gimmick here but the content board's document (HttpApi.World.Share.cs)
+                ["gimmickPdf"] = new JArray(ContentBoardPdf()), ["gimmickMovieOnDemand"] = new JArray(), ["gimmickMovieLive"] = new JArray(),
                 ["gimmickWebview"] = new JArray(), ["gimmickBrowser"] = new JArray(), ["gimmickImage"] = new JArray(),
                 ["gimmickPikeViewer"] = new JArray(), ["gimmickVoiceChatArea"] = new JArray(),
                 // but the world's share monitor, set up as a share camera anyone may use, shown within 10 m
@@ -185,9 +185,10 @@ namespace GameServer
         /// The world: a scene named by the code whose root holds the world and its parameter, a spawn point, a plain ground
         /// (a box collider whose top is at height 0) and two
         /// lifts, synchronised gimmicks (UUIDs 1 and 2) that rise (to 1 and 2) when the user enters lift A's collider (a trigger)
-        /// or presses E (lift B's key-down trigger), and a share-camera panel; no art.
+        /// or presses E (lift B's key-down trigger), a share-camera panel, and the PDF bank, content board and shop stand
+        /// (HttpApi.World.Share.cs); no art.
         /// </summary>
-        static JObject WorldBundle(string code)
+        JObject WorldBundle(string code)
         {
             JObject Lift(string name, int uuid, float height, JObject trigger)
             {
@@ -213,7 +214,10 @@ namespace GameServer
                         Component("IwSdk.Component.Gimmick.Gadget.IW_Thumbnail", new JObject { ["gimmickName_"] = ShareMonitor, ["thumbnailFileName_"] = ShareMonitor + ".png" }),
                         Component("UnityEngine.UI.Image")),
                     Node("trigger", new JArray(Component("IwSdk.Component.Gimmick.IW_GimmickTriggerCluster", new JObject { ["trigger_"] = 2 })),   // INTERACT
-                        Node("notify", new JArray(Component("IwSdk.Component.Gimmick.Action.IW_GimmickAction_LocalNotify", new JObject { ["NotifyType"] = 8 }))))));   // Advocacy_WildCard
+                        Node("notify", new JArray(Component("IwSdk.Component.Gimmick.Action.IW_GimmickAction_LocalNotify", new JObject { ["NotifyType"] = 8 }))))),   // Advocacy_WildCard
+                PdfBankNode(),
+                ContentBoardNode(),
+                ShopStandNode());
             return new JObject
             {
                 ["name"] = code,

@@ -84,6 +84,8 @@ namespace GameServer
             AddRoomAnswers();
             AddServiceAnswers();
             AddAvatarPlatformAnswers();
+            AddWorldShareAnswers();
+            AddWebViewAnswers();
         }
 
         partial void AddTitleAnswers();
@@ -94,6 +96,8 @@ namespace GameServer
         partial void AddRoomAnswers();
         partial void AddServiceAnswers();
         partial void AddAvatarPlatformAnswers();
+        partial void AddWorldShareAnswers();
+        partial void AddWebViewAnswers();
 
         public void Start()
         {
@@ -145,7 +149,7 @@ namespace GameServer
                         log("http " + known + " -> 404");
                         return;
                     }
-                    Reply(c, 200, "application/octet-stream", bytes);
+                    Reply(c, 200, PagePrefixes.Contains(prefix) ? "text/html; charset=utf-8" : "application/octet-stream", bytes);
                     log("http " + known + " -> " + bytes.Length + " bytes");
                     return;
                 }
@@ -258,11 +262,11 @@ namespace GameServer
 
         JObject CheckVersion(Dictionary<string, string> f)
         {
-            // The client's own version is the current one; the other servers are this one (empty).
+            // The client's own version is the current one; the other servers are this one (empty), the web view server its web root.
             return new JObject
             {
                 ["appVersion"] = Get(f, "app_version"), ["appStoreUrl"] = "", ["assetBundleServerUrl"] = "",
-                ["webViewServerUrl"] = "", ["isReviewVersion"] = 0, ["reviewServerUrl"] = "", ["resWebServerUrl"] = "",
+                ["webViewServerUrl"] = WebViewServerUrl, ["isReviewVersion"] = 0, ["reviewServerUrl"] = "", ["resWebServerUrl"] = "",
             };
         }
 
@@ -348,7 +352,7 @@ namespace GameServer
                 ["binaryCode"] = WorldBinaryCode, ["binarySize"] = 0, ["binaryVersion"] = WorldBinaryVersion, ["characterId"] = 0, ["eventId"] = 0,
                 ["nearDistance"] = NearDistance, ["farDistance"] = FarDistance,
                 ["conversationalDistance"] = ConversationalDistance, ["audibleDistance"] = AudibleDistance, ["roomJoinRealNum"] = usersIn((ulong)id).Count,
-                ["roomJoinMaxNum"] = RoomCapacity, ["roomProfile"] = "", ["staffCharacters"] = new JArray(),
+                ["roomJoinMaxNum"] = RoomCapacity, ["roomProfile"] = "", ["staffCharacters"] = RoomStaff(uuid),
             };
         }
 
@@ -371,7 +375,8 @@ namespace GameServer
 
         JObject RoomAllow(Dictionary<string, string> f)
         {
-            // The realtime server is this stand-in's own record port.
+            // The realtime server is this stand-in's own record port. The first account allowed in exhibits there.
+            NoteExhibitor(f);
             var room = Room(Get(f, "room_uuid"));
             room["allowJoin"] = "true";
             room["host"] = "127.0.0.1";

@@ -8,8 +8,9 @@
 // --hold KEY=SECONDS: the user holds that key (a KeyCode name, e.g. W) for that long, then releases it; a press or release
 // is put down after the frame's updates, so every script sees it once, in the next frame, as the engine would.
 // What the user sees of the world: a synchronised gimmick that moves (a lift rising) is logged with where it now is,
-// another user's chat camera picture (voice chat) and a panel's picture (a shared camera on its image) with their size
-// and the colour at their centre whenever that colour changes, an avatar's motion (its animation manager's state, an
+// another user's chat camera picture (voice chat), a panel's picture (a shared camera or a PDF page on its image) and the
+// share popup's picture with their size and the colour at their centre whenever either changes, a web view's address
+// whenever it changes, an avatar's motion (its animation manager's state, an
 // emote or back to idle) whenever it changes, and an avatar (the own one and the others') once it stands still at a new
 // place (its model's feet).
 using System;
@@ -29,7 +30,8 @@ namespace Player
         Action keys;
         readonly Dictionary<ImageDistribution.WebCamImage, Color32> cameras = new Dictionary<ImageDistribution.WebCamImage, Color32>();
         readonly Dictionary<IwSdk.Component.Gimmick.IW_GimmickSynchronize, Vector3> gimmicks = new Dictionary<IwSdk.Component.Gimmick.IW_GimmickSynchronize, Vector3>();
-        readonly Dictionary<IwSdk.Component.Gimmick.Gadget.IW_Thumbnail, Color> panels = new Dictionary<IwSdk.Component.Gimmick.Gadget.IW_Thumbnail, Color>();
+        readonly Dictionary<Image, string> panels = new Dictionary<Image, string>();
+        readonly Dictionary<Vuplex.WebView.BaseWebViewPrefab, string> webViews = new Dictionary<Vuplex.WebView.BaseWebViewPrefab, string>();
         readonly Dictionary<Delta.Avatar.AnimationManager, Delta.Avatar.AnimationManager.AnimationType> motions = new Dictionary<Delta.Avatar.AnimationManager, Delta.Avatar.AnimationManager.AnimationType>();
         readonly Dictionary<object, Vector3[]> avatars = new Dictionary<object, Vector3[]>();
 
@@ -50,14 +52,23 @@ namespace Player
                 cameras[cam] = colour;
                 Debug.Log("Player: the user sees the chat camera of " + cam.voiceChatInfo.userBaseInfoDisplayController.uuid + ": " + texture.width + "x" + texture.height + ", colour " + colour.r + "," + colour.g + "," + colour.b);
             }
-            foreach (var panel in FindObjectsOfType<IwSdk.Component.Gimmick.Gadget.IW_Thumbnail>())
+            // the world's panels and the share popup's screen
+            var screens = FindObjectsOfType<Delta.Ui.GameMenu.ShareContent.ShareContentPopup>().SelectMany(p => p.GetComponentsInChildren<Image>().Where(i => i.name == "screen_"));
+            foreach (var panel in FindObjectsOfType<IwSdk.Component.Gimmick.Gadget.IW_Thumbnail>().Select(t => t.GetComponent<Image>()).Concat(screens))
             {
-                var picture = panel.GetComponent<Image>()?.sprite?.texture;
+                var picture = panel?.sprite?.texture;
                 if (picture == null) continue;
-                var centre = picture.GetPixel(picture.width / 2, picture.height / 2);
-                if (panels.TryGetValue(panel, out var was) && was == centre) continue;
-                panels[panel] = centre;
-                Debug.Log("Player: the user sees " + panel.name + " show a " + picture.width + "x" + picture.height + " picture, " + centre + " at its centre");
+                var seen = " show a " + picture.width + "x" + picture.height + " picture, " + picture.GetPixel(picture.width / 2, picture.height / 2) + " at its centre";
+                if (panels.TryGetValue(panel, out var was) && was == seen) continue;
+                panels[panel] = seen;
+                Debug.Log("Player: the user sees " + (panel.GetComponentInParent<Delta.Ui.GameMenu.ShareContent.ShareContentPopup>() != null ? "the share popup" : panel.name) + seen);
+            }
+            foreach (var view in FindObjectsOfType<Vuplex.WebView.BaseWebViewPrefab>())
+            {
+                var url = (view.WebView as Vuplex.WebView.StandInWebView)?.Url;
+                if (url == null || webViews.TryGetValue(view, out var was) && was == url) continue;
+                webViews[view] = url;
+                Debug.Log("Player: the user sees a web view of " + url);
             }
             foreach (var avatar in FindObjectsOfType<Delta.Avatar.AnimationManager>())
             {

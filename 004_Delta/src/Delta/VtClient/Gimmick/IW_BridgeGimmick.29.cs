@@ -543,7 +543,7 @@ namespace Delta.VtClient.Gimmick
 		private Color originAmbientColor = Color.black;
 
 		//------------ 暗証番号変数 ------------//
-		private static string PDF_ID_KEY = "PDF_ID_KEY_PLACEHOLDER";
+		private static string PDF_ID_KEY = "PDF_ID_KEY_PLACEHOLDER0000000000";
 		private static byte[] PDF_ID_IVVEC = { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 0, 1, 2, 3, 4, 5 }; //id用iv
 
 		//------------ Holder状態確認 ------------//

@@ -1,0 +1,117 @@
+using System.Net;
+using Delta.Core.Utility;
+using Delta.Ui.Common;
+using Delta.Ui.GameMenu.ShareContent;
+using Delta.VtClient;
+using Delta.Webview;
+using IwSdk.Common.Constant;
+using IwSdk.Component.Gimmick.Action;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Delta.Tests.P004
+{
+    /// <summary>The served world's content board and shop stand, pressed by user A (WorldTests' users, with its helpers).</summary>
+    public partial class WorldTests
+    {
+        /// <summary>The user points at the object from the camera and clicks, as the Player's press does: the bridge selects
+        /// the gimmick the ray hits first and runs its press triggers.</summary>
+        static void Click(GameObject go)
+        {
+            var bridge = IW_Bridge.Instance.BridgeGimmick;
+            var eye = Delta.Device.DeviceTypeManager.Instance.Camera_.transform.position;
+            var box = go.GetComponent<BoxCollider>();
+            bridge.UpdateGimmickSelect(new Ray(eye, go.transform.position + box.center - eye), false, out _, Delta.Device.HandControllerBase.HandType.R);
+            Assert.True(bridge.UpdateGimmickExecute(Delta.Device.HandControllerBase.HandType.R), "nothing happens on " + go.name);
+        }
+
+        static void Press(Component popup, string button)
+        {
+            var t = popup.transform.Find(button);
+            Assert.True(t.gameObject.activeInHierarchy, button + " is not shown");
+            t.GetComponent<UiColliderBase>().ButtonAction_play();
+        }
+
+        static Vector2Int Shown(Image image) => image.sprite == null ? Vector2Int.zero : new Vector2Int(image.sprite.texture.width, image.sprite.texture.height);
+
+        /// <summary>
+        /// The faults: the world had no content board; the PDF cache's key was no AES key, so a downloaded document was
+        /// never kept and the share popup never opened. A, the room's exhibitor (its first one in), presses the board: its
+        /// document (pages of 400x300 and 300x400) opens in the share popup; A shares it and turns to page 2, which the board shows.
+        /// </summary>
+        [Fact]
+        public void ContentBoard_PressedOpensItsDocumentInTheSharePopup_AndASharedPageTurnsTheBoard()
+        {
+            EnterWorld(JoinBoth(connect: false).Item1);
+            var board = GameObject.Find("ContentBoard");
+            var notify = board.GetComponentInChildren<IW_GimmickAction_LocalNotify>();
+            Assert.True(EngineLoop.TickUntil(() => notify.NotifyType == IW_LocalNotifyType.Advocacy_WildCard_ModelURL
+                && board.GetComponent<IwSdk.Component.Gimmick.IW_GimmickSynchronize>().EntityID != 0, 600), string.Join("\n", ServerLog));
+
+            Click(board);
+            PdfContentViewer viewer = null;
+            Assert.True(EngineLoop.TickUntil(() => (viewer = Object.FindObjectOfType<PdfContentViewer>()) != null, 600), string.Join("\n", ServerLog));
+            var screen = viewer.transform.Find("screen_").GetComponent<Image>();
+            Assert.Equal(new Vector2Int(1365, 1024), Shown(screen));   // page 1, 1024 high
+
+            // the exhibitor's popup offers the share: A starts it and confirms
+            Press(viewer, "callbackerShareStart_");
+            Press(PopupManager.Instance.GetPopup<Common2ButtonPopup>(), "Button1");
+            Assert.True(EngineLoop.TickUntil(() => ServerSaw("share_pdf/play") && ShareContentManager.Instance.IsShareHostByMySelf(), 600), string.Join("\n", ServerLog));
+            Press(viewer, "callbackerNext_");
+            Assert.Equal(new Vector2Int(768, 1024), Shown(screen));
+            var boardImage = board.GetComponent<Image>();
+            Assert.True(EngineLoop.TickUntil(() => Shown(boardImage) == new Vector2Int(300, 400), 600), "the board shows " + Shown(boardImage));
+        }
+
+        /// <summary>The fault: the world had no pay gimmick. A presses the shop stand: the shop's page opens in the web view
+        /// on the stand-in's address, and the page takes no payment.</summary>
+        [Fact]
+        public void ShopStand_PressedOpensTheShopsPageInTheWebView_OnTheStandInsAddress()
+        {
+            EnterWorld(JoinBoth(connect: false).Item1);
+            WebviewControl.Instance.Initialized();   // as AppStarter's boot does
+            Click(GameObject.Find("ShopStand"));
+            Vuplex.WebView.CanvasWebViewPrefab view = null;
+            Assert.True(EngineLoop.TickUntil(() => (view = Object.FindObjectOfType<Vuplex.WebView.CanvasWebViewPrefab>()) != null, 100));
+            string url = ((Vuplex.WebView.StandInWebView)view.WebView).Url;
+            Assert.Equal("http://127.0.0.1:" + Server.HttpPort + "/shop/stand-in-product-1", url);
+            using (var web = new WebClient()) Assert.Contains("Not paid", web.DownloadString(url));
+        }
+    }
+
+    /// <summary>The web view server check_version names, as the boot (AppStarter) takes it.</summary>
+    [Collection("Engine")]
+    public class WebViewServerTests : ClientTest
+    {
+        public WebViewServerTests() { TitleTests.BootAfresh(); }
+
+        public override void Dispose()
+        {
+            TitleTests.BootAfresh();
+            base.Dispose();
+        }
+
+        /// <summary>The fault: check_version named no web view server, so the terms page's address had no host.</summary>
+        [Fact]
+        public void Boot_TakesTheStandInsWebRootAsTheWebViewServer_WhoseTermsPageAnswers()
+        {
+            var go = new GameObject("AppStarter");
+            go.SetActive(false);
+            var starter = go.AddComponent<AppStarter>();
+            starter.projectId = AppConfig.ProjectId.Delta;
+            starter.flowType = AppConfig.FlowType.Basic;
+            starter.ConnectURLtype = Delta.Network.WebRequest.WebRequestManager.ConnectURLtype.Release;
+            starter.SSLEnabled = false;
+            go.SetActive(true);
+            // the boot goes on to the title after its version check
+            string title = SceneManager.SceneName.Normerel_Title.ToString();
+            Assert.True(EngineLoop.TickUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == title, 3000), string.Join("\n", ServerLog));
+            string terms = WebviewControl.Instance.TermsOfServiceURL;
+            Assert.Equal("http://127.0.0.1:" + Server.HttpPort + "/web_view/termsofservice", terms);
+            using (var web = new WebClient()) Assert.Contains("termsofservice", web.DownloadString(terms));
+        }
+    }
+}
