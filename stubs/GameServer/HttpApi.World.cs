@@ -65,8 +65,8 @@ namespace GameServer
             };
             json["gimmick_content/list"] = f => new JObject
             {
-                // no content is registered for a gimmick here: each kind's list is empty
-                ["gimmickPdf"] = new JArray(), ["gimmickMovieOnDemand"] = new JArray(), ["gimmickMovieLive"] = new JArray(),
+                // no content is registered for a gimmick here but the content board's document (HttpApi.World.Share.cs)
+                ["gimmickPdf"] = new JArray(ContentBoardPdf()), ["gimmickMovieOnDemand"] = new JArray(), ["gimmickMovieLive"] = new JArray(),
                 ["gimmickWebview"] = new JArray(), ["gimmickBrowser"] = new JArray(), ["gimmickImage"] = new JArray(),
                 ["gimmickPikeViewer"] = new JArray(), ["gimmickVoiceChatArea"] = new JArray(),
                 // but the world's share monitor, set up as a share camera anyone may use, shown within 10 m
@@ -188,9 +188,9 @@ namespace GameServer
         /// (a box collider whose top is at height 0) and two
         /// lifts, synchronised gimmicks (UUIDs 1 and 2) that rise (to 1 and 2) when the user enters lift A's collider (a trigger)
         /// or presses E (lift B's key-down trigger), a share-camera panel, a no-speaking area, a booth and a stage light with its
-        /// timeline; no art.
+        /// timeline, an intercom, a score button and a ranking board, and the PDF bank, content board and shop stand; no art.
         /// </summary>
-        static JObject WorldBundle(string code)
+        JObject WorldBundle(string code)
         {
             JObject Lift(string name, int uuid, float height, JObject trigger)
             {
@@ -224,7 +224,10 @@ namespace GameServer
                 StageLight(),
                 IntercomBooth(),
                 ScoreButton(),
-                RankingBoard());
+                RankingBoard(),
+                PdfBankNode(),
+                ContentBoardNode(),
+                ShopStandNode());
             return new JObject
             {
                 ["name"] = code,

@@ -85,6 +85,8 @@ namespace GameServer
             AddServiceAnswers();
             AddAvatarPlatformAnswers();
             AddStaffAnswers();
+            AddWorldShareAnswers();
+            AddWebViewAnswers();
         }
 
         partial void AddTitleAnswers();
@@ -96,6 +98,8 @@ namespace GameServer
         partial void AddServiceAnswers();
         partial void AddAvatarPlatformAnswers();
         partial void AddStaffAnswers();
+        partial void AddWorldShareAnswers();
+        partial void AddWebViewAnswers();
 
         public void Start()
         {
@@ -147,7 +151,7 @@ namespace GameServer
                         log("http " + known + " -> 404");
                         return;
                     }
-                    Reply(c, 200, "application/octet-stream", bytes);
+                    Reply(c, 200, PagePrefixes.Contains(prefix) ? "text/html; charset=utf-8" : "application/octet-stream", bytes);
                     log("http " + known + " -> " + bytes.Length + " bytes");
                     return;
                 }
@@ -260,11 +264,11 @@ namespace GameServer
 
         JObject CheckVersion(Dictionary<string, string> f)
         {
-            // The client's own version is the current one; the other servers are this one (empty).
+            // The client's own version is the current one; the other servers are this one (empty), the web view server its web root.
             return new JObject
             {
                 ["appVersion"] = Get(f, "app_version"), ["appStoreUrl"] = "", ["assetBundleServerUrl"] = "",
-                ["webViewServerUrl"] = "", ["isReviewVersion"] = 0, ["reviewServerUrl"] = "", ["resWebServerUrl"] = "",
+                ["webViewServerUrl"] = WebViewServerUrl, ["isReviewVersion"] = 0, ["reviewServerUrl"] = "", ["resWebServerUrl"] = "",
             };
         }
 

@@ -45,11 +45,7 @@ namespace Delta.Tests.P004
             var sync = stage.GetComponent<IwSdk.Component.Gimmick.IW_GimmickSynchronize>();
             Assert.True(EngineLoop.TickUntil(() => sync.EntityID != 0, 600), Seen);
 
-            // the user points at it from the camera and clicks, as the Player does
-            var bridge = IW_Bridge.Instance.BridgeGimmick;
-            var eye = DeviceTypeManager.Instance.Camera_.transform.position;
-            bridge.UpdateGimmickSelect(new Ray(eye, stage.transform.position - eye), false, out _, HandControllerBase.HandType.R);
-            Assert.True(bridge.UpdateGimmickExecute(HandControllerBase.HandType.R));
+            Click("Stage Light");
 
             // the play goes out on the light's entity (B gets it) and, back from the room, the clip turns the light red
             var light = stage.GetComponent<Light>();

@@ -15,19 +15,6 @@ namespace Delta.Tests.P004
     /// <summary>The served world's intercom and ranking gimmicks, pressed by user A (WorldTests' users, with its helpers).</summary>
     public partial class WorldTests
     {
-        /// <summary>
-        /// A clicks the world object as the user's pointer does (the Player's --press): the bridge selects the gimmick that a
-        /// ray from the user's eye at the spawn hits first and runs its INTERACT triggers.
-        /// </summary>
-        static bool PressFromSpawn(string name)
-        {
-            var box = GameObject.Find(name).GetComponent<BoxCollider>();
-            var eye = new Vector3(0, 1.88f, -2.73f);
-            var bridge = IW_Bridge.Instance.BridgeGimmick;
-            bridge.UpdateGimmickSelect(new Ray(eye, box.transform.position + box.center - eye), false, out _, Delta.Device.HandControllerBase.HandType.R);
-            return bridge.UpdateGimmickExecute(Delta.Device.HandControllerBase.HandType.R);
-        }
-
         /// <summary>A logs in again (new keys), so that the server, which takes a request naming no account as the latest
         /// login's, takes A's client's requests as A's.</summary>
         void LogInAgain()
@@ -53,7 +40,7 @@ namespace Delta.Tests.P004
                 var intercom = CallIntercomManager.Instance;
                 Assert.True(EngineLoop.TickUntil(() => intercom.normalUserController != null && intercom.intercomData?.Count == 1, 600), Seen);
 
-                Assert.True(PressFromSpawn("Intercom"));
+                Click("Intercom");
                 Assert.True(intercom.normalUserController.isPushCallButton);
                 Assert.Equal("呼出中です。今しばらくお待ちください。", intercom.intercomPopup.popupObj.transform.Find("BG/Frame/TitleBar/title").GetComponent<Text>().text);
                 // the staff gets the call: from A, for the world's intercom
@@ -83,9 +70,9 @@ namespace Delta.Tests.P004
 
             // A's press on the score adds its 10 points; its press on the ranking shows A second of the room's two
             var score = GameObject.Find("Score").GetComponent<IwSdk.Component.SaveData.IW_SaveData>();
-            Assert.True(PressFromSpawn("Score"));
+            Click("Score");
             Assert.True(EngineLoop.TickUntil(() => score.CurrentPoint() == 10, 600), Seen);
-            Assert.True(PressFromSpawn("Ranking"));
+            Click("Ranking");
             RankingWindow window = null;
             Assert.True(EngineLoop.TickUntil(() => (window = Object.FindObjectOfType<RankingWindow>()) != null, 600), Seen);
             Assert.Equal("Score ranking", window.titleText.text);

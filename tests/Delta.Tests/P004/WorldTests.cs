@@ -63,6 +63,19 @@ namespace Delta.Tests.P004
             base.Dispose();
         }
 
+        /// <summary>The user clicks a world gimmick, as the Player's press does: the bridge selects what the ray from the
+        /// user's camera to its box hits first and runs its press triggers.</summary>
+        static void Click(string name)
+        {
+            var go = GameObject.Find(name);
+            var box = go.GetComponent<BoxCollider>();
+            var at = box != null ? go.transform.position + box.center : go.transform.position;
+            var eye = Delta.Device.DeviceTypeManager.Instance.Camera_.transform.position;
+            var bridge = IW_Bridge.Instance.BridgeGimmick;
+            bridge.UpdateGimmickSelect(new Ray(eye, at - eye), false, out _, Delta.Device.HandControllerBase.HandType.R);
+            Assert.True(bridge.UpdateGimmickExecute(Delta.Device.HandControllerBase.HandType.R), "nothing happens on " + name);
+        }
+
         JObject Post(string path, params string[] fields)
         {
             using (var web = new WebClient())
