@@ -31,6 +31,10 @@ namespace Delta.Tests.P004
             string title = SceneManager.SceneName.Normerel_Title.ToString();
             Assert.True(EngineLoop.TickUntil(() => loaded.Contains(title), 3000), "scenes loaded: " + string.Join(", ", loaded));
             Assert.True(ServerSaw("check_version"));
+            // its web view server is the one check_version names (it named none, so the terms page had no host)
+            string terms = Delta.Webview.WebviewControl.Instance.TermsOfServiceURL;
+            Assert.Equal("http://127.0.0.1:" + Server.HttpPort + "/web_view/termsofservice", terms);
+            using (var web = new System.Net.WebClient()) Assert.Contains("termsofservice", web.DownloadString(terms));
         }
     }
 }

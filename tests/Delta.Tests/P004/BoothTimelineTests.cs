@@ -2,7 +2,6 @@ using System.Linq;
 using Delta.Device;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
-using Delta.VtClient;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;

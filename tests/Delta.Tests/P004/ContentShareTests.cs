@@ -1,8 +1,6 @@
 using System.Net;
-using Delta.Core.Utility;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu.ShareContent;
-using Delta.VtClient;
 using Delta.Webview;
 using IwSdk.Common.Constant;
 using IwSdk.Component.Gimmick.Action;
@@ -73,39 +71,6 @@ namespace Delta.Tests.P004
             string url = ((Vuplex.WebView.StandInWebView)view.WebView).Url;
             Assert.Equal("http://127.0.0.1:" + Server.HttpPort + "/shop/stand-in-product-1", url);
             using (var web = new WebClient()) Assert.Contains("Not paid", web.DownloadString(url));
-        }
-    }
-
-    /// <summary>The web view server check_version names, as the boot (AppStarter) takes it.</summary>
-    [Collection("Engine")]
-    public class WebViewServerTests : ClientTest
-    {
-        public WebViewServerTests() { TitleTests.BootAfresh(); }
-
-        public override void Dispose()
-        {
-            TitleTests.BootAfresh();
-            base.Dispose();
-        }
-
-        /// <summary>The fault: check_version named no web view server, so the terms page's address had no host.</summary>
-        [Fact]
-        public void Boot_TakesTheStandInsWebRootAsTheWebViewServer_WhoseTermsPageAnswers()
-        {
-            var go = new GameObject("AppStarter");
-            go.SetActive(false);
-            var starter = go.AddComponent<AppStarter>();
-            starter.projectId = AppConfig.ProjectId.Delta;
-            starter.flowType = AppConfig.FlowType.Basic;
-            starter.ConnectURLtype = Delta.Network.WebRequest.WebRequestManager.ConnectURLtype.Release;
-            starter.SSLEnabled = false;
-            go.SetActive(true);
-            // the boot goes on to the title after its version check
-            string title = SceneManager.SceneName.Normerel_Title.ToString();
-            Assert.True(EngineLoop.TickUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == title, 3000), string.Join("\n", ServerLog));
-            string terms = WebviewControl.Instance.TermsOfServiceURL;
-            Assert.Equal("http://127.0.0.1:" + Server.HttpPort + "/web_view/termsofservice", terms);
-            using (var web = new WebClient()) Assert.Contains("termsofservice", web.DownloadString(terms));
         }
     }
 }

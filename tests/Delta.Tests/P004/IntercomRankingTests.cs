@@ -4,7 +4,6 @@ using Delta.Core.Utility;
 using Delta.Network.RealTime;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
-using Delta.VtClient;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;

@@ -52,7 +52,7 @@ namespace Delta.Tests.P004
         }
 
         /// <summary>A process boots once (AppStarter keeps that in a static): each test's new engine boots afresh.</summary>
-        internal static void BootAfresh()
+        static void BootAfresh()
         {
             typeof(AppStarter).GetField("initialized_", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         }
