@@ -19,7 +19,7 @@ namespace GameServer
 
         /// <summary>The one world every room shows: its binary code and version.</summary>
         public const string WorldBinaryCode = "wld_00000000-0000-4000-8000-000000000001";
-        const int WorldBinaryVersion = 1, AvatarBinaryVersion = 1;
+        const int WorldBinaryVersion = 2, AvatarBinaryVersion = 1;
         /// <summary>The gimmick name of the world's share monitor.</summary>
         const string ShareMonitor = "ShareMonitor";
         /// <summary>The name of the world's no-speaking area.</summary>
