@@ -19,10 +19,7 @@ namespace GameServer
         static JObject Pressable(string name, float x, float y, float z, JArray components, JObject action)
         {
             components.AddFirst(Component("IwSdk.Component.Gimmick.IW_GimmickBase"));
-            components.Add(Component("UnityEngine.BoxCollider", new JObject
-            {
-                ["m_Center"] = new JObject { ["x"] = x, ["y"] = y, ["z"] = z }, ["m_Size"] = new JObject { ["x"] = 0.3, ["y"] = 0.5, ["z"] = 0.5 },
-            }));
+            components.Add(Box(x, y, z, 0.3f, 0.5f, 0.5f));
             return Node(name, components,
                 Node("trigger", new JArray(Component("IwSdk.Component.Gimmick.IW_GimmickTriggerCluster", new JObject { ["trigger_"] = 2 })),   // INTERACT
                     Node("action", new JArray(action))));

@@ -41,9 +41,10 @@ namespace GameServer
             };
         }
 
-        static JObject Box(float x, float y, float z)
+        /// <summary>A box collider centred at (x, y, z), a panel's (1 by 1, 0.1 deep) unless another size is given.</summary>
+        static JObject Box(float x, float y, float z, float width = 1, float height = 1, float depth = 0.1f)
         {
-            return Component("UnityEngine.BoxCollider", JObject.FromObject(new { m_Center = new { x, y, z }, m_Size = new { x = 1, y = 1, z = 0.1 } }));
+            return Component("UnityEngine.BoxCollider", JObject.FromObject(new { m_Center = new { x, y, z }, m_Size = new { x = width, y = height, z = depth } }));
         }
 
         /// <summary>
