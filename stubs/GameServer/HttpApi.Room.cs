@@ -59,7 +59,7 @@ namespace GameServer
                 ["eventTicketExamInfos"] = new JArray(), ["eventTicketBoughtInfos"] = new JArray(),
             };
             json["ticket/check"] = f => WithAccount(f, a => new JObject { ["haveTicket"] = TicketsOf(a).Contains(Int(f, "event_id")) });
-            json["ticket/event_info"] = f => new JObject();
+            json["ticket/event_info"] = TicketEventInfo;
             json["tip/use"] = UseTip;
             json["emote/shortcut/update"] = f => WithAccount(f, a =>
             {
@@ -203,7 +203,7 @@ namespace GameServer
         /// <summary>The event a ticket code opens: its number follows from the code.</summary>
         static int EventOf(string code) { return 1 + (int)((uint)code.Aggregate(7, (h, ch) => h * 31 + char.ToUpperInvariant(ch)) % 100000); }
 
-        /// <summary>An event and its one area, a room (and its world) whose UUID follows from the event's number; it runs for EventDays from its first day.</summary>
+        /// <summary>An event and its one area, a room (and its world) whose UUID follows from the event's number (the night hall's event also has the night hall, HttpApi.World.Change.cs); it runs for EventDays from its first day.</summary>
         JObject EventTicket(int eventId)
         {
             DateTime start;
@@ -225,7 +225,7 @@ namespace GameServer
                 ["isUseCamera"] = true, ["isProfileExchange"] = true, ["eventStatus"] = 0, ["periodSetting"] = 0,
                 ["startDate"] = start.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), ["endDate"] = start.AddDays(EventDays).ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture),
                 ["enabledDevicePC"] = true, ["enabledDeviceSmartPhone"] = true, ["joinTotal"] = room["roomJoinRealNum"],
-                ["eventAreaInfos"] = new JArray(area),
+                ["eventAreaInfos"] = WithNightHall(eventId, area),
             };
         }
 

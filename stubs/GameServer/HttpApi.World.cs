@@ -17,9 +17,9 @@ namespace GameServer
     {
         const int CategoryWorld = 1, CategoryAvatar = 2;
 
-        /// <summary>The one world every room shows: its binary code and version.</summary>
+        /// <summary>The world every room shows (but the night hall, HttpApi.World.Change.cs): its binary code and version.</summary>
         public const string WorldBinaryCode = "wld_00000000-0000-4000-8000-000000000001";
-        const int WorldBinaryVersion = 2, AvatarBinaryVersion = 1;
+        const int WorldBinaryVersion = 3, AvatarBinaryVersion = 1;
         /// <summary>The gimmick name of the world's share monitor.</summary>
         const string ShareMonitor = "ShareMonitor";
         /// <summary>The name of the world's no-speaking area.</summary>
@@ -107,7 +107,7 @@ namespace GameServer
 
         bool Known(string code, int category)
         {
-            return category == CategoryWorld ? code == WorldBinaryCode : category == CategoryAvatar && AvatarOwner(code) != null;
+            return category == CategoryWorld ? code == WorldBinaryCode || code == NightWorldBinaryCode : category == CategoryAvatar && AvatarOwner(code) != null;
         }
 
         JObject AvatarInfo(Dictionary<string, string> f)
@@ -137,7 +137,7 @@ namespace GameServer
         byte[] Binary(string code, int category)
         {
             if (!Known(code, category)) return null;
-            var bundle = category == CategoryWorld ? WorldBundle(code) : AvatarBundle(code);
+            var bundle = category == CategoryWorld ? code == NightWorldBinaryCode ? NightWorldBundle(code) : WorldBundle(code) : AvatarBundle(code);
             byte[] plain = Encoding.UTF8.GetBytes(bundle.ToString(Newtonsoft.Json.Formatting.None));
             using (var aes = Aes.Create())
             {
@@ -188,7 +188,8 @@ namespace GameServer
         /// (a box collider whose top is at height 0) and two
         /// lifts, synchronised gimmicks (UUIDs 1 and 2) that rise (to 1 and 2) when the user enters lift A's collider (a trigger)
         /// or presses E (lift B's key-down trigger), a share-camera panel, a no-speaking area, a booth and a stage light with its
-        /// timeline, an intercom, a score button and a ranking board, and the PDF bank, content board and shop stand; no art.
+        /// timeline, an intercom, a score button and a ranking board, the PDF bank, content board and shop stand, and the world
+        /// gate; no art.
         /// </summary>
         JObject WorldBundle(string code)
         {
@@ -227,7 +228,8 @@ namespace GameServer
                 RankingBoard(),
                 PdfBankNode(),
                 ContentBoardNode(),
-                ShopStandNode());
+                ShopStandNode(),
+                WorldGateNode());
             return new JObject
             {
                 ["name"] = code,

@@ -348,14 +348,14 @@ namespace GameServer
         {
             if (string.IsNullOrEmpty(uuid)) uuid = "00000000-0000-5000-8000-000000000001";
             int id = 1 + (int)((uint)uuid.Aggregate(17, (h, ch) => h * 31 + ch) % 1000000);
-            return new JObject
+            return InNightHall(uuid, new JObject
             {
                 ["roomUuid"] = uuid, ["roomId"] = id, ["roomName"] = "room " + id,
                 ["binaryCode"] = WorldBinaryCode, ["binarySize"] = 0, ["binaryVersion"] = WorldBinaryVersion, ["characterId"] = 0, ["eventId"] = 0,
                 ["nearDistance"] = NearDistance, ["farDistance"] = FarDistance,
                 ["conversationalDistance"] = ConversationalDistance, ["audibleDistance"] = AudibleDistance, ["roomJoinRealNum"] = usersIn((ulong)id).Count,
                 ["roomJoinMaxNum"] = RoomCapacity, ["roomProfile"] = "", ["staffCharacters"] = new JArray(),
-            };
+            });
         }
 
         /// <summary>The characters joined to the room's world on the realtime port now.</summary>
