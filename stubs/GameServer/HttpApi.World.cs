@@ -189,7 +189,7 @@ namespace GameServer
         /// lifts, synchronised gimmicks (UUIDs 1 and 2) that rise (to 1 and 2) when the user enters lift A's collider (a trigger)
         /// or presses E (lift B's key-down trigger), a share-camera panel, a no-speaking area, a booth and a stage light with its
         /// timeline, an intercom, a score button and a ranking board, the PDF bank, content board and shop stand, and the world
-        /// gate; no art.
+        /// gate, book stand and OBS panel; no art.
         /// </summary>
         JObject WorldBundle(string code)
         {
@@ -229,7 +229,9 @@ namespace GameServer
                 PdfBankNode(),
                 ContentBoardNode(),
                 ShopStandNode(),
-                WorldGateNode());
+                WorldGateNode(),
+                BookStandNode(),
+                ObsPanelNode());
             return new JObject
             {
                 ["name"] = code,
