@@ -16,8 +16,9 @@
 // whenever it changes, an avatar's motion (its animation manager's state, an
 // emote or back to idle) whenever it changes, and an avatar (the own one and the others') once it stands still at a new
 // place (its model's feet); a light whose intensity or colour changes (a timeline playing it) with its new values; the
-// ranking window and the intercom's popups when they open and the toast's messages, with their texts; another user's
-// chat balloon and each new row of the chat log; the camera mode when it changes.
+// ranking window, the intercom's popups, the world change's, age-limit, four-button and OK popups and a world gimmick's
+// operation UI (the OBS panel) when they open and the toast's messages, with their texts; another user's chat balloon and
+// each new row of the chat log; the camera mode and the world the user is in when they change.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,6 +45,7 @@ namespace Player
         readonly Dictionary<Component, string> chats = new Dictionary<Component, string>();
         readonly Dictionary<Light, (float, Color)> lights = new Dictionary<Light, (float, Color)>();
         readonly Dictionary<Component, string> notices = new Dictionary<Component, string>();
+        IwSdk.Component.Gimmick.World.IW_World world;
 
         void LateUpdate()
         {
@@ -51,6 +53,8 @@ namespace Player
             keys = null;
             if (Delta.Device.CameraModeManager.CurrentCameraMode != cameraMode)
                 Debug.Log("Player: the user sees through the " + (cameraMode = Delta.Device.CameraModeManager.CurrentCameraMode) + " camera");
+            if (IwSdk.Component.Gimmick.World.IW_World.GetWorld() != world && (world = IwSdk.Component.Gimmick.World.IW_World.GetWorld()) != null)
+                Debug.Log("Player: the user sees the world " + world.name + " (" + world.gameObject.scene.name + ")");
             foreach (var g in IwSdk.Component.Gimmick.IW_GimmickSynchronize.SyncList.Where(g => g != null))
             {
                 if (gimmicks.TryGetValue(g, out var was) && was != g.transform.position) Debug.Log("Player: the user sees " + g.name + " at " + g.transform.position);
@@ -125,15 +129,17 @@ namespace Player
                 if (lights.TryGetValue(light, out var was) && !was.Equals(shine)) Debug.Log("Player: the user sees " + light.name + " shine at intensity " + light.intensity.ToString("0.00") + ", " + light.color);
                 lights[light] = shine;
             }
-            // The ranking window and the intercom's popups when they open, and the toast whenever its message changes: their texts.
+            // The ranking window, the intercom's and other popups and the OBS panel when they open, and the toast whenever its message changes: their texts.
             var notes = FindObjectsOfType<Delta.Ui.Common.RankingWindow>().Cast<Component>().Concat(FindObjectsOfType<Delta.Ui.Common.PopupBaseIntercom>())
+                .Concat(FindObjectsOfType<Delta.Ui.Common.PopupSetWorld>()).Concat(FindObjectsOfType<Delta.Ui.Common.PopupAgeLimit>()).Concat(FindObjectsOfType<Delta.Ui.Common.Common4ButtonPopup>())
+                .Concat(FindObjectsOfType<Delta.Ui.Common.PopupCommonOk>()).Concat(FindObjectsOfType<IW_BridgeGimmickUI>())
                 .Concat(FindObjectsOfType<Delta.Ui.Common.ToastMessageManager>().Select(t => t.GetComponentInChildren<Text>()).Where(t => t != null));
             foreach (var note in notes)
             {
                 string texts = string.Join(" | ", note.GetComponentsInChildren<Text>().Select(t => (t.text ?? "").Replace("\n", " ")).Where(t => t != ""));
                 if (notices.TryGetValue(note, out var was) && (was == texts || !(note is Text))) continue;
                 notices[note] = texts;
-                Debug.Log("Player: the user sees " + (note is Text ? "the toast" : note.name.Replace("(Clone)", "")) + ": " + texts);
+                Debug.Log("Player: the user sees " + (note is Text ? "the toast" : note.name.Replace("(Clone)", "")) + (texts == "" ? "" : ": " + texts));
             }
         }
 
