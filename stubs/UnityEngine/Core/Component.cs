@@ -9,7 +9,8 @@ namespace UnityEngine
     {
         internal GameObject m_gameObject;
 
-        public Component() { m_gameObject = GameObject.s_constructingOwner; }
+        // A component made with new (not by AddComponent, e.g. in another component's field) is on no object.
+        public Component() { if (GetType() == GameObject.s_constructingType) m_gameObject = GameObject.s_constructingOwner; }
 
         public GameObject gameObject { get { return m_gameObject; } }
         public Transform transform { get { return m_gameObject == null ? null : m_gameObject.m_transform; } }

@@ -18,6 +18,7 @@ namespace UnityEngine
         string m_tag = "Untagged";
 
         [ThreadStatic] internal static GameObject s_constructingOwner;
+        [ThreadStatic] internal static Type s_constructingType;
 
         public GameObject() : this("New Game Object") { }
 
@@ -78,10 +79,12 @@ namespace UnityEngine
         internal Component CreateComponent(Type type)
         {
             var prev = s_constructingOwner;
+            var prevType = s_constructingType;
             s_constructingOwner = this;
+            s_constructingType = type;
             Component c;
             try { c = (Component)Activator.CreateInstance(type, true); }
-            finally { s_constructingOwner = prev; }
+            finally { s_constructingOwner = prev; s_constructingType = prevType; }
             c.m_gameObject = this;
             m_components.Add(c);
             EngineLoop.World.AddComponent(c);

@@ -32,7 +32,8 @@ namespace UnityEngine
 
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
-        static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.m_destroyed; }
+        // as in the engine, a component on no object (made with new) is null too
+        static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.m_destroyed || o is Component c && c.m_gameObject == null; }
 
         public static bool operator ==(Object x, Object y)
         {
