@@ -1,10 +1,12 @@
 // Stand-in for AVPro Video's MediaPlayer, ApplyToMesh, DisplayUGUI and the demos' MediaPlayerUI (RenderHeads.Media.AVProVideo).
 // Nothing is decoded, drawn or heard: the player keeps a playback clock that runs on the engine's frames while
 // playing, with pause, stop, rewind, seek and loop. The duration of a local MP4/MOV file is read from its
-// movie header ('mvhd' box); for any other media it stays unknown (0).
+// movie header ('mvhd' box); an http(s) URL's from the header of its download (on a worker thread), known from the
+// first frame after it has come in, as a player learns it on loading; for any other media it stays unknown (0).
 using System;
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 using UnityEngine;
 
 namespace RenderHeads.Media.AVProVideo
@@ -44,6 +46,7 @@ namespace RenderHeads.Media.AVProVideo
         private bool playing;
         private bool paused;
         private bool finished;
+        private Task<double> loading;
 
         public bool Loop { get; set; }
         public float AudioVolume { get; set; } = 1f;
@@ -55,6 +58,8 @@ namespace RenderHeads.Media.AVProVideo
         {
             mediaPath = ResolvePath(pathType, path);
             duration = ReadDuration(mediaPath);
+            string url = mediaPath;
+            loading = url != null && (url.StartsWith("http://") || url.StartsWith("https://")) ? Task.Run(() => DownloadDuration(url)) : null;
             currentTime = 0;
             playing = false;
             paused = false;
@@ -116,6 +121,10 @@ namespace RenderHeads.Media.AVProVideo
 
         private void Update()
         {
+            if (loading != null && loading.IsCompleted) {
+                duration = loading.Result;
+                loading = null;
+            }
             if (!playing) {
                 return;
             }
@@ -163,6 +172,19 @@ namespace RenderHeads.Media.AVProVideo
                 }
             }
             catch (IOException) {
+                return 0;
+            }
+        }
+
+        private static double DownloadDuration(string url)
+        {
+            try {
+                using (var web = new System.Net.WebClient())
+                using (var reader = new BinaryReader(new MemoryStream(web.DownloadData(url)))) {
+                    return FindMovieHeader(reader, reader.BaseStream.Length);
+                }
+            }
+            catch (Exception e) when (e is System.Net.WebException || e is IOException) {
                 return 0;
             }
         }
