@@ -17,7 +17,8 @@
 // emote or back to idle) whenever it changes, and an avatar (the own one and the others') once it stands still at a new
 // place (its model's feet); a light whose intensity or colour changes (a timeline playing it) with its new values; the
 // ranking window and the intercom's popups when they open and the toast's messages, with their texts; another user's
-// chat balloon and each new row of the chat log; the camera mode when it changes.
+// chat balloon and each new row of the chat log; the camera mode when it changes; a world monitor when its screen
+// starts playing a video, with the video's URL.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,6 +45,7 @@ namespace Player
         readonly Dictionary<Component, string> chats = new Dictionary<Component, string>();
         readonly Dictionary<Light, (float, Color)> lights = new Dictionary<Light, (float, Color)>();
         readonly Dictionary<Component, string> notices = new Dictionary<Component, string>();
+        readonly Dictionary<string, string> monitors = new Dictionary<string, string>();
 
         void LateUpdate()
         {
@@ -124,6 +126,13 @@ namespace Player
                 var shine = (light.intensity, light.color);
                 if (lights.TryGetValue(light, out var was) && !was.Equals(shine)) Debug.Log("Player: the user sees " + light.name + " shine at intensity " + light.intensity.ToString("0.00") + ", " + light.color);
                 lights[light] = shine;
+            }
+            foreach (var monitor in Delta.Ui.World.VideoSelector.PlayersEx)
+            {
+                var player = monitor.Value.screen?.Player;
+                string url = player != null && player.Control.IsPlaying() ? monitor.Value.Path : null;
+                if (url != null && (!monitors.TryGetValue(monitor.Key, out var was) || was != url)) Debug.Log("Player: the user sees " + monitor.Key + " play " + url);
+                monitors[monitor.Key] = url;
             }
             // The ranking window and the intercom's popups when they open, and the toast whenever its message changes: their texts.
             var notes = FindObjectsOfType<Delta.Ui.Common.RankingWindow>().Cast<Component>().Concat(FindObjectsOfType<Delta.Ui.Common.PopupBaseIntercom>())
