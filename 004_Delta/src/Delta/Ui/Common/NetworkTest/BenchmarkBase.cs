@@ -20,7 +20,8 @@ namespace Delta.Ui.Common.NetworkTest
     public abstract class BenchmarkBase : MonoBehaviour
     {
         public const string NetworkErrorPDF = "https://webserver.example/xrcloud/network/network.pdf";
-        protected const string GetServerUrl = "https://webserver.example/NetworkTest/serverData_";
+        // The test data's host comes from the setting DELTA_NETWORK_TEST_SERVER (default: its own host).
+        protected static string GetServerUrl { get { return (Environment.GetEnvironmentVariable("DELTA_NETWORK_TEST_SERVER") ?? "https://webserver.example") + "/NetworkTest/serverData_"; } }
         /// <summary>
         /// This value is in milliseconds, so it is 10 seconds.
         /// </summary>
