@@ -88,6 +88,7 @@ namespace GameServer
             AddWorldShareAnswers();
             AddWebViewAnswers();
             AddWorldVideoAnswers();
+            AddNetworkTestAnswers();
         }
 
         partial void AddTitleAnswers();
@@ -102,6 +103,7 @@ namespace GameServer
         partial void AddWorldShareAnswers();
         partial void AddWebViewAnswers();
         partial void AddWorldVideoAnswers();
+        partial void AddNetworkTestAnswers();
 
         public void Start()
         {
