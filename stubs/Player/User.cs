@@ -18,7 +18,8 @@
 // place (its model's feet); a light whose intensity or colour changes (a timeline playing it) with its new values; the
 // ranking window and the intercom's popups when they open and the toast's messages, with their texts; another user's
 // chat balloon and each new row of the chat log; the camera mode when it changes; a world monitor when its screen
-// starts playing a video, with the video's URL.
+// starts playing a video, with the video's URL; the title's network test: its progress line and each row of its log
+// when it shows something new (a step, its result, the speed, the verdict), without the dots that run while a step waits.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -46,6 +47,7 @@ namespace Player
         readonly Dictionary<Light, (float, Color)> lights = new Dictionary<Light, (float, Color)>();
         readonly Dictionary<Component, string> notices = new Dictionary<Component, string>();
         readonly Dictionary<string, string> monitors = new Dictionary<string, string>();
+        readonly Dictionary<Transform, string> testRows = new Dictionary<Transform, string>();
 
         void LateUpdate()
         {
@@ -133,6 +135,18 @@ namespace Player
                 string url = player != null && player.Control.IsPlaying() ? monitor.Value.Path : null;
                 if (url != null && (!monitors.TryGetValue(monitor.Key, out var was) || was != url)) Debug.Log("Player: the user sees " + monitor.Key + " play " + url);
                 monitors[monitor.Key] = url;
+            }
+            foreach (var test in FindObjectsOfType<Delta.Ui.Common.NetworkTest.NetworkTestPopup>())
+            {
+                var log = test.transform.Find("ScrollView/Viewport/Content");
+                foreach (var row in new[] { test.transform.Find("Progress") }.Concat(Enumerable.Range(0, log?.childCount ?? 0).Select(i => log.GetChild(i))).Where(r => r != null))
+                {
+                    var texts = row.GetComponentsInChildren<Text>().Select(t => System.Text.RegularExpressions.Regex.Replace(t.text ?? "", "<[^>]*>", "").Replace("\n", " ").Trim()).Where(t => t.Trim('.') != "");
+                    string shown = string.Join(" ", texts);
+                    if (shown == "" || testRows.TryGetValue(row, out var was) && was == shown) continue;
+                    testRows[row] = shown;
+                    Debug.Log("Player: the user sees the network test: " + shown);
+                }
             }
             // The ranking window and the intercom's popups when they open, and the toast whenever its message changes: their texts.
             var notes = FindObjectsOfType<Delta.Ui.Common.RankingWindow>().Cast<Component>().Concat(FindObjectsOfType<Delta.Ui.Common.PopupBaseIntercom>())
