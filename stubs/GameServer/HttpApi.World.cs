@@ -188,8 +188,8 @@ namespace GameServer
         /// (a box collider whose top is at height 0) and two
         /// lifts, synchronised gimmicks (UUIDs 1 and 2) that rise (to 1 and 2) when the user enters lift A's collider (a trigger)
         /// or presses E (lift B's key-down trigger), a share-camera panel, a no-speaking area, a booth and a stage light with its
-        /// timeline, an intercom, a score button and a ranking board, the PDF bank, content board and shop stand, and the world
-        /// gate, book stand and OBS panel; no art.
+        /// timeline, an intercom, a score button and a ranking board, the PDF bank, content board and shop stand, the world
+        /// gate, book stand and OBS panel, and a video monitor; no art.
         /// </summary>
         JObject WorldBundle(string code)
         {
@@ -231,7 +231,8 @@ namespace GameServer
                 ShopStandNode(),
                 WorldGateNode(),
                 BookStandNode(),
-                ObsPanelNode());
+                ObsPanelNode(),
+                VideoMonitorNode());
             return new JObject
             {
                 ["name"] = code,

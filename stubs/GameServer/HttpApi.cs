@@ -87,6 +87,8 @@ namespace GameServer
             AddStaffAnswers();
             AddWorldShareAnswers();
             AddWebViewAnswers();
+            AddWorldVideoAnswers();
+            AddNetworkTestAnswers();
         }
 
         partial void AddTitleAnswers();
@@ -100,6 +102,8 @@ namespace GameServer
         partial void AddStaffAnswers();
         partial void AddWorldShareAnswers();
         partial void AddWebViewAnswers();
+        partial void AddWorldVideoAnswers();
+        partial void AddNetworkTestAnswers();
 
         public void Start()
         {

@@ -18,7 +18,9 @@
 // place (its model's feet); a light whose intensity or colour changes (a timeline playing it) with its new values; the
 // ranking window, the intercom's popups, the world change's, age-limit, four-button and OK popups and a world gimmick's
 // operation UI (the OBS panel) when they open and the toast's messages, with their texts; another user's chat balloon and
-// each new row of the chat log; the camera mode and the world the user is in when they change.
+// each new row of the chat log; the camera mode and the world the user is in when they change; a world monitor when its
+// screen starts playing a video, with the video's URL; the title's network test: its progress line and each row of its log
+// when it shows something new (a step, its result, the speed, the verdict), without the dots that run while a step waits.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -46,6 +48,8 @@ namespace Player
         readonly Dictionary<Light, (float, Color)> lights = new Dictionary<Light, (float, Color)>();
         readonly Dictionary<Component, string> notices = new Dictionary<Component, string>();
         IwSdk.Component.Gimmick.World.IW_World world;
+        readonly Dictionary<string, string> monitors = new Dictionary<string, string>();
+        readonly Dictionary<Transform, string> testRows = new Dictionary<Transform, string>();
 
         void LateUpdate()
         {
@@ -128,6 +132,25 @@ namespace Player
                 var shine = (light.intensity, light.color);
                 if (lights.TryGetValue(light, out var was) && !was.Equals(shine)) Debug.Log("Player: the user sees " + light.name + " shine at intensity " + light.intensity.ToString("0.00") + ", " + light.color);
                 lights[light] = shine;
+            }
+            foreach (var monitor in Delta.Ui.World.VideoSelector.PlayersEx)
+            {
+                var player = monitor.Value.screen?.Player;
+                string url = player != null && player.Control.IsPlaying() ? monitor.Value.Path : null;
+                if (url != null && (!monitors.TryGetValue(monitor.Key, out var was) || was != url)) Debug.Log("Player: the user sees " + monitor.Key + " play " + url);
+                monitors[monitor.Key] = url;
+            }
+            foreach (var test in FindObjectsOfType<Delta.Ui.Common.NetworkTest.NetworkTestPopup>())
+            {
+                var log = test.transform.Find("ScrollView/Viewport/Content");
+                foreach (var row in new[] { test.transform.Find("Progress") }.Concat(Enumerable.Range(0, log?.childCount ?? 0).Select(i => log.GetChild(i))).Where(r => r != null))
+                {
+                    var texts = row.GetComponentsInChildren<Text>().Select(t => System.Text.RegularExpressions.Regex.Replace(t.text ?? "", "<[^>]*>", "").Replace("\n", " ").Trim()).Where(t => t.Trim('.') != "");
+                    string shown = string.Join(" ", texts);
+                    if (shown == "" || testRows.TryGetValue(row, out var was) && was == shown) continue;
+                    testRows[row] = shown;
+                    Debug.Log("Player: the user sees the network test: " + shown);
+                }
             }
             // The ranking window, the intercom's and other popups and the OBS panel when they open, and the toast whenever its message changes: their texts.
             var notes = FindObjectsOfType<Delta.Ui.Common.RankingWindow>().Cast<Component>().Concat(FindObjectsOfType<Delta.Ui.Common.PopupBaseIntercom>())
