@@ -11,6 +11,7 @@ export DELTA_SERVER=${DELTA_SERVER:-127.0.0.1:8080/}
 export DELTA_VOICE_SERVER=${DELTA_VOICE_SERVER:-127.0.0.1}
 export DELTA_TRANSLATE_SERVER=${DELTA_TRANSLATE_SERVER:-http://127.0.0.1:8090}
 export DELTA_SPEECH_SERVER=${DELTA_SPEECH_SERVER:-http://127.0.0.1:8090}
+export DELTA_NETWORK_TEST_SERVER=${DELTA_NETWORK_TEST_SERVER:-http://127.0.0.1:8080}
 # The avatar platform's stand-ins run in the GameServer stand-in under /avatar-platform/; its platform issues the API key.
 export AVATAR_PLATFORM_HOST=${AVATAR_PLATFORM_HOST:-http://127.0.0.1:8080/avatar-platform/hub}
 export VRC_PLATFORM_URL_ROOT=${VRC_PLATFORM_URL_ROOT:-"http://127.0.0.1:8080/avatar-platform/vrc/{1}/{2}/{3}/"}
