@@ -215,7 +215,7 @@ namespace GameServer
             {
                 ["binaryCode"] = room["binaryCode"], ["binaryVersion"] = room["binaryVersion"], ["id"] = eventId, ["name"] = "area " + eventId, ["description"] = "",
                 ["thumbnailBinaryCode"] = "", ["roomUuid"] = uuid, ["isOfficialWorld"] = true, ["isParallel"] = false,
-                ["needPassword"] = false, ["roomPassword"] = "", ["joinNum"] = room["roomJoinRealNum"], ["joinRealNum"] = room["roomJoinRealNum"],
+                ["needPassword"] = RoomPassword(uuid) != null, ["roomPassword"] = "", ["joinNum"] = room["roomJoinRealNum"], ["joinRealNum"] = room["roomJoinRealNum"],
                 ["joinMax"] = RoomCapacity, ["parallelInfos"] = new JArray(), ["isUseDefaultAvatar"] = true, ["eventAvatarInfos"] = new JArray(),
                 ["nearCastRanges"] = new JArray(), ["roomId"] = room["roomId"], ["nearDistance"] = NearDistance, ["farDistance"] = FarDistance,
             };

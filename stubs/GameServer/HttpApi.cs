@@ -87,6 +87,8 @@ namespace GameServer
             AddStaffAnswers();
             AddWorldShareAnswers();
             AddWebViewAnswers();
+            AddOperatorAnswers();
+            AddAppUpdateAnswers();
         }
 
         partial void AddTitleAnswers();
@@ -100,6 +102,8 @@ namespace GameServer
         partial void AddStaffAnswers();
         partial void AddWorldShareAnswers();
         partial void AddWebViewAnswers();
+        partial void AddOperatorAnswers();
+        partial void AddAppUpdateAnswers();
 
         public void Start()
         {
