@@ -16,8 +16,9 @@
 // whenever it changes, an avatar's motion (its animation manager's state, an
 // emote or back to idle) whenever it changes, and an avatar (the own one and the others') once it stands still at a new
 // place (its model's feet); a light whose intensity or colour changes (a timeline playing it) with its new values; the
-// ranking window and the intercom's popups when they open and the toast's messages, with their texts; another user's
-// chat balloon and each new row of the chat log; the camera mode when it changes.
+// ranking window, the intercom's popups, the error, input and progress popups when they open and the toast's messages,
+// with their texts; another user's chat balloon and each new row of the chat log; the camera mode when it changes; the
+// developer's debug view when it comes up and when its panel opens.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -125,8 +126,9 @@ namespace Player
                 if (lights.TryGetValue(light, out var was) && !was.Equals(shine)) Debug.Log("Player: the user sees " + light.name + " shine at intensity " + light.intensity.ToString("0.00") + ", " + light.color);
                 lights[light] = shine;
             }
-            // The ranking window and the intercom's popups when they open, and the toast whenever its message changes: their texts.
+            // The ranking window, the intercom's, error, input and progress popups when they open, and the toast whenever its message changes: their texts.
             var notes = FindObjectsOfType<Delta.Ui.Common.RankingWindow>().Cast<Component>().Concat(FindObjectsOfType<Delta.Ui.Common.PopupBaseIntercom>())
+                .Concat(FindObjectsOfType<Delta.Ui.Common.ErrorPopup>()).Concat(FindObjectsOfType<Delta.Ui.Common.PopupCommonInput>()).Concat(FindObjectsOfType<Delta.Ui.Common.PopupCommonProgress>())
                 .Concat(FindObjectsOfType<Delta.Ui.Common.ToastMessageManager>().Select(t => t.GetComponentInChildren<Text>()).Where(t => t != null));
             foreach (var note in notes)
             {
@@ -134,6 +136,14 @@ namespace Player
                 if (notices.TryGetValue(note, out var was) && (was == texts || !(note is Text))) continue;
                 notices[note] = texts;
                 Debug.Log("Player: the user sees " + (note is Text ? "the toast" : note.name.Replace("(Clone)", "")) + ": " + texts);
+            }
+            // The developer's debug view: its opening button when it comes up, its frame rate line when the user opens it.
+            foreach (var debug in FindObjectsOfType<Delta.Core.Utility.DebugInformation2>().Where(d => d.initialized))
+            {
+                string state = debug.Fps.gameObject.activeInHierarchy ? "open" : "closed";
+                if (notices.TryGetValue(debug, out var was) && was == state) continue;
+                notices[debug] = state;
+                Debug.Log("Player: the user sees the debug view" + (state == "open" ? ": " + debug.Fps.text.Replace("\n", ", ") : "'s opening button"));
             }
         }
 
