@@ -13,7 +13,7 @@ namespace Delta.Tests.P004
 {
     /// <summary>An event's staff, who log in from its link with the token the event gave them, and the edit menu of its room.</summary>
     [Collection("Engine")]
-    public class StaffEditTests : ClientTest
+    public partial class StaffEditTests : ClientTest
     {
         // the event of ServiceSeed.json, its room and the tokens it gave to a guest and to staff
         const string EventRoom = "6f1c2a4e-0b1d-5e7a-9c3f-2d8e4b6a1c01", GuestToken = "guest-0001-a7c3", StaffToken = "staff-0001-5e2b";

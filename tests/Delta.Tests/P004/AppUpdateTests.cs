@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using Delta.Core.Utility;
+using Delta.Network.WebRequest;
+using Delta.Ui.Common;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Delta.Tests.P004
+{
+    /// <summary>The title's update prompt: the server names a newer app version (the stand-in's GAMESERVER_LATEST_APP_VERSION).</summary>
+    public partial class TitleTests
+    {
+        [Fact]
+        public void ANewerAppVersion_IsOfferedAtTheTitle_AndItsInstallerDownloaded()
+        {
+            bool osChecked = OSVersionChecker.versionChecked;
+            Environment.SetEnvironmentVariable("GAMESERVER_LATEST_APP_VERSION", "2.0.0");
+            try
+            {
+                OSVersionChecker.versionChecked = true;     // the OS warning answered earlier in the process
+                var go = new GameObject("AppStarter");
+                go.SetActive(false);
+                var starter = go.AddComponent<AppStarter>();
+                starter.projectId = AppConfig.ProjectId.Delta;
+                starter.flowType = AppConfig.FlowType.Ticket;
+                starter.ConnectURLtype = WebRequestManager.ConnectURLtype.Release;
+                starter.SSLEnabled = false;
+                go.SetActive(true);
+
+                // the title's version check offers the update; OK downloads the installer under the progress popup
+                Assert.True(EngineLoop.TickUntil(() => Popup<PopupCommonOk>() != null, 3000), string.Join("\n", ServerLog));
+                Popup<PopupCommonOk>().Decision();
+                Assert.True(EngineLoop.TickUntil(() => Popup<PopupCommonProgress>() != null, 600), string.Join("\n", ServerLog));
+                string installer = Path.Combine(Application.temporaryCachePath, "setup.zip");
+                Assert.True(EngineLoop.TickUntil(() => File.Exists(installer) && new FileInfo(installer).Length == 22, 600), string.Join("\n", ServerLog));
+                Assert.True(ServerSaw("app/Delta-2.0.0.zip -> 22 bytes"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GAMESERVER_LATEST_APP_VERSION", null);
+                OSVersionChecker.versionChecked = osChecked;
+            }
+        }
+    }
+}
