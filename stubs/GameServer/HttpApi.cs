@@ -89,6 +89,8 @@ namespace GameServer
             AddWebViewAnswers();
             AddWorldVideoAnswers();
             AddNetworkTestAnswers();
+            AddOperatorAnswers();
+            AddAppUpdateAnswers();
         }
 
         partial void AddTitleAnswers();
@@ -104,6 +106,8 @@ namespace GameServer
         partial void AddWebViewAnswers();
         partial void AddWorldVideoAnswers();
         partial void AddNetworkTestAnswers();
+        partial void AddOperatorAnswers();
+        partial void AddAppUpdateAnswers();
 
         public void Start()
         {

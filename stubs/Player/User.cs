@@ -16,11 +16,12 @@
 // whenever it changes, an avatar's motion (its animation manager's state, an
 // emote or back to idle) whenever it changes, and an avatar (the own one and the others') once it stands still at a new
 // place (its model's feet); a light whose intensity or colour changes (a timeline playing it) with its new values; the
-// ranking window, the intercom's popups, the world change's, age-limit, four-button and OK popups and a world gimmick's
-// operation UI (the OBS panel) when they open and the toast's messages, with their texts; another user's chat balloon and
-// each new row of the chat log; the camera mode and the world the user is in when they change; a world monitor when its
-// screen starts playing a video, with the video's URL; the title's network test: its progress line and each row of its log
-// when it shows something new (a step, its result, the speed, the verdict), without the dots that run while a step waits.
+// ranking window, the intercom's and the other popups and a world gimmick's operation UI (the OBS panel) when they open
+// and the toast's messages, with their texts; another user's chat balloon and each new row of the chat log; the camera
+// mode and the world the user is in when they change; a world monitor when its screen starts playing a video, with the
+// video's URL; the title's network test: its progress line and each row of its log when it shows something new (a step,
+// its result, the speed, the verdict), without the dots that run while a step waits; the developer's debug view when it
+// comes up and when its panel opens.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -152,10 +153,8 @@ namespace Player
                     Debug.Log("Player: the user sees the network test: " + shown);
                 }
             }
-            // The ranking window, the intercom's and other popups and the OBS panel when they open, and the toast whenever its message changes: their texts.
-            var notes = FindObjectsOfType<Delta.Ui.Common.RankingWindow>().Cast<Component>().Concat(FindObjectsOfType<Delta.Ui.Common.PopupBaseIntercom>())
-                .Concat(FindObjectsOfType<Delta.Ui.Common.PopupSetWorld>()).Concat(FindObjectsOfType<Delta.Ui.Common.PopupAgeLimit>()).Concat(FindObjectsOfType<Delta.Ui.Common.Common4ButtonPopup>())
-                .Concat(FindObjectsOfType<Delta.Ui.Common.PopupCommonOk>()).Concat(FindObjectsOfType<IW_BridgeGimmickUI>())
+            // The popups, the intercom's and the OBS panel when they open, and the toast whenever its message changes: their texts.
+            var notes = FindObjectsOfType<Delta.Ui.Common.PopupBase>().Cast<Component>().Concat(FindObjectsOfType<Delta.Ui.Common.PopupBaseIntercom>()).Concat(FindObjectsOfType<IW_BridgeGimmickUI>())
                 .Concat(FindObjectsOfType<Delta.Ui.Common.ToastMessageManager>().Select(t => t.GetComponentInChildren<Text>()).Where(t => t != null));
             foreach (var note in notes)
             {
@@ -163,6 +162,14 @@ namespace Player
                 if (notices.TryGetValue(note, out var was) && (was == texts || !(note is Text))) continue;
                 notices[note] = texts;
                 Debug.Log("Player: the user sees " + (note is Text ? "the toast" : note.name.Replace("(Clone)", "")) + (texts == "" ? "" : ": " + texts));
+            }
+            // The developer's debug view: its opening button when it comes up, its frame rate line when the user opens it.
+            foreach (var debug in FindObjectsOfType<Delta.Core.Utility.DebugInformation2>().Where(d => d.initialized))
+            {
+                string state = debug.Fps.gameObject.activeInHierarchy ? "open" : "closed";
+                if (notices.TryGetValue(debug, out var was) && was == state) continue;
+                notices[debug] = state;
+                Debug.Log("Player: the user sees the debug view" + (state == "open" ? ": " + debug.Fps.text.Replace("\n", ", ") : "'s opening button"));
             }
         }
 
