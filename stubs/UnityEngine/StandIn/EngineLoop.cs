@@ -113,6 +113,9 @@ namespace UnityEngine.StandIn
             s_destroyQueue.Clear();
             s_frameHooks.Clear();
             Time.Reset();
+            // no key, button or touch held over from before (their edges are kept by frame number)
+            Input.ResetInputAxes();
+            Input.touches_.Clear();
             SceneManager.Reset();
             PlayerPrefs.Unload();
             AssetBundle.Reset();
