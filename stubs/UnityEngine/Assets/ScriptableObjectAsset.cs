@@ -7,6 +7,7 @@
 // "frequency": hz} (blank samples), an audio mixer, {"m_Script": "UnityEngine.Audio.AudioMixer", "groups": ["Name", ...],
 // "exposed": [{"name": "Parameter", "value": v}, ...]} (its exposed parameters at their snapshot values),
 // and a render texture, {"m_Script": "UnityEngine.RenderTexture", "width": w, "height": h} (what a camera draws into).
+// A bundle's texture, {"m_Script": "UnityEngine.Texture2D", "width": w, "height": h}, is a blank texture of that size.
 // A timeline also reads its tracks and clips (TimelineAsset.Read in Playables/Timeline.cs).
 // As in the engine, loading the same asset again gives the same object while it lives.
 using System;
@@ -79,8 +80,10 @@ namespace UnityEngine
         /// null, with a warning naming where, when its type is unknown.</summary>
         internal static Object FromJson(string json, string name, string where)
         {
-            string typeName = JsonUtility.FromJson<Header>(json)?.m_Script;
-            var asset = string.IsNullOrEmpty(typeName) ? null : (Object)ScriptableObject.CreateInstance(typeName) ?? EngineAsset(typeName);
+            var header = JsonUtility.FromJson<Header>(json);
+            string typeName = header?.m_Script;
+            var asset = typeName == typeof(Texture2D).FullName ? new Texture2D(header.width, header.height)
+                : string.IsNullOrEmpty(typeName) ? null : (Object)ScriptableObject.CreateInstance(typeName) ?? EngineAsset(typeName);
             if (asset == null)
             {
                 Debug.LogWarning("Resources: " + where + " names no ScriptableObject type (\"" + typeName + "\")");
