@@ -1,6 +1,8 @@
 // Stand-in for Paroxe.PdfRenderer's PDFRenderer and PDFViewer. Nothing is drawn here: a rendered page is a
 // blank white texture of the size asked for; the viewer keeps where its bytes come from, the page to open at
-// and the callback for its close button.
+// and the callback for its close button. When it starts it reads its document from its bytes supplier (the named
+// method of the component, called as the library calls it) and opens it at that page; its page buttons turn the
+// page one on or back within the document.
 using System;
 using UnityEngine;
 
@@ -35,6 +37,28 @@ namespace Paroxe.PdfRenderer
         public void SetCloseCallback(Action callback)
         {
             closeCallback = callback;
+        }
+
+        /// <summary>The document shown (null until the viewer has started with a supplier) and the page shown.</summary>
+        public PDFDocument Document { get; private set; }
+        public int CurrentPageIndex { get; private set; }
+
+        void Start()
+        {
+            var supply = BytesSupplierComponent == null ? null : BytesSupplierComponent.GetType().GetMethod(BytesSupplierFunctionName ?? "", Type.EmptyTypes);
+            if (supply == null || !(supply.Invoke(BytesSupplierComponent, null) is byte[] bytes)) return;
+            Document = new PDFDocument(bytes);
+            CurrentPageIndex = Mathf.Clamp(LoadAtPageIndex, 0, Math.Max(0, Document.GetPageCount() - 1));
+        }
+
+        public void GoToNextPage()
+        {
+            if (Document != null && CurrentPageIndex < Document.GetPageCount() - 1) CurrentPageIndex++;
+        }
+
+        public void GoToPreviousPage()
+        {
+            if (Document != null && CurrentPageIndex > 0) CurrentPageIndex--;
         }
     }
 }
