@@ -17,7 +17,9 @@
 // emote or back to idle) whenever it changes, and an avatar (the own one and the others') once it stands still at a new
 // place (its model's feet); a light whose intensity or colour changes (a timeline playing it) with its new values; the
 // ranking window and the intercom's popups when they open and the toast's messages, with their texts; another user's
-// chat balloon and each new row of the chat log; the camera mode when it changes.
+// chat balloon and each new row of the chat log; the camera mode when it changes. The views a world gimmick opens: the
+// full-screen image's and Pike's PDF popup's pictures, the PDF viewer's page, the question form and the OK notice with
+// their texts, and the 3D view (what its camera shows, on which background).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,6 +46,7 @@ namespace Player
         readonly Dictionary<Component, string> chats = new Dictionary<Component, string>();
         readonly Dictionary<Light, (float, Color)> lights = new Dictionary<Light, (float, Color)>();
         readonly Dictionary<Component, string> notices = new Dictionary<Component, string>();
+        string view3D;
 
         void LateUpdate()
         {
@@ -64,8 +67,10 @@ namespace Player
                 cameras[cam] = colour;
                 Debug.Log("Player: the user sees the chat camera of " + cam.voiceChatInfo.userBaseInfoDisplayController.uuid + ": " + texture.width + "x" + texture.height + ", colour " + colour.r + "," + colour.g + "," + colour.b);
             }
-            // the world's panels and the share popup's screen
-            var screens = FindObjectsOfType<Delta.Ui.GameMenu.ShareContent.ShareContentPopup>().SelectMany(p => p.GetComponentsInChildren<Image>().Where(i => i.name == "screen_"));
+            // the world's panels and the share popup's screen, the full-screen image and Pike's PDF popup's pages
+            var screens = FindObjectsOfType<Delta.Ui.GameMenu.ShareContent.ShareContentPopup>().SelectMany(p => p.GetComponentsInChildren<Image>().Where(i => i.name == "screen_"))
+                .Concat(FindObjectsOfType<Delta.Ui.Common.Popup_FullScreenTexture>().Select(p => p.Replace))
+                .Concat(FindObjectsOfType<Delta.Ui.Common.PopupCommonPDF>().SelectMany(p => new[] { p.LeftPage, p.RightPage }));
             foreach (var panel in FindObjectsOfType<IwSdk.Component.Gimmick.Gadget.IW_Thumbnail>().Select(t => t.GetComponent<Image>()).Concat(screens))
             {
                 var picture = panel?.sprite?.texture;
@@ -73,8 +78,22 @@ namespace Player
                 var seen = " show a " + picture.width + "x" + picture.height + " picture, " + picture.GetPixel(picture.width / 2, picture.height / 2) + " at its centre";
                 if (panels.TryGetValue(panel, out var was) && was == seen) continue;
                 panels[panel] = seen;
-                Debug.Log("Player: the user sees " + (panel.GetComponentInParent<Delta.Ui.GameMenu.ShareContent.ShareContentPopup>() != null ? "the share popup" : panel.name) + seen);
+                var popup = panel.GetComponentInParent<Delta.Ui.Common.PopupBase>();
+                Debug.Log("Player: the user sees " + (popup is Delta.Ui.GameMenu.ShareContent.ShareContentPopup ? "the share popup" : popup != null ? popup.name.Replace("(Clone)", "") + "/" + panel.name : panel.name) + seen);
             }
+            foreach (var viewer in FindObjectsOfType<Paroxe.PdfRenderer.PDFViewer>().Where(v => v.Document != null))
+            {
+                var page = viewer.Document.GetPageSize(viewer.CurrentPageIndex);
+                var seen = " page " + (viewer.CurrentPageIndex + 1) + " of " + viewer.Document.GetPageCount() + " (" + page.x + "x" + page.y + ")";
+                if (notices.TryGetValue(viewer, out var was) && was == seen) continue;
+                notices[viewer] = seen;
+                Debug.Log("Player: the user sees the PDF viewer on" + seen);
+            }
+            var eye = Delta.Device.DeviceTypeManager.HasInstance ? Delta.Device.DeviceTypeManager.Instance.Camera_ : null;
+            string shown = Delta.Ui.Common.Ui3DView.instance == null || eye == null || eye.clearFlags != CameraClearFlags.SolidColor ? null : string.Join(", ", FindObjectsOfType<Transform>()
+                .Where(t => (eye.cullingMask & 1 << t.gameObject.layer) != 0 && t.gameObject.layer != 0).Select(t => t.name)) + " on " + eye.backgroundColor;
+            if (shown != null && shown != view3D) Debug.Log("Player: the user sees the 3D view of " + shown);
+            view3D = shown;
             foreach (var view in FindObjectsOfType<Vuplex.WebView.BaseWebViewPrefab>())
             {
                 var url = (view.WebView as Vuplex.WebView.StandInWebView)?.Url;
@@ -125,15 +144,16 @@ namespace Player
                 if (lights.TryGetValue(light, out var was) && !was.Equals(shine)) Debug.Log("Player: the user sees " + light.name + " shine at intensity " + light.intensity.ToString("0.00") + ", " + light.color);
                 lights[light] = shine;
             }
-            // The ranking window and the intercom's popups when they open, and the toast whenever its message changes: their texts.
+            // The ranking window, the intercom's popups, the question form and the OK notice when they open, and the toast whenever its message changes: their texts.
             var notes = FindObjectsOfType<Delta.Ui.Common.RankingWindow>().Cast<Component>().Concat(FindObjectsOfType<Delta.Ui.Common.PopupBaseIntercom>())
+                .Concat(FindObjectsOfType<Delta.Ui.Common.PopupPost>()).Concat(FindObjectsOfType<Delta.Ui.Common.PopupCommonOk>())
                 .Concat(FindObjectsOfType<Delta.Ui.Common.ToastMessageManager>().Select(t => t.GetComponentInChildren<Text>()).Where(t => t != null));
             foreach (var note in notes)
             {
                 string texts = string.Join(" | ", note.GetComponentsInChildren<Text>().Select(t => (t.text ?? "").Replace("\n", " ")).Where(t => t != ""));
                 if (notices.TryGetValue(note, out var was) && (was == texts || !(note is Text))) continue;
                 notices[note] = texts;
-                Debug.Log("Player: the user sees " + (note is Text ? "the toast" : note.name.Replace("(Clone)", "")) + ": " + texts);
+                Debug.Log("Player: the user sees " + (note is Text ? "the toast" : note.name.Replace("(Clone)", "")) + (texts == "" ? "" : ": " + texts));
             }
         }
 
