@@ -22,6 +22,15 @@ namespace Delta.Tests.P004
             Assert.True(EngineLoop.TickUntil(() => notify.NotifyType == IW_LocalNotifyType.Advocacy_WildCard_ModelURL, 600), Seen);
         }
 
+        /// <summary>A's own avatar loads and stands on the world's ground.</summary>
+        void StandOwnAvatar(Newtonsoft.Json.Linq.JObject a)
+        {
+            var own = JsonUtility.FromJson<Delta.Network.Container.AvatarInfo>(a["originalAvatar"].ToString());
+            UserInfoManager.Instance.UserInfo.SetOriginalAvatarInfo(own);
+            _ = Delta.VtClient.IW_Bridge.Instance.RequestAvatarAsync(IWClient.Instance.PlayerEntityID, own.binaryCode, own.binaryVersion, Delta.VtClient.IW_Bridge.CONFIG.PLAYER);
+            Assert.True(EngineLoop.TickUntil(() => Delta.Device.MoveManager.Instance.GetAvatarIsGround(), 600), Seen);
+        }
+
         static T Opened<T>() where T : Object
         {
             T view = null;
@@ -57,8 +66,9 @@ namespace Delta.Tests.P004
             Assert.Equal((1, new Vector2(300, 400)), (viewer.CurrentPageIndex, viewer.Document.GetPageSize(viewer.CurrentPageIndex)));
         }
 
-        /// <summary>The fault: Pike's PDF popup had no prefab. On Pike the viewer stand opens the document in the two-page
-        /// popup, page 1 on its right; the left page turns to page 2.</summary>
+        /// <summary>The faults: Pike's PDF popup had no prefab; the device named no reading parameter, so the avatar's
+        /// parameters stopped on the one the popup sets. On Pike the viewer stand opens the document in the two-page popup,
+        /// page 1 on its right, and the user's avatar reads; the left page turns to page 2.</summary>
         [Fact]
         public void ViewerStandPressedOnPike_OpensThePdfPopup_AndItsLeftPageTurnsIt()
         {
@@ -66,10 +76,13 @@ namespace Delta.Tests.P004
             AppConfig.projectId = AppConfig.ProjectId.Pike;
             try
             {
-                EnterWorldWithItsBoard(JoinBoth(connect: false).Item1);
+                var a = JoinBoth(connect: false).Item1;
+                EnterWorldWithItsBoard(a);
+                StandOwnAvatar(a);
                 Click("ViewerStand");
                 var popup = Opened<PopupCommonPDF>();
                 Assert.True(EngineLoop.TickUntil(() => popup.RightPage.sprite != null, 300), Seen);
+                Assert.True(EngineLoop.TickUntil(() => Delta.Device.MoveManager.Instance.Avatar.GetComponentInChildren<Animator>().GetBool("Reading"), 10));
                 var first = Shown(popup.RightPage);
                 Press(popup, "LeftPage");
                 Assert.True(EngineLoop.TickUntil(() => Shown(popup.RightPage) != first, 100), "the page stays " + first);
@@ -106,11 +119,7 @@ namespace Delta.Tests.P004
         {
             var a = JoinBoth(connect: false).Item1;
             EnterWorld(a);
-            // the view waits until A's own avatar stands on the ground
-            var own = JsonUtility.FromJson<Delta.Network.Container.AvatarInfo>(a["originalAvatar"].ToString());
-            UserInfoManager.Instance.UserInfo.SetOriginalAvatarInfo(own);
-            _ = Delta.VtClient.IW_Bridge.Instance.RequestAvatarAsync(IWClient.Instance.PlayerEntityID, own.binaryCode, own.binaryVersion, Delta.VtClient.IW_Bridge.CONFIG.PLAYER);
-            Assert.True(EngineLoop.TickUntil(() => Delta.Device.MoveManager.Instance.GetAvatarIsGround(), 600), Seen);
+            StandOwnAvatar(a);   // the view waits until the avatar stands still
             StandInLayers.SetLayerName(9, "Delta_AlwaysDisplay");   // as the Player sets the project's layers
             var camera = Delta.Device.DeviceTypeManager.Instance.Camera_;
             int mask = camera.cullingMask;
