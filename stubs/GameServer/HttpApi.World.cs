@@ -189,7 +189,8 @@ namespace GameServer
         /// lifts, synchronised gimmicks (UUIDs 1 and 2) that rise (to 1 and 2) when the user enters lift A's collider (a trigger)
         /// or presses E (lift B's key-down trigger), a share-camera panel, a no-speaking area, a booth and a stage light with its
         /// timeline, an intercom, a score button and a ranking board, the PDF bank, content board and shop stand, the world
-        /// gate, book stand and OBS panel, and a video monitor; no art.
+        /// gate, book stand and OBS panel, a video monitor, and the poster, viewer stand, question post and product that open
+        /// views (HttpApi.World.Views.cs); no art.
         /// </summary>
         JObject WorldBundle(string code)
         {
@@ -232,11 +233,13 @@ namespace GameServer
                 WorldGateNode(),
                 BookStandNode(),
                 ObsPanelNode(),
-                VideoMonitorNode());
+                VideoMonitorNode(),
+                PosterNode(), ViewerStandNode(), QuestionPostNode(), ProductNode());
             return new JObject
             {
                 ["name"] = code,
-                ["assets"] = new JObject { ["Assets/Worlds/StageLightTimeline.playable"] = StageLightTimeline() },
+                ["assets"] = new JObject { ["Assets/Worlds/StageLightTimeline.playable"] = StageLightTimeline(),
+                    ["Assets/Worlds/PosterImage.png"] = PosterImage() },
                 ["scenes"] = new JObject { ["Assets/Worlds/" + code + ".unity"] = world },
             };
         }

@@ -89,6 +89,7 @@ namespace GameServer
             AddWebViewAnswers();
             AddWorldVideoAnswers();
             AddNetworkTestAnswers();
+            AddWorldViewsAnswers();
             AddOperatorAnswers();
             AddAppUpdateAnswers();
         }
@@ -108,6 +109,7 @@ namespace GameServer
         partial void AddNetworkTestAnswers();
         partial void AddOperatorAnswers();
         partial void AddAppUpdateAnswers();
+        partial void AddWorldViewsAnswers();
 
         public void Start()
         {

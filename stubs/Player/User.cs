@@ -21,7 +21,8 @@
 // mode and the world the user is in when they change; a world monitor when its screen starts playing a video, with the
 // video's URL; the title's network test: its progress line and each row of its log when it shows something new (a step,
 // its result, the speed, the verdict), without the dots that run while a step waits; the developer's debug view when it
-// comes up and when its panel opens.
+// comes up and when its panel opens. The views a world gimmick opens: the full-screen image's and Pike's PDF popup's
+// pictures, the PDF viewer's page, and the 3D view (what its camera shows, on which background).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -51,6 +52,7 @@ namespace Player
         IwSdk.Component.Gimmick.World.IW_World world;
         readonly Dictionary<string, string> monitors = new Dictionary<string, string>();
         readonly Dictionary<Transform, string> testRows = new Dictionary<Transform, string>();
+        string view3D;
 
         void LateUpdate()
         {
@@ -73,8 +75,10 @@ namespace Player
                 cameras[cam] = colour;
                 Debug.Log("Player: the user sees the chat camera of " + cam.voiceChatInfo.userBaseInfoDisplayController.uuid + ": " + texture.width + "x" + texture.height + ", colour " + colour.r + "," + colour.g + "," + colour.b);
             }
-            // the world's panels and the share popup's screen
-            var screens = FindObjectsOfType<Delta.Ui.GameMenu.ShareContent.ShareContentPopup>().SelectMany(p => p.GetComponentsInChildren<Image>().Where(i => i.name == "screen_"));
+            // the world's panels and the share popup's screen, the full-screen image and Pike's PDF popup's pages
+            var screens = FindObjectsOfType<Delta.Ui.GameMenu.ShareContent.ShareContentPopup>().SelectMany(p => p.GetComponentsInChildren<Image>().Where(i => i.name == "screen_"))
+                .Concat(FindObjectsOfType<Delta.Ui.Common.Popup_FullScreenTexture>().Select(p => p.Replace))
+                .Concat(FindObjectsOfType<Delta.Ui.Common.PopupCommonPDF>().SelectMany(p => new[] { p.LeftPage, p.RightPage }));
             foreach (var panel in FindObjectsOfType<IwSdk.Component.Gimmick.Gadget.IW_Thumbnail>().Select(t => t.GetComponent<Image>()).Concat(screens))
             {
                 var picture = panel?.sprite?.texture;
@@ -82,8 +86,22 @@ namespace Player
                 var seen = " show a " + picture.width + "x" + picture.height + " picture, " + picture.GetPixel(picture.width / 2, picture.height / 2) + " at its centre";
                 if (panels.TryGetValue(panel, out var was) && was == seen) continue;
                 panels[panel] = seen;
-                Debug.Log("Player: the user sees " + (panel.GetComponentInParent<Delta.Ui.GameMenu.ShareContent.ShareContentPopup>() != null ? "the share popup" : panel.name) + seen);
+                var popup = panel.GetComponentInParent<Delta.Ui.Common.PopupBase>();
+                Debug.Log("Player: the user sees " + (popup is Delta.Ui.GameMenu.ShareContent.ShareContentPopup ? "the share popup" : popup != null ? popup.name.Replace("(Clone)", "") + "/" + panel.name : panel.name) + seen);
             }
+            foreach (var viewer in FindObjectsOfType<Paroxe.PdfRenderer.PDFViewer>().Where(v => v.Document != null))
+            {
+                var page = viewer.Document.GetPageSize(viewer.CurrentPageIndex);
+                var seen = " page " + (viewer.CurrentPageIndex + 1) + " of " + viewer.Document.GetPageCount() + " (" + page.x + "x" + page.y + ")";
+                if (notices.TryGetValue(viewer, out var was) && was == seen) continue;
+                notices[viewer] = seen;
+                Debug.Log("Player: the user sees the PDF viewer on" + seen);
+            }
+            var eye = Delta.Device.DeviceTypeManager.HasInstance ? Delta.Device.DeviceTypeManager.Instance.Camera_ : null;
+            string shown = Delta.Ui.Common.Ui3DView.instance == null || eye == null || eye.clearFlags != CameraClearFlags.SolidColor ? null : string.Join(", ", FindObjectsOfType<Transform>()
+                .Where(t => (eye.cullingMask & 1 << t.gameObject.layer) != 0 && t.gameObject.layer != 0).Select(t => t.name)) + " on " + eye.backgroundColor;
+            if (shown != null && shown != view3D) Debug.Log("Player: the user sees the 3D view of " + shown);
+            view3D = shown;
             foreach (var view in FindObjectsOfType<Vuplex.WebView.BaseWebViewPrefab>())
             {
                 var url = (view.WebView as Vuplex.WebView.StandInWebView)?.Url;
@@ -147,10 +165,10 @@ namespace Player
                 foreach (var row in new[] { test.transform.Find("Progress") }.Concat(Enumerable.Range(0, log?.childCount ?? 0).Select(i => log.GetChild(i))).Where(r => r != null))
                 {
                     var texts = row.GetComponentsInChildren<Text>().Select(t => System.Text.RegularExpressions.Regex.Replace(t.text ?? "", "<[^>]*>", "").Replace("\n", " ").Trim()).Where(t => t.Trim('.') != "");
-                    string shown = string.Join(" ", texts);
-                    if (shown == "" || testRows.TryGetValue(row, out var was) && was == shown) continue;
-                    testRows[row] = shown;
-                    Debug.Log("Player: the user sees the network test: " + shown);
+                    string line = string.Join(" ", texts);
+                    if (line == "" || testRows.TryGetValue(row, out var was) && was == line) continue;
+                    testRows[row] = line;
+                    Debug.Log("Player: the user sees the network test: " + line);
                 }
             }
             // The popups, the intercom's and the OBS panel when they open, and the toast whenever its message changes: their texts.
