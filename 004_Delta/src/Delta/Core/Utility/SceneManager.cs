@@ -55,7 +55,9 @@ namespace Delta.Core.Utility
 
         /// <summary>
         /// 次のシーンへ
-        /// The boot scene leads to the start screen, and the start screen to the main scene.
+        /// The boot scene leads to the start screen. On the start screen it stays: the title's own
+        /// code (its start button, its link check) moves on from there, so a version check that
+        /// comes back there (a link's, AppStarter.cs:411) loads nothing.
         /// </summary>
         public void NextScene()
         {
@@ -65,7 +67,6 @@ namespace Delta.Core.Utility
                     ChangeScene(StartScene);
                     break;
                 case SceneName.Normerel_Title:
-                    ChangeScene(SceneName.Normerel_Main);
                     break;
                 default:
                     Debug.LogWarning(string.Format("SceneManager: no scene follows {0}", currentScene));
