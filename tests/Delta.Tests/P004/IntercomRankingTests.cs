@@ -76,6 +76,8 @@ namespace Delta.Tests.P004
             Assert.True(EngineLoop.TickUntil(() => (window = Object.FindObjectOfType<RankingWindow>()) != null, 600), Seen);
             Assert.Equal("Score ranking", window.titleText.text);
             Assert.Equal("2  10", window.myselfText.text);
+            // and the room's rows, from what the ranking kept
+            Assert.Equal(new[] { "1  30", "2  10" }, window.content.GetComponentsInChildren<Text>().Select(t => t.text));
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Delta.Ui.Common
     public class RankingUIController : MonoBehaviour
     {
         /// <summary>
-        /// window に ranking の中身を入れ(displayCount は表示する行数。行の一覧は IW_SaveRanking から読めないため今は使わない)、reference(無ければそのまま)の位置・向き・大きさに置く
+        /// window に ranking の中身(最後に受けたランキングの行を displayCount 行まで)を入れ、reference(無ければそのまま)の位置・向き・大きさに置く
         /// </summary>
         public void SetRanking(RankingWindow window, IW_SaveRanking ranking, Transform reference, int displayCount)
         {
@@ -17,7 +17,7 @@ namespace Delta.Ui.Common
             {
                 return;
             }
-            window.SetRanking(ranking);
+            window.SetRanking(ranking, displayCount);
             if (window.closeButton != null)
             {
                 window.closeButton.gameObject.SetActive(false);

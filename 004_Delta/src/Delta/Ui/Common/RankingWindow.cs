@@ -24,11 +24,15 @@ namespace Delta.Ui.Common
         [Header("自分の順位表示")]
         [SerializeField]
         public Text myselfText;
+        [Header("順位の行の親(最初の子が1行のひな形)")]
+        [SerializeField]
+        public Transform content;
 
         /// <summary>
-        /// ランキングのタイトル(MenuTitle が空なら RankingKey)、背景、自分の順位を入れる
+        /// ランキングのタイトル(MenuTitle が空なら RankingKey)、背景、自分の順位と、最後に受けたランキングの行を
+        /// 上から displayCount 行まで入れる(行は content の子: 足りなければ最初の子を複製し、余りは隠す)
         /// </summary>
-        public void SetRanking(IW_SaveRanking ranking)
+        public void SetRanking(IW_SaveRanking ranking, int displayCount = int.MaxValue)
         {
             if (titleText != null)
             {
@@ -47,6 +51,20 @@ namespace Delta.Ui.Common
             {
                 backGroundImage.enabled = true;
                 backGroundImage.sprite = ranking.BackGround;
+            }
+            if (content != null && content.childCount > 0)
+            {
+                var rows = ranking.GetLatestRanking();
+                int count = Mathf.Min(rows.Count, displayCount);
+                for (int i = 0; i < Mathf.Max(count, content.childCount); i++)
+                {
+                    Transform row = i < content.childCount ? content.GetChild(i) : Instantiate(content.GetChild(0), content);
+                    row.gameObject.SetActive(i < count);
+                    if (i < count)
+                    {
+                        row.GetComponent<Text>().text = rows[i].rank_ + " " + rows[i].name_ + " " + rows[i].point_;
+                    }
+                }
             }
         }
     }

@@ -6,7 +6,8 @@ namespace IwSdk.Component.SaveData
     /// <summary>
     /// A ranking over save data (IW_SaveData): RankingKey names it on the server. It keeps the
     /// ranking the server last sent, this player's own place (SelfRanking), and the real-time
-    /// ranking shown on the world's boards. DisplayData lists the rows of the point window.
+    /// ranking shown on the world's boards; GetLatestRanking gives whichever of the two came last.
+    /// DisplayData lists the rows of the point window.
     /// </summary>
     public class IW_SaveRanking : MonoBehaviour
     {
@@ -47,6 +48,7 @@ namespace IwSdk.Component.SaveData
 
         List<Ranking> ranking_ = new List<Ranking>();
         List<Ranking> rtRanking_ = new List<Ranking>();     //リアルタイムランキング
+        bool rtLatest_ = false;     //最後に受けたのがリアルタイムランキングか
 
         //--------------------------------------------------------------
         public string RankingKey => rankingKey_;
@@ -63,6 +65,12 @@ namespace IwSdk.Component.SaveData
         public List<DisplayData> GetDisplayData()
         {
             return displayData_;
+        }
+
+        // 最後に受けたランキングの行（サーバーのものか、リアルタイムのもの）
+        public List<Ranking> GetLatestRanking()
+        {
+            return rtLatest_ ? rtRanking_ : ranking_;
         }
 
         //--------------------------------------------------------------
@@ -82,6 +90,7 @@ namespace IwSdk.Component.SaveData
         {
             ranking_.Clear();
             SelfRanking = null;
+            rtLatest_ = false;
         }
 
         public void AddRankingElement(string name, int point, int rank, string characterUuid)
@@ -92,6 +101,7 @@ namespace IwSdk.Component.SaveData
         public void ClearRtRanking()
         {
             rtRanking_.Clear();
+            rtLatest_ = true;
         }
 
         public void AddRtRankingElement(string name, int point, int rank)
