@@ -1,8 +1,9 @@
 // Stand-in for the game's web API, the room menus' part: tickets linked by code and the events and areas they open,
 // tips given in a room, the emotes every account is given (their motions served as bundles), emote shortcuts,
 // thumbnails, the PDF/image share state and uploads of a room's gimmicks, intercoms, booth items and mission
-// points and rankings. Everything is kept in memory per account (the form's character_uuid, else the latest login) and
-// computed from the requests.
+// points and rankings (a ranking made by mission/ranking/create also goes to the room's members as world message 7,
+// which fills the world's ranking boards). Everything is kept in memory per account (the form's character_uuid, else
+// the latest login) and computed from the requests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,6 +32,8 @@ namespace GameServer
         // event/room + ranking key -> character uuid -> points
         readonly Dictionary<string, List<JObject>> boothItems = new Dictionary<string, List<JObject>>();
         readonly Dictionary<string, Dictionary<string, int>> missionPoints = new Dictionary<string, Dictionary<string, int>>();
+        // the world message that tells a room's members a ranking made for it
+        const ushort WorldMessageRanking = 7;
 
         // The emotes and poses every account is given (the emote master's ids and bundle names); each one's motion is
         // served as the bundle emote/<bundle name> holding one clip of that name, no curves.
@@ -173,7 +176,7 @@ namespace GameServer
             });
             json["mission/ranking/create"] = f =>
             {
-                // The points of the listed keys, summed per character, ranked.
+                // The points of the listed keys, summed per character, ranked; the room's members are sent it as well.
                 var keys = Get(f, "keys").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 var sum = new Dictionary<string, int>();
                 lock (roomGate)
@@ -181,7 +184,9 @@ namespace GameServer
                         if (missionPoints.TryGetValue(MissionPrefix(f) + k, out var p))
                             foreach (var kv in p) sum[kv.Key] = (sum.TryGetValue(kv.Key, out var s) ? s : 0) + kv.Value;
                 var list = Ranked(sum).Select(e => new JObject { ["name"] = e["name"], ["point"] = e["point"], ["rank"] = e["rank"] });
-                return new JObject { ["ranking"] = new JObject { ["key"] = Get(f, "ranking_key"), ["list"] = new JArray(list) } };
+                var ranking = new JObject { ["key"] = Get(f, "ranking_key"), ["list"] = new JArray(list) };
+                WorldMessage?.Invoke((ulong)Int(f, "room_id"), WorldMessageRanking, Encoding.UTF8.GetBytes(ranking.ToString(Newtonsoft.Json.Formatting.None)));
+                return new JObject { ["ranking"] = ranking };
             };
         }
 

@@ -19,7 +19,7 @@ namespace GameServer
 
         /// <summary>The one world every room shows: its binary code and version.</summary>
         public const string WorldBinaryCode = "wld_00000000-0000-4000-8000-000000000001";
-        const int WorldBinaryVersion = 2, AvatarBinaryVersion = 1;
+        const int WorldBinaryVersion = 3, AvatarBinaryVersion = 1;
         /// <summary>The gimmick name of the world's share monitor.</summary>
         const string ShareMonitor = "ShareMonitor";
         /// <summary>The name of the world's no-speaking area.</summary>
@@ -188,7 +188,8 @@ namespace GameServer
         /// (a box collider whose top is at height 0) and two
         /// lifts, synchronised gimmicks (UUIDs 1 and 2) that rise (to 1 and 2) when the user enters lift A's collider (a trigger)
         /// or presses E (lift B's key-down trigger), a share-camera panel, a no-speaking area, a booth and a stage light with its
-        /// timeline, an intercom, a score button and a ranking board, and the PDF bank, content board and shop stand; no art.
+        /// timeline, an intercom, a score button and a ranking board, point and dominant ranking presses with a world ranking
+        /// board, and the PDF bank, content board and shop stand; no art.
         /// </summary>
         JObject WorldBundle(string code)
         {
@@ -225,6 +226,7 @@ namespace GameServer
                 IntercomBooth(),
                 ScoreButton(),
                 RankingBoard(),
+                RankingPresses(),
                 PdfBankNode(),
                 ContentBoardNode(),
                 ShopStandNode());
