@@ -16,8 +16,9 @@
 // whenever it changes, an avatar's motion (its animation manager's state, an
 // emote or back to idle) whenever it changes, and an avatar (the own one and the others') once it stands still at a new
 // place (its model's feet); a light whose intensity or colour changes (a timeline playing it) with its new values; the
-// ranking window and the intercom's popups when they open and the toast's messages, with their texts; another user's
-// chat balloon and each new row of the chat log; the camera mode when it changes.
+// ranking window (a popup's or a world ranking board's rows) and the point window whenever their texts change, the
+// intercom's popups when they open and the toast's messages, with their texts; another user's chat balloon and each new
+// row of the chat log; the camera mode when it changes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -125,15 +126,15 @@ namespace Player
                 if (lights.TryGetValue(light, out var was) && !was.Equals(shine)) Debug.Log("Player: the user sees " + light.name + " shine at intensity " + light.intensity.ToString("0.00") + ", " + light.color);
                 lights[light] = shine;
             }
-            // The ranking window and the intercom's popups when they open, and the toast whenever its message changes: their texts.
-            var notes = FindObjectsOfType<Delta.Ui.Common.RankingWindow>().Cast<Component>().Concat(FindObjectsOfType<Delta.Ui.Common.PopupBaseIntercom>())
+            // The intercom's popups when they open, the ranking and point windows and the toast whenever their texts change.
+            var notes = FindObjectsOfType<Delta.Ui.Common.RankingWindow>().Cast<Component>().Concat(FindObjectsOfType<Delta.Ui.Common.PointWindow>()).Concat(FindObjectsOfType<Delta.Ui.Common.PopupBaseIntercom>())
                 .Concat(FindObjectsOfType<Delta.Ui.Common.ToastMessageManager>().Select(t => t.GetComponentInChildren<Text>()).Where(t => t != null));
             foreach (var note in notes)
             {
                 string texts = string.Join(" | ", note.GetComponentsInChildren<Text>().Select(t => (t.text ?? "").Replace("\n", " ")).Where(t => t != ""));
-                if (notices.TryGetValue(note, out var was) && (was == texts || !(note is Text))) continue;
+                if (notices.TryGetValue(note, out var was) && (was == texts || note is Delta.Ui.Common.PopupBaseIntercom)) continue;
                 notices[note] = texts;
-                Debug.Log("Player: the user sees " + (note is Text ? "the toast" : note.name.Replace("(Clone)", "")) + ": " + texts);
+                Debug.Log("Player: the user sees " + (note is Text ? "the toast" : note.GetComponent<Delta.Ui.Common.RankingUIController>() != null ? "the world's ranking board" : note.name.Replace("(Clone)", "")) + ": " + texts);
             }
         }
 
