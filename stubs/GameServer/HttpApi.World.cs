@@ -188,9 +188,9 @@ namespace GameServer
         /// (a box collider whose top is at height 0) and two
         /// lifts, synchronised gimmicks (UUIDs 1 and 2) that rise (to 1 and 2) when the user enters lift A's collider (a trigger)
         /// or presses E (lift B's key-down trigger), a share-camera panel, a no-speaking area, a booth and a stage light with its
-        /// timeline, an intercom, a score button and a ranking board, the PDF bank, content board and shop stand, the world
-        /// gate, book stand and OBS panel, a video monitor, and the poster, viewer stand, question post and product that open
-        /// views (HttpApi.World.Views.cs); no art.
+        /// timeline, an intercom, a score button and a ranking board, point and dominant ranking presses with a world ranking
+        /// board, the PDF bank, content board and shop stand, the world gate, book stand and OBS panel, a video monitor, and
+        /// the poster, viewer stand, question post and product that open views (HttpApi.World.Views.cs); no art.
         /// </summary>
         JObject WorldBundle(string code)
         {
@@ -227,6 +227,7 @@ namespace GameServer
                 IntercomBooth(),
                 ScoreButton(),
                 RankingBoard(),
+                RankingPresses(),
                 PdfBankNode(),
                 ContentBoardNode(),
                 ShopStandNode(),

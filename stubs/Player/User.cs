@@ -16,13 +16,14 @@
 // whenever it changes, an avatar's motion (its animation manager's state, an
 // emote or back to idle) whenever it changes, and an avatar (the own one and the others') once it stands still at a new
 // place (its model's feet); a light whose intensity or colour changes (a timeline playing it) with its new values; the
-// ranking window, the intercom's and the other popups and a world gimmick's operation UI (the OBS panel) when they open
-// and the toast's messages, with their texts; another user's chat balloon and each new row of the chat log; the camera
-// mode and the world the user is in when they change; a world monitor when its screen starts playing a video, with the
-// video's URL; the title's network test: its progress line and each row of its log when it shows something new (a step,
-// its result, the speed, the verdict), without the dots that run while a step waits; the developer's debug view when it
-// comes up and when its panel opens. The views a world gimmick opens: the full-screen image's and Pike's PDF popup's
-// pictures, the PDF viewer's page, and the 3D view (what its camera shows, on which background).
+// ranking window (a popup's or a world ranking board's rows) and the point window whenever their texts change, the
+// intercom's and the other popups and a world gimmick's operation UI (the OBS panel) when they open and the toast's
+// messages, with their texts; another user's chat balloon and each new row of the chat log; the camera mode and the world
+// the user is in when they change; a world monitor when its screen starts playing a video, with the video's URL; the
+// title's network test: its progress line and each row of its log when it shows something new (a step, its result, the
+// speed, the verdict), without the dots that run while a step waits; the developer's debug view when it comes up and when
+// its panel opens. The views a world gimmick opens: the full-screen image's and Pike's PDF popup's pictures, the PDF
+// viewer's page, and the 3D view (what its camera shows, on which background).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -171,15 +172,15 @@ namespace Player
                     Debug.Log("Player: the user sees the network test: " + line);
                 }
             }
-            // The popups, the intercom's and the OBS panel when they open, and the toast whenever its message changes: their texts.
+            // The popups, the intercom's and the OBS panel when they open, the ranking and point windows and the toast whenever their texts change.
             var notes = FindObjectsOfType<Delta.Ui.Common.PopupBase>().Cast<Component>().Concat(FindObjectsOfType<Delta.Ui.Common.PopupBaseIntercom>()).Concat(FindObjectsOfType<IW_BridgeGimmickUI>())
                 .Concat(FindObjectsOfType<Delta.Ui.Common.ToastMessageManager>().Select(t => t.GetComponentInChildren<Text>()).Where(t => t != null));
             foreach (var note in notes)
             {
                 string texts = string.Join(" | ", note.GetComponentsInChildren<Text>().Select(t => (t.text ?? "").Replace("\n", " ")).Where(t => t != ""));
-                if (notices.TryGetValue(note, out var was) && (was == texts || !(note is Text))) continue;
+                if (notices.TryGetValue(note, out var was) && (was == texts || !(note is Text || note is Delta.Ui.Common.RankingWindow || note is Delta.Ui.Common.PointWindow))) continue;
                 notices[note] = texts;
-                Debug.Log("Player: the user sees " + (note is Text ? "the toast" : note.name.Replace("(Clone)", "")) + (texts == "" ? "" : ": " + texts));
+                Debug.Log("Player: the user sees " + (note is Text ? "the toast" : note.GetComponent<Delta.Ui.Common.RankingUIController>() != null ? "the world's ranking board" : note.name.Replace("(Clone)", "")) + (texts == "" ? "" : ": " + texts));
             }
             // The developer's debug view: its opening button when it comes up, its frame rate line when the user opens it.
             foreach (var debug in FindObjectsOfType<Delta.Core.Utility.DebugInformation2>().Where(d => d.initialized))
