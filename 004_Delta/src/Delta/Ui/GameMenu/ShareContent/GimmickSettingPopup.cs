@@ -1390,12 +1390,12 @@ namespace Delta.Ui.GameMenu.ShareContent
 								if (AppConfig.projectId != AppConfig.ProjectId.Pike)
 								{
 									pdfFileSelectErrorObj_.SetActive(false);
-									pdfFileSelectErrorObj_.GetComponentInChildren<Text>().text = "※PDFファイルを選択してください。";
+									pdfFileSelectErrorObj_.GetComponentInChildren<Text>(true).text = "※PDFファイルを選択してください。";
 								}
 								else
 								{
 									pdfFileSelectErrorObjByPikeViewer_.SetActive(false);
-									pdfFileSelectErrorObjByPikeViewer_.GetComponentInChildren<Text>().text = "※PDFファイルを選択してください。";
+									pdfFileSelectErrorObjByPikeViewer_.GetComponentInChildren<Text>(true).text = "※PDFファイルを選択してください。";
 								}
 							}
 							if (AppConfig.projectId != AppConfig.ProjectId.Pike)
