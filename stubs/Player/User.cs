@@ -1,13 +1,14 @@
 // Stand-in for the user at the player's screen: the Player's --press and --type arguments, done in order, each once
 // its object has been active for a frame. --press NAME[/child/path] presses that object's button as a click would:
-// a collider button (UiColliderBase) gets ButtonAction_play, a UI Button its onClick, a world gimmick a click (the
-// user points at it from the camera: Click). --press NAME[/path].Method
+// a collider button (UiColliderBase) gets ButtonAction_play, a UI Button its onClick, a UI Toggle is turned on or off,
+// a world gimmick a click (the user points at it from the camera: Click). --press NAME[/path].Method
 // presses a button whose click the scene wires to that method of the object (the plain prefabs leave such buttons
 // out). --type NAME[/path]=TEXT types TEXT into that InputField. NAME is an object's name, with or without the
 // "(Clone)" an instantiated prefab gets. --type NAME[/path]=VALUE on a Slider drags it to VALUE; with .Method (NAME[/path].Method=VALUE)
 // its change also goes where the scene wires it: to that method of a component above the slider, given the component above
 // the slider that the method takes (the page's sound rows). A slider on screen is logged when it shows a new value.
-// --wait SECONDS: the user is away (reading mail) for that long.
+// --wait SECONDS: the user is away (reading mail) for that long. --choose FILE: the user picks FILE in the next file dialog
+// that opens (the dialog stand-in's StandInChoices; without it a dialog answers "cancelled").
 // --hold KEY[+KEY...]=SECONDS: the user holds those keys (KeyCode names, e.g. W or LeftShift+C) for that long, then releases them; a press or release
 // is put down after the frame's updates, so every script sees it once, in the next frame, as the engine would.
 // What the user sees of the world: a synchronised gimmick that moves (a lift rising) is logged with where it now is,
@@ -157,6 +158,13 @@ namespace Player
                 Debug.Log(hold ? "Player: the user releases " + step[1] + " after " + step[2] + " s" : "Player: the user is back after " + step[1] + " s");
                 return;
             }
+            if (step[0] == "choose")
+            {
+                SFB.StandaloneFileBrowser.StandInChoices.Enqueue(System.IO.Path.GetFullPath(step[1]));
+                Steps.Dequeue();
+                Debug.Log("Player: the user will choose " + step[1] + " in the next file dialog");
+                return;
+            }
             string path = step[1], method = null;
             int dot = path.LastIndexOf('.');
             if (dot > path.LastIndexOf('/')) { method = path.Substring(dot + 1); path = path.Substring(0, dot); }
@@ -184,6 +192,8 @@ namespace Player
                 collider.ButtonAction_play();
             else if (go.GetComponentInParent<IwSdk.Component.Gimmick.IW_GimmickBase>() != null)
                 Click(go);
+            else if (go.GetComponent<Toggle>() is Toggle toggle)
+                toggle.isOn = !toggle.isOn;
             else
                 go.GetComponent<Button>().onClick.Invoke();
         }
