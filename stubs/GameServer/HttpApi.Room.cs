@@ -1,6 +1,7 @@
 // Stand-in for the game's web API, the room menus' part: tickets linked by code and the events and areas they open,
 // tips given in a room, the emotes every account is given (their motions served as bundles), emote shortcuts,
-// thumbnails, the PDF/image share state and uploads of a room's gimmicks, intercoms, booth items and mission
+// thumbnails, the PDF/image share state of a room's gimmicks and the files uploaded to them (set by
+// HttpApi.GimmickContent.cs), intercoms, booth items and mission
 // points and rankings. Everything is kept in memory per account (the form's character_uuid, else the latest login) and
 // computed from the requests.
 using System;
@@ -27,7 +28,6 @@ namespace GameServer
         // room id + gimmick name -> who shares (uuid) and how; uploaded files by path
         readonly Dictionary<string, JObject> shares = new Dictionary<string, JObject>();
         readonly Dictionary<string, byte[]> uploads = new Dictionary<string, byte[]>();
-        readonly Dictionary<string, List<Dictionary<string, JToken>>> contents = new Dictionary<string, List<Dictionary<string, JToken>>>();
         // event/room + ranking key -> character uuid -> points
         readonly Dictionary<string, List<JObject>> boothItems = new Dictionary<string, List<JObject>>();
         readonly Dictionary<string, Dictionary<string, int>> missionPoints = new Dictionary<string, Dictionary<string, int>>();
@@ -98,28 +98,7 @@ namespace GameServer
                 Store("thumbnail/" + Int(f, "thumbnail_number") + "/" + path, f, "binary_file");
                 return new JObject { ["path"] = path, ["serverTime"] = Now(), ["result"] = "OK" };
             };
-            json["gimmick_content/upload"] = UploadContent;
             files["gimmick_content/download/"] = (rest, f) => { lock (roomGate) return uploads.TryGetValue(Uri.UnescapeDataString(rest), out var b) ? b : null; };
-            // The room's gimmick list (the world's answer) carries the PDFs and images uploaded here.
-            if (json.TryGetValue("gimmick_content/list", out var gimmickList))
-                json["gimmick_content/list"] = f =>
-                {
-                    var list = gimmickList(f);
-                    lock (roomGate)
-                        if (list != null && contents.TryGetValue(Get(f, "room_id"), out var mine))
-                            foreach (var c in mine)
-                            {
-                                string kind = (bool)c["pdf"] ? "Pdf" : "Image";
-                                var to = list["gimmick" + kind] as JArray;
-                                if (to == null) list["gimmick" + kind] = to = new JArray();
-                                var g = to.Children<JObject>().FirstOrDefault(x => (string)x["gimmickName"] == (string)c["gimmickName"]);
-                                if (g == null) to.Add(g = new JObject { ["gimmickName"] = c["gimmickName"] });
-                                var items = g["gimmick" + kind + "ContentList"] as JArray;
-                                if (items == null) g["gimmick" + kind + "ContentList"] = items = new JArray();
-                                items.Add(c["info"]);
-                            }
-                    return list;
-                };
             // A room has one intercom, the world's, open all day; its staff is the room's first member (the booth's host).
             json["intercom/info"] = f => new JObject
             {
@@ -332,35 +311,6 @@ namespace GameServer
         void Store(string key, Dictionary<string, string> f, string field)
         {
             lock (roomGate) uploads[key] = Latin1(Get(f, field + ".file"));
-        }
-
-        /// <summary>A gimmick's new content (a PDF or an image, with its thumbnail): the next number of the gimmick.</summary>
-        JObject UploadContent(Dictionary<string, string> f)
-        {
-            bool pdf = f.ContainsKey("pdf_byte_file");
-            if (!pdf && !f.ContainsKey("image_byte_file")) return null;
-            int number;
-            lock (roomGate)
-            {
-                if (!contents.TryGetValue(Get(f, "room_id"), out var list)) contents[Get(f, "room_id")] = list = new List<Dictionary<string, JToken>>();
-                number = 1 + list.Count(c => (string)c["gimmickName"] == Get(f, "gimmick_name"));
-                string path = ContentPath(f, number, pdf ? "pdf" : "image");
-                Store(pdf ? "pdf/" + path : path, f, pdf ? "pdf_byte_file" : "image_byte_file");
-                if (f.ContainsKey("thumbnail_byte_file")) Store("thumbnail/1/" + path, f, "thumbnail_byte_file");
-                var info = new JObject
-                {
-                    ["contentNumber"] = number, ["path"] = path, ["fileName"] = Uri.EscapeDataString(Get(f, "gimmick_name")) + "-" + number + (pdf ? ".pdf" : ".png"),
-                    ["thumbnailPath"] = f.ContainsKey("thumbnail_byte_file") ? path : "", ["thumbnailFileName"] = "", ["thumbnailNumber"] = 1,
-                };
-                if (pdf) { info["isPdfDownload"] = Int(f, "is_pdf_download") == 1; info["isPdfSync"] = true; info["isPdfSyncAvailableToAllUsers"] = true; }
-                else { info["isImageFullScreen"] = Int(f, "is_image_full_screen") == 1; info["dispImageRange"] = float.TryParse(Get(f, "disp_image_range"), out var r) ? r : 0f; }
-                list.Add(new Dictionary<string, JToken> { ["gimmickName"] = Get(f, "gimmick_name"), ["pdf"] = pdf, ["info"] = info });
-                return new JObject
-                {
-                    ["roomId"] = Int(f, "room_id"), ["contentNumber"] = number, ["gimmickName"] = Get(f, "gimmick_name"), ["path"] = path,
-                    ["thumbnailPath"] = info["thumbnailPath"],
-                };
-            }
         }
 
         JObject MissionUpdate(Dictionary<string, string> f)

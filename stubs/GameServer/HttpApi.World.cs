@@ -1,6 +1,6 @@
 // Stand-in for the game's web API, world area: the binaries of worlds and avatars (binary/download, binary/crypt_key,
 // binary/info/avatar), the emotes a user owns (emote/list), default avatars (default_avatar/*) and the contents of a
-// room's gimmicks (gimmick_content/list, permission, reset). Worlds and avatars are art: each binary is a blank
+// room's gimmicks (gimmick_content/list, permission). Worlds and avatars are art: each binary is a blank
 // placeholder, a bundle in the engine stand-in's plain format (see stubs/UnityEngine/Assets/AssetBundle.cs) holding
 // the components the client reads and no mesh, served encrypted as the client's encrypted bundle ("IWBD", body
 // length big-endian, the 16-byte IV, the AES-CBC body) with a key fixed for each binary.
@@ -25,9 +25,8 @@ namespace GameServer
         /// <summary>The name of the world's no-speaking area.</summary>
         const string QuietArea = "Quiet area";
 
-        // per account uuid: its saved default-avatar slots; per room id and gimmick name: its contents were reset
+        // per account uuid: its saved default-avatar slots
         readonly Dictionary<string, JArray> defaultAvatarSlots = new Dictionary<string, JArray>();
-        readonly Dictionary<string, int> gimmickResets = new Dictionary<string, int>();
 
         partial void AddWorldAnswers()
         {
@@ -84,12 +83,6 @@ namespace GameServer
             {
                 ["isPermission"] = usersIn((ulong)Int(Get(f, "room_id"))).Contains((ulong)a.CharacterId),
             });
-            json["gimmick_content/reset"] = f =>
-            {
-                string key = Get(f, "room_id") + "/" + Get(f, "gimmick_name");
-                lock (gimmickResets) gimmickResets[key] = gimmickResets.TryGetValue(key, out var n) ? n + 1 : 1;
-                return new JObject();
-            };
         }
 
         static int Int(string s) { return int.TryParse(s, out var v) ? v : 0; }

@@ -87,6 +87,7 @@ namespace GameServer
             AddStaffAnswers();
             AddWorldShareAnswers();
             AddWebViewAnswers();
+            AddGimmickContentAnswers();
         }
 
         partial void AddTitleAnswers();
@@ -100,6 +101,7 @@ namespace GameServer
         partial void AddStaffAnswers();
         partial void AddWorldShareAnswers();
         partial void AddWebViewAnswers();
+        partial void AddGimmickContentAnswers();
 
         public void Start()
         {
@@ -239,7 +241,7 @@ namespace GameServer
             return form;
         }
 
-        /// <summary>Text parts of a multipart form; file parts are kept as their length, their bytes as Latin-1 text under "name.file".</summary>
+        /// <summary>Text parts of a multipart form; file parts are kept as their length, their bytes as Latin-1 text under "name.file", their file name under "name.name".</summary>
         static void ReadMultipart(byte[] body, string boundary, Dictionary<string, string> form)
         {
             // Latin-1 keeps one char per byte, so offsets in the text are offsets in the body.
@@ -257,6 +259,8 @@ namespace GameServer
                 var raw = Encoding.GetEncoding(28591).GetBytes(value);
                 form[name] = head.Contains("filename=") ? raw.Length.ToString() : Encoding.UTF8.GetString(raw);
                 if (head.Contains("filename=")) form[name + ".file"] = value;
+                int file = head.IndexOf("filename=\"", StringComparison.Ordinal);
+                if (file >= 0) form[name + ".name"] = head.Substring(file + 10, head.IndexOf('"', file + 10) - file - 10);
             }
         }
 
