@@ -341,7 +341,7 @@ namespace Delta.Tests.P004
             var image = new Texture2D(12, 7);
             GimmickContentUpdateContainer.GimmickContentData uploaded = null;
             WebRequestManager.Instance.StartRequest(GimmickContentUpdateContainer.URL, WebRequestManager.ReceiveType.Json,
-                GimmickContentUpdateContainer.GetRequestData("pw", "loc", (int)a.defaultRoom.roomId, 0, "wall", "", null, "", null, 0, "", 0, 0, "", "", "", 1,
+                GimmickContentUpdateContainer.GetRequestData("pw", "loc", (int)a.defaultRoom.roomId, 6, "wall", "", null, "", null, 0, "", 0, 0, "", "", "", 1,
                     "wall.png", image.EncodeToPNG(), "10", "", 0, 0, 0),
                 () => uploaded = GimmickContentUpdateContainer.GetResponse(WebRequestManager.Instance.JsonText).__dat);
             Assert.True(EngineLoop.TickUntil(() => uploaded != null, 500), Seen);
