@@ -90,6 +90,7 @@ namespace GameServer
             AddWorldVideoAnswers();
             AddNetworkTestAnswers();
             AddWorldViewsAnswers();
+            AddGimmickContentAnswers();
             AddOperatorAnswers();
             AddAppUpdateAnswers();
         }
@@ -110,6 +111,7 @@ namespace GameServer
         partial void AddOperatorAnswers();
         partial void AddAppUpdateAnswers();
         partial void AddWorldViewsAnswers();
+        partial void AddGimmickContentAnswers();
 
         public void Start()
         {
@@ -249,7 +251,7 @@ namespace GameServer
             return form;
         }
 
-        /// <summary>Text parts of a multipart form; file parts are kept as their length, their bytes as Latin-1 text under "name.file".</summary>
+        /// <summary>Text parts of a multipart form; file parts are kept as their length, their bytes as Latin-1 text under "name.file", their file name under "name.name".</summary>
         static void ReadMultipart(byte[] body, string boundary, Dictionary<string, string> form)
         {
             // Latin-1 keeps one char per byte, so offsets in the text are offsets in the body.
@@ -267,6 +269,8 @@ namespace GameServer
                 var raw = Encoding.GetEncoding(28591).GetBytes(value);
                 form[name] = head.Contains("filename=") ? raw.Length.ToString() : Encoding.UTF8.GetString(raw);
                 if (head.Contains("filename=")) form[name + ".file"] = value;
+                int file = head.IndexOf("filename=\"", StringComparison.Ordinal);
+                if (file >= 0) form[name + ".name"] = head.Substring(file + 10, head.IndexOf('"', file + 10) - file - 10);
             }
         }
 
