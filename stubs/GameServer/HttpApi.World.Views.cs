@@ -3,7 +3,7 @@
 // press shows its image full screen; a viewer stand whose press opens the content board's document (HttpApi.World.Share.cs)
 // in the PDF viewer; a question post whose press opens the question form, the question sent being kept per room and
 // logged; and a product on its stand whose press shows it in the 3D view. They stand in a row 3 m in front of the spawn,
-// right of the lifts' line (x 3 to 6). No art: the poster's image is a blank texture.
+// right of the lifts' line (x 6 to 9), clear of the rays to the stage light. No art: the poster's image is a blank texture.
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -48,7 +48,7 @@ namespace GameServer
         /// <summary>The poster, a press shows its image full screen.</summary>
         static JObject PosterNode()
         {
-            return Pressable(Poster, 3, 1.2f, 3, new JArray(),
+            return Pressable(Poster, 6, 1.2f, 3, new JArray(),
                 Component("IwSdk.Component.Gimmick.Action.IW_GimmickAction_ImageFullScreenView", null, new JObject { ["DisplayTexture"] = "@PosterImage" }));
         }
 
@@ -56,7 +56,7 @@ namespace GameServer
         /// viewer, for this user only (a local gimmick).</summary>
         static JObject ViewerStandNode()
         {
-            var stand = Pressable(ViewerStand, 4, 1.2f, 3, new JArray(),
+            var stand = Pressable(ViewerStand, 7, 1.2f, 3, new JArray(),
                 Component("IwSdk.Component.Gimmick.Action.IW_GimmickAction_PDFDisplay",
                     new JObject { ["ListId"] = 0, ["Page"] = 0, ["Operation"] = 3, ["useViewer_"] = true },   // Display
                     new JObject { ["receiver_"] = new JArray(ContentBoard) }));
@@ -67,7 +67,7 @@ namespace GameServer
         /// <summary>The question post: a press opens the question form, whose questions go to the post of this name.</summary>
         static JObject QuestionPostNode()
         {
-            return Pressable(QuestionPost, 5, 1.2f, 3, new JArray(),
+            return Pressable(QuestionPost, 8, 1.2f, 3, new JArray(),
                 Component("IwSdk.Component.Gimmick.Action.IW_GimmickAction_LocalNotify", new JObject
                 {
                     ["NotifyType"] = 6,   // InquiryPost
@@ -78,7 +78,7 @@ namespace GameServer
         /// <summary>The product (0.3 wide, 0.5 high and deep) on its stand: a press shows it in the 3D view, with the stand.</summary>
         static JObject ProductNode()
         {
-            return Node(Product, new JArray(Placed(6, 1.2f, 3), Component("IwSdk.Component.Gimmick.IW_GimmickBase"), Box(0, 0, 0, 0.3f, 0.5f, 0.5f)),
+            return Node(Product, new JArray(Placed(9, 1.2f, 3), Component("IwSdk.Component.Gimmick.IW_GimmickBase"), Box(0, 0, 0, 0.3f, 0.5f, 0.5f)),
                 Node("Stand", new JArray(Placed(0, -0.45f, 0))),
                 Node("trigger", new JArray(Component("IwSdk.Component.Gimmick.IW_GimmickTriggerCluster", new JObject { ["trigger_"] = 2 })),   // INTERACT
                     Node("action", new JArray(Component("IwSdk.Component.Gimmick.Action.IW_GimmickAction_LocalNotify",

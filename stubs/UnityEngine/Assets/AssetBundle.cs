@@ -8,7 +8,7 @@
 // All members are optional. LoadAsset finds an asset by its name or by the name's last segment without extension,
 // ignoring case; a prefab loads as its template GameObject (or the root's component of the type asked for), an asset
 // as its ScriptableObject, each built once per bundle. GetAllAssetNames and GetAllScenePaths give the names as
-// written. While the bundle is loaded, SceneManager.LoadScene(Async) of a scene path (or its file name without
+// written, but a bundle with scenes lists no assets (as the engine's scene bundle, whose assets are its scenes' own). While the bundle is loaded, SceneManager.LoadScene(Async) of a scene path (or its file name without
 // extension) makes a scene of that name holding an instance of the scene's tree (whose refs may name the bundle's
 // assets, "@Assets/Data/Setting.asset"). A bundle with "manifest" is the
 // manifest bundle: LoadAsset<AssetBundleManifest>("AssetBundleManifest") gives the bundles, their hashes and direct
@@ -344,7 +344,7 @@ namespace UnityEngine
         }
 
         public bool Contains(string name) { return Find(name) != null; }
-        public string[] GetAllAssetNames() { return new List<string>(m_Assets.Keys).ToArray(); }
+        public string[] GetAllAssetNames() { return m_Scenes.Count > 0 ? new string[0] : new List<string>(m_Assets.Keys).ToArray(); }
         public string[] GetAllScenePaths() { return new List<string>(m_Scenes.Keys).ToArray(); }
 
         public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }

@@ -30,6 +30,8 @@ namespace Delta.Tests.P004
             GameObject[] loaded = null;
             _ = IW_Bridge.Instance.RequestWorldAsync(room.binaryCode, room.binaryVersion, roots => loaded = roots);
             Assert.True(EngineLoop.TickUntil(() => loaded != null && IWClient.Instance.inRoom, 600), string.Join("\n", ServerLog));
+            // the world's bundle loads whole: no error popup sends the user back to the title
+            Assert.Null(Object.FindObjectOfType<Delta.Ui.Common.ErrorPopup>());
             if (NetworkPlayerManager.Instance.SelfAvatar == null) NetworkPlayerManager.Instance.CreateVcObj();
         }
 

@@ -67,6 +67,9 @@ namespace Delta.Tests.P004
             var (a, _, _, _) = JoinBoth(connect: false);
             EnterWithTheEventsTicket(a);
             Click("WorldGate");
+            Assert.True(EngineLoop.TickUntil(() => IW_World.GetWorld()?.name == "Night Hall", 1200), Seen);
+            // the night hall's loading screen asks the age as it starts to fade in
+            Delta.Ui.Common.Loading.LoadManager.Instance.fadeinStartingEvent(ok => { });
 
             Opened<PopupAgeLimit>().OnClickOk();
             Assert.True(EngineLoop.TickUntil(() => Delta.SaveData.SaveDataManager.GetBool_UserData((string)a["characterUuid"], "AgeLimitCheck", false), 60));
