@@ -166,6 +166,15 @@ namespace UnityEngine
                 var t = asm.GetType(name);
                 if (t != null) return t;
             }
+            // as the engine knows every script of the build: also a type of an assembly the loaded ones refer to that no code has used yet
+            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+                foreach (var reference in asm.GetReferencedAssemblies())
+                {
+                    Type t = null;
+                    try { t = System.Reflection.Assembly.Load(reference).GetType(name); }
+                    catch (IOException) { }
+                    if (t != null) return t;
+                }
             return null;
         }
 

@@ -211,7 +211,8 @@ namespace UnityEngine.Networking
                 var u = new Uri(url);
                 if (u.Scheme == "file")
                 {
-                    body = File.ReadAllBytes(u.LocalPath);
+                    // "file:///" + an absolute path, as the engine takes it (Mono reads what follows its fourth slash as a host)
+                    body = File.ReadAllBytes(u.Host != "" ? "/" + Uri.UnescapeDataString(url.Substring(5).TrimStart('/')) : u.LocalPath);
                     Interlocked.Exchange(ref m_downloadedBytes, body.Length);
                     Post(200, new Dictionary<string, string>(), body, Result.Success, null);
                     return;
