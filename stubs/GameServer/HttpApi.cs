@@ -141,7 +141,7 @@ namespace GameServer
                 string Download() { return files.Keys.FirstOrDefault(p => known.StartsWith(p)); }
                 while (!json.ContainsKey(known) && Download() == null && known.Contains("/"))
                     known = known.Substring(known.IndexOf('/') + 1);
-                string prefix = Download();
+                string prefix = json.ContainsKey(known) ? null : Download();
                 if (prefix != null)
                 {
                     var bytes = files[prefix](known.Substring(prefix.Length), form);
