@@ -1,6 +1,7 @@
 // Stand-in for the SFB file dialogs (StandaloneFileBrowser, ExtensionFilter). There is no window to show a
 // dialog in, so each panel answers at once as a dialog the user closed without choosing: an empty path list
-// or an empty path, the answer the callers treat as cancelled.
+// or an empty path, the answer the callers treat as cancelled; an open panel answers the file the user picks
+// (StandInChoice, the Player's --choose) when one is set.
 using System;
 
 namespace SFB
@@ -19,6 +20,9 @@ namespace SFB
 
     public static class StandaloneFileBrowser
     {
+        /// <summary>The file the user picks in the next open panel (then null again); null: the panel is closed without a choice.</summary>
+        public static string StandInChoice;
+
         public static void OpenFilePanelAsync(string title, string directory, string extension, bool multiselect, Action<string[]> cb)
         {
             OpenFilePanelAsync(title, directory, ToFilters(extension), multiselect, cb);
@@ -26,7 +30,9 @@ namespace SFB
 
         public static void OpenFilePanelAsync(string title, string directory, ExtensionFilter[] extensions, bool multiselect, Action<string[]> cb)
         {
-            cb(new string[0]);
+            string chosen = StandInChoice;
+            StandInChoice = null;
+            cb(chosen == null ? new string[0] : new[] { chosen });
         }
 
         public static void SaveFilePanelAsync(string title, string directory, string defaultName, string extension, Action<string> cb)

@@ -198,7 +198,7 @@ namespace Delta.Ui.GameMenu
 			// drawn when the screen is captured, so they never appear in the cropped picture.
 			yield return (object)new WaitForEndOfFrame();
 			Texture2D texture = ScreenCapture.CaptureScreenshotAsTexture();
-			RectTransform component = ((Component)imageMask.GetComponentInChildren<Unmask>()).GetComponent<RectTransform>();
+			RectTransform component = ((Component)imageMask.GetComponentInChildren<Unmask>(true)).GetComponent<RectTransform>();
 			// The capture size is the Unmask rect multiplied by its world scale, giving screen
 			// pixels. For example, a 200 by 200 rect under a canvas scaled by 1.5 gives a 300 by
 			// 300 crop.
