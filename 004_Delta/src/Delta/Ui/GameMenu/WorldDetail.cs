@@ -4,6 +4,7 @@ using Delta.Avatar;
 using Delta.Core.Utility;
 using Delta.Network.Container;
 using Delta.Ui.Common;
+using Delta.Ui.World;
 
 namespace Delta.Ui.GameMenu
 {
@@ -54,6 +55,15 @@ namespace Delta.Ui.GameMenu
             if (closeButton)
             {
                 closeButton.SetActive(!active);
+            }
+        }
+
+        /// <summary>参加ボタン(the scene wires its click here): joins the room shown.</summary>
+        public void Join()
+        {
+            if (roomInfo_ != null)
+            {
+                RoomManager.Join(roomInfo_, roomInfo_.eventId.ToString());
             }
         }
 
