@@ -1339,6 +1339,7 @@ namespace Delta.Ui.GameMenu
             IWAudioManager.Instance.PlaySound("se_common_ok");
             avatarRenderTexture.enabled = false;
             PopupDetailAvatar popup = (PopupDetailAvatar)PopupManager.Instance.OpenPopup("Prefab/Menu/PopUp/Detail_Avatar", false);
+            popup.Initialize(previewAvatarControl.OriginalAvatarInfo, () => avatarRenderTexture.enabled = true);
         }
 
         public void RoomConfluence()
