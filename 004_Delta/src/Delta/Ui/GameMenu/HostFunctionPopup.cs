@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
+using Delta.Core.Utility;
 using Delta.Network.Container;
 using Delta.Ui.Common;
 
@@ -32,18 +33,30 @@ namespace Delta.Ui.GameMenu
             if (castAppointmentButton != null)
             {
                 castAppointmentButton.ClearCallback();
-                castAppointmentButton.Callback = () => SocialManager.CastAppointment(characterInfo_, () => SetCastIcon(UserBaseInfoDisplayController.IconId.Cast), null);
+                castAppointmentButton.Callback = () => SocialManager.CastAppointment(characterInfo_, () =>
+                {
+                    SingletonMonoBehaviour<RoomInfoManager>.Instance.AddStaffInfos(new StaffInfo(StaffInfo.RoleId.Cast, StaffInfo.GradeId.Guest, characterInfo_.characterUuid, characterInfo_.name));
+                    SetCastIcon(UserBaseInfoDisplayController.IconId.Cast);
+                }, null);
             }
             if (castDismissalButton != null)
             {
                 castDismissalButton.ClearCallback();
-                castDismissalButton.Callback = () => SocialManager.CastDismissal(characterInfo_, () => SetCastIcon(UserBaseInfoDisplayController.IconId.None), null);
+                castDismissalButton.Callback = () => SocialManager.CastDismissal(characterInfo_, () =>
+                {
+                    SingletonMonoBehaviour<RoomInfoManager>.Instance.DeleteStaffInfos(characterInfo_.characterUuid);
+                    SetCastIcon(UserBaseInfoDisplayController.IconId.None);
+                }, null);
             }
         }
 
+        /// <summary>
+        /// 任命・解任の後: the room's casts (RoomInfoManager) already changed, the profile's badge and the avatars' name plates follow
+        /// </summary>
         private void SetCastIcon(UserBaseInfoDisplayController.IconId iconId)
         {
             userBaseInfoDisplayController_?.SetIcon(iconId);
+            SingletonMonoBehaviour<MainScene>.Instance.UpdateUserBaseInfoDisplay(characterInfo_.characterUuid);
             Close();
         }
     }
