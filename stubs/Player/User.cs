@@ -17,7 +17,10 @@
 // emote or back to idle) whenever it changes, and an avatar (the own one and the others') once it stands still at a new
 // place (its model's feet); a light whose intensity or colour changes (a timeline playing it) with its new values; the
 // ranking window and the intercom's popups when they open and the toast's messages, with their texts; another user's
-// chat balloon and each new row of the chat log; the camera mode when it changes.
+// chat balloon and each new row of the chat log; the camera mode when it changes; the common OK popup, the avatar detail
+// and a room's detail when they open, with their texts; a name plate's face picture whenever it shows a new one; a
+// profile's cast badge when it comes or goes; the room around the user whenever it enters one.
+// --choose FILE: the user picks that file in the next file dialog.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,6 +47,9 @@ namespace Player
         readonly Dictionary<Component, string> chats = new Dictionary<Component, string>();
         readonly Dictionary<Light, (float, Color)> lights = new Dictionary<Light, (float, Color)>();
         readonly Dictionary<Component, string> notices = new Dictionary<Component, string>();
+        readonly Dictionary<Component, Texture2D> faces = new Dictionary<Component, Texture2D>();
+        readonly Dictionary<Component, bool> castBadges = new Dictionary<Component, bool>();
+        string room;
 
         void LateUpdate()
         {
@@ -127,6 +133,7 @@ namespace Player
             }
             // The ranking window and the intercom's popups when they open, and the toast whenever its message changes: their texts.
             var notes = FindObjectsOfType<Delta.Ui.Common.RankingWindow>().Cast<Component>().Concat(FindObjectsOfType<Delta.Ui.Common.PopupBaseIntercom>())
+                .Concat(FindObjectsOfType<Delta.Ui.Common.PopupCommonOk>()).Concat(FindObjectsOfType<Delta.Ui.GameMenu.PopupDetailAvatar>()).Concat(FindObjectsOfType<Delta.Ui.GameMenu.WorldDetail>())
                 .Concat(FindObjectsOfType<Delta.Ui.Common.ToastMessageManager>().Select(t => t.GetComponentInChildren<Text>()).Where(t => t != null));
             foreach (var note in notes)
             {
@@ -135,6 +142,23 @@ namespace Player
                 notices[note] = texts;
                 Debug.Log("Player: the user sees " + (note is Text ? "the toast" : note.name.Replace("(Clone)", "")) + ": " + texts);
             }
+            // The profile image: a name plate's face picture; the host functions: a profile's cast badge; the room entered.
+            foreach (var sync in FindObjectsOfType<Delta.Network.RealTime.MunObjSync>())
+            {
+                var face = sync.GetFacePicture()?.sprite?.texture;
+                if (face == null || faces.TryGetValue(sync, out var was) && was == face) continue;
+                faces[sync] = face;
+                Debug.Log("Player: the user sees " + sync.GetPlayerName() + "'s face picture: " + face.width + "x" + face.height);
+            }
+            foreach (var profile in FindObjectsOfType<Delta.Ui.GameMenu.ProfilePopup>().Where(p => p.userBaseInfoDisplayController.StaffCastIcon != null && p.userBaseInfoDisplayController.uuid != ""))
+            {
+                bool cast = profile.userBaseInfoDisplayController.StaffCastIcon.activeSelf;
+                if (castBadges.TryGetValue(profile, out var was) && was != cast)
+                    Debug.Log("Player: the user sees " + profile.userBaseInfoDisplayController.name + "'s profile " + (cast ? "with" : "without") + " the cast badge");
+                castBadges[profile] = cast;
+            }
+            var inRoom = RoomInfoManager.HasInstance ? RoomInfoManager.Instance.roomInfo : null;
+            if (inRoom?.roomUuid != room && (room = inRoom?.roomUuid) != null) Debug.Log("Player: the user sees " + inRoom.roomName + " around them (" + room + ")");
         }
 
         void Update()
@@ -155,6 +179,13 @@ namespace Player
                 away = -1;
                 if (hold) keys = () => { foreach (var key in held) StandInInput.SetKey(key, false); };
                 Debug.Log(hold ? "Player: the user releases " + step[1] + " after " + step[2] + " s" : "Player: the user is back after " + step[1] + " s");
+                return;
+            }
+            if (step[0] == "choose")
+            {
+                Steps.Dequeue();
+                SFB.StandaloneFileBrowser.StandInChoice = step[1];
+                Debug.Log("Player: the user will pick " + step[1] + " in the next file dialog");
                 return;
             }
             string path = step[1], method = null;
