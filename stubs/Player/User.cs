@@ -7,7 +7,8 @@
 // "(Clone)" an instantiated prefab gets. --type NAME[/path]=VALUE on a Slider drags it to VALUE; with .Method (NAME[/path].Method=VALUE)
 // its change also goes where the scene wires it: to that method of a component above the slider, given the component above
 // the slider that the method takes (the page's sound rows). A slider on screen is logged when it shows a new value.
-// --wait SECONDS: the user is away (reading mail) for that long.
+// --wait SECONDS: the user is away (reading mail) for that long. --choose FILE: the user picks FILE in the next file dialog
+// that opens (the dialog stand-in's StandInChoices; without it a dialog answers "cancelled").
 // --hold KEY[+KEY...]=SECONDS: the user holds those keys (KeyCode names, e.g. W or LeftShift+C) for that long, then releases them; a press or release
 // is put down after the frame's updates, so every script sees it once, in the next frame, as the engine would.
 // What the user sees of the world: a synchronised gimmick that moves (a lift rising) is logged with where it now is,
@@ -20,7 +21,6 @@
 // chat balloon and each new row of the chat log; the camera mode when it changes; the common OK popup, the avatar detail
 // and a room's detail when they open, with their texts; a name plate's face picture whenever it shows a new one; a
 // profile's cast badge when it comes or goes; the room around the user whenever it enters one.
-// --choose FILE: the user picks that file in the next file dialog.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -183,9 +183,9 @@ namespace Player
             }
             if (step[0] == "choose")
             {
+                SFB.StandaloneFileBrowser.StandInChoices.Enqueue(System.IO.Path.GetFullPath(step[1]));
                 Steps.Dequeue();
-                SFB.StandaloneFileBrowser.StandInChoice = step[1];
-                Debug.Log("Player: the user will pick " + step[1] + " in the next file dialog");
+                Debug.Log("Player: the user will choose " + step[1] + " in the next file dialog");
                 return;
             }
             string path = step[1], method = null;

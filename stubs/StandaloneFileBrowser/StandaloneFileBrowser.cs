@@ -1,8 +1,9 @@
 // Stand-in for the SFB file dialogs (StandaloneFileBrowser, ExtensionFilter). There is no window to show a
-// dialog in, so each panel answers at once as a dialog the user closed without choosing: an empty path list
-// or an empty path, the answer the callers treat as cancelled; an open panel answers the file the user picks
-// (StandInChoice, the Player's --choose) when one is set.
+// dialog in, so each panel answers at once: an open panel with the file the user has chosen for it (StandInChoices,
+// the Player's --choose), else, as every save panel, as a dialog the user closed without choosing: an empty path
+// list or an empty path, the answer the callers treat as cancelled.
 using System;
+using System.Collections.Generic;
 
 namespace SFB
 {
@@ -20,8 +21,8 @@ namespace SFB
 
     public static class StandaloneFileBrowser
     {
-        /// <summary>The file the user picks in the next open panel (then null again); null: the panel is closed without a choice.</summary>
-        public static string StandInChoice;
+        /// <summary>Stand-in only: the files the user picks in the next open panels, one each, in order.</summary>
+        public static readonly Queue<string> StandInChoices = new Queue<string>();
 
         public static void OpenFilePanelAsync(string title, string directory, string extension, bool multiselect, Action<string[]> cb)
         {
@@ -30,9 +31,7 @@ namespace SFB
 
         public static void OpenFilePanelAsync(string title, string directory, ExtensionFilter[] extensions, bool multiselect, Action<string[]> cb)
         {
-            string chosen = StandInChoice;
-            StandInChoice = null;
-            cb(chosen == null ? new string[0] : new[] { chosen });
+            cb(StandInChoices.Count > 0 ? new[] { StandInChoices.Dequeue() } : new string[0]);
         }
 
         public static void SaveFilePanelAsync(string title, string directory, string defaultName, string extension, Action<string> cb)

@@ -30,6 +30,8 @@ namespace Delta.Tests.P004
             IWClient.OnSysMsg = null; IWClient.OnChat = null; Delta.Network.RealTime.MunObjSync.OnNearcast = null; Delta.Network.RealTime.MunObjSync.OnUserUnicast = null;
             // nor a room join an earlier test's main scene left waiting (its frames stop the own avatar's moves)
             Delta.Ui.World.RoomManager.Reset();
+            // nor a file chosen for a dialog an earlier test did not open
+            SFB.StandaloneFileBrowser.StandInChoices.Clear();
             EngineLoop.DataFolder = Data;
             EngineLoop.ResourceRoots.Add(Path.Combine(Root, "004_Delta", "Resources"));
             Environment.SetEnvironmentVariable("DELTA_MASTER_KEY", "delta-master-key");

@@ -43,7 +43,7 @@ namespace Delta.Tests.P004
             File.WriteAllBytes(picture, new Texture2D(8, 8).EncodeToPNG());
             own.ProfileImageEdit();
             var popup = PopupManager.Instance.GetPopup<ProfileImage>();
-            SFB.StandaloneFileBrowser.StandInChoice = picture;
+            SFB.StandaloneFileBrowser.StandInChoices.Enqueue(picture);
             popup.OnButtonSelectImage();
             Assert.True(EngineLoop.TickUntil(() => Find<RawImage>(popup, "ImagePreview").texture != null, 600));
             popup.OnButtonToSetProfileImageParameterStep();
