@@ -93,6 +93,7 @@ namespace GameServer
             AddGimmickContentAnswers();
             AddOperatorAnswers();
             AddAppUpdateAnswers();
+            AddProfileAnswers();
         }
 
         partial void AddTitleAnswers();
@@ -112,6 +113,7 @@ namespace GameServer
         partial void AddAppUpdateAnswers();
         partial void AddWorldViewsAnswers();
         partial void AddGimmickContentAnswers();
+        partial void AddProfileAnswers();
 
         public void Start()
         {
@@ -153,7 +155,7 @@ namespace GameServer
                 string Download() { return files.Keys.FirstOrDefault(p => known.StartsWith(p)); }
                 while (!json.ContainsKey(known) && Download() == null && known.Contains("/"))
                     known = known.Substring(known.IndexOf('/') + 1);
-                string prefix = Download();
+                string prefix = json.ContainsKey(known) ? null : Download();
                 if (prefix != null)
                 {
                     var bytes = files[prefix](known.Substring(prefix.Length), form);

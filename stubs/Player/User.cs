@@ -18,13 +18,15 @@
 // emote or back to idle) whenever it changes, and an avatar (the own one and the others') once it stands still at a new
 // place (its model's feet); a light whose intensity or colour changes (a timeline playing it) with its new values; the
 // ranking window (a popup's or a world ranking board's rows) and the point window whenever their texts change, the
-// intercom's and the other popups and a world gimmick's operation UI (the OBS panel) when they open and the toast's
-// messages, with their texts; another user's chat balloon and each new row of the chat log; the camera mode and the world
-// the user is in when they change; a world monitor when its screen starts playing a video, with the video's URL; the
-// title's network test: its progress line and each row of its log when it shows something new (a step, its result, the
-// speed, the verdict), without the dots that run while a step waits; the developer's debug view when it comes up and when
-// its panel opens. The views a world gimmick opens: the full-screen image's and Pike's PDF popup's pictures, the PDF
-// viewer's page, and the 3D view (what its camera shows, on which background).
+// intercom's and the other popups (the avatar detail and a room's detail among them) and a world gimmick's operation UI
+// (the OBS panel) when they open and the toast's messages, with their texts; another user's chat balloon and each new row
+// of the chat log; the camera mode and the world the user is in when they change; a world monitor when its screen starts
+// playing a video, with the video's URL; the title's network test: its progress line and each row of its log when it
+// shows something new (a step, its result, the speed, the verdict), without the dots that run while a step waits; the
+// developer's debug view when it comes up and when its panel opens. The views a world gimmick opens: the full-screen
+// image's and Pike's PDF popup's pictures, the PDF viewer's page, and the 3D view (what its camera shows, on which
+// background). A name plate's face picture whenever it shows a new one; a profile's cast badge when it comes or goes; the
+// room around the user whenever it enters one.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -55,6 +57,9 @@ namespace Player
         readonly Dictionary<string, string> monitors = new Dictionary<string, string>();
         readonly Dictionary<Transform, string> testRows = new Dictionary<Transform, string>();
         string view3D;
+        readonly Dictionary<Component, Texture2D> faces = new Dictionary<Component, Texture2D>();
+        readonly Dictionary<Component, bool> castBadges = new Dictionary<Component, bool>();
+        string room;
 
         void LateUpdate()
         {
@@ -191,6 +196,23 @@ namespace Player
                 notices[debug] = state;
                 Debug.Log("Player: the user sees the debug view" + (state == "open" ? ": " + debug.Fps.text.Replace("\n", ", ") : "'s opening button"));
             }
+            // The profile image: a name plate's face picture; the host functions: a profile's cast badge; the room entered.
+            foreach (var sync in FindObjectsOfType<Delta.Network.RealTime.MunObjSync>())
+            {
+                var face = sync.GetFacePicture()?.sprite?.texture;
+                if (face == null || faces.TryGetValue(sync, out var was) && was == face) continue;
+                faces[sync] = face;
+                Debug.Log("Player: the user sees " + sync.GetPlayerName() + "'s face picture: " + face.width + "x" + face.height);
+            }
+            foreach (var profile in FindObjectsOfType<Delta.Ui.GameMenu.ProfilePopup>().Where(p => p.userBaseInfoDisplayController.StaffCastIcon != null && p.userBaseInfoDisplayController.uuid != ""))
+            {
+                bool cast = profile.userBaseInfoDisplayController.StaffCastIcon.activeSelf;
+                if (castBadges.TryGetValue(profile, out var was) && was != cast)
+                    Debug.Log("Player: the user sees " + profile.userBaseInfoDisplayController.name + "'s profile " + (cast ? "with" : "without") + " the cast badge");
+                castBadges[profile] = cast;
+            }
+            var inRoom = RoomInfoManager.HasInstance ? RoomInfoManager.Instance.roomInfo : null;
+            if (inRoom?.roomUuid != room && (room = inRoom?.roomUuid) != null) Debug.Log("Player: the user sees " + inRoom.roomName + " around them (" + room + ")");
         }
 
         void Update()
