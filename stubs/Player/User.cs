@@ -17,7 +17,9 @@
 // emote or back to idle) whenever it changes, and an avatar (the own one and the others') once it stands still at a new
 // place (its model's feet); a light whose intensity or colour changes (a timeline playing it) with its new values; the
 // ranking window and the intercom's popups when they open and the toast's messages, with their texts; another user's
-// chat balloon and each new row of the chat log; the camera mode when it changes.
+// chat balloon and each new row of the chat log; the camera mode when it changes; the OK popup, the account deletion popup (its
+// delete button on or off), the loudspeaker list (who holds each mic), the avatar terms (each term's mark, the box ticked or
+// not), the waiting popup and the title's voice parameters when they open or change and when they close.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,6 +46,7 @@ namespace Player
         readonly Dictionary<Component, string> chats = new Dictionary<Component, string>();
         readonly Dictionary<Light, (float, Color)> lights = new Dictionary<Light, (float, Color)>();
         readonly Dictionary<Component, string> notices = new Dictionary<Component, string>();
+        readonly Dictionary<int, (string, string)> popups = new Dictionary<int, (string, string)>();
 
         void LateUpdate()
         {
@@ -134,6 +137,45 @@ namespace Player
                 if (notices.TryGetValue(note, out var was) && (was == texts || !(note is Text))) continue;
                 notices[note] = texts;
                 Debug.Log("Player: the user sees " + (note is Text ? "the toast" : note.name.Replace("(Clone)", "")) + ": " + texts);
+            }
+            // The OK popup, the account deletion popup, the loudspeaker list, the avatar terms, the waiting popup and the
+            // title's voice parameters: what they show when they open or change, and their closing.
+            var open = FindObjectsOfType<Delta.Ui.Common.PopupBase>().Where(p => p is Delta.Ui.Common.PopupCommonOk || p is Delta.Ui.GameMenu.PopupDeleteAccount
+                || p is Delta.Ui.GameMenu.PopupLoudspeakerMicrophoneAdded || p is Delta.Ui.GameMenu.AvatarTermsOfService
+                || p is Delta.Ui.GameMenu.WaitingForAvatarLoadingPopup || p is Delta.Ui.Title.DebugVoiceChatParam).ToList();
+            // (kept by instance id: a closed popup is destroyed, and a destroyed object equals nothing; a popup is shown from
+            // its second frame on, once its own scripts have set it up)
+            foreach (var popup in open)
+            {
+                var shows = (popup.name.Replace("(Clone)", ""), Shows(popup));
+                if (popups.TryGetValue(popup.GetInstanceID(), out var was) && was.Item2 != shows.Item2) Debug.Log("Player: the user sees " + shows.Item1 + (shows.Item2 == "" ? "" : ": " + shows.Item2));
+                popups[popup.GetInstanceID()] = was.Item1 == null ? (shows.Item1, null) : shows;
+            }
+            foreach (var gone in popups.Keys.Where(id => !open.Any(p => p.GetInstanceID() == id)).ToList())
+            {
+                if (popups[gone].Item2 != null) Debug.Log("Player: the user sees " + popups[gone].Item1 + " close");
+                popups.Remove(gone);
+            }
+        }
+
+        static string Shows(Delta.Ui.Common.PopupBase popup)
+        {
+            switch (popup)
+            {
+                case Delta.Ui.Common.PopupCommonOk ok:
+                    return string.Join(" | ", ok.GetComponentsInChildren<Text>().Select(t => t.text).Where(t => !string.IsNullOrEmpty(t)));
+                case Delta.Ui.GameMenu.PopupDeleteAccount delete:
+                    return "its delete button " + (delete.GetComponentInChildren<Button>().interactable ? "on" : "off");
+                case Delta.Ui.GameMenu.PopupLoudspeakerMicrophoneAdded list:
+                    return string.Join(" | ", list.GetComponentsInChildren<Delta.Ui.GameMenu.NodeLoudspeakerMicrophoneAdded>().Select((n, i) => "mic " + (i + 1) + " "
+                        + (n.frameType == Delta.Ui.GameMenu.NodeLoudspeakerMicrophoneAdded.FrameType.None ? "free" : "held by " + (n.frameType == Delta.Ui.GameMenu.NodeLoudspeakerMicrophoneAdded.FrameType.Self ? "the user" : n.character_name))));
+                case Delta.Ui.GameMenu.AvatarTermsOfService terms:
+                    // each term's row shows its mark (OK, OK2 or NG); the box the user ticks to agree
+                    var rows = Enumerable.Range(0, terms.transform.childCount).Select(terms.transform.GetChild).Where(r => r.Find("NG") != null);
+                    return string.Join(", ", rows.Select(r => r.name + " " + string.Join("", Enumerable.Range(0, r.childCount).Select(r.GetChild).Where(m => m.gameObject.activeSelf).Select(m => m.name))))
+                        + (terms.GetComponentsInChildren<Image>().Any(i => i.name == "CheckMark") ? ", ticked" : ", not ticked");
+                default:
+                    return "";
             }
         }
 
