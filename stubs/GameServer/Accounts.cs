@@ -3,7 +3,8 @@
 // character UUID is derived from the login's device password and account name, so a device that
 // logs in again is the same character; token and access key are new random values per login.
 // An account may carry a mail address and password (a sign-up, or a device account's mail link):
-// its mail counts as verified once the key of the link sent to it comes back.
+// its mail counts as verified once the key of the link sent to it comes back. An account its user deleted is kept,
+// marked deleted, and every later login of it is refused.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,6 +21,8 @@ namespace GameServer
         /// <summary>The mail login's password, and the key of the verification link last sent to Mail ("" once used).</summary>
         public string Password = "", ValidateKey = "";
         public bool Verified;
+        /// <summary>Deleted by its user (account/delete): it logs in no more.</summary>
+        public bool Deleted;
         public int CharacterId;
         /// <summary>The character's VRC avatar as the client reported it: vrcId, relationId, fileName.</summary>
         public string[] Vrc = { "", "", "" };
@@ -93,6 +96,8 @@ namespace GameServer
         {
             lock (gate)
             {
+                // A deleted account is refused as a wrong login, as the client reads it.
+                if (a.Deleted) throw new ApiError(-32003, "account deleted");
                 a.Token = BitConverter.ToString(Random(16)).Replace("-", "").ToLowerInvariant();
                 a.AccessKey = BitConverter.ToUInt64(Random(8), 0) | 1;
                 Last = a;

@@ -87,6 +87,7 @@ namespace GameServer
             AddStaffAnswers();
             AddWorldShareAnswers();
             AddWebViewAnswers();
+            AddAccountAnswers();
         }
 
         partial void AddTitleAnswers();
@@ -100,6 +101,7 @@ namespace GameServer
         partial void AddStaffAnswers();
         partial void AddWorldShareAnswers();
         partial void AddWebViewAnswers();
+        partial void AddAccountAnswers();
 
         public void Start()
         {
