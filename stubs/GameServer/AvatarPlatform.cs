@@ -2,8 +2,8 @@
 // GameServer's HTTP port:
 //   hub/oauth/authorize, hub/oauth/token  the sign-in service (002): authorization code with PKCE; the browser on
 //                                        this machine is signed in as the platform's user, whose consent is given
-//   hub/api/...                          the platform's API (002): the user's character models, hearts, presets,
-//                                        their properties, download licenses and model downloads (VRM files built from the model)
+//   hub/api/...                          the platform's API (002): the user's character models, hearts (a model by another creator), presets,
+//                                        their properties and terms of use, download licenses and model downloads (VRM files built from the model)
 //   vrc/<category>/<service>/<ver>/<action>  the avatar-generation platform (003): accounts (VrcId), avatars made
 //                                        from an uploaded face image, .vrc files (flat buffers, parts AES-encrypted
 //                                        with the avatar's seed key) and seed keys; every call needs an x-api-key
@@ -57,6 +57,8 @@ namespace GameServer
         {
             this.log = log;
             browserUser.Models.Add(new HubModel { Id = NewId("model"), Name = "avatar of " + browserUser.Name, VersionId = NewId("version"), Author = browserUser.Name });
+            // and a model by another creator that the user has hearted (a favourite)
+            browserUser.Hearts.Add(new HubModel { Id = NewId("model"), Name = "avatar of another creator", VersionId = NewId("version"), Author = "another creator" });
             this.storeFile = storeFile;
             if (storeFile != null && File.Exists(storeFile))
             {
@@ -209,6 +211,12 @@ namespace GameServer
                 ["character"] = new JObject { ["name"] = m.Name, ["user"] = new JObject { ["name"] = m.Author } },
                 ["portrait_image"] = new JObject { ["sq150"] = new JObject { ["url"] = "" } },
                 ["latest_character_model_version"] = new JObject { ["mesh_count"] = 0, ["conversion_state"] = new JObject { ["current_state"] = "success" } },
+                // the terms of use its author set (every model here has the same)
+                ["license"] = new JObject
+                {
+                    ["avatar_use"] = "allow", ["violent_expression"] = "disallow", ["sexual_expression"] = "disallow", ["corporate_commercial_use"] = "disallow",
+                    ["personal_commercial_use"] = "allowWithRevenueCut", ["modification"] = "allow", ["redistribution"] = "disallow", ["credit"] = "allowButNeccessaryVRoidName",
+                },
             };
         }
 
@@ -282,11 +290,11 @@ namespace GameServer
             if (path == "character_models/optimized_properties/batch")
             {
                 var ids = f.Where(kv => kv.Key.StartsWith("character_model_ids[")).Select(kv => kv.Value).ToList();
-                reply = Data(new JArray(browserUser.Models.Concat(presets).Where(m => ids.Contains(m.Id)).Select(PropertyJson)));
+                reply = Data(new JArray(browserUser.Models.Concat(browserUser.Hearts).Concat(presets).Where(m => ids.Contains(m.Id)).Select(PropertyJson)));
                 return 200;
             }
             model = parts[0] == "character_models" && (parts.Length == 2 || parts.Length == 3 && parts[2] == "optimized_property")
-                ? browserUser.Models.Concat(presets).FirstOrDefault(m => m.Id == parts[1]) : null;
+                ? browserUser.Models.Concat(browserUser.Hearts).Concat(presets).FirstOrDefault(m => m.Id == parts[1]) : null;
             if (model == null)
             {
                 reply = ApiError("not_found", "not found");

@@ -3,10 +3,11 @@
 // serialized fields, {"m_Script": "Namespace.TypeName", "field": value, ...}. The type is made with
 // ScriptableObject.CreateInstance and its fields set with JsonUtility.FromJsonOverwrite. An engine asset type with a
 // public parameterless constructor (an AnimatorOverrideController, say) is made the same way, with that constructor.
-// Three engine assets are read otherwise: an audio clip, {"m_Script": "UnityEngine.AudioClip", "samples": n, "channels": c,
+// Four engine assets are read otherwise: an audio clip, {"m_Script": "UnityEngine.AudioClip", "samples": n, "channels": c,
 // "frequency": hz} (blank samples), an audio mixer, {"m_Script": "UnityEngine.Audio.AudioMixer", "groups": ["Name", ...],
 // "exposed": [{"name": "Parameter", "value": v}, ...]} (its exposed parameters at their snapshot values),
-// and a render texture, {"m_Script": "UnityEngine.RenderTexture", "width": w, "height": h} (what a camera draws into).
+// a render texture, {"m_Script": "UnityEngine.RenderTexture", "width": w, "height": h} (what a camera draws into),
+// and a sprite, {"m_Script": "UnityEngine.Sprite", "width": w, "height": h} (a blank image of that size).
 // A timeline also reads its tracks and clips (TimelineAsset.Read in Playables/Timeline.cs).
 // As in the engine, loading the same asset again gives the same object while it lives.
 using System;
@@ -51,13 +52,14 @@ namespace UnityEngine
                     asset = typeName == typeof(AudioClip).FullName ? AudioClip.Create(Path.GetFileName(path), header.samples, header.channels, header.frequency, false)
                         : typeName == typeof(Audio.AudioMixer).FullName ? new Audio.AudioMixer(header.groups)
                         : typeName == typeof(RenderTexture).FullName ? new RenderTexture(header.width, header.height, 24)
+                        : typeName == typeof(Sprite).FullName ? Sprite.Create(new Texture2D(header.width, header.height), new Rect(0, 0, header.width, header.height), new Vector2(0.5f, 0.5f))
                         : string.IsNullOrEmpty(typeName) ? null : (Object)ScriptableObject.CreateInstance(typeName) ?? EngineAsset(typeName);
                     if (asset == null)
                     {
                         Debug.LogWarning("Resources: " + file + " names no ScriptableObject or engine asset type (\"" + typeName + "\")");
                         return null;
                     }
-                    if (!(asset is AudioClip) && !(asset is Audio.AudioMixer)) JsonUtility.FromJsonOverwrite(json, asset);
+                    if (!(asset is AudioClip) && !(asset is Audio.AudioMixer) && !(asset is Sprite)) JsonUtility.FromJsonOverwrite(json, asset);
                     foreach (var parameter in header.exposed) (asset as Audio.AudioMixer)?.Expose(parameter.name, parameter.value);
                     (asset as Timeline.TimelineAsset)?.Read(json, file);
                     asset.name = Path.GetFileName(path);

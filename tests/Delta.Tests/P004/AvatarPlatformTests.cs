@@ -18,7 +18,7 @@ namespace Delta.Tests.P004
     /// started with --vrc or --vroid as the Player starts it, then the managers the menus call.
     /// </summary>
     [Collection("Engine")]
-    public class AvatarPlatformTests : ClientTest
+    public partial class AvatarPlatformTests : ClientTest
     {
         const string IssuedKey = "key-the-platform-issued";
         string PlatformRoot => "http://127.0.0.1:" + Server.HttpPort + "/avatar-platform/";
