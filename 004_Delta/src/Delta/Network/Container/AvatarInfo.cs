@@ -10,7 +10,7 @@ namespace Delta.Network.Container
 	{
 		public int binaryId;			//!< バイナリID
 		public string characterId;		//!< 作者のキャラクターID(VRoidではキャラクターモデルID)
-		public string binaryCode;		//!< バイナリコード
+		public string binaryCode = "";	//!< バイナリコード(VRoidのモデルは空)
 		public int binaryVersion;		//!< バイナリバージョン
 		public string binaryName;		//!< アバター名
 		public string binaryProfile;	//!< アバターの説明
