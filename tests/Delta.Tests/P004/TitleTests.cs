@@ -24,7 +24,7 @@ namespace Delta.Tests.P004
     /// Player builds the title and main scenes' root objects, against the GameServer stand-in.
     /// </summary>
     [Collection("Engine")]
-    public class TitleTests : ClientTest
+    public partial class TitleTests : ClientTest
     {
         readonly List<string> loaded = new List<string>();
         readonly Action<Scene, LoadSceneMode> onLoaded;
