@@ -26,7 +26,7 @@ namespace Delta.Tests.P004
     /// prefabs as the main scene makes them, against the GameServer stand-in.
     /// </summary>
     [Collection("Engine")]
-    public class SocialTests : ClientTest
+    public partial class SocialTests : ClientTest
     {
         /// <summary>What the main scene has when its menus come up: save data, a camera, the scene object, master tables, a login.</summary>
         LoginInfomation EnterMainScene(string device)
