@@ -91,6 +91,7 @@ namespace GameServer
             AddNetworkTestAnswers();
             AddWorldViewsAnswers();
             AddGimmickContentAnswers();
+            AddAccountAnswers();
             AddOperatorAnswers();
             AddAppUpdateAnswers();
             AddProfileAnswers();
@@ -114,6 +115,7 @@ namespace GameServer
         partial void AddWorldViewsAnswers();
         partial void AddGimmickContentAnswers();
         partial void AddProfileAnswers();
+        partial void AddAccountAnswers();
 
         public void Start()
         {

@@ -19,14 +19,16 @@
 // place (its model's feet); a light whose intensity or colour changes (a timeline playing it) with its new values; the
 // ranking window (a popup's or a world ranking board's rows) and the point window whenever their texts change, the
 // intercom's and the other popups (the avatar detail and a room's detail among them) and a world gimmick's operation UI
-// (the OBS panel) when they open and the toast's messages, with their texts; another user's chat balloon and each new row
-// of the chat log; the camera mode and the world the user is in when they change; a world monitor when its screen starts
-// playing a video, with the video's URL; the title's network test: its progress line and each row of its log when it
-// shows something new (a step, its result, the speed, the verdict), without the dots that run while a step waits; the
-// developer's debug view when it comes up and when its panel opens. The views a world gimmick opens: the full-screen
-// image's and Pike's PDF popup's pictures, the PDF viewer's page, and the 3D view (what its camera shows, on which
-// background). A name plate's face picture whenever it shows a new one; a profile's cast badge when it comes or goes; the
-// room around the user whenever it enters one.
+// (the OBS panel) when they open and the toast's messages, with their texts; the account deletion popup (its delete
+// button on or off), the loudspeaker list (who holds each mic), the avatar terms (each term's mark, the box ticked or
+// not), the waiting popup and the title's voice parameters when they open or change and when they close; another user's
+// chat balloon and each new row of the chat log; the camera mode and the world the user is in when they change; a world
+// monitor when its screen starts playing a video, with the video's URL; the title's network test: its progress line and
+// each row of its log when it shows something new (a step, its result, the speed, the verdict), without the dots that
+// run while a step waits; the developer's debug view when it comes up and when its panel opens. The views a world
+// gimmick opens: the full-screen image's and Pike's PDF popup's pictures, the PDF viewer's page, and the 3D view (what its
+// camera shows, on which background). A name plate's face picture whenever it shows a new one; a profile's cast badge
+// when it comes or goes; the room around the user whenever it enters one.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -60,6 +62,7 @@ namespace Player
         readonly Dictionary<Component, Texture2D> faces = new Dictionary<Component, Texture2D>();
         readonly Dictionary<Component, bool> castBadges = new Dictionary<Component, bool>();
         string room;
+        readonly Dictionary<int, (string, string)> popups = new Dictionary<int, (string, string)>();
 
         void LateUpdate()
         {
@@ -178,8 +181,13 @@ namespace Player
                     Debug.Log("Player: the user sees the network test: " + line);
                 }
             }
-            // The popups, the intercom's and the OBS panel when they open, the ranking and point windows and the toast whenever their texts change.
-            var notes = FindObjectsOfType<Delta.Ui.Common.PopupBase>().Cast<Component>().Concat(FindObjectsOfType<Delta.Ui.Common.PopupBaseIntercom>()).Concat(FindObjectsOfType<IW_BridgeGimmickUI>())
+            // The account deletion popup, the loudspeaker list, the avatar terms, the waiting popup and the title's voice
+            // parameters: what they show when they open or change, and their closing (below).
+            var open = FindObjectsOfType<Delta.Ui.Common.PopupBase>().Where(p => p is Delta.Ui.GameMenu.PopupDeleteAccount
+                || p is Delta.Ui.GameMenu.PopupLoudspeakerMicrophoneAdded || p is Delta.Ui.GameMenu.AvatarTermsOfService
+                || p is Delta.Ui.GameMenu.WaitingForAvatarLoadingPopup || p is Delta.Ui.Title.DebugVoiceChatParam).ToList();
+            // The other popups, the intercom's and the OBS panel when they open, the ranking and point windows and the toast whenever their texts change.
+            var notes = FindObjectsOfType<Delta.Ui.Common.PopupBase>().Except(open).Cast<Component>().Concat(FindObjectsOfType<Delta.Ui.Common.PopupBaseIntercom>()).Concat(FindObjectsOfType<IW_BridgeGimmickUI>())
                 .Concat(FindObjectsOfType<Delta.Ui.Common.ToastMessageManager>().Select(t => t.GetComponentInChildren<Text>()).Where(t => t != null));
             foreach (var note in notes)
             {
@@ -213,6 +221,38 @@ namespace Player
             }
             var inRoom = RoomInfoManager.HasInstance ? RoomInfoManager.Instance.roomInfo : null;
             if (inRoom?.roomUuid != room && (room = inRoom?.roomUuid) != null) Debug.Log("Player: the user sees " + inRoom.roomName + " around them (" + room + ")");
+            // (kept by instance id: a closed popup is destroyed, and a destroyed object equals nothing; a popup is shown from
+            // its second frame on, once its own scripts have set it up)
+            foreach (var popup in open)
+            {
+                var shows = (popup.name.Replace("(Clone)", ""), Shows(popup));
+                if (popups.TryGetValue(popup.GetInstanceID(), out var was) && was.Item2 != shows.Item2) Debug.Log("Player: the user sees " + shows.Item1 + (shows.Item2 == "" ? "" : ": " + shows.Item2));
+                popups[popup.GetInstanceID()] = was.Item1 == null ? (shows.Item1, null) : shows;
+            }
+            foreach (var gone in popups.Keys.Where(id => !open.Any(p => p.GetInstanceID() == id)).ToList())
+            {
+                if (popups[gone].Item2 != null) Debug.Log("Player: the user sees " + popups[gone].Item1 + " close");
+                popups.Remove(gone);
+            }
+        }
+
+        static string Shows(Delta.Ui.Common.PopupBase popup)
+        {
+            switch (popup)
+            {
+                case Delta.Ui.GameMenu.PopupDeleteAccount delete:
+                    return "its delete button " + (delete.GetComponentInChildren<Button>().interactable ? "on" : "off");
+                case Delta.Ui.GameMenu.PopupLoudspeakerMicrophoneAdded list:
+                    return string.Join(" | ", list.GetComponentsInChildren<Delta.Ui.GameMenu.NodeLoudspeakerMicrophoneAdded>().Select((n, i) => "mic " + (i + 1) + " "
+                        + (n.frameType == Delta.Ui.GameMenu.NodeLoudspeakerMicrophoneAdded.FrameType.None ? "free" : "held by " + (n.frameType == Delta.Ui.GameMenu.NodeLoudspeakerMicrophoneAdded.FrameType.Self ? "the user" : n.character_name))));
+                case Delta.Ui.GameMenu.AvatarTermsOfService terms:
+                    // each term's row shows its mark (OK, OK2 or NG); the box the user ticks to agree
+                    var rows = Enumerable.Range(0, terms.transform.childCount).Select(terms.transform.GetChild).Where(r => r.Find("NG") != null);
+                    return string.Join(", ", rows.Select(r => r.name + " " + string.Join("", Enumerable.Range(0, r.childCount).Select(r.GetChild).Where(m => m.gameObject.activeSelf).Select(m => m.name))))
+                        + (terms.GetComponentsInChildren<Image>().Any(i => i.name == "CheckMark") ? ", ticked" : ", not ticked");
+                default:
+                    return "";
+            }
         }
 
         void Update()
