@@ -1,8 +1,9 @@
 // Stand-in for the game's web API and its download site, the app update: with the setting GAMESERVER_LATEST_APP_VERSION
 // (a version, e.g. 2.0.0; unset or empty: the client's own version is the latest) check_version names that version as
-// the app's and its installer, app/Delta-<version>.zip on this stand-in, as the app's download; the installer is a zip
-// archive holding nothing.
+// the app's and its installer, app/Delta-<version>.exe on this stand-in, as the app's download; the installer is the
+// installer stand-in (stubs/Installer), which installs nothing.
 using System;
+using System.IO;
 using Newtonsoft.Json.Linq;
 
 namespace GameServer
@@ -10,8 +11,6 @@ namespace GameServer
     public sealed partial class HttpApi
     {
         const string LatestAppVersionSetting = "GAMESERVER_LATEST_APP_VERSION";
-        // an empty zip archive: its end-of-central-directory record alone
-        static readonly byte[] EmptyZip = { 0x50, 0x4b, 0x05, 0x06, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0 };
 
         static string LatestAppVersion => Environment.GetEnvironmentVariable(LatestAppVersionSetting) ?? "";
 
@@ -23,10 +22,11 @@ namespace GameServer
                 var dat = check(f);
                 if (LatestAppVersion.Length == 0) return dat;
                 dat["appVersion"] = LatestAppVersion;
-                dat["appStoreUrl"] = "http://127.0.0.1:" + Port + "/app/Delta-" + LatestAppVersion + ".zip";
+                dat["appStoreUrl"] = "http://127.0.0.1:" + Port + "/app/Delta-" + LatestAppVersion + ".exe";
                 return dat;
             };
-            files["app/"] = (name, f) => LatestAppVersion.Length > 0 && name == "Delta-" + LatestAppVersion + ".zip" ? EmptyZip : null;
+            files["app/"] = (name, f) => LatestAppVersion.Length > 0 && name == "Delta-" + LatestAppVersion + ".exe"
+                ? File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Installer.exe")) : null;
         }
     }
 }

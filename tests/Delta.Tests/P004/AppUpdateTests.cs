@@ -13,7 +13,7 @@ namespace Delta.Tests.P004
     public partial class TitleTests
     {
         [Fact]
-        public void ANewerAppVersion_IsOfferedAtTheTitle_AndItsInstallerDownloaded()
+        public void ANewerAppVersion_IsOfferedAtTheTitle_AndItsInstallerDownloadedAndStarted()
         {
             bool osChecked = OSVersionChecker.versionChecked;
             Environment.SetEnvironmentVariable("GAMESERVER_LATEST_APP_VERSION", "2.0.0");
@@ -33,9 +33,10 @@ namespace Delta.Tests.P004
                 Assert.True(EngineLoop.TickUntil(() => Popup<PopupCommonOk>() != null, 3000), string.Join("\n", ServerLog));
                 Popup<PopupCommonOk>().Decision();
                 Assert.True(EngineLoop.TickUntil(() => Popup<PopupCommonProgress>() != null, 600), string.Join("\n", ServerLog));
-                string installer = Path.Combine(Application.temporaryCachePath, "setup.zip");
-                Assert.True(EngineLoop.TickUntil(() => File.Exists(installer) && new FileInfo(installer).Length == 22, 600), string.Join("\n", ServerLog));
-                Assert.True(ServerSaw("app/Delta-2.0.0.zip -> 22 bytes"));
+                // the installer is written, started, and the app quits for it
+                Assert.True(EngineLoop.TickUntil(() => EngineLoop.QuitRequested, 600), string.Join("\n", ServerLog));
+                Assert.True(ServerSaw("app/Delta-2.0.0.exe -> "));
+                Assert.True(File.Exists(Path.Combine(Application.temporaryCachePath, "setup.exe")));
             }
             finally
             {
