@@ -18,8 +18,8 @@
 // emote or back to idle) whenever it changes, and an avatar (the own one and the others') once it stands still at a new
 // place (its model's feet); a light whose intensity or colour changes (a timeline playing it) with its new values; the
 // ranking window (a popup's or a world ranking board's rows) and the point window whenever their texts change, the
-// intercom's and the other popups (the avatar detail and a room's detail among them) and a world gimmick's operation UI
-// (the OBS panel) when they open and the toast's messages, with their texts; the account deletion popup (its delete
+// intercom's and the other popups (the avatar detail and a room's detail among them), a world gimmick's operation UI
+// (the OBS panel) and a private-status bar (the no-speaking area's) when they open and the toast's messages, with their texts; the account deletion popup (its delete
 // button on or off), the loudspeaker list (who holds each mic), the avatar terms (each term's mark, the box ticked or
 // not), the waiting popup and the title's voice parameters when they open or change and when they close; another user's
 // chat balloon and each new row of the chat log; the camera mode and the world the user is in when they change; a world
@@ -186,8 +186,8 @@ namespace Player
             var open = FindObjectsOfType<Delta.Ui.Common.PopupBase>().Where(p => p is Delta.Ui.GameMenu.PopupDeleteAccount
                 || p is Delta.Ui.GameMenu.PopupLoudspeakerMicrophoneAdded || p is Delta.Ui.GameMenu.AvatarTermsOfService
                 || p is Delta.Ui.GameMenu.WaitingForAvatarLoadingPopup || p is Delta.Ui.Title.DebugVoiceChatParam).ToList();
-            // The other popups, the intercom's and the OBS panel when they open, the ranking and point windows and the toast whenever their texts change.
-            var notes = FindObjectsOfType<Delta.Ui.Common.PopupBase>().Except(open).Cast<Component>().Concat(FindObjectsOfType<Delta.Ui.Common.PopupBaseIntercom>()).Concat(FindObjectsOfType<IW_BridgeGimmickUI>())
+            // The other popups, the intercom's, the OBS panel and the private-status bars when they open, the ranking and point windows and the toast whenever their texts change.
+            var notes = FindObjectsOfType<Delta.Ui.Common.PopupBase>().Except(open).Cast<Component>().Concat(FindObjectsOfType<Delta.Ui.Common.PopupBaseIntercom>()).Concat(FindObjectsOfType<IW_BridgeGimmickUI>()).Concat(FindObjectsOfType<Delta.Ui.GameMenu.PrivateInfoMenuBase>())
                 .Concat(FindObjectsOfType<Delta.Ui.Common.ToastMessageManager>().Select(t => t.GetComponentInChildren<Text>()).Where(t => t != null));
             foreach (var note in notes)
             {

@@ -80,5 +80,22 @@ namespace Delta.Tests.P004
             mover.AddComponent<CharacterController>().Move(new Vector3(0, 0, 3));
             Assert.Equal(new Vector3(0, 1, 0), lift.transform.position);
         }
+
+        /// <summary>The fault: the main menu's private-status bars had no views, so walking into the no-speaking area threw.</summary>
+        [Fact]
+        public void WalkingIntoTheQuietArea_ShowsItsBar_UntilTheUserWalksOut()
+        {
+            EnterWorld(JoinBoth(connect: false).Item1);
+            StandInLayers.SetLayerName(8, "Delta_Player");
+            var mover = new GameObject("AvatarPos") { layer = 8 };
+            mover.transform.position = new Vector3(0, 0, 5);
+            var walker = mover.AddComponent<CharacterController>();
+            walker.Move(new Vector3(0, 0, 5));
+            var bars = Delta.Ui.GameMenu.PrivateInfomationManager.Instance;
+            Assert.True(bars.HasInfo(Delta.Ui.GameMenu.PrivateInfomationManager.InfoType.InNotSpeakerArea));
+            Assert.True(Object.FindObjectOfType<Delta.Ui.GameMenu.PrivateInfoMenuBase>().gameObject.activeInHierarchy);
+            walker.Move(new Vector3(0, 0, 5));
+            Assert.False(bars.HasInfo(Delta.Ui.GameMenu.PrivateInfomationManager.InfoType.InNotSpeakerArea));
+        }
     }
 }
