@@ -94,7 +94,7 @@ namespace Delta.Tests.P004
             MakeMainScene(mainMenu: false);
             // B is in the event's room, A is not
             peer = new Peer(Server.RealtimePort, RoomJoinAsked(b.characterUuid, EventRoom), b);
-            var ofB = OpenProfile(b.characterUuid);
+            var ofB = OpenProfile(b.characterUuid, animated: true);
             ofB.RoomConfluence();
             var room = PopupManager.Instance.GetPopup<WorldDetail>();
             Assert.Equal((string)Ask("room/info", "room_uuid", EventRoom).dat["room"]["roomName"], Find<Text>(room, "RoomName").text);

@@ -119,11 +119,12 @@ namespace Delta.Tests.P004
 
         static T Find<T>(Component root, string path) where T : Component { return root.transform.Find(path).GetComponent<T>(); }
 
-        /// <summary>A profile opened as the lists open one (PopupProfileSocialList.OnSelect), once its detail is in.</summary>
-        ProfilePopup OpenProfile(string uuid)
+        /// <summary>A profile opened as the lists open one (PopupProfileSocialList.OnSelect), or animated as the chat log's
+        /// row does (UiRTLogNode.OnClickUserProfile), once its detail is in.</summary>
+        ProfilePopup OpenProfile(string uuid, bool animated = false)
         {
             int seen = ServerLog.Count(l => l.Contains("profile/detail"));
-            var popup = PopupManager.Instance.OpenPopup<ProfilePopup>("Prefab/Menu/PopUp/Profile_user", false, false);
+            var popup = PopupManager.Instance.OpenPopup<ProfilePopup>("Prefab/Menu/PopUp/Profile_user", animated, animated);
             popup.Initialize(uuid);
             Assert.True(EngineLoop.TickUntil(() => ServerLog.Count(l => l.Contains("profile/detail")) >= seen + 2, 600));
             EngineLoop.Tick(2);

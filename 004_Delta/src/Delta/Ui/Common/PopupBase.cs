@@ -100,7 +100,8 @@ namespace Delta.Ui.Common
         protected IEnumerator CheckAnimationEnd()
         {
             Animator animator = isAnimation ? GetComponent<Animator>() : null;
-            if (animator == null)
+            // An Animator with no controller plays nothing (its state stays at time 0): nothing to wait for.
+            if (animator == null || animator.runtimeAnimatorController == null)
             {
                 yield break;
             }
