@@ -20,14 +20,7 @@ namespace Delta.Tests.P004
             try
             {
                 OSVersionChecker.versionChecked = true;     // the OS warning answered earlier in the process
-                var go = new GameObject("AppStarter");
-                go.SetActive(false);
-                var starter = go.AddComponent<AppStarter>();
-                starter.projectId = AppConfig.ProjectId.Delta;
-                starter.flowType = AppConfig.FlowType.Ticket;
-                starter.ConnectURLtype = WebRequestManager.ConnectURLtype.Release;
-                starter.SSLEnabled = false;
-                go.SetActive(true);
+                StartApp(AppConfig.FlowType.Ticket);
 
                 // the title's version check offers the update; OK downloads the installer under the progress popup
                 Assert.True(EngineLoop.TickUntil(() => Popup<PopupCommonOk>() != null, 3000), string.Join("\n", ServerLog));

@@ -19,14 +19,7 @@ namespace Delta.Tests.P004
         {
             var loaded = new List<string>();
             UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
-            var go = new GameObject("AppStarter");
-            go.SetActive(false);
-            var starter = go.AddComponent<AppStarter>();
-            starter.projectId = AppConfig.ProjectId.Delta;
-            starter.flowType = AppConfig.FlowType.Basic;
-            starter.ConnectURLtype = Delta.Network.WebRequest.WebRequestManager.ConnectURLtype.Release;
-            starter.SSLEnabled = false;
-            go.SetActive(true);
+            StartApp(AppConfig.FlowType.Basic);
 
             string title = SceneManager.SceneName.Normerel_Title.ToString();
             Assert.True(EngineLoop.TickUntil(() => loaded.Contains(title), 3000), "scenes loaded: " + string.Join(", ", loaded));

@@ -88,6 +88,19 @@ namespace Delta.Tests.P004
             Xunit.Assert.True(EngineLoop.TickUntil(() => ready, 600), Seen);
         }
 
+        /// <summary>Boots the app as the boot scene does: its AppStarter (Delta, the release server without SSL, the given flow).</summary>
+        protected static void StartApp(Delta.Core.Utility.AppConfig.FlowType flowType)
+        {
+            var go = new UnityEngine.GameObject("AppStarter");
+            go.SetActive(false);
+            var starter = go.AddComponent<Delta.Core.Utility.AppStarter>();
+            starter.projectId = Delta.Core.Utility.AppConfig.ProjectId.Delta;
+            starter.flowType = flowType;
+            starter.ConnectURLtype = Delta.Network.WebRequest.WebRequestManager.ConnectURLtype.Release;
+            starter.SSLEnabled = false;
+            go.SetActive(true);
+        }
+
         /// <summary>
         /// This process's user's part of the main scene: the device AppStarter makes, the main menu, the list of other players, the avatar position the room join makes, the bridge, the network
         /// players and the realtime client.

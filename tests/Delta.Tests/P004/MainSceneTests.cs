@@ -77,14 +77,7 @@ namespace Delta.Tests.P004
         {
             ResetProcessState();
             loaded.Clear();
-            var go = new GameObject("AppStarter");
-            go.SetActive(false);
-            var starter = go.AddComponent<AppStarter>();
-            starter.projectId = AppConfig.ProjectId.Delta;
-            starter.flowType = AppConfig.FlowType.Basic;
-            starter.ConnectURLtype = Delta.Network.WebRequest.WebRequestManager.ConnectURLtype.Release;
-            starter.SSLEnabled = false;
-            go.SetActive(true);
+            StartApp(AppConfig.FlowType.Basic);
             Assert.True(EngineLoop.TickUntil(() => loaded.Contains(SceneManager.SceneName.Normerel_Title.ToString()), 3000), "scenes: " + string.Join(", ", loaded));
             DeviceTypeManager.Instance.accountRegistrationMode = DeviceTypeManager.AccountRegistrationMode.Auto;
             SceneManager.Instance.ChangeScene(SceneManager.SceneName.Normerel_Main);

@@ -60,14 +60,7 @@ namespace Delta.Tests.P004
         /// <summary>Boots through AppStarter until the title screen is up; a new device is shown the terms first.</summary>
         TitleUi OpenTitle()
         {
-            var go = new GameObject("AppStarter");
-            go.SetActive(false);
-            var starter = go.AddComponent<AppStarter>();
-            starter.projectId = AppConfig.ProjectId.Delta;
-            starter.flowType = AppConfig.FlowType.Basic;
-            starter.ConnectURLtype = WebRequestManager.ConnectURLtype.Release;
-            starter.SSLEnabled = false;
-            go.SetActive(true);
+            StartApp(AppConfig.FlowType.Basic);
             Assert.True(EngineLoop.TickUntil(() => MenuSingleton<TitleUi>.HasInstance && Popup<PopupCheckTermsOfService>() != null, 3000), "scenes: " + string.Join(", ", loaded));
             var title = MenuSingleton<TitleUi>.Instance;
             Assert.False(title.startLoginButton.activeSelf);
