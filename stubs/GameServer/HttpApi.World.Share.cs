@@ -20,10 +20,11 @@ namespace GameServer
         const string ShopProductId = "stand-in-product-1", ShopProductText = "A plain product of the shop stand";
         const int ShopProductPrice = 500;
 
-        /// <summary>The board's document is kept as uploads are (gimmick_content/download/pdf/...).</summary>
+        /// <summary>The board's document and the book stand's sample are kept as uploads are (gimmick_content/download/pdf/...).</summary>
         partial void AddWorldShareAnswers()
         {
             lock (roomGate) uploads["pdf/" + ContentBoardPdfFile] = Pdf(new[] { 400, 300 }, new[] { 300, 400 });
+            lock (roomGate) uploads["pdf/" + BookSamplePdfFile] = Pdf(new[] { 300, 600 }, new[] { 600, 300 });
         }
 
         /// <summary>The room's gimmick list entry that makes the content board a PDF board: its one document, page

@@ -26,9 +26,9 @@
 // monitor when its screen starts playing a video, with the video's URL; the title's network test: its progress line and
 // each row of its log when it shows something new (a step, its result, the speed, the verdict), without the dots that
 // run while a step waits; the developer's debug view when it comes up and when its panel opens. The views a world
-// gimmick opens: the full-screen image's and Pike's PDF popup's pictures, the PDF viewer's page, and the 3D view (what its
-// camera shows, on which background). A name plate's face picture whenever it shows a new one; a profile's cast badge
-// when it comes or goes; the room around the user whenever it enters one.
+// gimmick opens: the full-screen image's and Pike's PDF popup's pictures, the PDF viewer's and the share popup's page,
+// and the 3D view (what its camera shows, on which background). A name plate's face picture whenever it shows a new one;
+// a profile's cast badge when it comes or goes; the room around the user whenever it enters one.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -106,6 +106,15 @@ namespace Player
                 if (notices.TryGetValue(viewer, out var was) && was == seen) continue;
                 notices[viewer] = seen;
                 Debug.Log("Player: the user sees the PDF viewer on" + seen);
+            }
+            foreach (var pdf in FindObjectsOfType<Delta.Ui.GameMenu.ShareContent.PdfContentViewer>())
+            {
+                var page = pdf.transform.Find("screen_").GetComponent<Image>().sprite?.texture;
+                if (page == null) continue;
+                var seen = " page " + pdf.transform.Find("curPageText").GetComponent<Text>().text + " of " + pdf.transform.Find("maxPageText").GetComponent<Text>().text + " (" + page.width + "x" + page.height + ")";
+                if (notices.TryGetValue(pdf, out var was) && was == seen) continue;
+                notices[pdf] = seen;
+                Debug.Log("Player: the user sees the share popup's PDF on" + seen);
             }
             var eye = Delta.Device.DeviceTypeManager.HasInstance ? Delta.Device.DeviceTypeManager.Instance.Camera_ : null;
             string shown = Delta.Ui.Common.Ui3DView.instance == null || eye == null || eye.clearFlags != CameraClearFlags.SolidColor ? null : string.Join(", ", FindObjectsOfType<Transform>()

@@ -90,6 +90,23 @@ namespace Delta.Tests.P004
             Assert.True(EngineLoop.TickUntil(() => ServerSaw("shop/stand-in-product-1"), 600), Seen);
         }
 
+        /// <summary>The fault: the sample choice dropped the guid it was handed and looked for a display the stand lacks, so
+        /// nothing opened. The sample (pages of 300x600 and 600x300) is downloaded and shown full screen, page 1; next turns it.</summary>
+        [Fact]
+        public void BookStand_ReadingTheSampleShowsTheStandsPdfFullScreen_AndItsPageTurns()
+        {
+            EnterWorld(JoinBoth(connect: false).Item1);
+
+            Click("BookStand");
+            Opened<Common4ButtonPopup>().transform.Find("Button3").GetComponent<UiColliderCallbacker>().ButtonAction_play();
+            var viewer = Opened<Delta.Ui.GameMenu.ShareContent.PdfContentViewer>();
+            Assert.True(ServerSaw("gimmick_content/download/pdf/world/BookStand/1/BookStand-sample.pdf"));
+            var screen = viewer.transform.Find("screen_").GetComponent<Image>();
+            Assert.Equal(new Vector2Int(512, 1024), Shown(screen));   // page 1, 1024 high
+            Press(viewer, "callbackerNext_");
+            Assert.Equal(new Vector2Int(2048, 1024), Shown(screen));
+        }
+
         [Fact]
         public void ObsPanel_GetsItsOperationUI_WithItsStreamsAndCameras()
         {

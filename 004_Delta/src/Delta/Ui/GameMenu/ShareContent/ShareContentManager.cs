@@ -678,12 +678,14 @@ namespace Delta.Ui.GameMenu.ShareContent
         }
 
         /// <summary>
-        /// Shows the named gimmick's sample PDF full screen.
+        /// Shows the PDF of the given guid (downloaded from gimmick_content/download/pdf/) full screen, on the named gimmick's PDF display.
         /// </summary>
         public void LocalNotify_WildCard_OpenPDF(string gimmickName, string guid)
         {
             IW_PDFDisplay pdf = GetTargetPDFDisplay(gimmickName);
-            if (pdf != null) IW_Bridge.Instance.BridgeGimmick.SetPDFFullScreenView(pdf);
+            if (pdf == null) return;
+            pdf.Index = new List<int> { IW_Bridge.Instance.BridgeGimmick.AppendPDFList(WebRequestManager.GetResourceURL() + "gimmick_content/download/pdf/" + guid, false) };
+            IW_Bridge.Instance.BridgeGimmick.SetPDFFullScreenView(pdf);
         }
 
 
