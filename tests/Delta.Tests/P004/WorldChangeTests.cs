@@ -86,7 +86,7 @@ namespace Delta.Tests.P004
             var popup = Opened<Common4ButtonPopup>();
             var choices = popup.GetComponentsInChildren<UiColliderCallbacker>().Select(b => b.GetComponentInChildren<Text>().text).ToArray();
             Assert.Equal(new[] { "BOOTHで購入する", "サンプルを立ち読みする" }, choices.Skip(1));
-            popup.transform.Find("Button2").GetComponent<UiColliderCallbacker>().ButtonAction_play();
+            Press(popup, "Button2");
             Assert.True(EngineLoop.TickUntil(() => ServerSaw("shop/stand-in-product-1"), 600), Seen);
         }
 
@@ -98,7 +98,7 @@ namespace Delta.Tests.P004
             EnterWorld(JoinBoth(connect: false).Item1);
 
             Click("BookStand");
-            Opened<Common4ButtonPopup>().transform.Find("Button3").GetComponent<UiColliderCallbacker>().ButtonAction_play();
+            Press(Opened<Common4ButtonPopup>(), "Button3");
             var viewer = Opened<Delta.Ui.GameMenu.ShareContent.PdfContentViewer>();
             Assert.True(ServerSaw("gimmick_content/download/pdf/world/BookStand/1/BookStand-sample.pdf"));
             var screen = viewer.transform.Find("screen_").GetComponent<Image>();
