@@ -1,3 +1,4 @@
+using Delta.VtClient.Gimmick;
 using IwSdk.Component.Gimmick.Gadget;
 using UnityEngine;
 using UnityEngine.Video;
@@ -13,7 +14,9 @@ public class IW_VideoControllerUMP : MonoBehaviour, IW_StreamingOBS.IStreamingCo
     /// <summary>
     /// Takes the monitor's first video player (one is added when it has none) and returns this
     /// component as the monitor's controller. ui is the operator panel the set-up comes from (none
-    /// for a plain monitor); the player does not need it.
+    /// for a plain monitor): its addresses stream on the monitor as a URL action does, a camera set-up
+    /// makes its objects the active ones and the other set-ups' inactive, and the bust-up button runs
+    /// the monitor's selfie-camera action.
     /// </summary>
     public IW_StreamingOBS.IStreamingController SetupOBStoControllerUMP(IW_StreamingOBS obs, MonoBehaviour ui)
     {
@@ -23,6 +26,16 @@ public class IW_VideoControllerUMP : MonoBehaviour, IW_StreamingOBS.IStreamingCo
             videoPlayer_ = obs.gameObject.AddComponent<VideoPlayer>();
         }
         videoPlayer_.playOnAwake = false;
+        if (ui is IW_BridgeGimmickLiveFloorUI panel)
+        {
+            panel.funcSendURL_ = url => { IW_BridgeGimmick.instance.StopSelfieAvatarCheck(obs.obsSelfieCamera_); obs.BeginStreamingOBS(url); };
+            panel.funcCameraSet_ = data =>
+            {
+                obs.obsCameraActiveData_.ForEach(set => set.activeObjects_.ForEach(o => o.SetActive(false)));
+                data.activeObjects_.ForEach(o => o.SetActive(true));
+            };
+            panel.funcSelfieCamera = () => IW_BridgeGimmick.instance.SelfieCamera(obs.obsSelfieCamera_);
+        }
         return this;
     }
 

@@ -4,7 +4,9 @@ using UnityEngine.Playables;
 
 public class LightControlMixerBehaviour : PlayableBehaviour {
     // The bound Light's own values, read on the first frame; where the clips' weights add up to
-    // less than 1 the rest of the weight goes to these.
+    // less than 1 the rest of the weight goes to these, and the Light gets them back when the
+    // timeline stops (its graph is destroyed).
+    Light boundLight;
     bool defaultsRead;
     Color defaultColor;
     float defaultIntensity;
@@ -24,6 +26,7 @@ public class LightControlMixerBehaviour : PlayableBehaviour {
             defaultIntensity = trackBinding.intensity;
             defaultBounceIntensity = trackBinding.bounceIntensity;
             defaultRange = trackBinding.range;
+            boundLight = trackBinding;
             defaultsRead = true;
         }
 
@@ -53,5 +56,16 @@ public class LightControlMixerBehaviour : PlayableBehaviour {
         trackBinding.intensity = blendedIntensity + defaultIntensity * rest;
         trackBinding.bounceIntensity = blendedBounceIntensity + defaultBounceIntensity * rest;
         trackBinding.range = blendedRange + defaultRange * rest;
+    }
+
+    public override void OnPlayableDestroy(Playable playable)
+    {
+        if (!boundLight)
+            return;
+
+        boundLight.color = defaultColor;
+        boundLight.intensity = defaultIntensity;
+        boundLight.bounceIntensity = defaultBounceIntensity;
+        boundLight.range = defaultRange;
     }
 }

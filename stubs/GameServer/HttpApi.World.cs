@@ -19,7 +19,7 @@ namespace GameServer
 
         /// <summary>The world every room shows (but the night hall, HttpApi.World.Change.cs): its binary code and version.</summary>
         public const string WorldBinaryCode = "wld_00000000-0000-4000-8000-000000000001";
-        const int WorldBinaryVersion = 3, AvatarBinaryVersion = 1;
+        const int WorldBinaryVersion = 4, AvatarBinaryVersion = 1;
         /// <summary>The gimmick name of the world's share monitor.</summary>
         const string ShareMonitor = "ShareMonitor";
         /// <summary>The name of the world's no-speaking area.</summary>
@@ -182,7 +182,7 @@ namespace GameServer
         /// lifts, synchronised gimmicks (UUIDs 1 and 2) that rise (to 1 and 2) when the user enters lift A's collider (a trigger)
         /// or presses E (lift B's key-down trigger), a share-camera panel, a no-speaking area, a booth and a stage light with its
         /// timeline, an intercom, a score button and a ranking board, point and dominant ranking presses with a world ranking
-        /// board, the PDF bank, content board and shop stand, the world gate, book stand and OBS panel, a video monitor, and
+        /// board, the PDF bank, content board and shop stand, the world gate, book stand and OBS panel (with its live timeline), a video monitor, and
         /// the poster, viewer stand, question post and product that open views (HttpApi.World.Views.cs); no art.
         /// </summary>
         JObject WorldBundle(string code)
@@ -226,7 +226,7 @@ namespace GameServer
                 ShopStandNode(),
                 WorldGateNode(),
                 BookStandNode(),
-                ObsPanelNode(),
+                ObsPanelNode(), LiveTimelineNode(),
                 VideoMonitorNode(),
                 PosterNode(), ViewerStandNode(), QuestionPostNode(), ProductNode());
             return new JObject

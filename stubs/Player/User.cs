@@ -3,8 +3,9 @@
 // a collider button (UiColliderBase) gets ButtonAction_play, a UI Button its onClick, a UI Toggle is turned on or off,
 // a world gimmick a click (the user points at it from the camera: Click). --press NAME[/path].Method
 // presses a button whose click the scene wires to that method of the object (the plain prefabs leave such buttons
-// out). --type NAME[/path]=TEXT types TEXT into that InputField. NAME is an object's name, with or without the
-// "(Clone)" an instantiated prefab gets. --type NAME[/path]=VALUE on a Slider drags it to VALUE; with .Method (NAME[/path].Method=VALUE)
+// out). --press NAME[/path]=LABEL presses, among the rows of one name there (a list's cloned rows), the one labelled LABEL.
+// A button of a world gimmick's operation UI is pressed as a UI Button. --type NAME[/path]=TEXT types TEXT into that
+// InputField. NAME is an object's name, with or without the "(Clone)" an instantiated prefab gets. --type NAME[/path]=VALUE on a Slider drags it to VALUE; with .Method (NAME[/path].Method=VALUE)
 // its change also goes where the scene wires it: to that method of a component above the slider, given the component above
 // the slider that the method takes (the page's sound rows). A slider on screen is logged when it shows a new value.
 // --wait SECONDS: the user is away (reading mail) for that long. --choose FILE: the user picks FILE in the next file dialog
@@ -23,7 +24,8 @@
 // button on or off), the loudspeaker list (who holds each mic), the avatar terms (each term's mark, the box ticked or
 // not), the waiting popup and the title's voice parameters when they open or change and when they close; another user's
 // chat balloon and each new row of the chat log; the camera mode and the world the user is in when they change; a world
-// monitor when its screen starts playing a video, with the video's URL; the title's network test: its progress line and
+// monitor when its screen starts playing a video, with the video's URL; an OBS monitor's stream address and which of its
+// camera set-ups' objects are active, and its selfie camera, when they change; the title's network test: its progress line and
 // each row of its log when it shows something new (a step, its result, the speed, the verdict), without the dots that
 // run while a step waits; the developer's debug view when it comes up and when its panel opens. The views a world
 // gimmick opens: the full-screen image's and Pike's PDF popup's pictures, the PDF viewer's and the share popup's page,
@@ -63,6 +65,7 @@ namespace Player
         readonly Dictionary<Component, bool> castBadges = new Dictionary<Component, bool>();
         string room;
         readonly Dictionary<int, (string, string)> popups = new Dictionary<int, (string, string)>();
+        readonly Dictionary<Component, string[]> obsMonitors = new Dictionary<Component, string[]>();
 
         void LateUpdate()
         {
@@ -178,6 +181,14 @@ namespace Player
                 if (url != null && (!monitors.TryGetValue(monitor.Key, out var was) || was != url)) Debug.Log("Player: the user sees " + monitor.Key + " play " + url);
                 monitors[monitor.Key] = url;
             }
+            foreach (var obs in FindObjectsOfType<IwSdk.Component.Gimmick.Gadget.IW_StreamingOBS>())
+            {
+                var seen = new[] { " stream " + obs.GetComponentInChildren<UnityEngine.Video.VideoPlayer>(true)?.url, " show the selfie camera " + obs.SelfieCamera?.name,
+                    "'s camera set-up objects active: " + string.Join(", ", obs.obsCameraActiveData_.SelectMany(d => d.activeObjects_).Distinct().Where(o => o.activeSelf).Select(o => o.name)) };
+                if (obsMonitors.TryGetValue(obs, out var was))
+                    foreach (var change in seen.Where((line, i) => line != was[i])) Debug.Log("Player: the user sees " + obs.name + change);
+                obsMonitors[obs] = seen;
+            }
             foreach (var test in FindObjectsOfType<Delta.Ui.Common.NetworkTest.NetworkTestPopup>())
             {
                 var log = test.transform.Find("ScrollView/Viewport/Content");
@@ -291,10 +302,15 @@ namespace Player
                 Debug.Log("Player: the user will choose " + step[1] + " in the next file dialog");
                 return;
             }
-            string path = step[1], method = null;
+            string path = step[1], method = null, label = null;
+            int eq = path.IndexOf('=');
+            if (eq >= 0) { label = path.Substring(eq + 1); path = path.Substring(0, eq); }
             int dot = path.LastIndexOf('.');
             if (dot > path.LastIndexOf('/')) { method = path.Substring(dot + 1); path = path.Substring(0, dot); }
             var go = Find(path);
+            if (go != null && label != null)
+                go = Enumerable.Range(0, go.transform.parent.childCount).Select(go.transform.parent.GetChild)
+                    .FirstOrDefault(row => row.name == go.name && row.GetComponentInChildren<Text>()?.text == label)?.gameObject;
             // A popup just opened gets its first frame before the user acts on it.
             if (go == null || go != seen) { seen = go; return; }
             Steps.Dequeue();
@@ -316,7 +332,7 @@ namespace Player
             }
             else if (go.GetComponent<Delta.Ui.Common.UiColliderBase>() is Delta.Ui.Common.UiColliderBase collider)
                 collider.ButtonAction_play();
-            else if (go.GetComponentInParent<IwSdk.Component.Gimmick.IW_GimmickBase>() != null)
+            else if (go.GetComponentInParent<IwSdk.Component.Gimmick.IW_GimmickBase>() != null && go.GetComponent<Button>() == null)
                 Click(go);
             else if (go.GetComponent<Toggle>() is Toggle toggle)
                 toggle.isOn = !toggle.isOn;

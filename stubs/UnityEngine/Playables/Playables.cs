@@ -329,7 +329,8 @@ namespace UnityEngine.Playables
             }
         }
 
-        public void Destroy() { if (m_Data != null) { m_Data.valid = false; m_Data.nodes.Clear(); } }
+        // as the engine's: each playable of the graph is destroyed with it (its behaviour's OnPlayableDestroy)
+        public void Destroy() { if (m_Data != null) { foreach (var n in m_Data.nodes.ToArray()) new Playable(new PlayableHandle(n)).Destroy(); m_Data.valid = false; m_Data.nodes.Clear(); } }
         public int GetPlayableCount() { return m_Data == null ? 0 : m_Data.nodes.Count; }
         public int GetRootPlayableCount() { return GetPlayableCount() > 0 ? 1 : 0; }
         public Playable GetRootPlayable(int index) { return m_Data == null || m_Data.nodes.Count == 0 ? Playable.Null : new Playable(new PlayableHandle(m_Data.nodes[m_Data.nodes.Count - 1])); }

@@ -118,7 +118,53 @@ namespace Delta.Tests.P004
             string[] Labels(Transform list) => list.GetComponentsInChildren<Button>().Select(b => b.GetComponentInChildren<Text>().text).ToArray();
             var obs = GameObject.Find("OBS Panel").GetComponent<IwSdk.Component.Gimmick.Gadget.IW_StreamingOBS>();
             Assert.Equal(obs.obsDefaultURLs_, Labels(ui.urlViewTrans_));
-            Assert.Equal(new[] { "Active Camera Data _0" }, Labels(ui.camViewTrans_));
+            Assert.Equal(new[] { "Active Camera Data _0", "Active Camera Data _1" }, Labels(ui.camViewTrans_));
+        }
+
+        /// <summary>The fault: the stream controller dropped the panel it is handed, so nothing joined the panel's buttons. An
+        /// address (a row's or a typed one; an empty one none) streams on the monitor; a camera set-up makes its object the
+        /// active one; the timeline's play and stop run the live timeline on the stage light (stopped, its light's own values
+        /// again); the bust-up button points the monitor's selfie camera at the user's avatar.</summary>
+        [Fact]
+        public void ObsPanel_ItsButtonsStream_SwitchCameras_RunTheTimeline_AndTakeTheBustUp()
+        {
+            var a = JoinBoth(connect: false).Item1;
+            EnterWorld(a);
+            StandOwnAvatar(a);
+            var panel = GameObject.Find("OBS Panel");
+            var obs = panel.GetComponent<IwSdk.Component.Gimmick.Gadget.IW_StreamingOBS>();
+            var ui = panel.GetComponentInChildren<IW_BridgeGimmickLiveFloorUI>();
+            var video = panel.GetComponentInChildren<UnityEngine.Video.VideoPlayer>();
+            void Press(Transform button) => button.GetComponent<Button>().onClick.Invoke();
+            Transform Row(Transform list, string label) => list.GetComponentsInChildren<Text>().Single(t => t.text == label).transform.parent;
+
+            Press(Row(ui.urlViewTrans_, obs.obsDefaultURLs_[1]));
+            Assert.Equal(obs.obsDefaultURLs_[1], video.url);
+            Assert.True(video.isPlaying);
+            ui.urlInputText_.text = "http://127.0.0.1:8080/live/typed";
+            Press(ui.urlAnySend_.transform);
+            Assert.Equal("http://127.0.0.1:8080/live/typed", video.url);
+            ui.urlInputText_.text = "";
+            Press(ui.urlAnySend_.transform);
+            Assert.Equal("http://127.0.0.1:8080/live/typed", video.url);
+
+            bool[] Active() => new[] { "Camera 1", "Camera 2" }.Select(n => panel.transform.Find(n).gameObject.activeSelf).ToArray();
+            Press(Row(ui.camViewTrans_, "Active Camera Data _1"));
+            Assert.Equal(new[] { false, true }, Active());
+            Press(Row(ui.camViewTrans_, "Active Camera Data _0"));
+            Assert.Equal(new[] { true, false }, Active());
+
+            var light = GameObject.Find("Stage Light").GetComponent<Light>();
+            var director = GameObject.Find("Live Timeline").GetComponent<UnityEngine.Playables.PlayableDirector>();
+            Press(ui.transform.Find("Timeline/Play"));
+            Assert.True(EngineLoop.TickUntil(() => light.intensity == 3f, 300), Seen);
+            Press(ui.transform.Find("Timeline/Stop"));
+            Assert.True(EngineLoop.TickUntil(() => director.state != UnityEngine.Playables.PlayState.Playing && light.intensity == 1f, 60), Seen);
+            Assert.Equal(Color.white, light.color);
+
+            Press(ui.camBastupSet_.transform);
+            Assert.True(EngineLoop.TickUntil(() => obs.SelfieCamera != null, 600), Seen);
+            Assert.NotNull(obs.SelfieCamera.GetComponent<IwSdk.Component.Gimmick.Gadget.IW_AvatarSelfieCameraSync>());
         }
     }
 }
