@@ -14,7 +14,7 @@ public class IW_VideoControllerUMP : MonoBehaviour, IW_StreamingOBS.IStreamingCo
     /// <summary>
     /// Takes the monitor's first video player (one is added when it has none) and returns this
     /// component as the monitor's controller. ui is the operator panel the set-up comes from (none
-    /// for a plain monitor): its addresses stream on the monitor as a URL action does, a camera set-up
+    /// for a plain monitor): its addresses stream on the monitor as a URL action sets them, a camera set-up
     /// makes its objects the active ones and the other set-ups' inactive, and the bust-up button runs
     /// the monitor's selfie-camera action.
     /// </summary>
@@ -28,7 +28,7 @@ public class IW_VideoControllerUMP : MonoBehaviour, IW_StreamingOBS.IStreamingCo
         videoPlayer_.playOnAwake = false;
         if (ui is IW_BridgeGimmickLiveFloorUI panel)
         {
-            panel.funcSendURL_ = url => { IW_BridgeGimmick.instance.StopSelfieAvatarCheck(obs.obsSelfieCamera_); obs.BeginStreamingOBS(url); };
+            panel.funcSendURL_ = url => IW_BridgeGimmick.instance.SetURL(obs, url);
             panel.funcCameraSet_ = data =>
             {
                 obs.obsCameraActiveData_.ForEach(set => set.activeObjects_.ForEach(o => o.SetActive(false)));

@@ -7,7 +7,6 @@ public class LightControlMixerBehaviour : PlayableBehaviour {
     // less than 1 the rest of the weight goes to these, and the Light gets them back when the
     // timeline stops (its graph is destroyed).
     Light boundLight;
-    bool defaultsRead;
     Color defaultColor;
     float defaultIntensity;
     float defaultBounceIntensity;
@@ -21,13 +20,12 @@ public class LightControlMixerBehaviour : PlayableBehaviour {
         if (!trackBinding)
             return;
 
-        if (!defaultsRead) {
+        if (!boundLight) {
             defaultColor = trackBinding.color;
             defaultIntensity = trackBinding.intensity;
             defaultBounceIntensity = trackBinding.bounceIntensity;
             defaultRange = trackBinding.range;
             boundLight = trackBinding;
-            defaultsRead = true;
         }
 
         Color blendedColor = Color.clear;

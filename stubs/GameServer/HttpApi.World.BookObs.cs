@@ -71,8 +71,7 @@ namespace GameServer
             return Node(LiveTimeline, new JArray(
                     Component("IwSdk.Component.Gimmick.Gadget.IW_Timeline"),
                     Component("IwSdk.Component.Gimmick.IW_GimmickSynchronize", new JObject { ["uuid_"] = 9 }),
-                    Component("UnityEngine.Playables.PlayableDirector", JObject.Parse("{\"m_SceneBindings\": [{\"key\": \"Light\"}]}"),
-                        JObject.Parse("{\"m_PlayableAsset\": \"@StageLightTimeline\", \"m_SceneBindings\": [{\"value\": \"Stage Light\"}]}"))),
+                    StageLightDirector()),
                 Node("trigger", new JArray(Component("IwSdk.Component.Gimmick.IW_GimmickTriggerCluster", new JObject { ["trigger_"] = 0 })),   // None
                     Node("timeline", new JArray(Component("IwSdk.Component.Gimmick.Action.IW_GimmickAction_Timeline")))));
         }

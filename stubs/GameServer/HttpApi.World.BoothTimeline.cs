@@ -28,10 +28,16 @@ namespace GameServer
                     Component("IwSdk.Component.Gimmick.IW_GimmickSynchronize", new JObject { ["uuid_"] = 7 }),
                     Component("UnityEngine.BoxCollider"),
                     Component("UnityEngine.Light"),
-                    Component("UnityEngine.Playables.PlayableDirector", JObject.Parse("{\"m_SceneBindings\": [{\"key\": \"Light\"}]}"),
-                        JObject.Parse("{\"m_PlayableAsset\": \"@StageLightTimeline\", \"m_SceneBindings\": [{\"value\": \"Stage Light\"}]}"))),
+                    StageLightDirector()),
                 Node("trigger", new JArray(Component("IwSdk.Component.Gimmick.IW_GimmickTriggerCluster", new JObject { ["trigger_"] = 2 })),   // INTERACT
                     Node("timeline", new JArray(Component("IwSdk.Component.Gimmick.Action.IW_GimmickAction_Timeline")))));   // PLAY
+        }
+
+        /// <summary>A director of the stage light's timeline, its light track bound to the stage light's light.</summary>
+        static JObject StageLightDirector()
+        {
+            return Component("UnityEngine.Playables.PlayableDirector", JObject.Parse("{\"m_SceneBindings\": [{\"key\": \"Light\"}]}"),
+                JObject.Parse("{\"m_PlayableAsset\": \"@StageLightTimeline\", \"m_SceneBindings\": [{\"value\": \"Stage Light\"}]}"));
         }
 
         /// <summary>The stage light's timeline, 3 s: its light turns red at intensity 3 for the first 2 s, then back.</summary>

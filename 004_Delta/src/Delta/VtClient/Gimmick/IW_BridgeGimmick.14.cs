@@ -594,7 +594,7 @@ namespace Delta.VtClient.Gimmick
         #endregion
 
         // gimmick obs url change
-        private void SetURL(IW_StreamingOBS gmk, string url)
+        public void SetURL(IW_StreamingOBS gmk, string url)
         {
             if (gmk == null)
             {
