@@ -187,11 +187,11 @@ namespace GameServer
         /// <summary>The event a ticket code opens: its number follows from the code.</summary>
         static int EventOf(string code) { return 1 + (int)((uint)code.Aggregate(7, (h, ch) => h * 31 + char.ToUpperInvariant(ch)) % 100000); }
 
-        /// <summary>An event and its one area, a room (and its world) whose UUID follows from the event's number (the night hall's event also has the night hall, HttpApi.World.Change.cs); it runs for EventDays from its first day.</summary>
+        /// <summary>An event and its one area, a room (and its world) whose UUID follows from the event's number (the night hall's event also has the night hall, HttpApi.World.Change.cs); it runs for EventDays from its first day, the day before the one it is first asked for (Japan time), so it has begun whichever zone a reader takes its dates in.</summary>
         JObject EventTicket(int eventId)
         {
             DateTime start;
-            lock (roomGate) if (!eventStart.TryGetValue(eventId, out start)) eventStart[eventId] = start = DateTime.UtcNow.AddHours(9).Date;
+            lock (roomGate) if (!eventStart.TryGetValue(eventId, out start)) eventStart[eventId] = start = DateTime.UtcNow.AddHours(9).Date.AddDays(-1);
             // A link's event (ServiceSeed.json) has the room its link names.
             string uuid = (string)SeedEvent("eventId", eventId)?["roomUuid"] ?? "00000000-0000-5000-8000-" + eventId.ToString("D12");
             var room = Room(uuid);
