@@ -308,6 +308,7 @@ namespace MrsFoundationLibrary.Serialize
 		public IMrsBinaryFactory GetTypeFactory(Type type)
 		{
 			IMrsBinaryFactory factory;
+			lock (Factories)
 			if (!Factories.TryGetValue(type, out factory))
 			{
 				return null;
@@ -320,6 +321,7 @@ namespace MrsFoundationLibrary.Serialize
 			IMrsBinaryFactory factory = null;
 			var type = typeof(T);
 
+			lock (Factories)
 			if (!Factories.TryGetValue(type, out factory))
 			{
 				if (type.GetGenericArguments().Length == 2 &&
