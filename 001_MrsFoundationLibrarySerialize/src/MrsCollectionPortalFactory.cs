@@ -17,7 +17,10 @@ namespace MrsFoundationLibrary.Serialize
         {
             IMrsBinaryFactory tmp;
 
-            return Factories.TryGetValue(type, out tmp) ? tmp : null;
+            lock (Factories)
+            {
+                return Factories.TryGetValue(type, out tmp) ? tmp : null;
+            }
         }
 
         public IMrsBinaryFactory<T> GetFactory<T>()
@@ -42,8 +45,8 @@ namespace MrsFoundationLibrary.Serialize
                 return null;
             }
 
-            // The dictionary is static and not locked, so concurrent first calls may both create
-            // and store an encoder.
+            // The dictionary is static, so lookups and stores are made under a lock on it.
+            lock (Factories)
             if (!Factories.TryGetValue(typeof(T), out factory))
             {
                 if (type.IsArray)
