@@ -86,7 +86,7 @@ namespace MrsFoundationLibrary.Serialize
                 Deserializes[0x0C] = delegate (IMrsTypeProvider p, byte[] b, int o, out int s) { return MrsUInt64Factory.Factory.Deserialize(p, b, o, out s); };
                 Deserializes[0x0D] = delegate (IMrsTypeProvider p, byte[] b, int o, out int s) { return MrsSingleFactory.Factory.Deserialize(p, b, o, out s); };
                 Deserializes[0x0E] = delegate (IMrsTypeProvider p, byte[] b, int o, out int s) { return MrsDoubleFactory.Factory.Deserialize(p, b, o, out s); };
-                Deserializes[0x10] = delegate (IMrsTypeProvider p, byte[] b, int o, out int s) { return Factory.Deserialize(p, b, o, out s); };
+                Deserializes[0x10] = delegate (IMrsTypeProvider p, byte[] b, int o, out int s) { s = 2; return new object(); };
                 Deserializes[0x11] = delegate (IMrsTypeProvider p, byte[] b, int o, out int s) { return MrsStringFactory.Factory.Deserialize(p, b, o, out s); };
                 Deserializes[0x12] = delegate (IMrsTypeProvider p, byte[] b, int o, out int s) { return MrsStringFactory.Factory.Deserialize(p, b, o, out s); };
                 Deserializes[0x13] = delegate (IMrsTypeProvider p, byte[] b, int o, out int s) { return MrsStringFactory.Factory.Deserialize(p, b, o, out s); };
@@ -229,6 +229,7 @@ namespace MrsFoundationLibrary.Serialize
                     return SetObjectHeaderInfo(ref buffer, offset);
                 }
                 KeyValuePair<object, MethodInfo> serializeDelegate;
+                lock (InvokeSerializeLists)
                 if (!InvokeSerializeLists.TryGetValue(type, out serializeDelegate))
                 {
                     IMrsBinaryFactory factory = null;
@@ -277,6 +278,15 @@ namespace MrsFoundationLibrary.Serialize
                 buffer[offset++] = 0x10;
                 buffer[offset] = 0x00;
                 return 2;
+            }
+            private static IDictionary ToObjectDictionary(IDictionary source)
+            {
+                Dictionary<object, object> result = new Dictionary<object, object>(source.Count);
+                foreach (DictionaryEntry entry in source)
+                {
+                    result.Add(entry.Key, entry.Value);
+                }
+                return result;
             }
             private static object ArrayDeserialize(IMrsTypeProvider provider, byte[] buffer, int offset, out int size)
             {
@@ -420,7 +430,7 @@ namespace MrsFoundationLibrary.Serialize
                         object firstValue = factory.Deserialize(provider, buffer, offset, out size);
                         offset += size;
                         Type keyType = firstKey.GetType();
-                        Type valueType = firstValue.GetType();
+                        Type valueType = firstValue == null ? typeof(object) : firstValue.GetType();
                         Type dictionaryType = typeof(Dictionary<,>).MakeGenericType(new Type[] { keyType, valueType });
                         IDictionary dictionary = (IDictionary)Activator.CreateInstance(dictionaryType);
                         dictionary.Add(firstKey, firstValue);
@@ -430,6 +440,12 @@ namespace MrsFoundationLibrary.Serialize
                             offset += size;
                             object item = factory.Deserialize(provider, buffer, offset, out size);
                             offset += size;
+                            if (!keyType.IsInstanceOfType(key) || (item == null ? valueType.IsValueType : !valueType.IsInstanceOfType(item)))
+                            {
+                                dictionary = ToObjectDictionary(dictionary);
+                                keyType = typeof(object);
+                                valueType = typeof(object);
+                            }
                             dictionary.Add(key, item);
                         }
                         size = offset - start;

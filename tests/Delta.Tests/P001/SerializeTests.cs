@@ -116,6 +116,16 @@ namespace Delta.Tests.P001
         }
 
         [Fact]
+        public void A_plain_object_and_a_map_with_mixed_value_types_read_back_through_the_portal()
+        {
+            Assert.Equal(typeof(object), RoundTrip(new object()).GetType());
+            var back = (IDictionary)RoundTrip<object>(new Dictionary<string, object> { { "a", 1 }, { "b", "x" } });
+            Assert.Equal(2, back.Count);
+            Assert.Equal(1, back["a"]);
+            Assert.Equal("x", back["b"]);
+        }
+
+        [Fact]
         public void A_byte_record_reads_back_as_a_short()
         {
             byte[] buffer = null;
