@@ -232,5 +232,21 @@ namespace Delta.Tests.P002
             Assert.True(EngineLoop.TickUntil(() => error != null));
             Assert.Contains("401", error.Message);
         }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void RejectedRefresh_KeepsTheReplyAndDropsTheStaleSession(bool force)
+        {
+            WriteAccountFile(0);
+            _rejectTokens = true;
+            HttpRequestFailedException error = null;
+            if (force) _auth.RefreshExistAccountForce(ok => throw new Exception("no success expected"), e => error = e);
+            else _auth.AuthorizeWithExistAccount(ok => throw new Exception("no success expected"), e => error = e);
+
+            Assert.True(EngineLoop.TickUntil(() => error != null));
+            Assert.Equal(401, error.Response?.StatusCode);
+            Assert.False(File.Exists(_config.AccountFilePath));
+        }
     }
 }

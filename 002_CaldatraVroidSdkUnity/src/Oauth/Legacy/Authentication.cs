@@ -148,7 +148,7 @@ namespace Caldatra.VroidSdk.Unity.Oauth.Legacy
                 // Update Access Token
                 _client.RefreshCode(
                     _ => { onExistAccountAuthSuccess?.Invoke(true); },
-                    error => { OnRequestFailed(new HttpRequestFailedException(error.Message), onAuthError); }
+                    error => { OnRequestFailed(error as HttpRequestFailedException ?? new HttpRequestFailedException(error.Message), onAuthError); }
                 ).GetTokenAsync();
             }
             catch (Exception e) // auth failed
@@ -186,7 +186,7 @@ namespace Caldatra.VroidSdk.Unity.Oauth.Legacy
                 // Update Access Token
                 _client.ForceRefreshCode(
                     _ => { onExistAccountAuthSuccess?.Invoke(true); },
-                    error => { OnRequestFailed(new HttpRequestFailedException(error.Message), onAuthError); }
+                    error => { OnRequestFailed(error as HttpRequestFailedException ?? new HttpRequestFailedException(error.Message), onAuthError); }
                 ).GetTokenAsync();
             }
             catch (Exception e) // auth failed
