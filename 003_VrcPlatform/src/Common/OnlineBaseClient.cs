@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Globalization;
 using SimpleJSON;
 using Vrc.Platform.Data.Model;
 using Vrc.Platform.Common;
@@ -430,7 +431,7 @@ namespace Vrc.Platform.Common
                 // The request JSON is built by string concatenation, so the values are inserted as
                 // they are, without escaping.
                 var strData = "{\"VrcId\":\"" + vrcId + "\",\"RelationIdOrg\":\"" + relationIdOrg +
-                    "\",\"Gender\":\"" + gender + "\",\"Height\":\"" + ((double)height/100).ToString() + "\",\"Clothes\":\"" + clothes + "\"}";
+                    "\",\"Gender\":\"" + gender + "\",\"Height\":\"" + ((double)height/100).ToString(CultureInfo.InvariantCulture) + "\",\"Clothes\":\"" + clothes + "\"}";
 
                 string json = "";
                 using (var streamWriter = new StreamWriter(request.GetRequestStream()))
@@ -568,7 +569,7 @@ namespace Vrc.Platform.Common
                 request.ContentType = "application/json";
 
                 var strData = "{\"VrcId\":\"" + vrcId + "\",\"RelationIdOrg\":\"" + relationIdOrg +
-                    "\",\"Gender\":\"" + gender + "\",\"Height\":\"" + ((double)height / 100).ToString() + "\",\"Clothes\":\"" + clothes + "\"}";
+                    "\",\"Gender\":\"" + gender + "\",\"Height\":\"" + ((double)height / 100).ToString(CultureInfo.InvariantCulture) + "\",\"Clothes\":\"" + clothes + "\"}";
 
                 string json = "";
                 using (var streamWriter = new StreamWriter(request.GetRequestStream()))
@@ -737,7 +738,7 @@ namespace Vrc.Platform.Common
                 request.ContentType = "application/json";
 
                 var strData = "{\"VrcId\":\"" + vrcId + "\"" +
-                    ",\"Gender\":\"" + gender + "\",\"Height\":\"" + ((double)height / 100).ToString() + "\",\"Clothes\":\"" + clothes + "\"" +
+                    ",\"Gender\":\"" + gender + "\",\"Height\":\"" + ((double)height / 100).ToString(CultureInfo.InvariantCulture) + "\",\"Clothes\":\"" + clothes + "\"" +
                     ",\"ImgExt\":\"" + imgExt + "\"}";
 
                 string json = "";
@@ -920,7 +921,7 @@ namespace Vrc.Platform.Common
                 request.ContentType = "application/json";
 
                 var strData = "{\"VrcId\":\"" + vrcId + "\"" +
-                    ",\"Gender\":\"" + gender + "\",\"Height\":\"" + ((double)height / 100).ToString() + "\",\"Clothes\":\"" + clothes + "\"" +
+                    ",\"Gender\":\"" + gender + "\",\"Height\":\"" + ((double)height / 100).ToString(CultureInfo.InvariantCulture) + "\",\"Clothes\":\"" + clothes + "\"" +
                     ",\"ImgExt\":\"" + imgExt + "\"}";
 
                 string json = "";
@@ -1110,7 +1111,7 @@ namespace Vrc.Platform.Common
                 request.ContentType = "application/json";
 
                 var strData = "{\"VrcId\":\"" + vrcId + "\"" +
-                    ",\"Gender\":\"" + gender + "\",\"Height\":\"" + ((double)height / 100).ToString() + "\",\"Clothes\":\"" + clothes + "\"" +
+                    ",\"Gender\":\"" + gender + "\",\"Height\":\"" + ((double)height / 100).ToString(CultureInfo.InvariantCulture) + "\",\"Clothes\":\"" + clothes + "\"" +
                     ",\"VideoExt\":\"" + ext +"\",\"ImgExt\":\"" + imgExt + "\"}";
 
                 string json = "";

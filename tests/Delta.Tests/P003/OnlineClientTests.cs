@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
 using Vrc.Platform.Data.Model;
@@ -64,6 +65,32 @@ namespace Delta.Tests.P003
                 var factory = DataFactory.GetInstance("E");
                 Assert.Equal("M", factory.GetAvatarByRelationId("OC-V1", "OC-H1").Body);
                 Assert.Equal("OC-C1", factory.GetLatestAvatar("OC-V1", "ONLINE").RelationId);
+            }
+        }
+
+        [Fact]
+        public void CreateAvatarBody_SendsHeightWithADecimalPoint_UnderACommaCulture()
+        {
+            string dir = P003Env.NewDir();
+            var bodies = new string[8];
+            for (int i = 0; i < 8; i++) bodies[i] = Write(dir, "b" + i + ".png", new byte[] { (byte)i });
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            using (var server = new Loopback())
+            {
+                server.Json(On + "createavatarbody", "{\"Url\":\"" + server.Root + "up/body\",\"RelationId\":\"OC-B2\"}").Json("up/body", "");
+                P003Env.PointAt(server);
+                OnlineClient.Instance.Initialize(P003Env.Config());
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    OnlineClient.Instance.CreateAvatarBody(bodies, "OC-V1", "OC-H1", "F", "C1", 175);
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
+
+                Assert.Contains("\"Height\":\"1.75\"", server.HitsTo(On + "createavatarbody")[0].Text);
             }
         }
 
