@@ -178,6 +178,8 @@ namespace Delta.Avatar.Animation
 		/// </summary>
 		public AnimationParameter GetParameterObject(Enum param)
 		{
+			if (!initialized)
+				return null;
 			if(!enumToParam.ContainsKey(param))
 			{
 				enumToParam.Add(param, GetParameterObject(param.ToString()));
@@ -270,6 +272,8 @@ namespace Delta.Avatar.Animation
 		/// </summary>
 		public void SetAnimationParameter(Enum param, object value = null)
 		{
+			if (!initialized)
+				return;
 			if(!enumToParam.ContainsKey(param))
 			{
 				enumToParam.Add(param, GetParameterObject(param.ToString()));
