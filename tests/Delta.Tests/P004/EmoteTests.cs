@@ -131,5 +131,27 @@ namespace Delta.Tests.P004
             Assert.True(EngineLoop.TickUntil(() => emotes.SkipWhile(e => e != 1900009).Contains(-1), 900), Seen);
             Assert.False(Delta.Device.MoveManager.Instance.IsEmote);
         }
+
+        [Fact]
+        public void OwnEmote_EndsAfterTheAvatarPassedAStateNoAnimationTypeNames()
+        {
+            JoinBoth(out var a, out _);
+            var own = JsonUtility.FromJson<Delta.Network.Container.AvatarInfo>(a["originalAvatar"].ToString());
+            UserInfoManager.Instance.UserInfo.SetOriginalAvatarInfo(own);
+            _ = IW_Bridge.Instance.RequestAvatarAsync(IWClient.Instance.PlayerEntityID, own.binaryCode, own.binaryVersion, IW_Bridge.CONFIG.PLAYER);
+            Assert.True(EngineLoop.TickUntil(() => Delta.Device.MoveManager.Instance.Avatar != null, 600), Seen);
+            EngineLoop.Tick();   // its animation manager starts
+
+            // the avatar's animator goes through a state of its own, then back to idle
+            var animator = UserInfoManager.Instance.AvatarInfo.AvatarParameter.AnimationManager.AvatarAnimator;
+            animator.Play("custom_pose");
+            EngineLoop.Tick();
+            animator.Play(AnimationManager.AnimationType._idle_breath.ToString());
+            EngineLoop.Tick();
+
+            UserInfoManager.Instance.AvatarInfo.AvatarParameter.EmoteManager.PlayEmote(1900009, 2f);
+            Assert.True(EngineLoop.TickUntil(() => emotes.SkipWhile(e => e != 1900009).Contains(-1), 900), Seen);
+            Assert.False(Delta.Device.MoveManager.Instance.IsEmote);
+        }
     }
 }

@@ -347,10 +347,9 @@ namespace Delta.Avatar
             DoIf(JankenPanelC, TakeJankenPanelC, ReleaseJankenPanelC);
             DoIf(JankenPanelP, TakeJankenPanelP, ReleaseJankenPanelP);
 
-            // The rest of Update runs only while the last observed state hash is one of the
-            // AnimationType hashes. Once the animator settles in a state with no matching enum
-            // name, change detection stops until currentPlayAnimState is set back to a known hash.
-            if(!animationHashToAnimTypes.ContainsKey(currentPlayAnimState)) return;
+            // The rest of Update runs only once the AnimationType hash table has been built.
+            // States with no matching enum name are still tracked for change detection.
+            if(animationHashToAnimTypes.Count == 0) return;
 
             // アニメーション状態
             var currentAnimState = AvatarAnimator.GetCurrentAnimatorStateInfo(0);
