@@ -56,6 +56,18 @@ namespace Delta.Tests.P004
         }
 
         [Fact]
+        public void OwnProfile_OfAUserWithNoAvatar_OpensWithTheDefaultAvatarOff()
+        {
+            EnterMainScene("device-a");
+            OpenCommonMenu();
+            // no uploaded, VRoid or VRChat avatar: the preview falls back to slot 1, whose data is not there
+            UserInfoManager.Instance.UserInfo.SetOriginalAvatarInfo(null);
+            var own = OpenOwnProfile();
+            Assert.Equal(1, own.previewAvatarControl.slotIndex);
+            Assert.Null(own.previewAvatarControl.saveData);
+        }
+
+        [Fact]
         public void BusinessCard_IsSavedOnlyWithItsMandatoryFields_AndShownWhenOpenedAgain()
         {
             EnterMainScene("device-a");

@@ -89,7 +89,7 @@ namespace Delta.Avatar.Default
             {
                 foreach (var slot in workSlots)
                 {
-                    if (slot.slotNo == slotIndex)
+                    if (slot != null && slot.slotNo == slotIndex)
                     {
                         return slot.defaultAvatar;
                     }
@@ -102,7 +102,7 @@ namespace Delta.Avatar.Default
             {
                 foreach (var slot in workSlots)
                 {
-                    if (slot.slotNo == slotIndex)
+                    if (slot != null && slot.slotNo == slotIndex)
                     {
                         slot.defaultAvatar = value;
                         return;
@@ -329,7 +329,8 @@ namespace Delta.Avatar.Default
         {
             DestroyAvatar();
             avatar = new GameObject("DefaultAvatar");
-            wrapper = avatar.GetComponent<DefaultAvatarWrapper>() ?? avatar.AddComponent<DefaultAvatarWrapper>();
+            wrapper = avatar.GetComponent<DefaultAvatarWrapper>();
+            if (wrapper == null) wrapper = avatar.AddComponent<DefaultAvatarWrapper>();
         }
 
         /// <summary>
@@ -420,7 +421,7 @@ namespace Delta.Avatar.Default
 
         /// <summary>
         /// Out-of-range numbers are ignored and keep the current slot. Valid ones also reset
-        /// genderIndex from that slot's data, which throws if saveData is null.
+        /// genderIndex from that slot's data when the slot has data.
         /// </summary>
         public void SetReferenceSlot(int newSlotNum)
         {
@@ -432,7 +433,10 @@ namespace Delta.Avatar.Default
 
             slotIndex = newSlotNum;
 
-            genderIndex = DefaultAvatar.GetGenderInnerIndex((DefaultAvatar.Gender)saveData.gender);
+            if (saveData != null)
+            {
+                genderIndex = DefaultAvatar.GetGenderInnerIndex((DefaultAvatar.Gender)saveData.gender);
+            }
         }
 
         /// <summary>
@@ -718,6 +722,7 @@ namespace Delta.Avatar.Default
 
                 if (target == ApplyAvatarTarget.Preview)
                 {
+                    avatar = gameObject;
                     onComplete?.Invoke();
                 }
                 else if (target == ApplyAvatarTarget.Operation || target == ApplyAvatarTarget.PreviewAndOperation)
@@ -726,11 +731,17 @@ namespace Delta.Avatar.Default
 
                     original = InstantiateOriginalAvatar(femaleMotion, tempObj);
                     tempObj.SetActive(false);
+                    avatar = gameObject;
 
                     SaveAndApply(avatarType, tempObj, () =>
                     {
                         onComplete?.Invoke();
                     });
+                }
+
+                if (original != null)
+                {
+                    Destroy(original);
                 }
 
                 // VRChat assets instantiated by the loader are destroyed after being copied.
