@@ -84,6 +84,7 @@ namespace Delta.Avatar
 
             // 視点位置が変化したか
             bool isChange = Vector3.Distance(aimingPosition, lastAimingPosition_) > Mathf.Epsilon;
+            lastAimingPosition_ = aimingPosition;
 
             if (isChange)
             {
@@ -152,7 +153,7 @@ namespace Delta.Avatar
                     Quaternion aimQuat = lookTarget.rotation;
 
                     // BODYのforwardと方向ベクトルを加算して、制限の基準となる角度をだす
-                    lookTarget.LookAt(rootDirection + direction);
+                    lookTarget.LookAt(lookTarget.position + rootDirection + direction);
 
                     // originQuat is the base direction for the limit, the body forward plus the
                     // eye direction.
