@@ -107,7 +107,8 @@ namespace Delta.Core.Asset_Bundle
 
             // Reuses a LoadAssetBundles already on this object so repeated calls do not stack
             // components.
-            loader = gameObject.GetComponent<LoadAssetBundles>() ?? gameObject.AddComponent<LoadAssetBundles>();
+            loader = gameObject.GetComponent<LoadAssetBundles>();
+            if (loader == null) loader = gameObject.AddComponent<LoadAssetBundles>();
             platformType = GetPlatformType();
             ProgressUiInitialize();
             loader.StartWebRequestAssetBundle = Open;
@@ -293,8 +294,8 @@ namespace Delta.Core.Asset_Bundle
                 return;
             }
 
-            // onesSuccess fires on every finished web request until the whole batch completes and
-            // removes it.
+            // onesSuccess fires on every finished web request until the whole batch completes or
+            // is cancelled, which removes it.
             loader.EndWebRequestAssetBundle += onesSuccess;
 
             var assetBundleList = new List<string>();
@@ -363,6 +364,7 @@ namespace Delta.Core.Asset_Bundle
                             StopCoroutine(coroutine.coroutine);
                         }
                         runningCoroutines.Clear();
+                        loader.EndWebRequestAssetBundle = Close;
                         break;
                     }
                     // One-second pause before each retry.
