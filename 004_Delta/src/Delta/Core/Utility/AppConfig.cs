@@ -111,14 +111,16 @@ namespace Delta.Core.Utility
                 // entry; the field is read again only after the loop ends.
                 foreach (var data in data)
                 {
-                    // productName and buildMode are tested on the same entry, so the first entry
-                    // in array order that matches either one wins, even when a later entry matches
-                    // productName.
+                    // An entry matching productName is searched first; buildMode is tried only
+                    // when no entry matches productName.
                     if (data.name == productName)
                     {
                         return data;
                     }
-                    else if (data.name == buildMode)
+                }
+                foreach (var data in data)
+                {
+                    if (data.name == buildMode)
                     {
                         return data;
                     }
