@@ -54,7 +54,7 @@ namespace Delta.Core.Utility
 
             Asset_Bundle.AssetBundleManager.AsyncAssetLoaded<SpriteAtlas> assetLoaded = (atlas) =>
             {
-                spriteAtlasDic.Add(atlasName, atlas);
+                spriteAtlasDic[atlasName] = atlas;
                 complete?.Invoke();
             };
 
@@ -93,10 +93,9 @@ namespace Delta.Core.Utility
                      if (0 < str.Length)
                      {
                          string key = str[str.Length - 1];
-                         // Add throws on a duplicate key, so the same name given twice in one
-                         // call, or loaded by another call in the meantime, would raise an error
-                         // here.
-                         spriteAtlasDic.Add(key, (SpriteAtlas)keyVal.Value);
+                         // The same name given twice in one call, or loaded by another call in
+                         // the meantime, replaces the entry already stored under that name.
+                         spriteAtlasDic[key] = (SpriteAtlas)keyVal.Value;
                      }
                  }
                  complete?.Invoke();
