@@ -50,6 +50,7 @@ namespace Delta.Core.Utility
         /// CanvasScaler
         /// </summary>
         private CanvasScaler canvasScaler_ = null;
+        private System.IDisposable gameMenuActiveSubscription_ = null;
         private Vector2 prevSize_ = Vector2.zero;
         //モードを切り替える解像度
         private float convertValueWidth_ = 0f;
@@ -98,9 +99,9 @@ namespace Delta.Core.Utility
                 await UniTask.Yield(PlayerLoopTiming.Update);
             }
             #region ゲームメニューのスケールモード変更処理
-            // The subscription is static and never disposed. Each controller adds another handler
-            // that outlives it.
-            gameMenuActiveFlag.Subscribe((flag) =>
+            // The property is static, so the subscription is tied to this controller and disposed
+            // when it is destroyed.
+            gameMenuActiveSubscription_ = gameMenuActiveFlag.Subscribe((flag) =>
             {
                 // 最初の一回は無視する
                 if (initializeFlag_)
@@ -180,6 +181,10 @@ namespace Delta.Core.Utility
                 return;
             }
             ChangeScreenMode();
+        }
+        void OnDestroy()
+        {
+            gameMenuActiveSubscription_?.Dispose();
         }
         #endregion
         /// <summary>
