@@ -68,6 +68,7 @@ namespace Delta.Device
                 // マウスが押されている時
                 camAngle.x -= (Input.mousePosition.y - mousePos.y) * camRotSpeed;
                 camAngle.y -= (mousePos.x - Input.mousePosition.x) * camRotSpeed;
+                camAngle.x = Mathf.Repeat(camAngle.x, 360.0f);
 
                 // Euler pitch comes back in the range 0 to 360, so looking up reads near 360. With
                 // limit 60, values from 61 to 179 clamp to 60 and values from 181 to 299 clamp to
@@ -138,11 +139,12 @@ namespace Delta.Device
             }
 
             //カメラが移動限界に行かないようにする
-            if (Vector3.Distance(photoCam.transform.position, Vector3.zero) > zoomlimit)
+            Vector3 center = SingletonMonoBehaviour<CameraModeManager>.Instance.FPSFollowTrans.position;
+            if (Vector3.Distance(photoCam.transform.position, center) > zoomlimit)
             {
-                Vector3 v = photoCam.transform.position - Vector3.zero;
+                Vector3 v = photoCam.transform.position - center;
                 v.Normalize();
-                photoCam.transform.position = v * zoomlimit;
+                photoCam.transform.position = center + v * zoomlimit;
             }
 
             zoomIn = false; 
