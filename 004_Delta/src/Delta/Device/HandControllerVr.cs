@@ -382,9 +382,9 @@ namespace Delta.Device
                     // Triggerを離した時
                     if (xrInput.GetTriggerUp(GetDeviceRoleByHandType(handType)))
                     {
-                        // The slider is cleared here. scrollWebView and scrollObj are left as they
-                        // are.
+                        // The slider and web view are cleared here. scrollObj is left as it is.
                         scrollSlider = null;
+                        scrollWebView = null;
                         StateNon();
                     }
                     else
