@@ -557,7 +557,7 @@ namespace Delta.Device
                     }
                     else
                     {
-                        fpsCameraPos.transform.rotation.SetLookRotation(-cam.transform.forward);
+                        fpsCameraPos.transform.rotation = Quaternion.LookRotation(-cam.transform.forward);
                     }
 
                     if (cam)
@@ -572,7 +572,7 @@ namespace Delta.Device
                 case ControllType.Tps:
                     if (cameraModeMgr.IsNowSelfieCam)
                     {
-                        fpsCameraPos.transform.rotation.SetLookRotation(cam.transform.forward);
+                        fpsCameraPos.transform.rotation = Quaternion.LookRotation(cam.transform.forward);
                         // Selfie turns the follow target by 180 degrees so the camera sits in
                         // front of the avatar and faces it.
                         TPSFollowTransform.localEulerAngles = Vector3.up * 180;
