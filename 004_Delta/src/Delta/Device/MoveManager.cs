@@ -1305,11 +1305,12 @@ namespace Delta.Device
 		{
 			if (!(SingletonMonoBehaviour<UserInfoManager>.Instance.AvatarInfo.AreaAvatarInfo?.isCanJump ?? true)) return;
 
+			bool wasOnChair = OnChair;
 			OnChair = isOn;
 			chairOffsetY = offsetY;
 			chairOffsetSit = offsetSit;
 			CameraOffset = offsetCamera;
-			if (isOn != OnChair)
+			if (isOn != wasOnChair)
 			{
 				isChairSet = true;
 			}
