@@ -68,7 +68,7 @@ namespace Delta.Device
                     // Dividing by ZoomLevel makes dragging slower when zoomed in; for example
                     // mouseSpeed 2 at zoom 4 gives 0.5 per unit of drag.
                     float speed = MoveManager.Instance.mouseSpeed / CurrentCamera.ZoomLevel;
-                    Vector2 value = controller.DragInput * speed;
+                    Vector2 value = controller != null ? controller.DragInput * speed : Vector2.zero;
                     
                     current.UpdateInputValue(value);
                     CameraModeManager.Instance.CaldatraTrans = current.transform;
