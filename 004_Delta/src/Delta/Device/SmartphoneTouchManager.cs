@@ -278,8 +278,8 @@ namespace Delta.Device
         public RaycastHit[] RaycastTouchScreen(Vector2 pos, float dist = 100.0f, int mask = 0)
         {
             var camera = DeviceTypeManager.getInstance.Camera_;
-            // Returns null rather than an empty array. The list-returning overload below would
-            // throw on null.
+            // Returns null rather than an empty array. The list-returning overload below treats
+            // null as no hits.
             if (null == camera || dist < 1.0f) { return null; }
 
             Ray ray = camera.ScreenPointToRay(pos);
@@ -313,7 +313,7 @@ namespace Delta.Device
         /// </summary>
         public bool RaycastTouchScreen(ref CTouchData touch, out List<RaycastHit> hits, out Vector3 rayPos_, float dist = 100.0f, int mask = 0)
         {
-            hits = new List<RaycastHit>(RaycastTouchScreen(touch.datRayPos_, dist, mask));
+            hits = new List<RaycastHit>(RaycastTouchScreen(touch.datRayPos_, dist, mask) ?? new RaycastHit[0]);
             rayPos_ = this.rayLastPos_;
             return 0 < hits.Count;
         }
