@@ -243,8 +243,9 @@ namespace Delta.Network.Inventory
             {
                 return;
             }
-            // The three lists are appended to whatever is already cached, with no duplicate check.
-            // Loading twice without Clear doubles the entries.
+            // The response is the full list, so the cache is emptied before the three lists are
+            // merged into it.
+            mDicDataList.Clear();
             if (inventoryDatas.__dat.itemList != null)
             {
                 foreach (ItemData data in inventoryDatas.__dat.itemList)
