@@ -270,10 +270,10 @@ namespace Delta.Network.Master
             SeparationMasterInfos(versionRecords.ToArray(), serverVersionRecords, out needUpdateVersions, out existVersions);
 
             // ダウンロードが必要なバージョン情報が得られるまで待機
-            while (needUpdateVersions == null)
+            while (needUpdateVersions == null && serverVersionRecords != null)
             {
-                // SeparationMasterInfos is synchronous, so this loop only spins when the server
-                // list was null, and then it never ends.
+                // SeparationMasterInfos is synchronous, and a null server list leaves the list
+                // null and ends the wait.
                 yield return null;
             }
         }
@@ -677,6 +677,7 @@ namespace Delta.Network.Master
                     if (!isSucceeded)
                     {
                         Debug.Log("マスターデータダウンロード失敗 : " + dbFileName);
+                        isFailed = true;
                         incCounter();
                         return;
                     }
