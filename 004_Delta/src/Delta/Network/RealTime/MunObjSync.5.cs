@@ -164,6 +164,12 @@ namespace Delta.Network.RealTime
 
                     for (int i = 0; i < uiRTLogNodes.Count; i++)
                     {
+                        if (uiRTLogNodes[i] == null)
+                        {
+                            uiRTLogNodes.RemoveAt(i);
+                            i--;
+                            continue;
+                        }
                         uiRTLogNodes[i].loudSpeakerButton.SetActive(true);
                         uiRTLogNodes[i].loudSpeakerButton2.SetActive(false);
                     }
@@ -347,6 +353,12 @@ namespace Delta.Network.RealTime
 
                     for (int i = 0; i < uiRTLogNodes.Count; i++)
                     {
+                        if (uiRTLogNodes[i] == null)
+                        {
+                            uiRTLogNodes.RemoveAt(i);
+                            i--;
+                            continue;
+                        }
                         uiRTLogNodes[i].loudSpeakerButton.SetActive(true);
                         uiRTLogNodes[i].loudSpeakerButton2.SetActive(false);
                     }
