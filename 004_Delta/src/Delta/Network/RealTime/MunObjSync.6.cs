@@ -732,7 +732,7 @@ private void RpcReceive_CallIntercom_Apply(byte[] _data, uint _ofs)
                     && SingletonMonoBehaviour<CallIntercomManager>.Instance.normalUserController.popupObj != null)
                 {
                     if(SingletonMonoBehaviour<CallIntercomManager>.Instance.normalUserController.popupState != USER_POPUP_STATE.WaitStaff
-                        || SingletonMonoBehaviour<CallIntercomManager>.Instance.normalUserController.popupState != USER_POPUP_STATE.NotStaff)
+                        && SingletonMonoBehaviour<CallIntercomManager>.Instance.normalUserController.popupState != USER_POPUP_STATE.NotStaff)
                     {
                         SingletonMonoBehaviour<CallIntercomManager>.Instance.normalUserController.isPushCallButton = false;
                         UnityEngine.GameObject.Destroy(SingletonMonoBehaviour<CallIntercomManager>.Instance.normalUserController.popupObj);
