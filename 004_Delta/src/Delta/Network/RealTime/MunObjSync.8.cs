@@ -555,6 +555,7 @@ namespace Delta.Network.RealTime
             {
                 namePlate?.SetVoiceChatIconActive(false);
                 namePlate?.SetNamePlateActive(false, false);
+                return;
             }
 
             namePlate?.SetNamePlateActive(active, false);
