@@ -907,7 +907,7 @@ namespace Delta.Network.RealTime
             trans.rotation = Quaternion.Lerp(trans.rotation, targetRot, lerpRate);
             Quaternion currentRot = trans.rotation;
             // A dot product of at least 0.9999 counts as arrived. The sign of the dot product is
-            // not adjusted here.
+            // ignored, since q and -q are the same rotation.
             if (IsMatchRotation(ref currentRot, ref targetRot, 0.9999f) && onFinished != null)
             {
                 onFinished();
@@ -916,7 +916,7 @@ namespace Delta.Network.RealTime
 
         private bool IsMatchRotation(ref Quaternion q0, ref Quaternion q1, float threshold = 0.9999f)
         {
-            return Quaternion.Dot(q0, q1) >= threshold;
+            return Mathf.Abs(Quaternion.Dot(q0, q1)) >= threshold;
         }
 
         /// <summary>
