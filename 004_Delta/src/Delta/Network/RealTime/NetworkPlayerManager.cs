@@ -527,7 +527,8 @@ namespace Delta.Network.RealTime
 		{
 			if (netObj)
 			{
-				Destroy(netObj);
+				this.syncObjects.Remove(netObj.EntityID);
+				Destroy(netObj.gameObject);
 				netObj = null;
 			}
 		}
