@@ -82,6 +82,7 @@ namespace Delta.Network.RealTime {
             target_account_name = _data.target_account_name;
             msg = _data.msg;
             msg_uuid = _data.msg_uuid;
+            recvGameUnixTime = _data.recvGameUnixTime;
             rtLogCommandId = _data.rtLogCommandId;
             isSystemMessage = _data.isSystemMessage;
             isBehaviorMessage = _data.isBehaviorMessage;
