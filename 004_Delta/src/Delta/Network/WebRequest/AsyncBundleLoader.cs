@@ -221,6 +221,10 @@ namespace Delta.Network.WebRequest
                             {
                                 callDownload(contextAry.modelBinaryID, contextAry.Category, contextAry.VersionId, context);
                             }
+                            else
+                            {
+                                ExecuteDelegate(false, filePath, "", false, false, contextAry, null);
+                            }
                         }
                     }
 
