@@ -355,7 +355,7 @@ namespace Delta.RozettaAPI
             if (www.isNetworkError || www.isHttpError)
             {
                 //40401なら次のキーで挑戦する
-                if (JsonUtility.FromJson<FailureResponseData>(www.downloadHandler.text).data.code == (int)ROZETTA_ERROR_CODE.ROZETTA_ERROR_40401)
+                if (IsKeyRejected(www.downloadHandler.text))
                 {
                     //authenticationの指定しているキーを探す
                     var authenticationDatas = RozettaProgramManager.GetAuthenticationKeys();
@@ -465,6 +465,19 @@ namespace Delta.RozettaAPI
                 {
                     success.Invoke();
                 }
+            }
+        }
+
+        private static bool IsKeyRejected(string text)
+        {
+            try
+            {
+                var failureData = JsonUtility.FromJson<FailureResponseData>(text);
+                return failureData != null && failureData.data != null && failureData.data.code == (int)ROZETTA_ERROR_CODE.ROZETTA_ERROR_40401;
+            }
+            catch (ArgumentException)
+            {
+                return false;
             }
         }
     }
@@ -717,12 +730,12 @@ namespace Delta.RozettaAPI
             }
             // The language must be set and then the sampling rate, both before the audio threads
             // start. The rate of 16000 has to match the audio the engine buffers.
-            await client.ConnectAsync(new Uri(sttpathendpoint), CancellationToken.None);
-            var result = await SetLanguageAsync(oldLanguageCode);
-            var result2 = await SetSamplingRateAsync(16000);
-
             try
             {
+                await client.ConnectAsync(new Uri(sttpathendpoint), CancellationToken.None);
+                var result = await SetLanguageAsync(oldLanguageCode);
+                var result2 = await SetSamplingRateAsync(16000);
+
                 // StopSpeechClient may already have run during the awaits above. In that case no
                 // threads are started.
                 if (!sendStopFlag)
@@ -739,6 +752,10 @@ namespace Delta.RozettaAPI
                 }
             }
             catch (OperationCanceledException)
+            {
+                StopSpeechClient();
+            }
+            catch (WebSocketException)
             {
                 StopSpeechClient();
             }
@@ -860,7 +877,14 @@ namespace Delta.RozettaAPI
                 if (buffer == null || buffer.Length == 0) { continue; }
 
                 // 音声認識サーバーへ送信
-                client.SendAsync(new ArraySegment<byte>(buffer), WebSocketMessageType.Binary, true, cancelAsyncToken);
+                try
+                {
+                    client.SendAsync(new ArraySegment<byte>(buffer), WebSocketMessageType.Binary, true, cancelAsyncToken).Wait();
+                }
+                catch (AggregateException)
+                {
+                    break;
+                }
             }
             socketComFlag = false;
 
