@@ -13,6 +13,8 @@ namespace Delta.Sound {
 
     private float fadeTimer;
     private bool isFadeOutStopCancel;
+    private bool isPaused;
+    private Coroutine fadeCoroutine;
 
     protected float DefaultVolume { get; set; }
     public bool PlayEndDestroy { get; set; }
@@ -79,7 +81,7 @@ namespace Delta.Sound {
       }
       do {
         yield return new WaitForFixedUpdate();
-      } while (audioSource.isPlaying);
+      } while (audioSource.isPlaying || isPaused);
 
       if (audioEnd != null) {
         audioEnd(audioSource);
@@ -111,6 +113,7 @@ namespace Delta.Sound {
 
           yield return null;
         }
+        audioSource.volume = DefaultVolume;
       }
 
       if (endFadeIn != null) {
@@ -130,7 +133,7 @@ namespace Delta.Sound {
         // from its current level.
         float baseVolume = audioSource.volume;
         while (fadeTimer < fadeTime) {
-          // Play resets this flag; the end callback that stops the source is then skipped.
+          // Play sets this flag; the end callback that stops the source is then skipped.
           if(isFadeOutStopCancel) {
             break;
           }
@@ -167,14 +170,18 @@ namespace Delta.Sound {
         audioBeforePlaying(audioSource);
       }
       audioSource.Play();
-      isFadeOutStopCancel = false;
+      isPaused = false;
+      isFadeOutStopCancel = true;
       StartCoroutine(CheckPlaying(audioPlayEnd));
     }
 
     public void PlayWithFadeIn(float fadeTime, float fadeWaitTime = 0f, AudioCallback audioBeforePlaying = null, AudioCallback audioPlayEnd = null) {
       // The fade coroutine starts before Play so the first frame begins at volume 0.
       audioSource.volume = 0f;
-      StartCoroutine(FadeIn(fadeTime, fadeWaitTime));
+      if (fadeCoroutine != null) {
+        StopCoroutine(fadeCoroutine);
+      }
+      fadeCoroutine = StartCoroutine(FadeIn(fadeTime, fadeWaitTime));
       Play(audioBeforePlaying, audioPlayEnd);
       isFadeOutStopCancel = false;
     }
@@ -197,20 +204,27 @@ namespace Delta.Sound {
     }
 
     public void Stop() {
+      isPaused = false;
       audioSource.Stop();
     }
 
     public void StopWithFadeOut(float fadeTime, float fadeWaitTime = 0f) {
-      StartCoroutine(FadeOut(fadeTime, fadeWaitTime, (AudioSource aS) => {
+      if (fadeCoroutine != null) {
+        StopCoroutine(fadeCoroutine);
+      }
+      isFadeOutStopCancel = false;
+      fadeCoroutine = StartCoroutine(FadeOut(fadeTime, fadeWaitTime, (AudioSource aS) => {
         Stop();
       }));
     }
 
     public void Pause() {
+      isPaused = true;
       audioSource.Pause();
     }
 
     public void UnPause() {
+      isPaused = false;
       audioSource.UnPause();
     }
 
