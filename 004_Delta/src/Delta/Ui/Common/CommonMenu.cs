@@ -377,9 +377,8 @@ namespace Delta.Ui.Common
 
             if (MenuSingleton<DefaultAvatarMenu>.Instance)
             {
-                // This reads MainMenu's transform, not the avatar menu's, so the avatar menu's own
-                // scale is not set here.
-                RectTransform DefTrans = mainmenu.GetComponent<RectTransform>();
+                // The avatar menu's own transform is scaled to match the main menu.
+                RectTransform DefTrans = MenuSingleton<DefaultAvatarMenu>.Instance.GetComponent<RectTransform>();
                 if (DefTrans)
                 {
                     DefTrans.localScale = new Vector3(0.001f, 0.001f, 0.001f) * scale;
