@@ -420,10 +420,15 @@ namespace Delta.Ui.Common
 
             // アップロード中
             PopupSquareProgress bar = (PopupSquareProgress)PopupManager.Instance.OpenPopup("Prefab/Menu/_Main/Popup_SquareProgress", true, false);
-            // The progress popup's close callback shows a completion notice, whose OK then closes
-            // the share-contents popup if it is open.
+            bool uploaded = false;
+            // After a successful upload, the progress popup's close callback shows a completion
+            // notice, whose OK then closes the share-contents popup if it is open.
             bar.Initialize(Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_documentfileoperation_1_7_1"), Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_documentfileoperation_1_7_2"), false, null, () =>
             {
+                if (!uploaded)
+                {
+                    return;
+                }
                 ((PopupCommonOk)PopupManager.Instance.OpenPopup("Prefab/Menu/_Main/PopupCommon_ok", true, false)).
                 Initialize(Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_documentfileoperation_1_7_1"),
                 Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_documentfileoperation_1_8"), null, () =>
@@ -443,10 +448,12 @@ namespace Delta.Ui.Common
             {
                 GimmickContentUploadPdfResponse response = GimmickContentUploadPdfContainer.GetResponse(SingletonMonoBehaviour<WebRequestManager>.Instance.JsonText);
 
-                // Only an "OK" result closes the progress bar and broadcasts the new path to other
-                // players under the local file name; any other result leaves the bar open.
+                // Only an "OK" result shows the completion notice and broadcasts the new path to
+                // other players under the local file name; any other result comes to the error
+                // handler below, which closes the bar.
                 if (response.__bas.result == "OK")
                 {
+                    uploaded = true;
                     //ゲージ表示を消す
                     bar.Close(null);
 
@@ -462,6 +469,7 @@ namespace Delta.Ui.Common
             {
                 // エラーログ出力
                 Debug.Log(string.Format("PDFUploadAPI　ErrCode: {0}", code.ToString()));
+                bar.Close(null);
             });
         }
     }
