@@ -135,10 +135,12 @@ namespace Delta.Ui.Common
 
                 // 読み込みバーのPopupを作成
                 PopupSquareProgress bar = (PopupSquareProgress)PopupManager.Instance.OpenPopup("Prefab/Menu/_Main/Popup_SquareProgress", false, false);
-                // The progress popup is opened before the request starts, and its completion
-                // callback shows the finished message and then closes the share-contents popup if
-                // it is still open.
+                bool uploaded = false;
+                // The progress popup is opened before the request starts, and after a successful
+                // upload its completion callback shows the finished message and then closes the
+                // share-contents popup if it is still open.
                 bar.Initialize(Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_documentfileoperation_1_7_1", System.Array.Empty<object>()), Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_documentfileoperation_1_7_2", System.Array.Empty<object>()), false, null, () => {
+                    if (!uploaded) return;
                     // 通信成功した時に呼ばれる
                     // 完了したことを伝える
                     var popup = (PopupCommonOk)PopupManager.Instance.OpenPopup("Prefab/Menu/_Main/PopupCommon_ok", true);
@@ -155,10 +157,11 @@ namespace Delta.Ui.Common
                 // shared JsonText inside the success callback.
                 SingletonMonoBehaviour<WebRequestManager>.Instance.StartRequest(GimmickContentUploadPdfContainer.URL, WebRequestManager.ReceiveType.Json, (WWWForm)data, () => {
                     GimmickContentUploadPdfResponse response = GimmickContentUploadPdfContainer.GetResponse(SingletonMonoBehaviour<WebRequestManager>.Instance.JsonText);
-                    // Only an "OK" result closes the bar and tells the room; any other result
-                    // leaves the bar open and sends nothing.
+                    // Only an "OK" result tells the room; any other result comes to the error
+                    // handler below, which closes the bar and sends nothing.
                     if (response.__bas.result == "OK")
                     {
+                        uploaded = true;
                         bar.Close();
 
                         var _roomId = response.__dat.roomId;
@@ -172,9 +175,9 @@ namespace Delta.Ui.Common
                     }
 
                 }, (int code, ErrorContainer container) => {
-                    // On an error code the failure is only logged; the progress bar is not closed
-                    // here.
+                    // On an error code the failure is logged and the progress bar is closed.
                     Debug.Log(string.Format("PDFUploadAPI ErrCode: {0}", code.ToString()));
+                    bar.Close();
                 });
             });
         }
