@@ -115,8 +115,8 @@ namespace Delta.Ui.Common.Intercom
                                     // The name falls back to an empty string, so if the room has
                                     // no entry for this uuid the lookup is simply tried again on
                                     // the next frame.
-                                    startData_.staff_name = SingletonMonoBehaviour<RoomInfoManager>.Instance?.GetRoomUserinfo(startData_.user_uuid)?.name ?? "";
-                                    startData_.staff_no = SingletonMonoBehaviour<Delta.Ui.GameMenu.CallIntercomManager>.Instance.JoinNumberConvert(startData_.user_uuid);
+                                    startData_.staff_name = SingletonMonoBehaviour<RoomInfoManager>.Instance?.GetRoomUserinfo(startData_.staff_uuid)?.name ?? "";
+                                    startData_.staff_no = SingletonMonoBehaviour<Delta.Ui.GameMenu.CallIntercomManager>.Instance.JoinNumberConvert(startData_.staff_uuid);
                                 }
                                 else
                                 {
