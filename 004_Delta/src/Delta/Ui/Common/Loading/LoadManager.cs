@@ -778,6 +778,12 @@ namespace Delta.Ui.Common.Loading
                     {
                         loadState = LoadState.FadeOut;
                         nowLoading.ChangeImage(iconType);
+                        if (is3D && screenFade == null)
+                        {
+                            ScreenFade3d screen3D = ScreenFade3d.Create();
+                            screen3D?.Initialize();
+                            screenFade = screen3D;
+                        }
                         screenFade.StartFadeOut(() =>
                         {
                             if (SingletonMonoBehaviour<ClickBlocker>.HasInstance)
@@ -890,6 +896,10 @@ namespace Delta.Ui.Common.Loading
                     if(res) {
                         action();
                     } else {
+                        if (is3D && screenFade != null)
+                        {
+                            Destroy(screenFade);
+                        }
                         Destroy(this.gameObject);
                     }
                 });
