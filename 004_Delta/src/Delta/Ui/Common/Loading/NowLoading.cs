@@ -154,7 +154,7 @@ namespace Delta.Ui.Common.Loading
 			percent = Mathf.Clamp(percent, 0, 1f);
 
 			// 途中からゲージ表示に切り替わる場合があるので、チェック
-			if (gage || gage.gameObject.activeSelf)
+			if (gage && gage.gameObject.activeSelf)
 			{
 				gage.size = percent;
 			}
