@@ -22,14 +22,14 @@ namespace Delta.Ui.Common.NetworkTest
             public bool isClose;
             bool close;
             /// <summary>
-            /// This overload stores close only in the private field, so isClose stays false and se
-            /// stays null. Popups built with it run the action without closing.
+            /// This overload copies close into isClose and leaves se null, so no sound plays.
             /// </summary>
             public Param(string title, Action action, bool close)
             {
                 this.title = title;
                 this.action = action;
                 this.close = close;
+                this.isClose = close;
             }
 
             public Param(string _title, Action _action = null, bool close = true, string _se = "")
