@@ -61,6 +61,19 @@ namespace Delta.Tests.P004
             Assert.Equal("World", IW_World.GetWorld().name);
         }
 
+        /// <summary>An event whose ticket has no start date (the server sends it empty): the world change popup opens
+        /// with its date line hidden. The fault: the empty date became 0001/01/01 0:00 in Japan time, before the earliest
+        /// time there is, and the popup threw.</summary>
+        [Fact]
+        public void WorldChangePopup_ForATicketWithoutAStartDate_OpensWithoutItsDates()
+        {
+            var popup = Object.Instantiate(Resources.Load("Prefab/Menu/Popup/SetWorldPopup") as GameObject).GetComponent<PopupSetWorld>();
+
+            popup.SetInfo(new EventTicketInfo { name = "event 1", startDate = "", endDate = "", periodSetting = 0 }, new EventAreaInfo { name = "Night hall" });
+
+            Assert.False(popup.transform.Find("Date").gameObject.activeSelf);
+        }
+
         [Fact]
         public void NightHall_ItsNACHourFlagAsksTheUsersAgeOnce()
         {

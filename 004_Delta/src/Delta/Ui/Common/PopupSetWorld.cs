@@ -183,11 +183,11 @@ namespace Delta.Ui.Common
             var endDate = eventTicketInfo.endDate;
             bool isDatePanelDisplay = true;
 
-            // A missing start or end date is replaced with the DateTime min or max so that Parse
-            // succeeds. It also hides the date panel, except in cases 1 and 2.
+            // A missing start or end date is replaced with a date near the DateTime min or with the
+            // max so that Parse succeeds. It also hides the date panel, except in cases 1 and 2.
             if (startDate == "")
             {
-                startDate = "0001/01/01 0:00:00";
+                startDate = "0001/01/02 0:00:00";
                 isDatePanelDisplay = false;
             }
 
