@@ -51,8 +51,8 @@ namespace Delta.Ui.Common
                 System.Enum.GetNames(typeof(LocalizeTextLabel.TEXT_UI_POPUPFULLSCREENMOVIE))
                 );
 
-            // A new VideoPlayer is added on each Initialize call. The player is not started in
-            // this class.
+            // A new VideoPlayer is added on each Initialize call. The player is started once it
+            // is set up.
             videoPlayer_ = gameObject.AddComponent<VideoPlayer>();
             videoPlayer_.source = VideoSource.Url;
             videoPlayer_.url = "file://C:/Users/devuser/AppData/LocalLow/mono/IWDev/WorldAssetsusr_b710242c-70ba-4418-a16a-a43e73f3002b/Assets/DelMovie/砂の惑星_144p.mp4";
@@ -64,6 +64,7 @@ namespace Delta.Ui.Common
             videoPlayer_.renderMode = VideoRenderMode.RenderTexture;
             videoPlayer_.aspectRatio = VideoAspectRatio.FitInside;
             videoPlayer_.loopPointReached += OnLoopPointReached;
+            videoPlayer_.Play();
 
             //渡された処理を保持する
             onOkFunc = onOk;
