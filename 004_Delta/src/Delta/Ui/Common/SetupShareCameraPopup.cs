@@ -428,6 +428,7 @@ namespace Delta.Ui.Common
 				{
 					WebCamTexture webCamTexture = new WebCamTexture(devices[index].name, requestedWidth, requestedHeight);
 					webCamTexture.Play();
+					selectedWebCameraInfo_.webCamTexture = webCamTexture;
 					int texWidth = 0;
 					int texHeight = 0;
 					// A starting WebCamTexture reports a placeholder size of 16 or less until the
