@@ -150,6 +150,16 @@ namespace Delta.Tests.P004
             Assert.Equal("event_0001", AppConfig.EventCode);
         }
 
+        /// <summary>A token ending in padding (base64's '='): the link keeps it whole. The fault: empty pieces between the
+        /// '=' were dropped, so "Z3Vlc3Q==" came out as "Z3Vlc3Q" and the event refused the token.</summary>
+        [Fact]
+        public void DeepLink_ATokenEndingInPaddingKeepsItsEqualsSigns()
+        {
+            var link = UniversalDeepLinkManager.DecodeQueryParameters(new Uri(UniversalDeepLinkManager.URLScheme + "?ec=event_0001&token=Z3Vlc3Q=="));
+            Assert.Equal("Z3Vlc3Q==", link[UniversalDeepLinkManager.TokenKey]);
+            Assert.Equal("event_0001", link[UniversalDeepLinkManager.EventCodeKey]);
+        }
+
         [Fact]
         public void DeepLink_ATokenTheEventDidNotGiveOutIsRefused()
         {

@@ -143,7 +143,7 @@ namespace Delta.Ui.Common
             // "a=1&a=2" gives "1,2".
             return uri.Query.TrimStart(new char[] { '?' })
                 .Split(new char[] { '&', ';' }, StringSplitOptions.RemoveEmptyEntries)
-                .Select((parameter) => parameter.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries))
+                .Select((parameter) => parameter.Split(new char[] { '=' }, StringSplitOptions.None))
                 .GroupBy((parts) => parts[0], (parts) => parts.Length > 2 ? string.Join("=", parts, 1, parts.Length - 1) : (parts.Length > 1 ? parts[1] : ""))
                 .ToDictionary((grouping) => grouping.Key, (grouping) => string.Join(",", grouping));
         }
