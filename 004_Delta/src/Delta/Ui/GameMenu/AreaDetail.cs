@@ -423,7 +423,7 @@ namespace Delta.Ui.GameMenu
                         // The parallel list root is hidden while the fresh join counts load and
                         // shown again only when the matching area is rebuilt. On an error, or when
                         // that area is absent, it stays hidden.
-                        rootObject.SetActive(false);
+                        if (rootObject != null) rootObject.SetActive(false);
                         // Reloads join info for the whole event. It updates joinMax on every area
                         // in the cached event ticket info, but replaces parallelInfos and rebuilds
                         // the scroll list only for the area being joined.
@@ -465,8 +465,8 @@ namespace Delta.Ui.GameMenu
                                                                         data.eventAreaInfo.parallelInfos[idx].parallelObj.gameObject.SetActive(true);
                                                                     }
                                                                 }
-                                                                rootObject.SetActive(true);
-                                                                parallelAreaGridScrollView.Initialize(dataList, 0, ParallelAreaGridScrollView.SpecifiedPositionType.FIT);
+                                                                if (rootObject != null) rootObject.SetActive(true);
+                                                                if (parallelAreaGridScrollView != null) parallelAreaGridScrollView.Initialize(dataList, 0, ParallelAreaGridScrollView.SpecifiedPositionType.FIT);
                                                             }
                                                         }
                                                     }
