@@ -60,6 +60,34 @@ namespace Delta.Tests.P004
         }
 
         [Fact]
+        public void PressingTheWorldsIntercom_WhoseHoursRunFromOneHourToTheSameHourNextDay_CallsTheStaffAtAnyOtherHour()
+        {
+            var (a, b, world, _) = JoinBoth(connect: false);
+            JoinB(world, b);   // the room's first member: its intercom's staff
+            LogInAgain();
+            var project = AppConfig.projectId;
+            AppConfig.projectId = AppConfig.ProjectId.Life;
+            try
+            {
+                CallIntercomManager.Setup();
+                EnterWorld(a);
+                var intercom = CallIntercomManager.Instance;
+                Assert.True(EngineLoop.TickUntil(() => intercom.normalUserController != null && intercom.intercomData?.Count == 1, 600), Seen);
+
+                // the room's hours change to hh:30 until hh:15 the next day, hh twelve hours from now: open now
+                int hour = (System.DateTime.Now.Hour + 12) % 24;
+                intercom.WorldMessageIntercom(new IntercomMessageData { intercomName = "Intercom", characterUuids = new[] { (string)b["characterUuid"] }, startTime = hour + ":30", endTime = hour + ":15" });
+                Click("Intercom");
+                Assert.True(intercom.normalUserController.isPushCallButton);
+                Assert.Equal("呼出中です。今しばらくお待ちください。", intercom.intercomPopup.popupObj.transform.Find("BG/Frame/TitleBar/title").GetComponent<Text>().text);
+            }
+            finally
+            {
+                AppConfig.projectId = project;
+            }
+        }
+
+        [Fact]
         public void PressingTheWorldsScoreThenItsRanking_ShowsTheUsersPlaceInTheRoom()
         {
             var (a, b, world, _) = JoinBoth(connect: false);

@@ -302,8 +302,9 @@ namespace Delta.Ui.GameMenu
             {
                 string my_uuid = SingletonMonoBehaviour<UserInfoManager>.Instance?.UserInfo?.LoginInfo?.characterUuid ?? "";
                 // Staff assigned to this intercom who are no longer listed lose the role and are
-                // rebuilt. This path needs a non-null boothStaffController_.
-                if (boothStaffController_.haveIntecomName == inter.intercomName)
+                // rebuilt. After Clear, until the role lookup answers, there is no
+                // boothStaffController_ and nothing is rebuilt.
+                if (boothStaffController_ != null && boothStaffController_.haveIntecomName == inter.intercomName)
                 {
                     bool flag = false;
                     for (int i = 0; i < inter.characterUuids.Length; i++)
@@ -751,7 +752,7 @@ namespace Delta.Ui.GameMenu
                     }
                 }
                 else //開始時間と終了時間が同じで分が異なる判定から除くと
-                if (intercomData[no].startTimeMinute_ == intercomData[no].endTimeMinute_)
+                if (intercomData[no].startTimeMinute_ >= intercomData[no].endTimeMinute_)
                 {
                     return true;
                 }
