@@ -188,6 +188,17 @@ namespace Delta.Tests.P004
         }
 
         [Fact]
+        public void Masters_ThatCannotBeRead_StopTheBootBeforeItAsksToJoinTheRoom()
+        {
+            // the server's avatar parts table, damaged
+            File.WriteAllBytes(Path.Combine(Data, "Data", "StreamingAssets", "db", "mst_avatar_parts.db"), new byte[] { 1, 2, 3, 4 });
+            Run();
+            SetFirstName("Alice");
+            Assert.True(EngineLoop.TickUntil(() => UnityEngine.Object.FindObjectOfType<ErrorPopup>() != null, 3000), Log());
+            Assert.False(EngineLoop.TickUntil(() => Seen("room/allow") > 0, 600), Log());
+        }
+
+        [Fact]
         public void Bundles_ListedByCheckDownload_AreFetchedAtBoot_AndTheirAssetsLoad()
         {
             var tree = new JObject { ["name"] = "Sign", ["components"] = new JArray(new JObject { ["m_Script"] = "UnityEngine.BoxCollider" }) };

@@ -1615,7 +1615,7 @@ namespace Delta.Ui.GameMenu
 
     private void StopStart()
     {
-      StopCoroutine(Start());
+      StopAllCoroutines();
       LoadManager.Instance.LoadEnd();
     }
 
