@@ -66,6 +66,7 @@ namespace Delta.Ui.GameMenu
             // Delta_PostProcessing layers, so only volumes on those layers affect it.
             if(Device.DeviceTypeManager.Instance.device < Device.DeviceTypeManager.Device.QuestVR2D || Device.DeviceTypeManager.Instance.ui3D)
                     {
+                        layer.enabled = true;
                         if (layer.volumeLayer != LayerMask.GetMask("UI") + LayerMask.GetMask("Delta_PostProcessing"))
                         {
                              layer.volumeLayer = LayerMask.GetMask("UI") + LayerMask.GetMask("Delta_PostProcessing");
