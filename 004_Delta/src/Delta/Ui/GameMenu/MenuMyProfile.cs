@@ -18,8 +18,8 @@ namespace Delta.Ui.GameMenu
         private MyProfileData myProfileData;
 
         /// <summary>
-        /// Appends to whatever the text already holds, so each call adds another copy of both
-        /// sections below the existing content.
+        /// Replaces whatever the text already holds, so each call shows one copy of both
+        /// sections with the current values.
         /// </summary>
         public override void Initialize(string option = null)
         {
@@ -39,9 +39,9 @@ namespace Delta.Ui.GameMenu
             text += "\nAccount PayPoint : " + this.myProfileData.payPoint;
             text += "\nAccount FreePoint : " + this.myProfileData.freePoint;
             text += "\n----------------------------------------------------------------------------------------------------------------------------------";
-            // Appended rather than assigned, so the room section always follows the user section
-            // in the same Text.
-            myProfileText.text += text;
+            // Assigned rather than appended, so the text starts fresh; the room section then follows
+            // the user section in the same Text.
+            myProfileText.text = text;
 
             string join_room_text = "\n";
             join_room_text += "【ルーム情報】------------------------------------------------------------------------------------------------------------";
