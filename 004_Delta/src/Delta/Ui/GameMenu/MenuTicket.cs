@@ -176,6 +176,7 @@ namespace Delta.Ui.GameMenu
         private void OnDisable()
         {
             ListReset();
+            isViewComplete = false;
         }
         private void ListReset()
         {
@@ -251,9 +252,8 @@ namespace Delta.Ui.GameMenu
             }
 
             ListReset();
-            // Set before the request starts and cleared only in the OK branch of the callback, so
-            // a failed or non-OK response leaves it true and every later call to TicketList
-            // returns at once without reloading.
+            // Set before the request starts and cleared in the OK branch of the callback or when
+            // the menu is disabled, so after a failed request the next opening reloads the list.
             isViewComplete = true;
 
             isEndInitTicketList_ = false;
