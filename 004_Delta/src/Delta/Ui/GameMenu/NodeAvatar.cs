@@ -35,10 +35,21 @@ namespace Delta.Ui.GameMenu
         /// <summary> アバターがロード中であることを表示するObject </summary>
         GameObject avatarNowloading_ = null;
 
+        /// <summary> VRoidサムネイル取得中のコルーチン </summary>
+        private Coroutine getImageCoroutine_ = null;
+
         public void SetInfo()
         {
             // Cleared first because a reused cell may carry the marker from its previous avatar.
             nowSelect.SetActive(false);
+            // A VRoid or Vrc image still loading for the previous avatar is stopped, so it cannot
+            // land on this one, and its loading overlay is hidden.
+            if (getImageCoroutine_ != null)
+            {
+                StopCoroutine(getImageCoroutine_);
+                getImageCoroutine_ = null;
+                avatarNowloading_.SetActive(false);
+            }
             switch (data.avatarType)
             {
                 case PopupAvatarListView.AvatarType.Preset:
@@ -90,6 +101,10 @@ namespace Delta.Ui.GameMenu
                         if (ThumbnailManager.Instance.IsExistThumbnailList(thumbnailBinaryCode) == false)
                         {
                             // 初回ダウンロード
+                            if (avatarNowloading_ != null)
+                            {
+                                Destroy(avatarNowloading_);
+                            }
                             avatarNowloading_ = Instantiate(Resources.Load("Prefab/Utility/Loading/AvatarNowloading") as GameObject, gameObject.transform);
                             StartCoroutine(WaitDownloadThumbail());
                         }
@@ -125,7 +140,8 @@ namespace Delta.Ui.GameMenu
                     
                     // VRoid thumbnails are fetched straight from binaryPath and bypass the
                     // thumbnail manager and its references.
-                    StartCoroutine(GetImage(data.avatarInfo.binaryPath));
+                    ReleaseThumbnail();
+                    getImageCoroutine_ = StartCoroutine(GetImage(data.avatarInfo.binaryPath));
                     // Counts as in use only when the VRoid character id matches and no created Vrc
                     // avatar takes priority.
                     if (UserInfoManager.Instance.AvatarInfo.VroidAvatarInfo != null && UserInfoManager.Instance.AvatarInfo.CreatedVrcAvatarInfo == null &&
@@ -146,7 +162,8 @@ namespace Delta.Ui.GameMenu
 
                     // The Vrc cell always uses the image path held by the create menu, not data
                     // from the list item.
-                    StartCoroutine(GetImage(VrcAvatarCreateMenu.Instance.vrcAvatarThumbnailImagePath));
+                    ReleaseThumbnail();
+                    getImageCoroutine_ = StartCoroutine(GetImage(VrcAvatarCreateMenu.Instance.vrcAvatarThumbnailImagePath));
                     if (UserInfoManager.Instance.AvatarInfo.CreatedVrcAvatarInfo != null)
                     {
                         nowSelect.SetActive(true);
@@ -162,6 +179,7 @@ namespace Delta.Ui.GameMenu
                 case PopupAvatarListView.AvatarType.DefaultAvatarCustom:
                     avatarName.text = "カスタムアバター";
                     gameObject.name = "カスタムアバター";
+                    ReleaseThumbnail();
                     // Setting this code without a manager request means a later rebind to another
                     // avatar calls RemoveReference for a code that was never requested.
                     thumbnailBinaryCode = data.avatarInfo.binaryCode;
@@ -179,6 +197,7 @@ namespace Delta.Ui.GameMenu
                 case PopupAvatarListView.AvatarType.InvisibleAvatar:
                     avatarName.text = data.avatarInfo.binaryName;
                     gameObject.name = data.avatarInfo.binaryCode;
+                    ReleaseThumbnail();
                     thumbnailImage.sprite = Resources.Load<Sprite>("Avatar_Thumbnail/DefaultAvatarThumbnail");
                     if (UserInfoManager.Instance.AvatarInfo.VroidAvatarInfo == null && UserInfoManager.Instance.AvatarInfo.CreatedVrcAvatarInfo == null)
                     {
@@ -246,6 +265,19 @@ namespace Delta.Ui.GameMenu
             }
         }
 
+        /// <summary>
+        /// Drops the thumbnail manager's reference held for the previous avatar, so its thumbnail
+        /// cannot land on this cell and a later rebind to that avatar loads it again.
+        /// </summary>
+        void ReleaseThumbnail()
+        {
+            if (!string.IsNullOrEmpty(thumbnailBinaryCode))
+            {
+                ThumbnailManager.Instance.RemoveReference(thumbnailBinaryCode, thumbnailImage);
+                thumbnailBinaryCode = null;
+            }
+        }
+
         public override void UpdateData(int _index, NodeAvatarGridScrollData _data)
         {
             base.UpdateData(_index, _data);
@@ -259,6 +291,10 @@ namespace Delta.Ui.GameMenu
         IEnumerator GetImage(string url)
         {
 
+            if (avatarNowloading_ != null)
+            {
+                Destroy(avatarNowloading_);
+            }
             avatarNowloading_ = Instantiate(Resources.Load("Prefab/Utility/Loading/AvatarNowloading") as GameObject, this.gameObject.transform);
 
             thumbnailImage.sprite = ThumbnailManager.Instance.GetLoadingImage("plain");
