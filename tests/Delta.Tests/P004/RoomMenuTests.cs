@@ -230,6 +230,29 @@ namespace Delta.Tests.P004
         }
     
         [Fact]
+        public void Ticket_WithoutAStartDate_IsListedWithoutDatesAndCanBeEntered()
+        {
+            LogIn("ticket-device");
+            LinkTicketCodeContainer.LinkTicketCodeResponse linked = null;
+            WebRequestManager.Instance.StartRequest(LinkTicketCodeContainer.URL, WebRequestManager.ReceiveType.Json, LinkTicketCodeContainer.GetRequestData("AB12-CD34"),
+                () => linked = LinkTicketCodeContainer.GetResponse(WebRequestManager.Instance.JsonText));
+            Assert.True(EngineLoop.TickUntil(() => linked != null, 500), "link: " + Seen);
+            var menu = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/MenuObj/Ticket")).GetComponent<MenuTicket>();
+            menu.Initialize(false);
+            Assert.True(EngineLoop.TickUntil(() => menu.isEndInitTicketList_, 500), "bought: " + Seen);
+
+            // the same ticket as the list gives it with no start date
+            var data = Assert.Single(menu.ticketContentInfo.gridScroll.GetComponentsInChildren<NodeTicket>().Where(n => n.data != null)).data;
+            data.eventTicketInfo.startDate = "";
+            menu.ticketContentInfo.gridScroll.Initialize(new System.Collections.Generic.List<NodeTicketGridScrollData> { data }, 0, menu.ticketContentInfo.specifiedType);
+
+            var ticket = Assert.Single(menu.ticketContentInfo.gridScroll.GetComponentsInChildren<NodeTicket>().Where(n => n.data != null));
+            Assert.False(ticket.transform.Find("date").gameObject.activeSelf);
+            Assert.False(ticket.transform.Find("eventEnd").gameObject.activeSelf);
+            Assert.True(ticket.transform.Find("buttonEntry").GetComponent<Button>().interactable);
+        }
+
+        [Fact]
         public void RoomPeople_TheAreaMemberListShowsBothUsersJoinedToTheRoom()
         {
             var b = LogIn("people-b");

@@ -94,10 +94,10 @@ namespace Delta.Ui.GameMenu {
 			string endDateTxt = this.data.eventTicketInfo.endDate;
 			bool isNonDate = false;
 
-			// An empty date is replaced by the widest range so the parse below cannot fail. The
+			// An empty date is replaced by a very wide range so the parse below cannot fail. The
 			// date label is then hidden unless the period setting overrides that.
 			if (startDateTxt == "") {
-				startDateTxt = "0001/01/01 0:00:00";
+				startDateTxt = "0001/01/02 0:00:00";
 				isNonDate = true;
 			}
 			if (endDateTxt == "") {
