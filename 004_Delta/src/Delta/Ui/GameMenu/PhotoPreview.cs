@@ -130,7 +130,7 @@ namespace Delta.Ui.GameMenu
             lastPreviewTime = -1f;
             
             // プレビューが終了したときにコールバックを呼び出し
-            OnEndPreview?.Invoke(closeButton, false);
+            OnEndPreview?.Invoke(onCloseButton, false);
         }
 
         /// <summary>プレビュー画像を非表示にする</summary>
@@ -144,7 +144,7 @@ namespace Delta.Ui.GameMenu
         /// <summary>写真を閉じるボタンを押したときに呼ばれる</summary>
         public void OnCloseButton()
         {
-            HidePreview(true);
+            HidePreviewImage(true);
         }
 
         /// <summary>プレビュー画像を押したとき</summary>
