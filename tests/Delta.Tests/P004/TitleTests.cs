@@ -254,5 +254,70 @@ namespace Delta.Tests.P004
             Assert.True(EngineLoop.TickUntil(() => localiz.GetSystemText("text_system_common_confirm") == "Confirm", 600));
             Assert.True(ApplicationLanguage.Instance.CurrentLanguageComparisonWith(SystemLanguage.English));
         }
+
+        /// <summary>
+        /// The fault: each terms popup downloaded the terms itself, so one agreed to before its download ended stopped
+        /// the download with it marked as running, and Life's own terms, which the second popup opened as the first
+        /// closes shows, never came. The terms here come from a server of the test's own that answers once the first
+        /// popup has gone.
+        /// </summary>
+        [Fact]
+        public void Terms_AgreedBeforeTheirDownloadEnds_TheNextPopupStillShowsTheDownloadedTerms()
+        {
+            OpenTitle();
+            var port = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+            port.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            var answer = new System.Threading.ManualResetEventSlim();
+            new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var c = listener.GetContext();
+                        answer.Wait();
+                        byte[] terms = System.Text.Encoding.UTF8.GetBytes("{\"title\":\"Life terms\",\"body\":\"Be kind.\"}");
+                        c.Response.OutputStream.Write(terms, 0, terms.Length);
+                        c.Response.Close();
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+            var project = AppConfig.projectId;
+            AppConfig.projectId = AppConfig.ProjectId.Life;
+            try
+            {
+                PopupCheckTermsOfService second = null;
+                var first = TermsPopup(url + "terms.json");
+                first.Initialize(AppConfig.ProjectId.Delta, () =>
+                {
+                    second = TermsPopup(url + "terms.json");
+                    second.Initialize(AppConfig.ProjectId.Life, null, null);
+                }, null);
+                first.Agree();
+                Assert.True(EngineLoop.TickUntil(() => first == null && second != null, 100));
+                answer.Set();
+                Assert.True(EngineLoop.TickUntil(() => second.transform.Find("Title").GetComponent<Text>().text == "Life terms", 300));
+            }
+            finally
+            {
+                AppConfig.projectId = project;
+                listener.Close();
+            }
+        }
+
+        /// <summary>The terms popup with every terms address pointed at the given one.</summary>
+        static PopupCheckTermsOfService TermsPopup(string url)
+        {
+            var popup = (PopupCheckTermsOfService)PopupManager.Instance.OpenPopup("Prefab/Menu/PopUp/UserPolicyPopup");
+            foreach (var field in typeof(PopupCheckTermsOfService).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Where(f => f.Name.EndsWith("URL")))
+                field.SetValue(popup, url);
+            return popup;
+        }
     }
 }

@@ -121,6 +121,8 @@ namespace Delta.Ui.GameMenu
             string code_jpn = Singleton<Delta.Core.Language.ApplicationLanguage>.Instance?.Code?.GetCode(SystemLanguage.Japanese) ?? "";
 
 
+            // The downloads run on UserInfoManager, which keeps the terms, so closing this popup
+            // before they finish does not stop them and leave gettingNowFlag set.
             //まだ取っていなかったら或は連続で同じ処理が行われないように規約取得処理中の時に
             if ((!UserInfoManager.Instance.getXrCloudTermsOfUse.gettingNowFlag) &&
                 (!UserInfoManager.Instance.getXrCloudTermsOfUse.getFlag))
@@ -128,11 +130,11 @@ namespace Delta.Ui.GameMenu
                 // Any language other than Japanese falls back to the English terms.
                 if (code == code_jpn)
                 {
-                    StartCoroutine(GetTermsOfUseRequest(xrCloudTermsOfUseJapanURL, UserInfoManager.Instance.getXrCloudTermsOfUse));
+                    UserInfoManager.Instance.StartCoroutine(GetTermsOfUseRequest(xrCloudTermsOfUseJapanURL, UserInfoManager.Instance.getXrCloudTermsOfUse));
                 }
                 else
                 {
-                    StartCoroutine(GetTermsOfUseRequest(xrCloudTermsOfUseEngURL, UserInfoManager.Instance.getXrCloudTermsOfUse));
+                    UserInfoManager.Instance.StartCoroutine(GetTermsOfUseRequest(xrCloudTermsOfUseEngURL, UserInfoManager.Instance.getXrCloudTermsOfUse));
                 }
             }
 
@@ -144,11 +146,11 @@ namespace Delta.Ui.GameMenu
                 {
                     if (code == code_jpn)
                     {
-                        StartCoroutine(GetTermsOfUseRequest(lifeTermsOfUseJapanURL, UserInfoManager.Instance.getLifeTermsOfUse));
+                        UserInfoManager.Instance.StartCoroutine(GetTermsOfUseRequest(lifeTermsOfUseJapanURL, UserInfoManager.Instance.getLifeTermsOfUse));
                     }
                     else
                     {
-                        StartCoroutine(GetTermsOfUseRequest(lifeTermsOfUseEngURL, UserInfoManager.Instance.getLifeTermsOfUse));
+                        UserInfoManager.Instance.StartCoroutine(GetTermsOfUseRequest(lifeTermsOfUseEngURL, UserInfoManager.Instance.getLifeTermsOfUse));
                     }
                 }
             }
@@ -161,11 +163,11 @@ namespace Delta.Ui.GameMenu
                 {
                     if (code == code_jpn)
                     {
-                        StartCoroutine(GetTermsOfUseRequest(pikeTermsOfUseJapanURL, UserInfoManager.Instance.getPikeTermsOfUse));
+                        UserInfoManager.Instance.StartCoroutine(GetTermsOfUseRequest(pikeTermsOfUseJapanURL, UserInfoManager.Instance.getPikeTermsOfUse));
                     }
                     else
                     {
-                        StartCoroutine(GetTermsOfUseRequest(pikeTermsOfUseEngURL, UserInfoManager.Instance.getPikeTermsOfUse));
+                        UserInfoManager.Instance.StartCoroutine(GetTermsOfUseRequest(pikeTermsOfUseEngURL, UserInfoManager.Instance.getPikeTermsOfUse));
                     }
                 }
             }
