@@ -96,7 +96,7 @@ namespace Delta.Ui.GameMenu
                 strSpaceRemoved = strSpaceRemoved.Replace("\r\n", "");
             }
 
-            if (!WordChecker.Verify(text) || strSpaceRemoved == "")
+            if (!WordChecker.Verify(strSpaceRemoved) || strSpaceRemoved == "")
             {
                 bRet = false;
             }
