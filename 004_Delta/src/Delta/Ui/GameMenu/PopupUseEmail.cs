@@ -90,7 +90,11 @@ namespace Delta.Ui.GameMenu
 
         public void OnDetail()
         {
-            // email_text is null until the fetch succeeds, so pressing this button earlier throws.
+            // email_text is null until the fetch succeeds, so pressing this button earlier does nothing.
+            if (this.email_text == null)
+            {
+                return;
+            }
             PopupDetailEmail popup = (PopupDetailEmail)PopupManager.Instance.OpenPopup("Prefab/Menu/PopUp/EmailDetailPopup", true, false);
             popup.title.text = this.email_text.title;
             popup.body.text = this.email_text.body2;
