@@ -502,15 +502,8 @@ namespace Delta.Ui.GameMenu
 						delegate
 						{
 							// ルームから退出
-							LeaveVoiceChannel(
-								channelId_,
-								delegate ()                  // callback
-								{
-									// The leave request was already sent once by SendLeave.
-									// ExecLeave sends it again before tearing anything down, so
-									// the local cleanup waits on a second successful response.
-									ExecLeave();
-								});
+							// ExecLeave sends the leave request once and tears down on success.
+							ExecLeave();
 						}, true, "se_common_ok"),
 						new Common2ButtonPopup.Param(
 							Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_cancel")));  // キャンセル
@@ -650,9 +643,9 @@ namespace Delta.Ui.GameMenu
 
 			// Participants arrive as a uint id, and self is matched by comparing that id with the
 			// string hash of the character uuid. This only holds while the server derives the id
-			// from the same GetHashCode of the same string. The int hash is converted to uint for
-			// the comparison, so a negative hash never matches.
-			return appUserIntId == self_character_uuid.GetHashCode();
+			// from the same GetHashCode of the same string. The int hash is reinterpreted as uint
+			// for the comparison.
+			return appUserIntId == unchecked((uint)self_character_uuid.GetHashCode());
 		}
 
 		private ParticipationInfo GetParticipationInfo(string character_uuid)
@@ -672,9 +665,8 @@ namespace Delta.Ui.GameMenu
 		{
 			foreach (ParticipationInfo info in participationInfos_)
 			{
-				// This uses the same hash-to-uint rule as IsSelfUUID(uint), and the same caveat
-				// about negative hashes applies.
-				if (info.uuid.GetHashCode() == appUserIntId)
+				// This uses the same hash-to-uint rule as IsSelfUUID(uint).
+				if (unchecked((uint)info.uuid.GetHashCode()) == appUserIntId)
 				{
 					return info;
 				}
