@@ -271,6 +271,25 @@ namespace Delta.Tests.P004
             Assert.True(EngineLoop.TickUntil(() => Shown().Length == 2, 500), Seen);
             Assert.Equal(new[] { a.characterUuid, b.characterUuid }.OrderBy(u => u), Shown());
         }
+
+        /// <summary>
+        /// The fault: only the list's Update took the search field's movement lock off, so closing the member list while
+        /// typing in its search left the avatar unable to move.
+        /// </summary>
+        [Fact]
+        public void RoomPeople_ClosedWhileSearching_LeavesTheAvatarFreeToMove()
+        {
+            LogIn("people-search");
+            var members = Open<PopupAreaMember>("Prefab/Menu/_Main/AreaMember");
+            members.Initialize(ProfilePopup.Mode.Normal);
+            members.transform.Find("RoomUserList/ifMessage").GetComponent<InputField>().ActivateInputField();
+            EngineLoop.TickUntil(() => false, 2);
+            Assert.False(Delta.Device.MoveController.Instance.EnableControl);
+
+            members.Close();
+            EngineLoop.TickUntil(() => false, 2);
+            Assert.True(Delta.Device.MoveController.Instance.EnableControl);
+        }
     
         [Fact]
         public void EmotesAndPoses_ComeFromTheDownloadedEmoteMaster_SplitByTheirIdRanges()

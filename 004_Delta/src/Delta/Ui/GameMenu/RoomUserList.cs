@@ -155,6 +155,11 @@ namespace Delta.Ui.GameMenu
                 Debug.Log("RoomUserList.cs Update() : ifMessageがNullになっています。");
         }
 
+        private void OnDisable()
+        {
+            MoveController.Instance.EnableControlStacker.Remove("UserListSearch");
+        }
+
         /// <summary>
         /// メニューを開いた時の処理
         /// </summary>
