@@ -997,6 +997,11 @@ namespace Delta.Ui.GameMenu.ShareContent
 			else
 			{
 				curSettingInfo_ = new SettingInfo();
+				// The bitrate follows the entry the dropdown currently shows, if it has any.
+				if (shareCameraBitrateList_.Count > 0)
+				{
+					OnValueChangeShareCameraBitrate(shareCameraBitrateDropdown_.value);
+				}
 
 				// Without a saved setting, the fields are emptied so no text from another type is
 				// carried over. Clearing fields fires their listeners, which write the empty value
@@ -1034,6 +1039,8 @@ namespace Delta.Ui.GameMenu.ShareContent
 			if (shareCameraPlayRangeErrorObj_.activeSelf) { shareCameraPlayRangeErrorObj_.SetActive(false); }
 			if (webViewURLErrorObjByPikeViewer_.activeSelf) { webViewURLErrorObjByPikeViewer_.SetActive(false); }
 			if (dispImageRangeErrorObj_.activeSelf) { dispImageRangeErrorObj_.SetActive(false); }
+			// The PDF chosen before the switch is gone, so Apply is available again.
+			callbackerApply_.GetComponent<Button>().interactable = true;
 		}
 
 		/// <summary>
@@ -1370,7 +1377,7 @@ namespace Delta.Ui.GameMenu.ShareContent
 							double fileSize = Math.Round((double)(new FileInfo(curSettingInfo_.pdfInfo.filePath).Length / 1024f / 1024f), 1, MidpointRounding.AwayFromZero);
 							if (fileSize >= pdfFileSizeLimit)
 							{
-								// Apply stays disabled until a PDF under the limit is chosen.
+								// Apply stays disabled until a PDF under the limit is chosen or the content type changes.
 								callbackerApply_.GetComponent<Button>().interactable = false;
 								if (AppConfig.projectId != AppConfig.ProjectId.Pike)
 								{
@@ -2103,11 +2110,18 @@ namespace Delta.Ui.GameMenu.ShareContent
 		private IEnumerator ApplySettings()
 		{
 			// 通信処理+UIの遅延表示させるための対策でコルーチン内部でウィンドウを生成
+			bool isApplied = false;
 			var bar = (PopupSquareProgress)PopupManager.Instance.OpenPopup("Prefab/Menu/_Main/Popup_SquareProgress", true, false);
 			bar.Initialize(Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup15_1"),
 						   Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup15_2"), false,
 						   null, () =>
 						   {
+							   if (!isApplied)
+							   {
+								   var errorPopup = (PopupCommonOk)PopupManager.Instance.OpenPopup("Prefab/Menu/_Main/PopupCommon_ok", true, false);
+								   errorPopup.Initialize(Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup1_1"), "設定の反映に失敗しました。", null, null, true);
+								   return;
+							   }
 							   var popup = (PopupCommonOk)PopupManager.Instance.OpenPopup("Prefab/Menu/_Main/PopupCommon_ok", true, false);
 							   popup.Initialize(Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup2_1"),
 												Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup3_1"), () =>
@@ -2141,13 +2155,16 @@ namespace Delta.Ui.GameMenu.ShareContent
 				var response = GimmickContentUpdateContainer.GetResponse(WebRequestManager.Instance.JsonText);
 				if (response.__bas.result == "OK")
 				{
-					// The progress popup closes only on an OK result. Any other result or an error
-					// leaves it open, and the error callback only writes a log line.
-					bar.Close();
+					// The progress popup always closes. Only an OK result shows the completion
+					// dialog; any other result or an error shows a failure message.
+					isApplied = true;
 				}
+				bar.Close();
 			}, (i,container) =>
 			{
 				Debug.Log(string.Format("GimmickContentUpload　ErrCode: {0}", i.ToString()));
+				WebRequestManager.Instance.FailedNextRequest();
+				bar.Close();
 			});
 
 		}
