@@ -44,7 +44,7 @@ namespace Delta.Ui.GameMenu
                 button.animator.Play(button.animationTriggers.pressedTrigger);
             }
 
-            MenuOption menuOption = null;
+            MenuOption menuOption = FindObjectOfType<MenuOption>();
             switch (buttonState)
             {
                 case State.Respwan:
