@@ -1350,9 +1350,8 @@ namespace Delta.Ui.GameMenu
 					btnImage.sprite = this.sprInfo[(int)SPRITE_TYPE.BTN_DISABLE].image;
 				}
 
-				// This expects each tab button to have a child named "Text". Without one, Find
-				// returns null and reading .gameObject throws.
-				Text textCompo = button?.transform.Find("Text").gameObject?.GetComponent<Text>();
+				// A tab button without a child named "Text" gets only the sprite change.
+				Text textCompo = button?.transform.Find("Text")?.GetComponent<Text>();
 				if (textCompo != null)
 				{
 					textCompo.color = this.sprInfo[(int)SPRITE_TYPE.BTN_DISABLE].textColor;
@@ -1374,7 +1373,7 @@ namespace Delta.Ui.GameMenu
 			{
 				btnImage2.sprite = this.sprInfo[(int)SPRITE_TYPE.BTN_ENABLE].image;
 			}
-			Text textCompo2 = btnCompo?.transform.Find("Text").gameObject?.GetComponent<Text>();
+			Text textCompo2 = btnCompo?.transform.Find("Text")?.GetComponent<Text>();
 			if (textCompo2 != null)
 			{
 				textCompo2.color = this.sprInfo[(int)SPRITE_TYPE.BTN_ENABLE].textColor;

@@ -834,7 +834,7 @@ namespace Delta.Ui.GameMenu
                             img.sprite = sprInfo[(int)SPRITE_TYPE.BTN_DISABLE].image;
                         }
 
-                        Text text = refButton[i]?.transform.Find("Text").gameObject?.GetComponent<Text>();
+                        Text text = refButton[i]?.transform.Find("Text")?.GetComponent<Text>();
                         if(text != null)
                         {
                             text.color = sprInfo[(int)SPRITE_TYPE.BTN_DISABLE].textColor;
@@ -858,7 +858,7 @@ namespace Delta.Ui.GameMenu
                         btnImg.sprite = sprInfo[(int)SPRITE_TYPE.BTN_ENABLE].image;
                     }
 
-                    Text btnText = btnCompo?.transform.Find("Text").gameObject?.GetComponent<Text>();
+                    Text btnText = btnCompo?.transform.Find("Text")?.GetComponent<Text>();
                     if(btnText != null)
                     {
                         btnText.color = sprInfo[(int)SPRITE_TYPE.BTN_ENABLE].textColor;
@@ -894,7 +894,7 @@ namespace Delta.Ui.GameMenu
                 img.sprite = sprInfo[(int)SPRITE_TYPE.BTN_DISABLE].image;
             }
 
-            Text text = btnCompo?.transform.Find("Text").gameObject?.GetComponent<Text>();
+            Text text = btnCompo?.transform.Find("Text")?.GetComponent<Text>();
             if(text != null)
             {
                 text.color = sprInfo[(int)SPRITE_TYPE.BTN_DISABLE].textColor;
