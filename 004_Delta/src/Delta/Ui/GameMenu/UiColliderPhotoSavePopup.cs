@@ -181,10 +181,15 @@ namespace Delta.Ui.GameMenu
                 }
 
                 case State.Save:
-                    // The result popup shows the same two localized texts whether or not the save
-                    // succeeded.
+                    // The result popup shows two localized texts only when the save succeeded;
+                    // on a failure PhotoSave shows its own error popup.
                     SingletonMonoBehaviour<PhotoSave>.Instance.Save(photo, (isSucceeded, saveDir, fileName) =>
                     {
+                        if (!isSucceeded)
+                        {
+                            return;
+                        }
+
                         var popupOk = PopupManager.Instance.OpenPopup("Prefab/Menu/_Main/PopupCommon_ok", true) as
                             PopupCommonOk;
 
