@@ -113,8 +113,8 @@ namespace Delta.Ui.GameMenu.VoiceChat
                     {
                         foreach(VoiceChatInfo voiceChatInfo in voiceChatInfos_)
                         {
-                            // Listed entries are read without a null check, so a null self entry
-                            // from GetVoiceChatInfos throws here.
+                            // Listed entries are read without a null check; GetVoiceChatInfos
+                            // adds no null self entry.
                             if(!uuidList.Contains(voiceChatInfo.userBaseInfoDisplayController.uuid))
                             {
                                 SingletonMonoBehaviour<WipeVoiceChatUser>.Instance.AddUser(voiceChatInfo.userBaseInfoDisplayController.uuid);
@@ -361,8 +361,11 @@ namespace Delta.Ui.GameMenu.VoiceChat
                 // 自分を一番前に
                 string charaUuid = SingletonMonoBehaviour<UserInfoManager>.Instance?.UserInfo?.LoginInfo?.characterUuid ?? "";
                 VoiceChatInfo selfVoiceChatInfo = SingletonMonoBehaviour<VoiceChatInfoManager>.Instance.GetVoiceChatInfo(charaUuid);
-                // The local user goes first; if none is found, a null is inserted.
-                voiceChatInfos.Insert(0, selfVoiceChatInfo);
+                // The local user goes first; if none is found, nothing is inserted.
+                if (selfVoiceChatInfo != null)
+                {
+                    voiceChatInfos.Insert(0, selfVoiceChatInfo);
+                }
             }
             // Trimmed to the original cap, self included: a cap of 6 with 9 entries removes the
             // last 3. A cap of 0 keeps all entries.
