@@ -844,6 +844,13 @@ namespace Delta.Ui.GameMenu
             }
             else
             {
+                if (popupVrcAvatarCreating != null)
+                {
+                    // Its close callback moves the steps on, which a failed load must not do.
+                    popupVrcAvatarCreating.Initialize();
+                    popupVrcAvatarCreating.Close(null);
+                }
+
                 ((PopupCommonOk)PopupManager.Instance
                     .OpenPopup("Prefab/Menu/_Main/PopupCommon_ok", false, false))
                     .Initialize(
