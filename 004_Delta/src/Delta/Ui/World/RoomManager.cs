@@ -288,6 +288,8 @@ namespace Delta.Ui.World
 										SingletonMonoBehaviour<LoadManager>.Instance.ProgressNext();
 									}
 								// 他アバターギミック初期化チェック登録
+								IWClient.OnEntityQuery -= RoomGimmickInitCheck;
+								roomGimmickCount = 0;
 								IWClient.OnEntityQuery += RoomGimmickInitCheck;
 
 								// VRまたはUI3Dモード時はメニュー開閉を有効化
