@@ -1,3 +1,7 @@
+using System;
+using System.Text;
+using Delta.Avatar;
+using Delta.Core.Utility;
 using Delta.Ui.World;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -44,6 +48,26 @@ namespace Delta.Tests.P004
             StandInInput.SetMouseButton(0, false);
             Assert.True(EngineLoop.TickUntil(() => VideoSelector.fullsizeScreen != null, 60), "EventSystem " + (UnityEngine.EventSystems.EventSystem.current != null));
             Assert.Same(monitor.ump, VideoSelector.fullsizeScreen.GetComponentInChildren<RenderHeads.Media.AVProVideo.DisplayUGUI>().Player);
+        }
+
+        /// <summary>
+        /// The room pauses the monitor while A is still outside its area, where no player is made for it: the pause is
+        /// kept for the monitor and nothing throws.
+        /// </summary>
+        [Fact]
+        public void APauseOfTheMonitor_WhileAIsOutsideItsArea_IsKeptForIt()
+        {
+            var a = JoinBoth(connect: false).Item1;
+            EnterWorld(a);
+            Assert.True(EngineLoop.TickUntil(() => VideoSelector.GetUMP_EX("Monitor") != null, 600), Seen);
+            var monitor = VideoSelector.GetUMP_EX("Monitor");
+            Assert.Null(monitor.ump);
+
+            var users = SingletonMonoBehaviour<UserInfoManager>.Instance;
+            string pause = "{\"event_id\":" + users.eventTicketInfo.eventId + ",\"room_id\":" + users.UserInfo.JoinRoomInfo.roomId
+                + ",\"monitor_name\":\"Monitor\",\"status\":2}";
+            ClientReceiver.recv_world_message(IntPtr.Zero, 2, Encoding.UTF8.GetBytes(pause));
+            Assert.True(monitor.RemotePause);
         }
     }
 }

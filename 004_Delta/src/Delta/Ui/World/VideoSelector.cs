@@ -665,7 +665,7 @@ namespace Delta.Ui.World
                 Debug.LogError("MISSING MONITOR:" + info.monitor_name);
                 return;
             }
-            if (fullsizeScreen != null)
+            if (fullsizeScreen != null && fullsizeScreenMonitor_ == info.monitor_name)
             {
                 FullScreen(info.monitor_name, false);
             }
@@ -746,8 +746,16 @@ namespace Delta.Ui.World
         public static void OnPauseSync(string monitor)
         {
             Debug.Log("ポーズコマンドを受け取りました");
+            if (!PlayersEx.ContainsKey(monitor))
+            {
+                Debug.LogError("MISSING MONITOR:" + monitor);
+                return;
+            }
             UMP_EX umpex = PlayersEx[monitor];
-            umpex.ump.Control.Pause();
+            if (umpex.ump != null)
+            {
+                umpex.ump.Control.Pause();
+            }
             umpex.RemotePause = true;
             Debug.Log("ポーズしました");
         }
@@ -847,6 +855,11 @@ namespace Delta.Ui.World
         public static void OnPlaySync(string monitor, float position, long sync_time)
         {
             Debug.Log("PLAYコマンドを受け取りました");
+            if (!PlayersEx.ContainsKey(monitor))
+            {
+                Debug.LogError("MISSING MONITOR:" + monitor);
+                return;
+            }
             UMP_EX umpex = PlayersEx[monitor];
             umpex.RemotePause = false;
             if (!umpex.Enter)
@@ -1134,6 +1147,11 @@ namespace Delta.Ui.World
         public static void OnStopSync(string monitor)
         {
             Debug.Log("STOPコマンドを受け取りました");
+            if (!PlayersEx.ContainsKey(monitor))
+            {
+                Debug.LogError("MISSING MONITOR:" + monitor);
+                return;
+            }
             UMP_EX umpex = PlayersEx[monitor];
 
             //ビデオモード（ファイルパス指定)
