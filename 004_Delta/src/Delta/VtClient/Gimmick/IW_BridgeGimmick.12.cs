@@ -561,6 +561,10 @@ namespace Delta.VtClient.Gimmick
             if (chair_ == null || chair_.SitAvatarObject == null)
             {
                 isEnd_ = true;
+                MoveManager.Instance.SetGravityUpdate(true);
+                onChairGimmick_ = false;
+                onChairObject_ = null;
+                yield break;
             }
 
             //座っているtransform構成から椅子の高さを求める
@@ -628,6 +632,7 @@ namespace Delta.VtClient.Gimmick
             // the sit-down transition cannot end the sit. The check runs once per frame.
             do
             {
+                if (anime == null) break;
                 anmClipInfo = anime.GetCurrentAnimatorClipInfo(0)[0];
                 yield return null;
             } while (anmClipInfo.clip.name != chairAnimName);
@@ -721,6 +726,7 @@ namespace Delta.VtClient.Gimmick
 
                 if (onChairObject_ != null)
                 {
+                    onChairObject_.SitAvatarObject = null;
                     SendGimmick_ChairHolderCancel(onChairObject_);
                 }
             }
