@@ -266,7 +266,7 @@ namespace Delta.VtClient.Gimmick
                     gmk.isLoopSound_,
                     0.0f,
                     gmk.PlaySoundIdx,
-                    0.0f,
+                    -1.0f,
                     type,
                     false);
             }
@@ -294,7 +294,7 @@ namespace Delta.VtClient.Gimmick
                     gmk.isLoopSound_,
                     IWTime.CurrentTime - sendTime,
                     playSoundIdx,
-                    0.0f,
+                    -1.0f,
                     (IW_Sound.eSET_TYPE)type,
                     false);
             }
@@ -502,7 +502,7 @@ namespace Delta.VtClient.Gimmick
             if (IWClient.Instance.inRoom) {
                 SendSetURL(act, url);
             }else{
-                SetURL(act.gmkOBS_, url);
+                SetURL((act == null) ? (null) : (act.gmkOBS_), url);
             }
 
         }
@@ -686,7 +686,7 @@ namespace Delta.VtClient.Gimmick
                     break;
             }
 
-            return calVelocity;
+            return preVelocity;
         }
 
         private void SendAddVelocity(GameObject obj, Vector3 velocity, Vector3 pos, ulong playerId, bool isBroadCast)
