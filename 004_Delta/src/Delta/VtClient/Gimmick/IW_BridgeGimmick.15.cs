@@ -484,7 +484,7 @@ namespace Delta.VtClient.Gimmick
 
             // 対象アクションの発見したときの挙動
             Debug.LogError("タイムライン実行*********************");
-            OperateTimeline(gimmick, timeline, sync, actObj.GetTimelineOperation(), actObj.GetSecond());
+            OperateTimeline(gimmick, timeline, sync, IW_GimmickAction_Timeline.TimelineAction.STOP, actObj.GetSecond());
         }
 
         /// <summary>
