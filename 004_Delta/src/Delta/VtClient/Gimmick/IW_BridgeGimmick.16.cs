@@ -403,14 +403,20 @@ namespace Delta.VtClient.Gimmick
                 }
                 else
                 {
-                    // lastClick_ is not checked here, unlike the mobile branch above.
-                    SingletonMonoBehaviour<WebviewControl>.Instance.OpenVRInput(lastClick_.VuplexWebviewController);
+                    // lastClick_ is checked here, as in the mobile branch above.
+                    if (lastClick_ != null)
+                    {
+                        SingletonMonoBehaviour<WebviewControl>.Instance.OpenVRInput(lastClick_.VuplexWebviewController);
+                    }
                 }
             }
             else
             {
                 Debug.Log("[IW_BridgeGimmickAction_WebPageDisplay.FocusedInputFieldChanged] Focus not on input.");
-                SingletonMonoBehaviour<WebviewControl>.Instance.CloseInput(lastClick_.VuplexWebviewController);
+                if (lastClick_ != null)
+                {
+                    SingletonMonoBehaviour<WebviewControl>.Instance.CloseInput(lastClick_.VuplexWebviewController);
+                }
             }
         }
 
