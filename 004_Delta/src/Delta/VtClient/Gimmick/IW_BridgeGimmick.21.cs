@@ -43,7 +43,7 @@ namespace Delta.VtClient.Gimmick
                     // The parameter's position in the Animator's parameter list is sent, not its
                     // name. Both name and type must match, so a same-named Float, Bool or Trigger
                     // is never picked.
-                    for (int index = 0; index < receiverAnime.parameters.Length; ++index)
+                    for (int index = 0; receiverAnime != null && index < receiverAnime.parameters.Length; ++index)
                     {
                         AnimatorControllerParameter parameter = receiverAnime.parameters[index];
                         if (parameter.name == actionAnimatorInt.setParamName_ && parameter.type == AnimatorControllerParameterType.Int)
@@ -102,7 +102,7 @@ namespace Delta.VtClient.Gimmick
                     Animator receiverAnime = receiver.GetComponent<Animator>();
                     // Only a parameter of type Float with the configured name counts. Its index is
                     // what gets sent.
-                    for (int index = 0; index < receiverAnime.parameters.Length; ++index)
+                    for (int index = 0; receiverAnime != null && index < receiverAnime.parameters.Length; ++index)
                     {
                         AnimatorControllerParameter parameter = receiverAnime.parameters[index];
                         if (parameter.name == actionAnimatorFloat.setParamName_ && parameter.type == AnimatorControllerParameterType.Float)
@@ -156,7 +156,7 @@ namespace Delta.VtClient.Gimmick
                 int receiverIndex = -1;
                 bool receiver_param = false;
                 Animator receiverAnime = receiver.GetComponent<Animator>();
-                for (int index = 0; index < receiverAnime.parameters.Length; ++index)
+                for (int index = 0; receiverAnime != null && index < receiverAnime.parameters.Length; ++index)
                 {
                     AnimatorControllerParameter parameter = receiverAnime.parameters[index];
                     if (parameter.name == actionAnimatorBool.setParamName_ && parameter.type == AnimatorControllerParameterType.Bool)
@@ -492,7 +492,7 @@ namespace Delta.VtClient.Gimmick
             IW_GimmickSynchronize sync = null;
             foreach (GameObject targetObj in actionTimeline.GetReceiver())
             {
-                PlayableDirector timeline = targetObj.GetComponent<PlayableDirector>();
+                PlayableDirector timeline = targetObj == null ? null : targetObj.GetComponent<PlayableDirector>();
                 if (timeline != null)
                 {
                     director = timeline;
@@ -569,7 +569,7 @@ namespace Delta.VtClient.Gimmick
             // ポストプロセスを保持しているオブジェクトから取得
             foreach (GameObject targetObj in actionPostProcess.GetReceiver())
             {
-                var ppv = targetObj.GetComponent<PostProcessVolume>();
+                var ppv = targetObj == null ? null : targetObj.GetComponent<PostProcessVolume>();
                 if (ppv != null)
                 {
                     postProcess = ppv;
