@@ -72,5 +72,42 @@ namespace Delta.Tests.P004
             EngineLoop.Tick(60);
             Assert.Equal(Color.white, lamp.sharedMaterial.color);
         }
+
+        /// <summary>
+        /// A late joiner whose position in the loop is before the first element is in the last element's span, carried
+        /// over from the previous loop: its video starts at the time elapsed since that element.
+        /// </summary>
+        [Fact]
+        public void LateJoinerBeforeTheFirstElement_StartsTheLastElementsVideoAtTheTimeSinceIt()
+        {
+            var bridge = new GameObject("IW_Bridge").AddComponent<IW_BridgeGimmick>();
+            EngineLoop.Tick();
+
+            var gimmick = new GameObject("screen gimmick").AddComponent<IW_GimmickBase>();
+            var schedule = new GameObject("schedule").AddComponent<IW_GimmickTrigger_OnSchedule>();
+            schedule.transform.SetParent(gimmick.transform, false);
+            IW_GimmickAction_VideoPlayerControl video = null;
+            foreach (long timing in new[] { 10L, 50L })
+            {
+                var element = schedule.MakeNewElement();
+                element.transform.SetParent(schedule.transform, false);
+                element.GetComponent<IW_GimmickTrigger_ScheduleElement>().timing_ = timing;
+                video = new GameObject("video").AddComponent<IW_GimmickAction_VideoPlayerControl>();
+                video.transform.SetParent(element.GetComponent<IW_GimmickTrigger_ScheduleElement>().gimmickTrigger_.transform, false);
+                schedule.AddNewScheduleElement(element);
+            }
+            schedule.SetMaxTime(100);
+
+            // the schedule started 103 s ago: the loop is at about 3 s, 53 s after the last element (50) of the previous loop
+            IWTime.UpdateServerTime(IWTime.ServerTime + 1000);
+            long start = (long)Math.Floor(IWTime.CurrentTime) - 103;
+            JsonUtility.FromJsonOverwrite("{\"epochTime_\":" + start + ",\"execFirstFrame_\":true}", schedule);
+            schedule.IsReady = true;
+            bridge.scheduleTriggers_.Add(schedule);
+            bridge.RegistScheduleBaseTime();
+
+            EngineLoop.Tick(2);
+            Assert.InRange(video.StartTime, 53.0, 56.0);
+        }
     }
 }

@@ -403,7 +403,7 @@ namespace Delta.VtClient.Gimmick
                                                 // The video start is offset by the time already
                                                 // elapsed inside the span. Example: span starts at
                                                 // 30, current 42, video starts at 12 s.
-                                                InitiaiActionManipulate(ig, current - fireTiming);
+                                                InitiaiActionManipulate(ig, current >= fireTiming ? current - fireTiming : (float)(current + trigger.GetMaxTime() - fireTiming));
                                                 IW_CastType bak = gimmickObjBase.CastType;
                                                 // The cast type is forced to SELF so the schedule
                                                 // runs locally on every client and is not broadcast.
