@@ -809,11 +809,15 @@ namespace Delta.VtClient.Gimmick
                 // download can be requested again.
                 downloadingPDF_.Remove(newMake);
 
-                // On error or cancel the coroutine ends here and skips the close below; a
-                // cancelled popup is assumed to have closed itself.
+                // On error or cancel the coroutine ends here; the popup is closed unless it was
+                // cancelled, since a cancelled popup is assumed to have closed itself.
                 if (www == null || !string.IsNullOrEmpty(www.error) || !www.isDone || cancel)
                 {
                     // エラー処理
+                    if (!cancel)
+                    {
+                        bar.Close(null);
+                    }
                     yield break;
                 }
 
@@ -1098,7 +1102,7 @@ namespace Delta.VtClient.Gimmick
                 // Pages move in spreads: page 0 is shown alone and later steps go by two, so from
                 // 0 the next page is 1, then 3, 5 and so on. leftDirection swaps which button
                 // moves forward.
-                if (page < maxPage - 1)
+                if (page < maxPage - 1 && (page == 0 || page + 2 < maxPage))
                 {
                     page++;
                     if (page != 1)
@@ -1134,7 +1138,7 @@ namespace Delta.VtClient.Gimmick
             }
             else
             {
-                if (page < maxPage - 1)
+                if (page < maxPage - 1 && (page == 0 || page + 2 < maxPage))
                 {
                     page++;
                     if (page != 1)
