@@ -300,31 +300,34 @@ namespace Delta.VtClient.Gimmick
 												// NextAction steps the page down and PrevAction
 												// steps it up. Both wrap around: with 10 pages, page
 												// 0 goes to 9 and page 9 goes to 0. They start from
-												// the page captured here, so each press lands on the
-												// same neighbour.
+												// the page captured here and remember the page shown,
+												// so each press moves one page further.
+												int viewPage = eli.page_;
 												IW_BridgeGimmick.instance.popup.NextAction = () =>
 												{
-													int page = eli.page_ - 1;
+													int page = viewPage - 1;
 													if (page < 0)
 													{
 														page = document.GetPageCount() - 1;
 													}
+													viewPage = page;
 													MakeViewer(loaded.bankAssign_, page, eli.isLocal_, bank);
 												};
 												IW_BridgeGimmick.instance.popup.PrevAction = () =>
 												{
-													int page = eli.page_ + 1;
+													int page = viewPage + 1;
 													if (page >= document.GetPageCount())
 													{
 														page = 0;
 													}
+													viewPage = page;
 													MakeViewer(loaded.bankAssign_, page, eli.isLocal_, bank);
 												};
 												IW_BridgeGimmick.instance.popup.OnUpdate = (active) =>
 												{
 													if (active)
 													{
-														MakeViewer(loaded.bankAssign_, eli.page_, eli.isLocal_, bank);
+														MakeViewer(loaded.bankAssign_, viewPage, eli.isLocal_, bank);
 													}
 													else
 													{
