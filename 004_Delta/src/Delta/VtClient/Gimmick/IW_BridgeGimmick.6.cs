@@ -438,14 +438,14 @@ namespace Delta.VtClient.Gimmick
             {
                 //vr側で持たせる場合
                 HandControllerBase handControllerBase = SingletonMonoBehaviour<DeviceTypeManager>.Instance.GetHand(HandType);
-                if (handControllerBase != null)
+                if (handControllerBase != null && GetPickupTransform(HandType, SingletonMonoBehaviour<DeviceTypeManager>.Instance, avatarCustom) == null)
                 {
                     SetPickup(gimmick, handControllerBase.transform, pickupAction);
+                    return;
                 }
             }
-            // This runs even after the controller attach above. A later SetPickup replaces the
-            // slot entry and grab transform set there, so an avatar hand found by AttachToHand
-            // wins over the controller.
+            // The controller is used only when the avatar has no hand transform for HandType, so
+            // an avatar hand found by AttachToHand wins over the controller.
             AttachToHand(avatarCustom, gimmick, pickupAction, avatarPos);
         }
 
