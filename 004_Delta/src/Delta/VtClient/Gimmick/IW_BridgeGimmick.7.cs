@@ -16,8 +16,8 @@ namespace Delta.VtClient.Gimmick
 		/// trigger. The action first receives the current settings of the PostProcessVolume on
 		/// postObj. Then the single parameter chosen by target and selectParam is overwritten.
 		/// Which argument carries the value depends on the parameter: bParam for switches, uiParam
-		/// for modes, types, presets and MaxBlurSize, iParam for the motion blur sample count and
-		/// the screen space reflection distances, fParam for most scalars, v2Param for auto
+		/// for modes, types, presets and MaxBlurSize, iParam for the motion blur sample count,
+		/// fParam for most scalars, v2Param for auto
 		/// exposure filtering and vignette center, and colorParam for colors.
 		/// </summary>
 		public void OverridePostProcessAction(IW_GimmickBase gimmick, GameObject postObj, IW_GimmickAction_PostProcess action,
@@ -160,12 +160,11 @@ namespace Delta.VtClient.Gimmick
 					{
 						case IW_GimmickAction_PostProcess.ScreenSpaceReflections_Param.ENABLE: action.screenSpaceReflections_enable = bParam; break;
 						case IW_GimmickAction_PostProcess.ScreenSpaceReflections_Param.PRESET: action.screenSpaceReflections_Preset_override = true; action.screenSpaceReflections_Preset_value = uiParam; break;
-						// These three take iParam rather than fParam, so only whole numbers can be
-						// set through this path, while the copy step reads the same values as
-						// floats.
-						case IW_GimmickAction_PostProcess.ScreenSpaceReflections_Param.MAXIMUM_MARCH_DISTANCE: action.screenSpaceReflections_MaximumMarchDistance_override = true; action.screenSpaceReflections_MaximumMarchDistance_value = iParam; break;
-						case IW_GimmickAction_PostProcess.ScreenSpaceReflections_Param.DISTANCE_FADE: action.screenSpaceReflections_DistanceFade_override = true; action.screenSpaceReflections_DistanceFade_value = iParam; break;
-						case IW_GimmickAction_PostProcess.ScreenSpaceReflections_Param.VIGNETTE: action.screenSpaceReflections_Vignette_override = true; action.screenSpaceReflections_Vignette_value = iParam; break;
+						// These three take fParam, matching the float form the copy step reads
+						// them in.
+						case IW_GimmickAction_PostProcess.ScreenSpaceReflections_Param.MAXIMUM_MARCH_DISTANCE: action.screenSpaceReflections_MaximumMarchDistance_override = true; action.screenSpaceReflections_MaximumMarchDistance_value = fParam; break;
+						case IW_GimmickAction_PostProcess.ScreenSpaceReflections_Param.DISTANCE_FADE: action.screenSpaceReflections_DistanceFade_override = true; action.screenSpaceReflections_DistanceFade_value = fParam; break;
+						case IW_GimmickAction_PostProcess.ScreenSpaceReflections_Param.VIGNETTE: action.screenSpaceReflections_Vignette_override = true; action.screenSpaceReflections_Vignette_value = fParam; break;
 					}
 					break;
 				case IW_GimmickAction_PostProcess.PostProcessTargetFlag.VIGNETTE:
@@ -426,7 +425,7 @@ namespace Delta.VtClient.Gimmick
 			{
 				bool screenSpaceReflections_enable = false;
 				// The preset is held as uint like the other enum-backed values. The three
-				// distances here are floats, while the override path writes them from an int.
+				// distances here are floats, as in the override path.
 				bool screenSpaceReflections_Preset_override = false; uint screenSpaceReflections_Preset_value = 0;//UnityEngine.Rendering.PostProcessing.ScreenSpaceReflectionPreset
 				bool screenSpaceReflections_MaximumMarchDistance_override = false; float screenSpaceReflections_MaximumMarchDistance_value = 0;//float
 				bool screenSpaceReflections_DistanceFade_override = false; float screenSpaceReflections_DistanceFade_value = 0;//float
