@@ -255,7 +255,7 @@ namespace Delta.VtClient.Gimmick
                     index += 1;
 
 
-                    ExecPostProcessBloom(postVolume, bIntensityOverride, bIntensityEnable, intensityValue, bThresholdOverride, thresholdValue, bSoftKneeOverride, softKneeValue, bClampOverride, clampValue, bDiffusionOverride, anamorphicRatioValue, bAnamorphicRatioOverride, diffusionValue, bColorOverride, colorValue  , bFastModeOverride, fastModeEnable);
+                    ExecPostProcessBloom(postVolume, bIntensityOverride, bIntensityEnable, intensityValue, bThresholdOverride, thresholdValue, bSoftKneeOverride, softKneeValue, bClampOverride, clampValue, bDiffusionOverride, diffusionValue, bAnamorphicRatioOverride, anamorphicRatioValue, bColorOverride, colorValue  , bFastModeOverride, fastModeEnable);
                 }
                 // Chromatic aberration block, 8 bytes. Bit 16 is not tested in this reader, so a
                 // set bit 16 contributes no bytes here and the next block follows directly.
