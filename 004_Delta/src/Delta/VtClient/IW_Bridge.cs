@@ -44,7 +44,7 @@ public class IW_Bridge : SingletonMonoBehaviour<IW_Bridge>
     // ベースアニメーション差し替え用のオーバーライドコントローラー
     private AnimatorOverrideController maleAnimController_ = null;
     private AnimatorOverrideController femaleAnimController_ = null;
-    bool isInvisibleAvatarCheck = false;
+    HashSet<GameObject> invisibleAvatarObjs = new HashSet<GameObject>();
     public enum CONFIG
     {
         PLAYER = 0,
@@ -292,12 +292,11 @@ public class IW_Bridge : SingletonMonoBehaviour<IW_Bridge>
                         returnObj.obj = targetObj;
                         returnObj.id = ReturnObjIdTicketing();
                         objLis.Add(returnObj);
-                        // A pending invisible-avatar mark is used up on the next default-avatar
-                        // request, which clears the loading flag of that target.
-                        if (isInvisibleAvatarCheck)
+                        // A target left loading by an invisible avatar has its loading flag
+                        // cleared by its own next default-avatar request.
+                        if (invisibleAvatarObjs.Remove(targetObj))
                         {
                             returnObj.obj.GetComponent<MunObjSync>().lodingAvatar = false;
-                            isInvisibleAvatarCheck = false;
                         }
                         ObjDefaultAvatarDelegate(character_uuid, returnObj.id);
                         break;
@@ -378,11 +377,13 @@ public class IW_Bridge : SingletonMonoBehaviour<IW_Bridge>
                 }
                 else
                 {
-                    // This code means an invisible avatar: nothing is loaded and the loading flag
-                    // set above stays on until the next default-avatar request clears it.
+                    // This code means an invisible avatar: nothing is loaded and the pending entry
+                    // is removed. The loading flag set above stays on, so no avatar is requested
+                    // again, until the target's next default-avatar request clears it.
                     if (code == "avt_99999999-9999-9999-9999-999999999999")
                     {
-                        isInvisibleAvatarCheck = true;
+                        invisibleAvatarObjs.Add(targetObj);
+                        objLis.Remove(returnObj);
                         return;
                     }
 
