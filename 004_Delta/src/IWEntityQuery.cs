@@ -140,7 +140,9 @@ public class IWEntityQuery
                 if (state.NeedQuery &&
                     IWTime.CurrentTime - state.LastUpdateTime > QUERY_TIME)
                 {
+                    entityQuery.Remove(entityID);
                     QueryEntity(entityID);
+                    state.LastUpdateTime = IWTime.CurrentTime;
                 }
             }
             else
