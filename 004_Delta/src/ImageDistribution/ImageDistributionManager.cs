@@ -177,30 +177,36 @@ namespace ImageDistribution
 		}
 		public void RemoveForShareViewingController(uint senderAppUserIntId)
 		{
-			if (forShareViewingControllers_ != null)
+			lock (ImageDistributionManager.locker)
 			{
-				ViewingController viewingController = GetForShareViewingController(senderAppUserIntId);
-
-				if (viewingController != null)
+				if (forShareViewingControllers_ != null)
 				{
-					viewingController.Destroy();
-					forShareViewingControllers_.Remove(viewingController);
+					ViewingController viewingController = GetForShareViewingController(senderAppUserIntId);
+
+					if (viewingController != null)
+					{
+						viewingController.Destroy();
+						forShareViewingControllers_.Remove(viewingController);
+					}
 				}
 			}
 		}
 		/// <summary>
-		/// Unlike the chat variant this runs without the lock, and a null entry would throw in the
+		/// Like the chat variant this runs under the lock, but a null entry would throw in the
 		/// loop.
 		/// </summary>
 		public void RemoveForShareViewingControllers()
 		{
-			if (forShareViewingControllers_ != null)
+			lock (ImageDistributionManager.locker)
 			{
-				foreach (ViewingController viewingController in forShareViewingControllers_)
+				if (forShareViewingControllers_ != null)
 				{
-					viewingController.Destroy();
+					foreach (ViewingController viewingController in forShareViewingControllers_)
+					{
+						viewingController.Destroy();
+					}
+					forShareViewingControllers_.Clear();
 				}
-				forShareViewingControllers_.Clear();
 			}
 		}
 
