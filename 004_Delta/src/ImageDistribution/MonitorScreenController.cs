@@ -251,8 +251,12 @@ namespace ImageDistribution
 					{
 						this.captureInfoMouse_.scDataChanged = false;
 
-						if (this.captureInfoMouse_.scTexture == null)
+						if (this.captureInfoMouse_.scTexture == null || this.captureInfoMouse_.scTexture.width != this.captureInfoMouse_.scImage.Bounds.width || this.captureInfoMouse_.scTexture.height != this.captureInfoMouse_.scImage.Bounds.height)
 						{
+							if (this.captureInfoMouse_.scTexture != null)
+							{
+								Destroy(this.captureInfoMouse_.scTexture);
+							}
 							this.captureInfoMouse_.scTexture = new Texture2D(this.captureInfoMouse_.scImage.Bounds.width, this.captureInfoMouse_.scImage.Bounds.height, TextureFormat.BGRA32, false);
 						}
 						try
@@ -291,6 +295,7 @@ namespace ImageDistribution
 						{
 							// The texture is rebuilt every frame from the current image bounds, so
 							// a monitor resolution change is followed without a stale size.
+							Destroy(this.captureInfoMonitor_.scTexture);
 							this.captureInfoMonitor_.scTexture = new Texture2D(this.captureInfoMonitor_.scImage.Bounds.width, this.captureInfoMonitor_.scImage.Bounds.height, TextureFormat.BGRA32, false);
 							this.captureInfoMonitor_.scTexture.LoadRawTextureData(this.captureInfoMonitor_.scBytes);
 							this.captureInfoMonitor_.scTexture.Apply();
@@ -329,8 +334,10 @@ namespace ImageDistribution
 							texture.SetPixels(colorScaled);
 							texture.Apply();
 
+							Destroy(this.captureInfoMonitor_.scTexture);
 							this.captureInfoMonitor_.scTexture = new Texture2D(CastTextureSize, CastTextureSize, TextureFormat.BGRA32, false);
 							TextureUtils.Crop(texture, this.captureInfoMonitor_.scTexture);
+							Destroy(texture);
 							// Flipped after cropping; the resulting texture is what is sent to the
 							// cast controller and copied to the preview.
 							TextureUtils.Flip(this.captureInfoMonitor_.scTexture);
