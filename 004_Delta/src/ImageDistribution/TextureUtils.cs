@@ -62,8 +62,8 @@ namespace ImageDistribution
         {
             int startX = 0;
             int startY = 0;
-            int width = desTex.width;
-            int height = desTex.height;
+            int width = Mathf.Min(desTex.width, srcTex.width);
+            int height = Mathf.Min(desTex.height, srcTex.height);
 
             if (srcTex.width > desTex.width)
             {
@@ -79,10 +79,10 @@ namespace ImageDistribution
                 height = desTex.height;
             }
 
-            // If srcTex is smaller than desTex in a dimension, width or height stays the desTex
-            // size and the read runs past the source bounds.
+            // If srcTex is smaller than desTex in a dimension, width or height is the srcTex
+            // size and only that block is written to desTex.
             Color[] pixels = srcTex.GetPixels(startX / 2, startY / 2, width, height);
-            desTex.SetPixels(pixels);
+            desTex.SetPixels(0, 0, width, height, pixels);
             desTex.Apply();
         }
 
