@@ -298,9 +298,9 @@ namespace ImageDistribution
             if (imageInfos_ != null)
             {
                 imageInfos_.Add(imageInfo);
-                // Keeps the list in ascending seqnum order. The comparer never returns 0, and the
-                // wrap from 65535 to 0 sorts new frames ahead of old ones.
-                imageInfos_.Sort((ImageInfo a, ImageInfo b) => {return a.seqnum < b.seqnum ? -1 : 1; });
+                // Keeps the list in ascending seqnum order. The comparer never returns 0, and it
+                // uses the signed 16-bit difference so frames after the wrap from 65535 to 0 sort after old ones.
+                imageInfos_.Sort((ImageInfo a, ImageInfo b) => {return unchecked((short)(a.seqnum - b.seqnum)) < 0 ? -1 : 1; });
             }
         }
 
