@@ -46,8 +46,8 @@ public class PhotoShareVRoid : MonoBehaviour
 			artworkIds.Add(medium.id);
 			var postArtworksParams = new PostArtworksParams(caption, limit, artworkIds, is_archived);
 
-			// The callback runs only on success here; neither failure path calls it, despite the
-			// parameter description.
+			// The callback runs on success and on both failure paths, as the parameter
+			// description says.
 			VRoidLoader.Instance.PostArtworks(postArtworksParams, (artworkDetail) =>
 			{
 				//投稿完了ポップアップ
@@ -70,6 +70,7 @@ public class PhotoShareVRoid : MonoBehaviour
 			},
 			error =>
 			{
+				callback?.Invoke();
 				//失敗時ポップアップ
 				(PopupManager.Instance.OpenPopup(
 					"Prefab/Menu/_Main/PopupCommon_ok", false, false) as PopupCommonOk).Initialize(
@@ -82,6 +83,7 @@ public class PhotoShareVRoid : MonoBehaviour
 		}, (progress) => { },
 		error =>
 		{
+			callback?.Invoke();
 			//失敗時ポップアップ
 			(PopupManager.Instance.OpenPopup(
 			"Prefab/Menu/_Main/PopupCommon_ok", false, false) as PopupCommonOk).Initialize(

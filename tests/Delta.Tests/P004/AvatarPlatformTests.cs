@@ -120,6 +120,24 @@ namespace Delta.Tests.P004
         }
 
         [Fact]
+        public void VRoid_PhotoShareRefusedByThePlatform_StillCallsBack()
+        {
+            Boot(vrc: false, vroid: true, apiKey: null);
+            var loader = SingletonMonoBehaviour<VRoidLoader>.Instance;
+            bool signedIn = false;
+            loader.CheckLogin(r => { }, account => signedIn = true);
+            Assert.True(EngineLoop.TickUntil(() => signedIn, 3000));
+
+            // the stand-in has no artwork upload: the image upload fails
+            bool calledBack = false;
+            new GameObject("PhotoShare").AddComponent<PhotoShareVRoid>().ShareVRoid(new Texture2D(4, 4), "#ZALVIVEX\n",
+                (Caldatra.VroidSdk.Api.DataModel.EnumAgeLimit)0, false, () => calledBack = true);
+            Assert.True(EngineLoop.TickUntil(() => Delta.Ui.Common.PopupManager.Instance.GetPopup() is Delta.Ui.Common.PopupCommonOk, 3000), Seen);
+
+            Assert.True(calledBack);
+        }
+
+        [Fact]
         public void VRoid_PikeAvatarList_OffersTheAccountsModel_AndHandsItOnWhenDecided()
         {
             Boot(vrc: false, vroid: true, apiKey: null, project: AppConfig.ProjectId.Pike);
