@@ -100,7 +100,7 @@ public class Pike_PickupBookScript : IW_DynamicCreateObjectBase
                 await System.Threading.Tasks.Task.Delay(17);
             }
 
-            if (webRequest.isNetworkError)
+            if (webRequest.isNetworkError || webRequest.isHttpError)
             {
                 return;
             }
@@ -109,7 +109,11 @@ public class Pike_PickupBookScript : IW_DynamicCreateObjectBase
 
             byte[] data = webRequest.downloadHandler.data;
             Texture2D tex = new Texture2D(2, 2);
-            tex.LoadImage(data);
+            if (!tex.LoadImage(data))
+            {
+                Destroy(tex);
+                return;
+            }
 
             callback(tex);
 
