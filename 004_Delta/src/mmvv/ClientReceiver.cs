@@ -124,13 +124,13 @@ namespace mmvv
 					// - 0.5 = 0.5, and the near side stays at 1.0.
 					if (cross < 0)
 					{
-						playbackBalanceLeft = (1.0f - Mathf.Abs(cross)*2);
+						playbackBalanceLeft = Mathf.Max(0.0f, 1.0f - Mathf.Abs(cross)*2);
 						playbackBalanceRight = 1.0f;
 					}
 					else 
 					{
 						playbackBalanceLeft = 1.0f;
-						playbackBalanceRight = (1.0f - Mathf.Abs(cross)*2);
+						playbackBalanceRight = Mathf.Max(0.0f, 1.0f - Mathf.Abs(cross)*2);
 					}
 				}
 			}
@@ -241,7 +241,12 @@ namespace mmvv
 				return;
 			}
 			
-			Debug.Log("recv_mic_list len:" + holders.Length+" "+holders[0].user_id+":"+Encoding.UTF8.GetString(holders[0].app_user_id)+" "+holders[1].user_id+":"+Encoding.UTF8.GetString(holders[1].app_user_id)+" "+holders[2].user_id+":"+Encoding.UTF8.GetString(holders[2].app_user_id)+" "+holders[3].user_id+":"+Encoding.UTF8.GetString(holders[3].app_user_id));
+			var micListLog = new StringBuilder("recv_mic_list len:" + holders.Length);
+			foreach (var holder in holders)
+			{
+				micListLog.Append(" "+holder.user_id+":"+Encoding.UTF8.GetString(holder.app_user_id));
+			}
+			Debug.Log(micListLog.ToString());
 			
 			mmvv.UpdateMicHolders(holders);
 			

@@ -55,5 +55,33 @@ namespace Delta.Tests.P004
             Assert.NotNull(self);
             Assert.NotEqual(0u, self.userId);
         }
+
+        [Fact]
+        public void MicHolderList_WithFewerThanFourSlots_IsTakenIn()
+        {
+            int updates = 0;
+            EngineLoop.Tick();
+            var manager = MMVVEngineManager.Instance;
+            manager.Initialize(Environment.GetEnvironmentVariable("DELTA_VOICE_SERVER"));
+            Assert.True(manager.Login("character-1", "room-1"));
+            var prop = new MMVVEngineManager.ConnectProperties
+            {
+                serverInfos = new[,] { { new ServerInfo("null", (ushort)server.VoicePorts[0], Mrs3.MrsConnectionType.TCP) } },
+                castMode = MMVVEngine.CastMode.ECHOBACK,
+            };
+            manager.Connect("Echo", null, "Delta-room-1", true, prop, null, () => updates++, null);
+            Assert.True(EngineLoop.TickUntil(() => updates > 0, 600));   // the stand-in's own list after the join
+
+            // a room with two mics: the first held by user 7
+            var engine = manager.GetMMVVEngine("Echo", null);
+            mmvv.ClientReceiver.recv_mic_holder_list(engine.sendConnectionInfo.id, new[]
+            {
+                new MicHolder { user_id = 7, app_user_id = System.Text.Encoding.UTF8.GetBytes("character-7") },
+                new MicHolder { user_id = 0, app_user_id = new byte[0] },
+            });
+
+            Assert.Equal(0, engine.FindMicHolder(7u));
+            Assert.Equal(0, engine.FindMicHolder("character-7"));
+        }
     }
 }
