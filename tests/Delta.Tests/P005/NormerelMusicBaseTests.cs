@@ -76,6 +76,24 @@ namespace Delta.Tests.P005
         }
 
         [Fact]
+        public void MulticastDebugSendAddsSelfForThatSendOnly()
+        {
+            ResetEngine();
+            var music = Music(true);
+            var sent = new List<int[]>();
+            music.onSendVoice = (t, to, ids, reliable, encrypt, header, data, size) => sent.Add(ids);
+            music.SendStreamType = StreamType.MULTICAST;
+            music.SetMulticastTarget(new[] { 3 });
+
+            music.OnSendVoice(true, Header(1, Rate), new byte[] { 1 }, 1);
+            music.OnSendVoice(false, Header(2, Rate), new byte[] { 1 }, 1);
+
+            Assert.Equal(new[] { 3, 2 }, sent[0]);
+            Assert.Equal(new[] { 3 }, sent[1]);
+            Assert.False(music.DebugMode);
+        }
+
+        [Fact]
         public void PauseAndStopHaltPlayback()
         {
             ResetEngine();

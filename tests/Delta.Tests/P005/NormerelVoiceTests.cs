@@ -54,7 +54,7 @@ namespace Delta.Tests.P005
             voice.OnSendVoice(false, Header(1, Rate), new byte[] { 1 }, 1);
             voice.OnSendVoice(true, Header(2, Rate), new byte[] { 1 }, 1);
             voice.OnSendVoice(false, Header(3, Rate), new byte[] { 1 }, 1);
-            Assert.True(voice.DebugMode);          // self stays a target, so its voice comes back
+            Assert.False(voice.DebugMode);         // self was a target of the debug send only
             voice.ClearMulticastTarget();
             voice.OnSendVoice(false, Header(4, Rate), new byte[] { 1 }, 1);
 
@@ -62,7 +62,7 @@ namespace Delta.Tests.P005
             Assert.Equal(NormerelTargets.LimitedPlayer, sent[0].Key);
             Assert.Equal(new[] { 2, 3 }, sent[0].Value);
             Assert.Equal(new[] { 2, 3, 1 }, sent[1].Value);
-            Assert.Equal(new[] { 2, 3, 1 }, sent[2].Value);
+            Assert.Equal(new[] { 2, 3 }, sent[2].Value);
             Assert.False(voice.DebugMode);
         }
 

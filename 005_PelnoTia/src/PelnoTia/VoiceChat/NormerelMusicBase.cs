@@ -433,7 +433,7 @@ namespace PelnoTia.VoiceChat
 				break;
 				case StreamType.MULTICAST :
 				{
-					List<int> multicastTarget = GetMulticastTarget();
+					List<int> multicastTarget = new List<int>(GetMulticastTarget());
 					if(m_VoiceTarget != null)
 					{
 						// In multicast mode, debug mode is switched on whenever the local target
@@ -441,8 +441,8 @@ namespace PelnoTia.VoiceChat
 						// is not in the list after the optional add below.
 						if(multicastTarget.Contains(m_VoiceTarget.TargetPlayer.ID))
 							m_DebugMode = true;
-						// The list returned is the live field, not a copy, so adding self for
-						// debug permanently changes the multicast targets.
+						// Self is added to a copy of the stored list, so for debug it is a target
+						// of this send only.
 						if(debugMode && multicastTarget.Contains(m_VoiceTarget.TargetPlayer.ID) == false)
 							multicastTarget.Add(m_VoiceTarget.TargetPlayer.ID);
 						if(multicastTarget.Contains(m_VoiceTarget.TargetPlayer.ID) == false)

@@ -114,7 +114,7 @@ namespace PelnoTia.VoiceChat {
 		/// </summary>
 		/// <returns>The multicast target.</returns>
 		public List<int> GetMulticastTarget(){
-			// Returns the live list, not a copy; OnSendVoice adds the local ID to this same list
+			// Returns the live list, not a copy; OnSendVoice adds the local ID to its own copy
 			// in debug mode.
 			return m_MulticastPlayerIdList;
 		}
@@ -250,7 +250,7 @@ namespace PelnoTia.VoiceChat {
 					onSendVoice.Invoke (m_VoiceTarget, normerelTarget, new int[0], ReliableMode, Encrypt, header, voice, voice_size);
 				break;
 			case StreamType.MULTICAST:	// Multicast
-				List<int> limitedTargetIds = GetMulticastTarget();
+				List<int> limitedTargetIds = new List<int>(GetMulticastTarget());
 
 				if ( m_VoiceTarget != null ) {
 					// 送信対象の中に自分が含まれていたら true に
@@ -265,8 +265,8 @@ namespace PelnoTia.VoiceChat {
 					// If the sender list does not include self.
 					if (debugMode) {
 						if(!limitedTargetIds.Contains(m_VoiceTarget.TargetPlayer.ID)){
-							// Adds self to the stored list, not a copy, so self stays a multicast
-							// target after this send.
+							// Adds self to a copy of the stored list, so self is a target for
+							// this send only.
 							limitedTargetIds.Add( m_VoiceTarget.TargetPlayer.ID );
 						}
 					}
