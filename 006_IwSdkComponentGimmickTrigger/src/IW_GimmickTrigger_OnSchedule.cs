@@ -100,7 +100,7 @@ namespace IwSdk.Component.Gimmick.Trigger
                     call.exec_?.Invoke();
                 }
                 else if ((0.0f <= lastSectionTime) && (lastSectionTime > currentSectionTime_) &&
-                    (call.timing_ < currentSectionTime_))
+                    (((0.0f <= currentSectionTime_) && (lastSectionTime <= call.timing_)) || (call.timing_ < currentSectionTime_)))
                 {
                     call.exec_?.Invoke();
                 }

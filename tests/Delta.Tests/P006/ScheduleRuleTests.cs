@@ -84,11 +84,11 @@ namespace Delta.Tests.P006
             Assert.Empty(calls);
             schedule.SetRegistTime(30);                // crosses 1 (null) and 2
             Assert.Equal(new[] { "2" }, calls);
-            schedule.SetRegistTime(53);                // next section at 3: wraps, fires what lies below 3
-            Assert.Equal(new[] { "2", "2" }, calls);
+            schedule.SetRegistTime(53);                // next section at 3: wraps, fires 40 (after 30) and what lies below 3
+            Assert.Equal(new[] { "2", "2", "40" }, calls);
             schedule.SetRegistTime(-1);                // out of the schedule: -1, nothing fires
             schedule.SetRegistTime(95);
-            Assert.Equal(new[] { "2", "2" }, calls);
+            Assert.Equal(new[] { "2", "2", "40" }, calls);
         }
 
         [Fact]
