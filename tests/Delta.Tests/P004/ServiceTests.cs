@@ -60,6 +60,20 @@ namespace Delta.Tests.P004
         }
 
         [Fact]
+        public void Translation_AnUnreachableServerReportsTheFailure()
+        {
+            var closed = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            int port = ((IPEndPoint)closed.LocalEndpoint).Port;
+            closed.Stop();
+            Environment.SetEnvironmentVariable("DELTA_TRANSLATE_SERVER", "http://127.0.0.1:" + port);
+            var manager = new GameObject("RozettaProgramManager").AddComponent<RozettaProgramManager>();
+            bool done = false, failed = false;
+            manager.RequestRozettaTextChange(RozettaProgramManager.FIELDIDS["全体"], "en", "ja", new[] { "This is a pen." }, null, () => done = true, () => failed = true);
+            Assert.True(EngineLoop.TickUntil(() => done || failed, 600) && failed);
+        }
+
+        [Fact]
         public void WebView_TheShopOpensItsPageInTheIndicateArea()
         {
             var web = SingletonMonoBehaviour<WebviewControl>.Instance;
@@ -104,6 +118,29 @@ namespace Delta.Tests.P004
         }
 
         [Fact]
+        public void Sound_ABgmPlayedAgainWhileItFadesOutKeepsPlaying()
+        {
+            IWSound.PlayBgm("bgm_001", 0f);
+            var bgm = IWAudioManager.Instance.CurrentBGM;
+            bgm.StopWithFadeOut(1f);
+            EngineLoop.Tick(30);    // half way down
+            bgm.Play();
+            EngineLoop.Tick(60);    // past the end of the fade
+            Assert.True(bgm.audioSource.isPlaying);
+        }
+
+        [Fact]
+        public void Sound_APausedEffectStaysUntilItIsResumed()
+        {
+            IWSound.PlaySe("se_privatevoicechatjoin");
+            var se = IWAudioManager.Instance.seIWAudioPlayer.Single();
+            se.Pause();
+            EngineLoop.Tick(90);    // longer than the effect
+            Assert.True(se.gameObject.activeSelf);
+            Assert.Contains(se, IWAudioManager.Instance.seIWAudioPlayer);
+        }
+
+        [Fact]
         public void Inventory_ListsTheAccountsItemsByTheirCategories()
         {
             using (var web = new WebClient())
@@ -132,6 +169,26 @@ namespace Delta.Tests.P004
             Assert.Equal(new[] { 1001, 1001, 1001, 1002 }, InventoryManager.Instance.GetItemListToCategory<InventoryContainer.ItemData>(1).Select(i => i.mstId));
             Assert.Equal(3001, InventoryManager.Instance.GetItemListToLargeCategory<InventoryContainer.ItemBase>(3).Single().mstId);
             Assert.Equal("Clap", Singleton<InventoryMasterManager>.Instance.GetItemMaster(1001).name);
+        }
+
+        [Fact]
+        public void Inventory_FetchedAgain_ListsEachItemOnce()
+        {
+            using (var web = new WebClient())
+                web.UploadValues("http://127.0.0.1:" + Server.HttpPort + "/login", new NameValueCollection { { "device_password", "inventory-test-device" } });
+            Delta.SaveData.SaveDataManager.Initialize();
+            SingletonMonoBehaviour<UserInfoManager>.Instance.ToString();
+            SingletonMonoBehaviour<Delta.Network.WebRequest.WebRequestManager>.Instance.ToString();
+            EngineLoop.Tick(1);
+
+            // as each start of the main scene fetches it
+            InventoryManager.Initialize();
+            for (int i = 0; i < 2; i++)
+            {
+                var fetch = InventoryManager.Instance.GetInventoryData();
+                Assert.True(EngineLoop.TickUntil(() => !fetch.MoveNext(), 3000));
+            }
+            Assert.Equal(3, InventoryManager.Instance.GetItemCount(1001));
         }
 
         [Fact]
