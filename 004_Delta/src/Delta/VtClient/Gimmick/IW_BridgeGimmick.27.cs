@@ -424,12 +424,13 @@ namespace Delta.VtClient.Gimmick
                 {
                     // Normal pass: fires elements whose timing was crossed between the previous
                     // frame and this frame. The second condition handles wrap-around, where
-                    // current dropped below registTime because a new cycle started.
+                    // current dropped below registTime because a new cycle started: the elements
+                    // from registTime to the loop's end and those before current are crossed.
                     for (int skip = 0; skip < trigger.elements_.Count; ++skip)
                     {
                         GameObject element = trigger.elements_[skip];
                         if ((registTime <= element.GetComponent<IW_GimmickTrigger_ScheduleElement>().timing_ && element.GetComponent<IW_GimmickTrigger_ScheduleElement>().timing_ < current) ||
-                            (registTime > current && element.GetComponent<IW_GimmickTrigger_ScheduleElement>().timing_ < current))
+                            (registTime > current && (registTime <= element.GetComponent<IW_GimmickTrigger_ScheduleElement>().timing_ || element.GetComponent<IW_GimmickTrigger_ScheduleElement>().timing_ < current)))
                         {
                             // The ExecSection guard is single use. It is cleared on the first
                             // crossed element, so it suppresses at most one repeat after a
