@@ -162,15 +162,15 @@ namespace Delta.VtClient.Gimmick.Thumbnail
         /// </summary>
         public void ForceOff(string thumbName)
         {
-            // Stops at the first panel with a matching name, whether or not it was on. Later
-            // panels sharing that name are left as they are.
+            // Skips matching panels that are already off and stops at the first matching panel
+            // that was on. Later panels sharing that name are left as they are.
             foreach (var key in new List<IW_Thumbnail>(thumbnailDisplays_.Keys))
             {
                 if (key.ThumbnailFileName == thumbName)
                 {
                     if (thumbnailDisplays_[key] == false)
                     {
-                        break;
+                        continue;
                     }
 
                     Debug.LogError("強制消し　" + thumbName);
