@@ -29,15 +29,18 @@ namespace Delta.Avatar
 		/// </summary>
 		public void Initialize()
 		{
-			AnimationManager = GetComponent<AnimationManager>() ?? gameObject.AddComponent<AnimationManager>();
-			EmoteManager = GetComponent<EmoteManager>() ?? gameObject.AddComponent<EmoteManager>();
+			AnimationManager = GetComponent<AnimationManager>();
+			if (AnimationManager == null) AnimationManager = gameObject.AddComponent<AnimationManager>();
+			EmoteManager = GetComponent<EmoteManager>();
+			if (EmoteManager == null) EmoteManager = gameObject.AddComponent<EmoteManager>();
 			// 感情表現はこのアニメーション管理で再生する(一度だけ結び付けて初期化する)
 			if (EmoteManager.animationManager == null)
 			{
 				EmoteManager.animationManager = AnimationManager;
 				EmoteManager.Init();
 			}
-			IKController = GetComponent<IKController>() ?? gameObject.AddComponent<IKController>();
+			IKController = GetComponent<IKController>();
+			if (IKController == null) IKController = gameObject.AddComponent<IKController>();
 		}
 
 		/// <summary>

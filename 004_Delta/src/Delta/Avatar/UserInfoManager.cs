@@ -197,7 +197,8 @@ namespace Delta.Avatar
 			// アバターパラメータを取得
 			// =======================
 			// アバターコンポーネントを取得し、なければ追加
-			var avatarParam = avatar.GetComponent<AvatarParameter>() ?? avatar.AddComponent<AvatarParameter>();
+			var avatarParam = avatar.GetComponent<AvatarParameter>();
+			if (avatarParam == null) avatarParam = avatar.AddComponent<AvatarParameter>();
 			avatarParam.Initialize();
 			avatarParam.SetCamera(DeviceTypeManager.Instance.Camera_.transform);
 

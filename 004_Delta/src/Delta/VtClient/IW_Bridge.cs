@@ -573,7 +573,8 @@ public class IW_Bridge : SingletonMonoBehaviour<IW_Bridge>
             avatar.AddComponent<DefaultAvatar>();
         }
 
-        var defaultAvatarWrapper = avatar.GetComponent<DefaultAvatarWrapper>() ?? avatar.AddComponent<DefaultAvatarWrapper>();
+        var defaultAvatarWrapper = avatar.GetComponent<DefaultAvatarWrapper>();
+        if (defaultAvatarWrapper == null) defaultAvatarWrapper = avatar.AddComponent<DefaultAvatarWrapper>();
 
         var is_request_completed = false;
         DefaultAvatarContainer.Data defaultAvatarContainerData = null;

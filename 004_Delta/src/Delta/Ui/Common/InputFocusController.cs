@@ -17,7 +17,8 @@ namespace Delta.Ui.Common
         /// </summary>
         public static InputFocusController Initialize(GameObject root, Action<InputField> onSubmit = null)
         {
-            var controller = root.GetComponent<InputFocusController>() ?? root.AddComponent<InputFocusController>();
+            var controller = root.GetComponent<InputFocusController>();
+            if (controller == null) controller = root.AddComponent<InputFocusController>();
             controller.onSubmit = onSubmit;
             return controller;
         }
