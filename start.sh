@@ -19,16 +19,16 @@ export VRC_SOCIAL_URL_ROOT=${VRC_SOCIAL_URL_ROOT:-"http://127.0.0.1:8080/avatar-
 export AVATAR_PLATFORM_ISSUED_KEYS=${AVATAR_PLATFORM_ISSUED_KEYS:-stand-in-platform-key}
 export VRC_PLATFORM_API_KEY=${VRC_PLATFORM_API_KEY:-${AVATAR_PLATFORM_ISSUED_KEYS%%,*}}
 export UNITY_STANDIN_DATA=${UNITY_STANDIN_DATA:-$ROOT/run/data}
-export UNITY_STANDIN_RESOURCES=${UNITY_STANDIN_RESOURCES:-$ROOT/004_Delta/Resources}
+export UNITY_STANDIN_RESOURCES=${UNITY_STANDIN_RESOURCES:-$ROOT/Delta/Resources}
 
 dotnet build stubs/MasterDataBuilder/MasterDataBuilder.csproj -v q -nologo -clp:ErrorsOnly
 dotnet build stubs/GameServer/GameServer.csproj -v q -nologo -clp:ErrorsOnly
 dotnet build stubs/Player/Player.csproj -v q -nologo -clp:ErrorsOnly
 mkdir -p run "$UNITY_STANDIN_DATA/Data/StreamingAssets"
-cp -r 004_Delta/StreamingAssets/db "$UNITY_STANDIN_DATA/Data/StreamingAssets/"
-cp -r 004_Delta/StreamingAssets/Windows "$UNITY_STANDIN_DATA/Data/StreamingAssets/"
+cp -r Delta/StreamingAssets/db "$UNITY_STANDIN_DATA/Data/StreamingAssets/"
+cp -r Delta/StreamingAssets/Windows "$UNITY_STANDIN_DATA/Data/StreamingAssets/"
 
-mono stubs/GameServer/bin/Debug/net48/GameServer.exe --ignore-stdin --seconds 300 --data 004_Delta/StreamingAssets/db --accounts "$ROOT/run/accounts.json" > "$ROOT/run/gameserver.log" 2>&1 &
+mono stubs/GameServer/bin/Debug/net48/GameServer.exe --ignore-stdin --seconds 300 --data Delta/StreamingAssets/db --accounts "$ROOT/run/accounts.json" > "$ROOT/run/gameserver.log" 2>&1 &
 SERVER=$!
 trap 'kill $SERVER 2>/dev/null || true' EXIT
 sleep 2

@@ -8,7 +8,7 @@ namespace Delta.Tests.P004
 {
     /// <summary>
     /// Fresh engine state for one test of the client as the start runs it: the shipped Resources, the master tables
-    /// built from 004_Delta/MasterData into StreamingAssets, and the GameServer stand-in on 127.0.0.1 named by DELTA_SERVER.
+    /// built from Delta/MasterData into StreamingAssets, and the GameServer stand-in on 127.0.0.1 named by DELTA_SERVER.
     /// </summary>
     public abstract class ClientTest : IDisposable
     {
@@ -33,9 +33,9 @@ namespace Delta.Tests.P004
             // nor a file chosen for a dialog an earlier test did not open
             SFB.StandaloneFileBrowser.StandInChoices.Clear();
             EngineLoop.DataFolder = Data;
-            EngineLoop.ResourceRoots.Add(Path.Combine(Root, "004_Delta", "Resources"));
+            EngineLoop.ResourceRoots.Add(Path.Combine(Root, "Delta", "Resources"));
             Environment.SetEnvironmentVariable("DELTA_MASTER_KEY", "delta-master-key");
-            if (MasterDataBuilder.Program.Main(new[] { Path.Combine(Root, "004_Delta", "MasterData"), Path.Combine(Data, "Data", "StreamingAssets", "db") }) != 0)
+            if (MasterDataBuilder.Program.Main(new[] { Path.Combine(Root, "Delta", "MasterData"), Path.Combine(Data, "Data", "StreamingAssets", "db") }) != 0)
                 throw new InvalidOperationException("master tables not built");
             Server = new GameServer.Server(0, 0, new[] { 0 }, Path.Combine(Data, "Data", "StreamingAssets", "db"));
             Server.Log = line => { lock (serverLog) serverLog.Add(line); };

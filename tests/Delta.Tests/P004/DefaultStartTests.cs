@@ -16,7 +16,7 @@ namespace Delta.Tests.P004
         [Fact]
         public void DefaultStart_JoinsTheRoomWithoutATicket_AndHasItsOwnAvatar()
         {
-            string from = Path.Combine(Root, "004_Delta", "StreamingAssets", "Windows");
+            string from = Path.Combine(Root, "Delta", "StreamingAssets", "Windows");
             foreach (var f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
             {
                 var to = Path.Combine(Data, "Data", "StreamingAssets", "Windows", f.Substring(from.Length + 1));

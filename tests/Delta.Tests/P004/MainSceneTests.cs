@@ -31,7 +31,7 @@ namespace Delta.Tests.P004
         public MainSceneTests()
         {
             // the shipped StreamingAssets bundles beside the built master tables, as the start copies them
-            string from = Path.Combine(Root, "004_Delta", "StreamingAssets", "Windows");
+            string from = Path.Combine(Root, "Delta", "StreamingAssets", "Windows");
             foreach (var f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
             {
                 var to = Path.Combine(Data, "Data", "StreamingAssets", "Windows", f.Substring(from.Length + 1));

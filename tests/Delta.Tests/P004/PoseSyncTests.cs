@@ -19,7 +19,7 @@ namespace Delta.Tests.P004
             EngineLoop.Reset();
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "Delta.sln"))) root = Path.GetDirectoryName(root);
-            string resources = Path.Combine(root, "004_Delta", "Resources");
+            string resources = Path.Combine(root, "Delta", "Resources");
             if (!EngineLoop.ResourceRoots.Contains(resources)) EngineLoop.ResourceRoots.Add(resources);
         }
 

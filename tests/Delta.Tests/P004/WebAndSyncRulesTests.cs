@@ -67,7 +67,7 @@ namespace Delta.Tests.P004
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "Delta.sln"))) root = Path.GetDirectoryName(root);
             Environment.SetEnvironmentVariable("DELTA_MASTER_KEY", "delta-master-key");
-            Assert.Equal(0, MasterDataBuilder.Program.Main(new[] { Path.Combine(root, "004_Delta", "MasterData"), Path.Combine(Application.streamingAssetsPath, "db") }));
+            Assert.Equal(0, MasterDataBuilder.Program.Main(new[] { Path.Combine(root, "Delta", "MasterData"), Path.Combine(Application.streamingAssetsPath, "db") }));
 
             Environment.SetEnvironmentVariable("DELTA_MASTER_KEY", loadKey);
             var manager = MasterDataManager.Instance;
