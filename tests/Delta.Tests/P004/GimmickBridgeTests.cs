@@ -58,5 +58,23 @@ namespace Delta.Tests.P004
             Assert.Equal(Color.red, lamp.sharedMaterial.color);
             Assert.Equal(Color.white, shared.color);              // the renderer got its own material
         }
+
+        /// <summary>A push from the room reaches a body resting kinematic, as a gimmick's body waits before it fires.</summary>
+        [Fact]
+        public void ForceFromTheRoom_PushesABodyAtRest()
+        {
+            var bridge = new GameObject("IW_Bridge").AddComponent<IW_BridgeGimmick>();
+            EngineLoop.Tick();
+            var sync = new GameObject("ball").AddComponent<IW_GimmickSynchronize>();
+            sync.AddActionType(IW_GimmickActionType.GIMMICK_ACTION_TYPE_RIGIDBODY_FORCE);
+            sync.SetupSynchronize();
+            var body = sync.gameObject.AddComponent<Rigidbody>();
+            body.isKinematic = true;
+            var data = new byte[sync.TotalByte];
+            MrsGen.set_f32(data, 12, 3f);                         // player id, then force x, y, z
+
+            bridge.RecieveSynchronizeInitData(sync, data);
+            Assert.Equal(new Vector3(0, 3, 0), body.velocity);
+        }
     }
 }

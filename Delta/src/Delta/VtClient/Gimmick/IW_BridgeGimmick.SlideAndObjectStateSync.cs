@@ -166,8 +166,8 @@ namespace Delta.VtClient.Gimmick
             {
                 // Impulse applies the force as an instant momentum change scaled by the body's
                 // mass.
-                rb.AddForce(force, ForceMode.Impulse);
                 rb.isKinematic = false;
+                rb.AddForce(force, ForceMode.Impulse);
             }
         }
         #endregion //IW_GimmickAction_SetForce
