@@ -48,9 +48,9 @@ namespace VRoidSDK {
 			if (personalityName >= PersonalityName.GIRL_1 &&
 				personalityName <= PersonalityName.GIRL_1 + 4)
 			{
-				return IW_AvatarParameter.MotionGenderType.Boy;
+				return IW_AvatarParameter.MotionGenderType.Girl;
 			}
-			return IW_AvatarParameter.MotionGenderType.Girl;
+			return IW_AvatarParameter.MotionGenderType.Boy;
 		}
 	}
 

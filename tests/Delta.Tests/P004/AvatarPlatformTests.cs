@@ -86,6 +86,20 @@ namespace Delta.Tests.P004
         }
 
         [Fact]
+        public void Vrc_CreateMenusSecondOutfitForTypeB_IsSavedAsAClothesCode()
+        {
+            var menu = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/VrcAvatar/VrcAvatarCreate")).GetComponent<VrcAvatarCreateMenu>();
+            EngineLoop.Tick();
+            typeof(VrcAvatarCreateMenu).GetField("vrcAvatarInfo", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(menu, new VrcAvatarInfo("V", "", "M", "C3", "H21", "", ""));
+            menu.OnButtonTypeB();
+            menu.OnButtonClothB();
+            var saved = Delta.Utility.JsonUtilityExtensions.LoadFromJsonData<VrcAvatarInfo>(menu.vrcAvatarCreateInfosSavePath, false);
+            Assert.Equal("F", saved.Gender);
+            Assert.StartsWith("C", saved.Clothes);
+        }
+
+        [Fact]
         public void Vrc_WithoutAnIssuedKey_NothingIsCreated()
         {
             Boot(vrc: true, vroid: false, apiKey: "a-key-never-issued");
@@ -117,6 +131,8 @@ namespace Delta.Tests.P004
             Assert.Same(loader.transform, model.transform.parent);
             Assert.NotNull(model.transform.Find("Root/Hips/Head"));
             Assert.Contains(ServerLog, l => l.Contains("avatar platform GET hub/api/download_licenses/" + loader.downloadLicenseID + "/optimized_download -> 200"));
+            // the motions Pike gives a model of no gender setting follow its (girl) personality
+            Assert.Equal(IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter.MotionGenderType.Girl, VRoidInfo.ConvertPersonalityToCharacterType(loader.personalityName));
         }
 
         [Fact]

@@ -63,7 +63,7 @@ namespace Delta.Ui.GameMenu
         private const string FemaleHair01 = "H27";
         private const string FemaleHair02 = "H52";
         private const string FemaleCloth01 = "C5";
-        private const string FemaleCloth02 = "H10";
+        private const string FemaleCloth02 = "C10";
         
         private enum AvatarPreviewType
         {
