@@ -74,13 +74,13 @@ public class IWTime
     /// </summary>
     public static void UpdateServerTime(double time)
 	{
-		// The server time never moves backwards; an older or equal value is ignored, but the local
-		// anchor is still reset below.
+		// The server time never moves backwards; an older or equal value is ignored, and the local
+		// anchor moves only with it.
 		if (time > serverTime)
 		{
 			serverTime = time;
+			clientTime = Time.realtimeSinceStartup;
 		}
-		clientTime = Time.realtimeSinceStartup;
     }
 
 	/// <summary>

@@ -31,6 +31,17 @@ namespace Delta.Tests.P004
             ClientTest.PutBackWorldStatics(scheme);
         }
 
+        /// <summary>A late or repeated server time (a pong) leaves the shared clock running on, not turned back.</summary>
+        [Fact]
+        public void RepeatedServerTime_DoesNotTurnTheClockBack()
+        {
+            IWTime.UpdateServerTime(IWTime.ServerTime + 1000);
+            System.Threading.Thread.Sleep(300);
+            double before = IWTime.CurrentTime;
+            IWTime.UpdateServerTime(IWTime.ServerTime);
+            Assert.True(IWTime.CurrentTime >= before);
+        }
+
         [Fact]
         public void ScheduleBeforeItsStart_FiresNothing_ThenItsFirstSectionOnce()
         {
