@@ -485,7 +485,8 @@ namespace MrsFoundationLibrary.Serialize
             {
                 if (write_count == 0)
                 {
-                    throw new ArgumentException("Error: array header is zero.");
+                    buffer[offset] = 0x80;
+                    return 1;
                 }
                 if (write_count <= 0xF)
                 {

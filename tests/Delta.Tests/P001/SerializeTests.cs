@@ -81,6 +81,7 @@ namespace Delta.Tests.P001
             Assert.Equal(new[] { "a", null, "" }, RoundTrip(new[] { "a", null, "" }));
             Assert.Equal(new byte[] { 0, 1, 255 }, RoundTrip(new byte[] { 0, 1, 255 }));
             Assert.Equal(new[] { Colour.Blue, Colour.Red }, RoundTrip(new[] { Colour.Blue, Colour.Red }));
+            Assert.Empty(RoundTrip(new object[0]));
             Assert.Equal(new List<int> { 3, 0, -7 }, RoundTrip(new List<int> { 3, 0, -7 }));
             Assert.Equal(new HashSet<string> { "x", "y" }, RoundTrip(new HashSet<string> { "x", "y" }));
             Assert.Equal(new byte[] { 9, 8, 7 }, RoundTrip(new Queue<byte>(new byte[] { 9, 8, 7 })).ToArray());
