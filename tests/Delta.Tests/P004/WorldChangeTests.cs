@@ -1,7 +1,11 @@
 using System.Linq;
+using System.Reflection;
 using Delta.Avatar;
 using Delta.Network.Container;
 using Delta.Ui.Common;
+using Delta.VtClient;
+using IwSdk.Component.Gimmick.Action;
+using IwSdk.Component.Gimmick.Gadget;
 using IwSdk.Component.Gimmick.World;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -40,6 +44,27 @@ namespace Delta.Tests.P004
             Assert.True(EngineLoop.TickUntil(() => IW_World.GetWorld()?.name == "Night Hall" && IWClient.Instance.inRoom, 1200), Seen);
             Assert.Equal(GameServer.HttpApi.NightHallRoomUuid, UserInfoManager.Instance.UserInfo.JoinRoomInfo.roomUuid);
             Assert.Equal(GameServer.HttpApi.NightWorldBinaryCode, UserInfoManager.Instance.UserInfo.JoinRoomInfo.binaryCode);
+        }
+
+        /// <summary>A my-room door for a named room asks room/info for it and takes the user there. The fault: the door
+        /// picked the room and did nothing.</summary>
+        [Fact]
+        public void MyRoomDoor_ForANamedRoom_AsksForItAndTakesTheUserThere()
+        {
+            var (a, _, _, _) = JoinBoth(connect: false);
+            EnterWithTheEventsTicket(a);
+
+            var door = new GameObject("door").AddComponent<IW_Door>();
+            void Set(string field, object value) => typeof(IW_Door).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(door, value);
+            Set("warpRoomType_", IW_Door.eRoomType.ROOM_TYPE_MYROOM);
+            Set("doorAnyUserId_", GameServer.HttpApi.NightHallRoomUuid);
+            Set("actionWorldChange_", door.gameObject.AddComponent<IW_GimmickAction_WorldChange>());
+            string asked = null;
+            door.apiSuccess_ = (d, uuid) => asked = uuid;
+            var bridge = IW_Bridge.Instance.BridgeGimmick;                // the door's room-door action, as SetRoomDoor passes it on
+            bridge.GetType().GetMethod("ChangeRoomCheck", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(bridge, new object[] { door });
+            Assert.True(EngineLoop.TickUntil(() => IW_World.GetWorld()?.name == "Night Hall" && IWClient.Instance.inRoom, 1200), Seen);
+            Assert.Equal(GameServer.HttpApi.NightHallRoomUuid, asked);
         }
 
         [Fact]

@@ -73,6 +73,8 @@ namespace Delta.VtClient.Gimmick
                         return;
                     }                
             }
+            WebRequestManager.Instance.requestObject = gmk;
+            WebRequestManager.Instance.StartRequest("room/info", WebRequestManager.ReceiveType.Json, RoomInfoContainer.GetRequestData(roomId, ""), ApuMyRoomDataGetSuccess, ErrorMyRoomAPI);
         }
 
         
