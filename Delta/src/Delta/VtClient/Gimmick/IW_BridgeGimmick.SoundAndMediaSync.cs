@@ -739,10 +739,10 @@ namespace Delta.VtClient.Gimmick
             {
                 IwSdk.Common.IWLog.Log(">. user Idx: " + playerId.ToString() + " / " + IWClient.Instance.PlayerEntityID.ToString());
 
-                rgdb.velocity = velocity;
-
                 // オブジェクトが動けるようにする
                 rgdb.isKinematic = false;
+
+                rgdb.velocity = velocity;
             }
         }
         #endregion
