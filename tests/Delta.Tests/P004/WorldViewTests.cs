@@ -87,6 +87,31 @@ namespace Delta.Tests.P004
             }
         }
 
+        /// <summary>The fault: clearing the viewer destroyed only the normal viewer, so Pike's PDF popup stayed open with the
+        /// avatar reading. On Pike the popup opened by the viewer stand closes on a clear, and the avatar stops reading.</summary>
+        [Fact]
+        public void ViewerClearedOnPike_ClosesThePdfPopup_AndTheAvatarStopsReading()
+        {
+            var project = AppConfig.projectId;
+            AppConfig.projectId = AppConfig.ProjectId.Pike;
+            try
+            {
+                var a = JoinBoth(connect: false).Item1;
+                EnterWorldWithItsBoard(a);
+                StandOwnAvatar(a);
+                Click("ViewerStand");
+                var popup = Opened<PopupCommonPDF>();
+                Assert.True(EngineLoop.TickUntil(() => popup.RightPage.sprite != null, 300), Seen);
+                Delta.VtClient.IW_Bridge.Instance.BridgeGimmick.SetPDFDisplay(null, false, 0, 0, Delta.VtClient.Gimmick.IW_BridgeGimmick.ViewerType.OldViewer, true);
+                Assert.True(EngineLoop.TickUntil(() => popup == null, 100), "the popup stays open");
+                Assert.False(Delta.Device.MoveManager.Instance.Avatar.GetComponentInChildren<Animator>().GetBool("Reading"));
+            }
+            finally
+            {
+                AppConfig.projectId = project;
+            }
+        }
+
         /// <summary>The fault: the question form had no prefab and the stand-in no question box. A presses the question
         /// post, writes a question and sends it: the server keeps it for the post in A's room, and A is told it was sent.</summary>
         [Fact]

@@ -191,6 +191,14 @@ namespace Delta.VtClient.Gimmick
                     }
 #endif          
                 }
+                // パイクのポップアップも閉じる（閉じた後のコールバックは外して、次に開くポップアップを消させない）
+                if (popup != null)
+                {
+                    popup.AfterCloseAnimationCallback = null;
+                    popup.OnClickClose();
+                    popup = null;
+                    UserInfoManager.Instance.SetAnimationParameterSync(Core.Utility.SingletonMonoBehaviour<Device.MoveManager>.Instance.ReadingParam, false);
+                }
             }
 
             if (dispAssign >= 0)
