@@ -783,7 +783,8 @@ namespace ImageDistribution
 
         /// <summary>
         /// Only the first call does anything while the sender is on. Choosing the chat camera
-        /// forgets any remembered share selection, so the share retry path cannot reuse it.
+        /// ends the user's own camera share and forgets its selection, so the share retry path
+        /// has nothing to resend.
         /// </summary>
         public void SetupWebCameraForChatSender(Transform root, WebCameraController.SelectedWebCameraInfo selectedWebCameraInfo = null)
         {
@@ -796,6 +797,7 @@ namespace ImageDistribution
                 setupWebCameraRoot_ = root;
                 setupSelectedWebCameraInfoForChat_ = selectedWebCameraInfo;
                 setupSelectedWebCameraInfoForShare_ = null;
+                FinishWebCameraForShareSender();
 
                 // Setup is bracketed by SetThreadPause(true/false). This keeps the worker thread
                 // from touching controllers that are being rebuilt. The same pattern is used

@@ -285,6 +285,37 @@ namespace Delta.Tests.P004
         }
 
         [Fact]
+        public void ShareCamera_StartingTheChatCameraEndsTheOwnShare_SoItsRetryHasNothingToResend()
+        {
+            var login = Request(LoginContainer.URL, LoginContainer.GetRequestData("device-B", "room"), j => LoginContainer.GetResponse(j).__dat);
+            UserInfoManager.Instance.enabled = true;
+            EngineLoop.TickUntil(() => UserInfoManager.Instance.UserInfo != null, 5);
+            UserInfoManager.Instance.UserInfo.SetLoginData(new LoginInfomation { characterUuid = login.characterUuid, accountToken = login.accountToken, characterId = login.characterId, accessKey = login.accessKey });
+            Boot(login.characterUuid);
+            var b = BootImageDistribution();
+            Delta.VtClient.IW_Bridge.Instance.Initialize();
+            new GameObject("IW_Bridge").AddComponent<Delta.VtClient.Gimmick.IW_BridgeGimmick>();
+            RoomInfoManager.Instance.roomInfo = new RoomInfo { roomId = 7 };
+            WebCamTexture.StandInFeed(null, 32, 24, Picture(32, 24));
+            var monitor = new GameObject("ShareMonitor", typeof(RectTransform));
+            var camera = new WebCameraController.SelectedWebCameraInfo { webCamDevice = WebCamTexture.devices[0], textureWidth = 32, textureHeight = 24 };
+            b.SetupWebCameraForShareSender(b.CreateShareWebCameraInfo(login.characterUuid, monitor, 32, 24, false), camera);
+            Assert.True(EngineLoop.TickUntil(() => b.IsShareWebCamSenderEnabled(monitor), 500), string.Join("\n", ServerLog));
+
+            // B turns the chat camera on, then the share's engine drops; the retry every 3 s runs.
+            b.SetupWebCameraForChatSender(monitor.transform, camera);
+            MMVVServiceManager.Instance.Disconnect(MMVVServiceManager.ConnectionType.WebCameraForShare, ((uint)login.characterUuid.GetHashCode()).ToString("X8"));
+            var errors = new System.Collections.Generic.List<string>();
+            Application.LogCallback onLog = (text, trace, type) => { if (trace.Contains("UpdateControl")) errors.Add(text); };   // the retry pass
+            Application.logMessageReceived += onLog;
+            float past = Time.realtimeSinceStartup + 3.5f;   // the retry's clock is the real one
+            EngineLoop.TickUntil(() => Time.realtimeSinceStartup > past, 5000);
+            Application.logMessageReceived -= onLog;
+            Assert.Empty(errors);
+            Assert.False(b.IsShareWebCamSenderEnabled(monitor));   // the share was ended with the chat camera's start
+        }
+
+        [Fact]
         public void ShareCamera_AStoppedShareIsNotJoined()
         {
             Request(LoginContainer.URL, LoginContainer.GetRequestData("device-B", "room"), j => LoginContainer.GetResponse(j).__dat);
