@@ -237,12 +237,11 @@ namespace Delta.Tests.P004
             }
         }
 
-        [Fact]
-        public void ShareCamera_BStartsFromTheSetupPopupAndASeesTheShareAndItsFrames()
+        /// <summary>B logged in and in room 7's world, its bridge up and its camera feeding a picture.</summary>
+        ImageDistributionServiceManager BootBWithItsCamera(out LoginData login)
         {
-            // B logs in, is in the room's world and picks its camera in the set-up popup.
             Delta.SaveData.SaveDataManager.Initialize();   // as the boot does: the chosen camera is saved per user
-            var login = Request(LoginContainer.URL, LoginContainer.GetRequestData("device-B", "room"), j => LoginContainer.GetResponse(j).__dat);
+            login = Request(LoginContainer.URL, LoginContainer.GetRequestData("device-B", "room"), j => LoginContainer.GetResponse(j).__dat);
             UserInfoManager.Instance.enabled = true;
             EngineLoop.TickUntil(() => UserInfoManager.Instance.UserInfo != null, 5);
             UserInfoManager.Instance.UserInfo.SetLoginData(new LoginInfomation { characterUuid = login.characterUuid, accountToken = login.accountToken, characterId = login.characterId, accessKey = login.accessKey });
@@ -252,6 +251,14 @@ namespace Delta.Tests.P004
             new GameObject("IW_Bridge").AddComponent<Delta.VtClient.Gimmick.IW_BridgeGimmick>();
             RoomInfoManager.Instance.roomInfo = new RoomInfo { roomId = 7 };
             WebCamTexture.StandInFeed(null, 32, 24, Picture(32, 24));
+            return b;
+        }
+
+        [Fact]
+        public void ShareCamera_BStartsFromTheSetupPopupAndASeesTheShareAndItsFrames()
+        {
+            // B logs in, is in the room's world and picks its camera in the set-up popup.
+            var b = BootBWithItsCamera(out var login);
             var monitor = new GameObject("ShareMonitor", typeof(RectTransform));
             monitor.AddComponent<UnityEngine.UI.Image>();
 
@@ -287,16 +294,7 @@ namespace Delta.Tests.P004
         [Fact]
         public void ShareCamera_StartingTheChatCameraEndsTheOwnShare_SoItsRetryHasNothingToResend()
         {
-            var login = Request(LoginContainer.URL, LoginContainer.GetRequestData("device-B", "room"), j => LoginContainer.GetResponse(j).__dat);
-            UserInfoManager.Instance.enabled = true;
-            EngineLoop.TickUntil(() => UserInfoManager.Instance.UserInfo != null, 5);
-            UserInfoManager.Instance.UserInfo.SetLoginData(new LoginInfomation { characterUuid = login.characterUuid, accountToken = login.accountToken, characterId = login.characterId, accessKey = login.accessKey });
-            Boot(login.characterUuid);
-            var b = BootImageDistribution();
-            Delta.VtClient.IW_Bridge.Instance.Initialize();
-            new GameObject("IW_Bridge").AddComponent<Delta.VtClient.Gimmick.IW_BridgeGimmick>();
-            RoomInfoManager.Instance.roomInfo = new RoomInfo { roomId = 7 };
-            WebCamTexture.StandInFeed(null, 32, 24, Picture(32, 24));
+            var b = BootBWithItsCamera(out var login);
             var monitor = new GameObject("ShareMonitor", typeof(RectTransform));
             var camera = new WebCameraController.SelectedWebCameraInfo { webCamDevice = WebCamTexture.devices[0], textureWidth = 32, textureHeight = 24 };
             b.SetupWebCameraForShareSender(b.CreateShareWebCameraInfo(login.characterUuid, monitor, 32, 24, false), camera);

@@ -61,9 +61,10 @@ namespace Delta.Tests.P004
 
         /// <summary>The faults: Pike's PDF popup had no prefab; the device named no reading parameter, so the avatar's
         /// parameters stopped on the one the popup sets. On Pike the viewer stand opens the document in the two-page popup,
-        /// page 1 on its right, and the user's avatar reads; the left page turns to page 2.</summary>
+        /// page 1 on its right, and the user's avatar reads; the left page turns to page 2. The fault: a clear destroyed only
+        /// the normal viewer, so the popup stayed open with the avatar reading; it closes, and the avatar stops reading.</summary>
         [Fact]
-        public void ViewerStandPressedOnPike_OpensThePdfPopup_AndItsLeftPageTurnsIt()
+        public void ViewerStandPressedOnPike_OpensThePdfPopup_ItsLeftPageTurnsIt_AndAClearClosesIt()
         {
             var project = AppConfig.projectId;
             AppConfig.projectId = AppConfig.ProjectId.Pike;
@@ -80,28 +81,6 @@ namespace Delta.Tests.P004
                 Press(popup, "LeftPage");
                 Assert.True(EngineLoop.TickUntil(() => Shown(popup.RightPage) != first, 100), "the page stays " + first);
                 Assert.Equal(first.x, Shown(popup.RightPage).y);   // 400x300, then 300x400
-            }
-            finally
-            {
-                AppConfig.projectId = project;
-            }
-        }
-
-        /// <summary>The fault: clearing the viewer destroyed only the normal viewer, so Pike's PDF popup stayed open with the
-        /// avatar reading. On Pike the popup opened by the viewer stand closes on a clear, and the avatar stops reading.</summary>
-        [Fact]
-        public void ViewerClearedOnPike_ClosesThePdfPopup_AndTheAvatarStopsReading()
-        {
-            var project = AppConfig.projectId;
-            AppConfig.projectId = AppConfig.ProjectId.Pike;
-            try
-            {
-                var a = JoinBoth(connect: false).Item1;
-                EnterWorldWithItsBoard(a);
-                StandOwnAvatar(a);
-                Click("ViewerStand");
-                var popup = Opened<PopupCommonPDF>();
-                Assert.True(EngineLoop.TickUntil(() => popup.RightPage.sprite != null, 300), Seen);
                 Delta.VtClient.IW_Bridge.Instance.BridgeGimmick.SetPDFDisplay(null, false, 0, 0, Delta.VtClient.Gimmick.IW_BridgeGimmick.ViewerType.OldViewer, true);
                 Assert.True(EngineLoop.TickUntil(() => popup == null, 100), "the popup stays open");
                 Assert.False(Delta.Device.MoveManager.Instance.Avatar.GetComponentInChildren<Animator>().GetBool("Reading"));
